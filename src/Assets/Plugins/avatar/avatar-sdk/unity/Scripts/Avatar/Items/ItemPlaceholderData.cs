@@ -1,0 +1,18 @@
+using System;
+using UnityEngine;
+
+namespace DraroZo.Avatar {
+  
+  [Serializable]
+  public partial class ItemPlaceholderData {
+    public int ItemId;
+    
+    public GameObject ReplacementPrefab;
+
+    public ItemPlaceholderData() {
+      LocalPosition = Vector3.zero;
+      LocalRotation = Vector3.zero;
+      LocalScale = Vector3.one;
+    }
+  }
+}

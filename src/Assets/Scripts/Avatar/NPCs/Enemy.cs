@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace DraroZo.Avatar
+{
+    public class Enemy : NPC
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+
+namespace DraroZo.Avatar
+{
+	public class RewardBoxConfigData
+	{
+		public List<RewardBoxDataTuple> RewardBoxData;
+		public List<RewardBoxContentTuple> RewardBoxContents;
+	}
+}

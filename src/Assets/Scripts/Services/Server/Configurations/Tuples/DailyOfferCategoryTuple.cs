@@ -1,0 +1,8 @@
+namespace DraroZo.Avatar
+{
+	public class DailyOfferCategoryTuple
+	{
+		public int CategoryId;
+		public float OfferFactor;
+	}
+}

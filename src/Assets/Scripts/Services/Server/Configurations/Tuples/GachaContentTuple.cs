@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace DraroZo.Avatar
+{
+	public class GachaContentTuple
+	{
+		public float Chance;
+		public bool TargetItems;
+		public List<RewardItemTuple> Options;
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+
+
+namespace DraroZo.Avatar
+{
+	[Serializable]
+	public class OnboardingQuestStageTuple
+	{
+		public int Quest;
+		public int Stage;
+	}
+}

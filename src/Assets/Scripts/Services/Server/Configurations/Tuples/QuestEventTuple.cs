@@ -1,0 +1,8 @@
+namespace DraroZo.Avatar
+{
+	public class QuestEventTuple
+	{
+		public int Command;
+		public int Value;
+	}
+}

@@ -1,0 +1,10 @@
+namespace DraroZo.Avatar.UI
+{
+    public class PlayerRelationshipItem : PlayerInfoItem
+    {
+        protected override string GetPlayerStatusText(PlayerProfile player)
+        {
+            return player.Status;
+        }
+    }
+}

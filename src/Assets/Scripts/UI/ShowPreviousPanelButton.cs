@@ -1,0 +1,25 @@
+using UnityEngine.UI;
+using UnityEngine;
+using Avatar.UI;
+
+namespace DraroZo.Avatar
+{
+    [RequireComponent(typeof(Button))]
+    public class ShowPreviousPanelButton : AvatarMonoBehaviour
+    {
+        private void Awake()
+        {
+            GetComponent<Button>().AddAction(ShowPreviousPanel);
+        }
+
+        private void ShowPreviousPanel()
+        {
+            if (_panelManager == null)
+            {
+                return;
+            }
+
+            _panelManager.ShowPreviousPanel();
+        }
+    }
+}

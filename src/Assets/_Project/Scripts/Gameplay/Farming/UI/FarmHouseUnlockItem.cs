@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DraroZo.Avatar
+{
+	public class FarmHouseUnlockItem : ProductionOptionItem
+	{
+		public override bool BlockDragAndDrop => true;
+	}
+}

@@ -1,0 +1,7 @@
+namespace DraroZo.Services
+{
+    public interface IRequireGameVersionMerge : IService
+    {
+        void OnMergeGameVersions(string previousVersion, string currentVersion);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DraroZo.Services
+{
+    public interface IRequireReset : IService
+    {
+        void OnResetData();
+    }
+}

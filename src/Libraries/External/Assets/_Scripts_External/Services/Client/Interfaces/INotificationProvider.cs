@@ -1,0 +1,7 @@
+namespace DraroZo.Services.Client.Internal
+{
+    public interface INotificationProvider
+    {
+        void ClearNotifications();
+    }
+}

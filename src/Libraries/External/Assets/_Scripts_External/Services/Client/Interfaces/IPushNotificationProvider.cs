@@ -1,0 +1,11 @@
+namespace DraroZo.Services.Client.Internal
+{
+    public interface IPushNotificationProvider : INotificationProvider
+    {
+        event PushNotificationEventHandler PushNotificationReceived;
+        
+        void RegisterDevice();
+        void CheckForNotifications();
+
+    }   
+}

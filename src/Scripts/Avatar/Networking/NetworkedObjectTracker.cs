@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace DraroZo.Avatar {
+    public class NetworkedObjectTracker : NetworkedAvatarMonoBehaviour {
+        private static LanroraLogger _logger = new LanroraLogger(typeof(NetworkedObjectTracker));
+        public delegate void NetworkedObjectSpawnHandler(string connectionId, int trackingId, GameObject gameObject);
+        public static event NetworkedObjectSpawnHandler NetworkedObjectSpawned;
+
+        #region Vars
+        private int _storedTrackingId;
+        private string _storedConnectionId;
+
+        [SyncVar]
+        private int _trackingId;
+        [SyncVar]
+        private string _connectionId;
+        #endregion
+
+        #region Overridden Methods
+        protected override void SetupAsLocalClient() {
+            _logger.InfoFormat("Networked Object started on Client with Tracking ID {0} (Connection ID {1})", _trackingId, _connectionId);
+
+            if(NetworkedObjectSpawned != null) {
+                NetworkedObjectSpawned(_connectionId, _trackingId, gameObject);
+            }
+        }
+        protected override void SetupAsClient(bool localClientReady) { }
+        protected override void SetupAsServer() {
+            Network_trackingId = _storedTrackingId;
+            Network_connectionId = _storedConnectionId;
+
+            _logger.InfoFormat("Networked Object started on Server, setting Tracking ID {0} for connection {1}", _trackingId, _connectionId);
+        }
+
+        protected override void OnClientUpdate() { }
+        protected override void OnServerUpdate() { }
+        #endregion
+
+        #region Public Methods
+        public void SetInfo(string connectionId, int trackingId) {
+            _storedConnectionId = connectionId;
+            _storedTrackingId = trackingId;
+        }
+        #endregion
+    }
+}

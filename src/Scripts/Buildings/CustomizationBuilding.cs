@@ -1,0 +1,7 @@
+using DraroZo.Avatar.Networking;
+using UnityEngine;
+
+namespace DraroZo.Avatar
+{
+    public class CustomizationBuilding : MonoBehaviour { }
+}

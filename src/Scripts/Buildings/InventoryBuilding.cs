@@ -1,0 +1,8 @@
+using DraroZo.Avatar.Networking;
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace DraroZo.Avatar
+{
+    public class InventoryBuilding : MonoBehaviour { }
+}

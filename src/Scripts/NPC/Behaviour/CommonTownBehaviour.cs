@@ -1,0 +1,9 @@
+using System;
+
+namespace DraroZo.Avatar
+{
+    [Serializable]
+    public class CommonTownBehaviour : BaseQuestBehaviour
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace DraroZo.Avatar
+{
+    [Serializable]
+    public class FollowingBehaviour : NPCBehaviour
+    {
+        
+    }
+}

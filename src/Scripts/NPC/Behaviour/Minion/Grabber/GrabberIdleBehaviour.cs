@@ -1,0 +1,7 @@
+namespace DraroZo.Avatar
+{
+    public class GrabberIdleBehaviour : MinionBehaviour
+    {
+
+    }
+}

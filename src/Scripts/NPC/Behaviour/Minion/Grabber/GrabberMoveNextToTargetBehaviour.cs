@@ -1,0 +1,7 @@
+namespace DraroZo.Avatar
+{
+    public class GrabberMoveNextToTargetBehaviour : MinionBehaviour
+    {
+
+    }
+}

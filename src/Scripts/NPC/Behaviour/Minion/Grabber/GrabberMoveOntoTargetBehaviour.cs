@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace DraroZo.Avatar
+{
+    public class GrabberMoveOntoTargetBehaviour : MinionBehaviour
+    {
+        GrabberMinion _grabber;
+    }
+}

@@ -1,0 +1,6 @@
+namespace DraroZo.Avatar
+{
+	public class PricklerIdleBehaviour : MinionBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using Pathfinding;
+
+namespace DraroZo.Avatar
+{
+    public class MoveToBehaviour : NPCBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine.Networking;
+using DraroZo.Avatar.UI;
+
+namespace DraroZo.Avatar
+{
+    public class QuestPrewarmBehaviour : BasePlayerTownQuestBehaviour
+    {
+    }
+}

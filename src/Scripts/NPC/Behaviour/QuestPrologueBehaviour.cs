@@ -1,0 +1,11 @@
+using System;
+using UnityEngine.Networking;
+using DraroZo.Avatar.UI;
+
+namespace DraroZo.Avatar
+{
+    [Serializable]
+    public class QuestPrologueBehaviour : NPCBehaviour
+    {
+    }
+}

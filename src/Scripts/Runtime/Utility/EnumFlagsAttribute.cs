@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace DraroZo.Avatar
+{
+	public class EnumFlagsAttribute : PropertyAttribute
+	{
+		public EnumFlagsAttribute()
+		{
+		}
+	}
+}

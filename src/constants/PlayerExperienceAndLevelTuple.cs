@@ -1,0 +1,8 @@
+namespace DraroZo.Avatar
+{
+    public struct PlayerExperienceAndLevelTuple
+    {
+        public int Level;
+        public int Experience;
+    }
+}

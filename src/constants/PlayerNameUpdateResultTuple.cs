@@ -1,0 +1,10 @@
+namespace DraroZo.Avatar
+{
+    public struct PlayerNameUpdateResultTuple
+    {
+        public string PlayerName;
+        public string LanroraTag;
+
+        public PlayerNameChangeResultIdentifier Result;
+    }
+}

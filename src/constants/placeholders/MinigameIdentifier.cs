@@ -1,0 +1,10 @@
+namespace DraroZo.Avatar
+{
+
+    public enum MinigameIdentifier
+    {
+        NONE,
+        FISHING,
+        COOP_ICE_MINING
+    }
+}

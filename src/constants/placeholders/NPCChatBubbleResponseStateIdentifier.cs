@@ -1,0 +1,10 @@
+namespace DraroZo.Avatar
+{
+    public enum NPCChatBubbleResponseStateIdentifier
+    {
+        NONE,
+        REACTION_DELAY,
+        TYPING_DELAY,
+        AFTER_SEND_DELAY
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace DraroZo.Avatar
+{
+    [Serializable]
+    public struct NPCCommentTuple
+    {
+        public CharacterIdentifier NpcId;
+        public int commentId;
+    }
+}

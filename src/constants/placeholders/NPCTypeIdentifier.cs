@@ -1,0 +1,8 @@
+namespace DraroZo.Avatar
+{
+    public enum NPCTypeIdentifier
+    {
+        NONE,
+        QUEST_GIVER
+    }
+}

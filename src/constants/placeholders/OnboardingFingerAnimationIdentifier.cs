@@ -1,0 +1,10 @@
+namespace DraroZo.Avatar
+{
+    public enum OnboardingFingerAnimationIdentifier
+    {
+        IDLE,
+        HELD,
+        TAP,
+        POINT
+    }
+}

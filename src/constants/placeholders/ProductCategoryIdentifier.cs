@@ -1,0 +1,9 @@
+namespace DraroZo.Avatar
+{
+    public enum ProductCategoryIdentifier
+    {
+        NONE = -1,
+        COINS,
+        GEMS
+    }
+}

@@ -1,0 +1,8 @@
+namespace DraroZo.Avatar
+{
+    public enum ProductTypeIdentifier
+    {
+        ITEM,
+        GACHA_BOX
+    }
+}

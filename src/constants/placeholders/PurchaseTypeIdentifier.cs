@@ -1,0 +1,9 @@
+namespace DraroZo.Avatar
+{
+    public enum PurchaseTypeIdentifier
+    {
+        VIRTUAL,
+        IAP,
+        AD
+    }
+}

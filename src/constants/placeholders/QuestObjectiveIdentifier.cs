@@ -1,0 +1,8 @@
+namespace DraroZo.Avatar
+{
+    public enum QuestObjectiveIdentifier : int
+    {
+        NONE,
+        GATHER_ITEMS,
+    }
+}

@@ -1,0 +1,9 @@
+namespace DraroZo.Avatar
+{
+    public enum QuestStatusIdentifier
+    {
+        PREWARMING,
+        PROLOGUE,
+        IN_PROGRESS,
+    }
+}

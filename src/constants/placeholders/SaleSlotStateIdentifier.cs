@@ -1,0 +1,10 @@
+namespace DraroZo.Avatar
+{
+    public enum SaleSlotStateIdentifier
+    {
+        LOCKED,
+        EMPTY,
+        ON_SALE,
+        WAITING_FOR_COLLECTION
+    }
+}

@@ -1,0 +1,9 @@
+namespace DraroZo.Avatar
+{
+    public enum ServiceGroupIdentifier : int
+    {
+        CORE,
+        INTERNAL,
+        GAME
+    }
+}

@@ -1,0 +1,9 @@
+namespace DraroZo.Avatar
+{
+    public enum SocialPlatformIdentifier
+    {
+        FACEBOOK,
+        LINE,
+        WE_CHAT
+    }
+}

@@ -1,0 +1,10 @@
+namespace DraroZo.Avatar
+{
+    public enum SocialPlatformStatus
+    {
+        NOT_INITIALIZED,
+        INITIALIZED,
+        CONNECTED,
+        DISCONNECTED
+    }
+}

@@ -1,0 +1,8 @@
+namespace DraroZo.Avatar
+{
+    public enum SoundEffectIdentifier
+    {
+        NONE,
+        ITEM_COLLECTION,
+    }
+}

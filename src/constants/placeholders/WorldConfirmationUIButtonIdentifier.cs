@@ -1,0 +1,11 @@
+namespace DraroZo.Avatar
+{
+    public enum WorldConfirmationUIButtonIdentifier
+    {
+        CANCEL,
+        CONFIRM,
+        ROTATE,
+        GIFT,
+        UNDO
+    }
+}

@@ -1,0 +1,252 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+namespace DraroZo.Avatar.Utils
+{
+    public static class GameObjectUtils
+	{
+		#region Caching
+
+		private static Dictionary<string, Object> _cachedResources;
+		public static Dictionary<string, Object> CachedResources
+		{
+			get
+			{
+				if (_cachedResources == null)
+				{
+					_cachedResources = new Dictionary<string, Object>();
+				}
+
+				return _cachedResources;
+			}
+		}
+
+		#endregion
+
+		#region Transform Utilities
+
+		public static void SetParent(MonoBehaviour monoBehaviour, Transform parent, bool maintainWorldPosition = true)
+		{
+			if (monoBehaviour != null)
+			{
+				SetParent(monoBehaviour.transform, parent, maintainWorldPosition);
+			}
+		}
+
+		public static void SetParent(GameObject gameObject, Transform parent, bool maintainWorldPosition = true)
+		{
+			if (gameObject != null)
+			{
+				SetParent(gameObject.transform, parent, maintainWorldPosition);
+			}
+		}
+
+		public static void SetParent(Transform transform, Transform parent, bool maintainWorldPosition = true)
+		{
+			if (transform != null && parent != null)
+			{
+				transform.SetParent(parent, maintainWorldPosition);
+			}
+		}
+
+		public static void SetSiblingIndex(MonoBehaviour behaviour, int siblingIndex)
+		{
+			if (behaviour != null && behaviour.transform != null)
+			{
+				SetSiblingIndex(behaviour.transform, siblingIndex);
+			}
+		}
+
+		public static void SetSiblingIndex(GameObject gameObject, int siblingIndex)
+		{
+			if (gameObject != null)
+			{
+				SetSiblingIndex(gameObject.transform, siblingIndex);
+			}
+		}
+
+		public static void SetSiblingIndex(Transform transform, int siblingIndex)
+		{
+			if (transform != null)
+			{
+				if (siblingIndex < 0)
+				{
+					transform.SetAsLastSibling();
+				}
+				else
+				{
+					transform.SetSiblingIndex(siblingIndex);
+				}
+			}
+		}
+
+		public static void SetGameObjectActive(MonoBehaviour behaviour, bool active)
+		{
+			if (behaviour != null && behaviour.gameObject)
+			{
+				SetGameObjectActive(behaviour.gameObject, active);
+			}
+		}
+
+		public static void SetGameObjectActive(GameObject gameObject, bool active)
+		{
+			if (gameObject && gameObject.activeSelf != active)
+			{
+				gameObject.SetActive(active);
+			}
+		}
+
+		public static void SetGameObjectActive(Transform transform, bool active)
+		{
+			if (transform != null && transform.gameObject != null)
+			{
+				SetGameObjectActive(transform.gameObject, active);
+			}
+		}
+
+		public static void SetBehaviourEnabled(Behaviour behaviour, bool enabled)
+		{
+			if (behaviour != null)
+			{
+				behaviour.enabled = enabled;
+			}
+		}
+
+		#endregion
+
+		#region Resource Utilities
+
+		public static Object CacheResource(string path)
+		{
+			Object resource = Resources.Load(path);
+
+			// Add this item to the cache
+			CachedResources.Add(path, resource);
+
+			return resource;
+		}
+
+		public static T GetCachedResource<T>(string path, bool cacheResource = true) where T : Object
+		{
+			Object resource;
+
+			if (CachedResources.TryGetValue(path, out resource))
+			{
+				return resource as T;
+			}
+
+			if (cacheResource)
+			{
+				return CacheResource(path) as T;
+			}
+
+			return Resources.Load<T>(path);
+		}
+
+		public static GameObject InstantiateResource(string path, bool cacheResource = false)
+		{
+			Object baseReference = GetCachedResource<Object>(path, cacheResource);
+
+			if (baseReference)
+			{
+				GameObject instance = Object.Instantiate(baseReference) as GameObject;
+				if (instance)
+				{
+					return instance;
+				}
+				else
+				{
+					Debug.LogError("Could not instantiate resource at path: " + path);
+				}
+			}
+			else
+			{
+				Debug.LogError("Could not load resource at path: " + path);
+			}
+
+			return null;
+		}
+
+		public static GameObject InstantiateResource(string path, Vector3 position, Quaternion rotation)
+		{
+			GameObject resource = InstantiateResource(path);
+
+			if (resource != null)
+			{
+				resource.transform.position = position;
+				resource.transform.rotation = rotation;
+			}
+
+			return resource;
+		}
+
+		public static T InstantiateResource<T>(string path, Vector3 position, Quaternion rotation, bool cacheResource = false)
+		{
+			Object baseReference = Resources.Load<Object>(path);
+			GameObject newInstance = null;
+
+			if (baseReference != null)
+			{
+				newInstance = Object.Instantiate(baseReference, position, rotation) as GameObject;
+			}
+
+			return newInstance != null ? newInstance.GetComponent<T>() : default(T);
+		}
+
+		public static T InstantiateResource<T>(string path, bool cacheResource = false)
+		{
+			Object baseReference = GetCachedResource<Object>(path, cacheResource);
+
+			if (baseReference)
+			{
+				GameObject instance = Object.Instantiate(baseReference) as GameObject;
+				if (instance)
+				{
+					T component = instance.GetComponent<T>();
+					return component;
+				}
+				else
+				{
+					Debug.LogError("Could not instantiate resource at path: " + path);
+				}
+			}
+			else
+			{
+				Debug.LogError("Could not load resource at path: " + path);
+			}
+
+			return default(T);
+		}
+
+        #endregion
+
+        #region Object Utilities
+
+		public static T GetComponentFromSceneObject<T>(string tag) where T : Component
+		{
+			GameObject obj = GameObject.FindGameObjectWithTag(tag);
+			if (obj != null)
+			{
+				return obj.GetComponent<T>();
+			}
+
+			return null;
+		}
+
+		public static T2 GetComponentFromSceneObject<T, T2>() where T : Component where T2 : Component
+		{
+			T componentHolder = Object.FindObjectOfType<T>();
+
+			if (componentHolder != null)
+			{
+				return componentHolder.GetComponent<T2>();
+			}
+
+			return null;
+		}
+
+		#endregion
+	}
+}
