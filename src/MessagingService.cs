@@ -10,7 +10,7 @@ namespace DraroZo.Services.Client
 {
     namespace Internal
     {
-        public class MessagingService : BaseService, IDependencyLinkedGameService
+        public class MessagingService : BaseService, IDependencyLinkedGameService, IRequireService<PlayerDataService>
         {
 			private Pubnub _pubnub;
 			private PlayerDataService _playerDataService;

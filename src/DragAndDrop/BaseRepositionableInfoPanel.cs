@@ -2,7 +2,6 @@ using DraroZo.Avatar.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using DraroZo.Serialization;
 using DraroZo.Services.Client;
 
 namespace DraroZo.Avatar.UI

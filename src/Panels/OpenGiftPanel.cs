@@ -1,6 +1,5 @@
 using DraroZo.Avatar.UI;
 using DraroZo.Avatar.Utils;
-using DraroZo.Serialization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -16,6 +16,7 @@ namespace DraroZo.Avatar.UI
         [SerializeField]
         private Button _placeGiftButton = null;
         private GameObject _itemPlacementGhost = null;
+        private Vector3 _spawnTilePosition;
         #endregion
 
         #region Unity Methods

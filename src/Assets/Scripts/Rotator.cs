@@ -9,6 +9,8 @@ namespace DraroZo.Avatar
 	{
 		[SerializeField]
 		private float _rotationSpeed;
+		[SerializeField]
+		private Vector3 _rotationAxis;
 
 		public Rotator() : base()
 		{

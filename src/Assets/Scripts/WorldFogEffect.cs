@@ -27,6 +27,8 @@ namespace DraroZo.Avatar
 		[Range( -1.0f, 1.0f )]
 		[SerializeField]
 		private float _fogGrayscaleIntensity;
+		[SerializeField]
+		private Vector2 _fogScrollSpeed;
 		
 		#endregion
 

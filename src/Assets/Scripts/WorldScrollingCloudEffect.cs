@@ -26,6 +26,8 @@ namespace DraroZo.Avatar
 		private float _intensity;
 		[SerializeField]
 		private float _scaling;
+		[SerializeField]
+		private Vector2 _speed;
 
 		#endregion
 		

@@ -44,6 +44,18 @@ namespace DraroZo.Avatar
 			_questSlotList.Callback = OnQuestSlotListUpdated;
 		}
 
+		private void OnQuestSlotListUpdated(SyncList<SyncedQuestSlot>.Operation op, int index)
+		{
+			if (QuestSlotUpdated != null && index >= 0 && index < _questSlotList.Count)
+			{
+				QuestSlotUpdated(this, _questSlotList[index]);
+			}
+			if (QuestSlotListUpdated != null)
+			{
+				QuestSlotListUpdated(this, _questSlotList);
+			}
+		}
+
 		protected override void HandleAdditionalInitialization(bool isNewBuilding) { }
 		
 		protected override void HandleTargetHandleInteraction(PermissionsType permissions, bool showBuildingUI)

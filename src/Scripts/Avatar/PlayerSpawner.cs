@@ -18,6 +18,9 @@ namespace DraroZo.Avatar
 		[SerializeField]
 		private float _visitorSpawnRange;
 
+		[SerializeField]
+		private Vector3 _playerInitialRotation;
+
 		private int _playerObjectTrackingId;
 		private bool _localOnlyPlayerSpawned;
 		

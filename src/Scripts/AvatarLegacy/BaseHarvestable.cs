@@ -2,7 +2,6 @@ using Pathfinding;
 using DraroZo.Avatar.Utils;
 using DraroZo.Avatar.UI;
 using DraroZo.Services.Client;
-using DraroZo.GameConfig.Client;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.AI;
@@ -34,6 +33,8 @@ namespace DraroZo.Avatar
         protected Transform _interactionPoint;
         [SerializeField]
         private float _harvestingDistance = 2.25f;
+        [SerializeField]
+        private Vector3 _collectionEffectOffset;
 
         [Header("Scene References")]
         [SerializeField]

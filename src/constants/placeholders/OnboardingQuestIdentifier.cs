@@ -2,6 +2,7 @@ namespace DraroZo.Avatar
 {
     public enum OnboardingQuestIdentifier : int
     {
+        NON_TRACKABLE = -1, // a step that is never tracked: always counts as complete
         NONE = 0,
         MOVEMENT_TUTORIAL,
         SAVE_KIYU,

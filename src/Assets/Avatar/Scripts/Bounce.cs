@@ -1,4 +1,3 @@
-using DraroZo.Avatar.Services.Core;
 using UnityEngine;
 
 namespace DraroZo.Avatar
@@ -11,6 +10,7 @@ namespace DraroZo.Avatar
 		#region Private Members
 
 		private float _bounceTimer;
+		private Vector3 _startingPosition;
 		[SerializeField]
 		private float _bounceSpeed = 5.0f;
 		[SerializeField]

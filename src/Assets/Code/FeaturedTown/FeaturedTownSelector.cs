@@ -100,6 +100,9 @@ namespace DraroZo.Avatar.FeaturedTown
         private float _tileSize;
 
         [SerializeField]
+        private Vector3 _tileMapOrigin;
+
+        [SerializeField]
         private InputField _townIdIdentifierInput;
 
         [SerializeField]

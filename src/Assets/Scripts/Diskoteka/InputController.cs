@@ -117,6 +117,9 @@ namespace DraroZo.Avatar
         private IInteractable _currentInteractionTarget;
         private IDragAndDroppable _currentDragAndDroppable;
         private HashSet<Behaviour> _worldInputBlockingBehaviours;
+        private List<InputTuple> _currentFrameInputs;
+        private List<InputTuple> _lastFrameInputs;
+        private DragAndDropInput _dragAndDropInputState = new DragAndDropInput();
 
         [SerializeField]
         private float _minInteractableDistanceForPanning = 0.85f;

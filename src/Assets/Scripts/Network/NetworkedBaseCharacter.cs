@@ -16,6 +16,8 @@ namespace DraroZo.Avatar {
 
         protected InteractableAudioHandler _audioHandler;
         protected float _minDistanceFromDestination;
+        [SyncVar(hook = "OnDestinationSet")]
+        protected Vector3 _currentDestination;
 
         #endregion
 
@@ -63,7 +65,6 @@ namespace DraroZo.Avatar {
         }
 
         protected override void OnClientUpdate() {
-            base.OnClientUpdate();
             AnimatorUtils.SetBool(_animator, "walk", _agent != null && _agent.velocity.sqrMagnitude > 0.3f);
         }
 

@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
-using Avatar.UI;
+using DraroZo.Avatar.Utils;
 
 namespace DraroZo.Avatar.UI
 {
@@ -14,10 +14,10 @@ namespace DraroZo.Avatar.UI
         private GrayscaleUIGroup _grayscaleGroup = null;
 
         [SerializeField]
-        private ButtonInfo _buttonInfoInHomeInstance = null;
+        private ButtonInfo _buttonInfoInHomeInstance;
 
         [SerializeField]
-        private ButtonInfo _buttonInfoWhenVisiting = null;
+        private ButtonInfo _buttonInfoWhenVisiting;
 
         [SerializeField]
         private Image _buttonIcon = null;
@@ -41,8 +41,8 @@ namespace DraroZo.Avatar.UI
 				SetupButton(_buttonInfoInHomeInstance);
             }
             else if (_levelInstanceService == null ||
-                (_levelInstanceService.CurrentPermissions & Services.Client.PermissionsType.OWN) ==
-                Services.Client.PermissionsType.OWN)
+                (_levelInstanceService.CurrentPermissions & PermissionsType.OWN) ==
+                PermissionsType.OWN)
             {
                 SetupButton(_buttonInfoInHomeInstance);
             }
@@ -75,7 +75,7 @@ namespace DraroZo.Avatar.UI
                 {
                     UnlockInfoPanel unlockInfoPanel =
                         _panelManager
-                        .ShowPanel(PanelViewIdentifier.UNLOCK_INFO, false, showLoadingSpinner:true, interactionEnabled:true)
+                        .ShowPanel(PanelViewIdentifier.UNLOCK_INFO, false, true, true)
                         as UnlockInfoPanel;
 
                     FeatureUnlockInfoTuple featureUnlockData = _config.GetFeatureUnlockData(_requiredProgressionId);

@@ -21,6 +21,7 @@ namespace DraroZo.Avatar
 		private Dictionary<CharacterIdentifier, Character3DViewItem> _characterLookup;
 		private CharacterIdentifier _currentlyShownCharacterId;
 		private float _fallbackOrthographicSize;
+		private Quaternion _initialRotation;
 
 		public Camera RenderCam  => _renderCam;
 

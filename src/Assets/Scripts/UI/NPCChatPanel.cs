@@ -263,7 +263,7 @@ namespace DraroZo.Avatar
             // If no dialog panel is shown - show default panel
             if (_panelManager != null && _panelManager.CurrentPanelId == PanelViewIdentifier.NPC_CHAT_DIALOG)
             {
-                _panelManager.ShowDefaultPanel(forceShow: true);
+                _panelManager.ShowDefaultPanel(true);
             }
         }
 

@@ -286,7 +286,7 @@ namespace DraroZo.Avatar.UI
         /// <param name="clickGuideEventEndCallback">The Action to invoke when the event ends.</param>
         /// <param name="targetBuildingId">Substitute for OnboardingClickableObjectIdentifier.Placeholder cases </param>
         /// <param name="targetItemId">Substitute for OnboardingClickableObjectIdentifier.Placeholder cases </param>
-        public void BeginClickGuideSet(int id, Action clickGuideEventEndCallback, int targetBuildingId = 0, int targetItemId = 0)
+        public void BeginClickGuideSet(int id, Action clickGuideEventEndCallback = null, int targetBuildingId = 0, int targetItemId = 0)
         {
             if (!_clickGuideSetLookup.TryGetValue(id, out ClickGuideSet guideSet))
             {
@@ -356,7 +356,7 @@ namespace DraroZo.Avatar.UI
             {
                 if (_currentGuideSet.ClickGuides[_currentGuideSetStep].Callbacks[i] != null)
                 {
-                    _currentGuideSet.ClickGuides[_currentGuideSetStep].Callbacks[i]();
+                    _currentGuideSet.ClickGuides[_currentGuideSetStep].Callbacks[i].Invoke();
                 }
 
                 if (_currentGuideSet == null || _currentGuideSetStep != stepBeforeCallback)
@@ -406,7 +406,7 @@ namespace DraroZo.Avatar.UI
                 return false;
             }
             
-            if (requirement.RequiredBottomPanel != BottomPanelIdentifier.NONE
+            if (requirement.RequiredBottomPanel != PanelViewIdentifier.NONE
                 && _panelManager.CurrentPanelId != requirement.RequiredBottomPanel)
             {
                 return false;
@@ -419,7 +419,7 @@ namespace DraroZo.Avatar.UI
                 return false;
             }
 
-            if (requirement.RequiredFloatingUIPopup != PopupIdentifier.NONE
+            if (requirement.RequiredFloatingUIPopup != BuildingPopupIdentifier.NONE
                 && _buildingUIManager.CurrentPopupId != requirement.RequiredFloatingUIPopup)
             {
                 return false;
@@ -893,7 +893,7 @@ namespace DraroZo.Avatar.UI
 
         public void Guide_SkipSetIfPanelNotOpen(int id)
         {
-            if (_panelManager == null || _panelManager.CurrentPanelId != (BottomPanelIdentifier)id)
+            if (_panelManager == null || _panelManager.CurrentPanelId != (PanelViewIdentifier)id)
             {
                 BeginCurrentSetStep(_currentGuideSetStep + 1);
             }

@@ -1,4 +1,3 @@
-using Avatar.UI;
 using UnityEngine;
 
 namespace DraroZo.Avatar.UI
@@ -27,8 +26,8 @@ namespace DraroZo.Avatar.UI
                 _currentPanelId = _panelIdInHomeInstance;
 			}
 			else if (_levelInstanceService == null ||
-                (_levelInstanceService.CurrentPermissions & Services.Client.PermissionsType.OWN) ==
-                Services.Client.PermissionsType.OWN)
+                (_levelInstanceService.CurrentPermissions & PermissionsType.OWN) ==
+                PermissionsType.OWN)
             {
                 _currentPanelId = _panelIdInHomeInstance;
             }
@@ -53,7 +52,7 @@ namespace DraroZo.Avatar.UI
             }
             else
             {
-                _panelManager.ShowPanel(_currentPanelId, _openPanelAdditive, showLoadingSpinner:true, interactionEnabled:true);
+                _panelManager.ShowPanel(_currentPanelId, _openPanelAdditive, true, true);
             }
         }
     }

@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
-using Avatar.UI;
+using DraroZo.Avatar.Utils;
 
 namespace DraroZo.Avatar
 {

@@ -6,6 +6,7 @@ namespace DraroZo.Avatar
     public partial class CameraAspectRatioController : MonoBehaviour {
 
         private Camera _camera;
+        private Vector2 _referenceResolution;
         
         [SerializeField] private float _desiredAspectRatio = 0.5625f;
      

@@ -1,4 +1,3 @@
-using DraroZo.Avatar.Services.Core;
 using UnityEngine;
 
 namespace DraroZo.Avatar.Audio

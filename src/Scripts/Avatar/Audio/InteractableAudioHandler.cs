@@ -1,4 +1,3 @@
-using DraroZo.Avatar.Services.Core;
 using DraroZo.Avatar.UI;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using DraroZo.Avatar.UI;
 using System;
-using DraroZo.Avatar.Services.Core;
 using DraroZo.Avatar.Utils;
 using DraroZo.Services.Client;
 using UnityEngine;

@@ -80,6 +80,8 @@ namespace DraroZo.Avatar
 		float _initialLevelUpDelay = 1.5f;
 		[SerializeField]
 		float _levelUpPanelDelay = 1.5f;
+		[SerializeField]
+		Vector3 _floatingIndicatorOffset;
 
 		[Header("Player Position Indicator")]
 		[SerializeField]

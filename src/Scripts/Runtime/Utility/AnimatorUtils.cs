@@ -9,7 +9,7 @@ namespace DraroZo.Avatar.Utils
 		private static Dictionary<Animator, HashSet<string>> _animatorParameterExistsLookup =
 			new Dictionary<Animator, HashSet<string>>(64);
 		
-		public static bool AnimatorHasParameter(Animator animator, string parameterName)
+		public static bool AnimatorHasParameter(this Animator animator, string parameterName)
 		{
 			if (animator == null ||
 				!animator.isActiveAndEnabled)
@@ -41,7 +41,7 @@ namespace DraroZo.Avatar.Utils
 			return result;
 		}
 
-		public static void SetBool(Animator animator, string parameterName, bool value)
+		public static void SetBool(this Animator animator, string parameterName, bool value)
 		{
 			if (animator == null ||
 				!AnimatorHasParameter(animator, parameterName))
@@ -55,7 +55,7 @@ namespace DraroZo.Avatar.Utils
 			}
 		}
 
-		public static bool GetBool(Animator animator, string parameterName)
+		public static bool GetBool(this Animator animator, string parameterName)
 		{
 			if (animator == null ||
 				!AnimatorHasParameter(animator, parameterName))
@@ -66,7 +66,7 @@ namespace DraroZo.Avatar.Utils
 			return animator.GetBool(parameterName);
 		}
 
-		public static void SetTrigger(Animator animator, string parameterName)
+		public static void SetTrigger(this Animator animator, string parameterName)
 		{
 			if (animator == null ||
 				parameterName == string.Empty ||
@@ -78,7 +78,7 @@ namespace DraroZo.Avatar.Utils
 			animator.SetTrigger(parameterName);
 		}
 
-		public static void SetInt(Animator animator, string parameterName, int value)
+		public static void SetInt(this Animator animator, string parameterName, int value)
 		{
 			if (animator == null ||
 				!AnimatorHasParameter(animator, parameterName))
@@ -89,7 +89,7 @@ namespace DraroZo.Avatar.Utils
 			animator.SetInteger(parameterName, value);
 		}
 
-		public static void SetFloat(Animator animator, string parameterName, float value)
+		public static void SetFloat(this Animator animator, string parameterName, float value)
 		{
 			if (animator == null ||
 				!AnimatorHasParameter(animator, parameterName))
@@ -100,7 +100,7 @@ namespace DraroZo.Avatar.Utils
 			animator.SetFloat(parameterName, value);
 		}
 
-		public static void PlayState(Animator animator, string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+		public static void PlayState(this Animator animator, string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			if (animator == null ||
 				stateName == string.Empty)
@@ -111,7 +111,7 @@ namespace DraroZo.Avatar.Utils
 			animator.Play(stateName, layer, normalizedTime);
 		}
 
-		public static void UpdateAnimator(Animator animator, float deltaTime)
+		public static void UpdateAnimator(this Animator animator, float deltaTime = 0f)
 		{
 			if (animator == null)
 			{

@@ -10,6 +10,16 @@ namespace DraroZo.Avatar.Utils
 	/// </summary>
 	public static partial class CoordUtils
 	{
+		private struct CanvasConversionFactorsTuple
+		{
+			public Vector2 ScreenToCanvas;
+			public Vector2 CanvasToScreen;
+			public Vector2 ReferenceScreenResolution;
+			public Vector2 ReferenceCanvasResolution;
+		}
+
+		private static CanvasConversionFactorsTuple _canvasSpaceConversionFactors;
+
 		#region Screen- and Canvas- Space Conversions
 
 		private static void CacheCanvasConversionFactors(CanvasScaler canvasScaler)
@@ -63,6 +73,18 @@ namespace DraroZo.Avatar.Utils
 			}
 
 			return _canvasSpaceConversionFactors.CanvasToScreen.x;
+		}
+
+		// centre of a RectTransform, in the local space of the Canvas it is drawn on
+		public static bool ChildRectTransformToCanvasSpace(RectTransform child, out Vector2 result)
+		{
+			result = Vector2.zero;
+
+			Canvas canvas = child != null ? child.GetComponentInParent<Canvas>() : null;
+			if (canvas == null) { return false; }
+
+			result = canvas.transform.InverseTransformPoint(child.TransformPoint(child.rect.center));
+			return true;
 		}
 
 		#endregion

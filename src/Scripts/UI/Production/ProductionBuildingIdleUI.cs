@@ -50,6 +50,9 @@ namespace DraroZo.Avatar.UI
 		private bool _allowScrolling = false;
 
 		private List<FloatingProductOptionItem> _cachedProductOptions = null;
+		private Dictionary<FloatingProductOptionItem, GhostIndicatorDragEvent> _dragAndDropBeganListenerLookup;
+		private Dictionary<FloatingProductOptionItem, GhostIndicatorDragEvent> _dragAndDropUpdatedListenerLookup;
+		private Dictionary<FloatingProductOptionItem, GhostIndicatorDragEvent> _dragAndDropEndedListenerLookup;
 #endregion // Fields
 
 #region Unity Methods

@@ -30,6 +30,7 @@ namespace DraroZo.Avatar
         private                  bool          _keyboardOpen;
         private                  RectTransform _thisRectTransform;
         private                  Coroutine     _keyboardRepositionRoutine;
+        private                  Vector2       _chatInputBarOriginalPosition;
 
         public static event TypingIndicatorEventHandler TypingStateUpdated;
         

@@ -12,6 +12,7 @@ namespace DraroZo.Avatar
         public event ScrollRectEventHandler EndDrag;
 
         private bool _isDragging;
+        private Vector2 _pointerInitialPosition;
 
         protected override void Awake()
         {

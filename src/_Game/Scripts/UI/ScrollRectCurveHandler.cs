@@ -17,6 +17,7 @@ namespace DraroZo.Avatar.UI
 
         private bool _setupComplete;
         private bool _isDirty;
+        private Vector3 _lastKnownLossyScale;
 
         protected override void Start()
         {

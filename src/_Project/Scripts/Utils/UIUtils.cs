@@ -64,7 +64,7 @@ namespace DraroZo.Avatar.Utils
             return string.Format("<color=#{0:X2}{1:X2}{2:X2}{3:X2}>", r, g, b, a);
         }
 
-        public static string GetColoredText(string text, Color c)
+        public static string GetColoredText(this string text, Color c)
         {
             return string.Format("{0}{1}</color>", GetHexColor(c), text);
         }
@@ -77,31 +77,31 @@ namespace DraroZo.Avatar.Utils
 
 
 
-        public static void SetText(Text label, string text)
+        public static void SetText(this Text label, string text)
         {
             if (label != null && text != null && label.text != text)
                 label.text = text;
         }
 
-        public static void SetText(TMP_Text label, string text)
+        public static void SetText(this TMP_Text label, string text)
         {
             if (label != null && text != null && label.text != text)
                 label.text = text;
         }
 
-        public static void SetText(TMP_InputField inputField, string text)
+        public static void SetText(this TMP_InputField inputField, string text)
         {
             if (inputField != null && text != null && inputField.text != text)
                 inputField.text = text;
         }
 
-        public static void SetSprite(Image image, Sprite sprite)
+        public static void SetSprite(this Image image, Sprite sprite)
         {
             if (image != null && sprite != null)
                 image.sprite = sprite;
         }
 
-        public static void SetSprite(Image image, string spritePath)
+        public static void SetSprite(this Image image, string spritePath)
         {
             if (string.IsNullOrEmpty(spritePath))
                 return;
@@ -140,7 +140,7 @@ namespace DraroZo.Avatar.Utils
             SetSprite(image, sprite);
         }
 
-        public static void SetAlpha(MaskableGraphic graphic, float alpha)
+        public static void SetAlpha(this MaskableGraphic graphic, float alpha)
         {
             if (graphic != null)
             {
@@ -150,13 +150,13 @@ namespace DraroZo.Avatar.Utils
             }
         }
 
-        public static void SetAlpha(CanvasGroup group, float alpha)
+        public static void SetAlpha(this CanvasGroup group, float alpha)
         {
             if (group)       // UnityUI Object
                 group.alpha = alpha;
         }
 
-        public static void SetAlpha(TextMeshProUGUI text, float alpha)
+        public static void SetAlpha(this TextMeshProUGUI text, float alpha)
         {
             if (text != null)
             {
@@ -166,37 +166,37 @@ namespace DraroZo.Avatar.Utils
             }
         }
 
-        public static void SetFill(Slider fillBar, float value)
+        public static void SetFill(this Slider fillBar, float value)
         {
             if (fillBar != null)
                 fillBar.value = value;
         }
 
-        public static void SetFill(Image fillBar, float value)
+        public static void SetFill(this Image fillBar, float value)
         {
             if (fillBar != null)
                 fillBar.fillAmount = value;
         }
 
-        public static void SetColor(MaskableGraphic graphic, Color color)
+        public static void SetColor(this MaskableGraphic graphic, Color color)
         {
             if (graphic != null)
                 graphic.color = color;
         }
 
-        public static void SetColor(TextMeshProUGUI text, Color color)
+        public static void SetColor(this TextMeshProUGUI text, Color color)
         {
             if (text != null)
                 text.color = color;
         }
 
-        public static void SetTextAndIcon(IconWithText iconWithText, string iconPath, string text)
+        public static void SetTextAndIcon(this IconWithText iconWithText, string iconPath, string text)
         {
             if (iconWithText != null)
                 iconWithText.SetData(iconPath, text);
         }
 
-        public static void AddAction(Button button, Action action)
+        public static void AddAction(this Button button, Action action)
         {
             if (button != null && action != null)
                 button.onClick.AddListener(() =>
@@ -205,7 +205,7 @@ namespace DraroZo.Avatar.Utils
                 });
         }
 
-        public static void RemoveAction(Button button, Action action)
+        public static void RemoveAction(this Button button, Action action)
         {
             if (button && action != null)
                 button.onClick.RemoveListener(() =>
@@ -214,13 +214,13 @@ namespace DraroZo.Avatar.Utils
                 });
         }
 
-        public static void RemoveAllActions(Button button)
+        public static void RemoveAllActions(this Button button)
         {
             if (button != null)
                 button.onClick.RemoveAllListeners();
         }
 
-        public static void SetInteractable(Selectable control, bool interact)
+        public static void SetInteractable(this Selectable control, bool interact)
         {
             if (control != null)
                 control.interactable = interact;
@@ -239,7 +239,7 @@ namespace DraroZo.Avatar.Utils
         // 
         // For a TimeSpan of a day or more
         //  <days>d <hours>h               (1d 6h) (if showOnlyNonZeroDigits is true, it will become 1d if the hours value is zero)
-        public static string GetTimeStringFromTimeSpan(TimeSpan timeSpan, bool showOnlyNonZeroDigits = false)
+        public static string GetTimeStringFromTimeSpan(this TimeSpan timeSpan, bool showOnlyNonZeroDigits = false)
         {
             int firstValue = 0;
             int secondValue = 0;

@@ -14,6 +14,9 @@ namespace DraroZo.Avatar
         [SerializeField, Range(0.001f, 1)]
         private float                    _smoothness = 0.5f;
 
+        [SerializeField]
+        private Vector3                 _sizeOffset;
+
         public Vector3 SizeOffset
         {
             get

@@ -72,7 +72,7 @@ namespace DraroZo.Avatar
             }
         }
 
-        public void UpgradeBuilding(BaseBuilding building, bool purchaseMissingMaterials, System.Action<bool> callback)
+        public void UpgradeBuilding(BaseBuilding building, bool purchaseMissingMaterials, System.Action<bool> callback = null)
         {
             if(building != null)
             {
@@ -81,7 +81,7 @@ namespace DraroZo.Avatar
             }
         }
 
-        public void BoostBuilding(CanMineBuilding building, System.Action callback)
+        public void BoostBuilding(CanMineBuilding building, System.Action callback = null)
         {
             if(building != null)
             {
@@ -90,7 +90,7 @@ namespace DraroZo.Avatar
             }
         }
 
-        public void CompleteBuildingUpgrade(BaseBuilding building, System.Action callback)
+        public void CompleteBuildingUpgrade(BaseBuilding building, System.Action callback = null)
         {
             if(building != null)
             {
@@ -108,7 +108,7 @@ namespace DraroZo.Avatar
             }
         }
 
-        public void AddAnimal(AnimalFarmBuilding building, System.Action callback)
+        public void AddAnimal(AnimalFarmBuilding building, System.Action callback = null)
         {
             if (building != null)
             {

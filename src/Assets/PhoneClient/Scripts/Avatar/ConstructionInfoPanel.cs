@@ -72,6 +72,8 @@ namespace DraroZo.Avatar
         //reference to the tile the ghost currently resides on.
         private TileData          _ghostTileRef;  
 
+        private Vector3           _ghostTilePosition;
+
         //Current rotation of the building. Ranges from 0 to 3.
         private int               _buildingRotation;
 

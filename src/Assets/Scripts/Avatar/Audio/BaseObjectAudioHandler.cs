@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DraroZo.Avatar.Services.Core;
 using UnityEngine;
 
 namespace DraroZo.Avatar.Audio

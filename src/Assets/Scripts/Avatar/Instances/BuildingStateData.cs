@@ -84,7 +84,7 @@ namespace DraroZo.Avatar
             return (CurrentState & stateId) == stateId;
         }
 
-        public bool IsStateActive(BuildingStateIdentifier[] stateIds)
+        public bool IsStateActive(params BuildingStateIdentifier[] stateIds)
         {
             for (int i=0; i < stateIds.Length; i++)
             {

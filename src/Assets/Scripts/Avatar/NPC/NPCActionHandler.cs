@@ -62,7 +62,7 @@ namespace DraroZo.Avatar
             }
         }
 
-        public void StartChat(NPC npc, int chatEntryId, Action immediateStartChatCallback)
+        public void StartChat(NPC npc, int chatEntryId, Action immediateStartChatCallback = null)
         {
             if(npc != null)
             {

@@ -18,7 +18,6 @@ using DraroZo.Services.Common;
 using DraroZo.Services.Client;
 
 using DraroZo.ServerConfig;
-using DraroZo.Services.Avatar;
 
 using DraroZo.Services;
 using DraroZo.ServerConfig.Statics;

@@ -101,7 +101,7 @@ namespace DraroZo.Avatar.UI
                     return;
                 }
                 _toolHintVisible = true;
-                HintsPopup popup = _panelManager.ShowPopup(PopupIdentifier.HINT_ITEM, onCloseAction: () => { _toolHintVisible = false; }) as HintsPopup;
+                HintsPopup popup = _panelManager.ShowPopup(PopupIdentifier.HINT_ITEM, () => { _toolHintVisible = false; }) as HintsPopup;
                 if (popup != null)
                     popup.SetupHintData(hintData);
             });

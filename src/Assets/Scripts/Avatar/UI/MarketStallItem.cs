@@ -87,7 +87,7 @@ namespace DraroZo.Avatar
 
             UIUtils.SetText(_currencyAmountLabel, singleItemCoinCost.ToString());
 
-            ItemTuple currencyItemTuple = new ItemTuple() { Id = ItemIdentifier.COINS, Value = singleItemCoinCost };
+            ItemTuple currencyItemTuple = new ItemTuple() { Id = (int)ItemIdentifier.COINS, Value = singleItemCoinCost };
             UIUtils.SetInteractable(_purchaseButton, _playerDataService.GetItemCount(currencyItemTuple.Id) >= currencyItemTuple.Value);
 
             if (purchaseCallback != null)

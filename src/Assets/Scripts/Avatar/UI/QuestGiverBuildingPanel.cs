@@ -177,7 +177,7 @@ namespace DraroZo.Avatar.UI
                     {
                         _uifxManager.InitiateItemFlyFX(
                             questGiverBuilding.transform,
-                            new ItemTuple { Id = (int)ItemIdentifier.COIN, Value = goldReward },
+                            new ItemTuple { Id = (int)ItemIdentifier.COINS, Value = goldReward },
                             ItemFlyTargetIdentifier.COIN_LABEL, true);
 
                     }
@@ -218,7 +218,7 @@ namespace DraroZo.Avatar.UI
                 return;
             }
 
-            Quest quest = slot.Quest;
+            Quest quest = (Quest)slot.Quest;
 
             if (quest.RequiredItems == null ||
                 quest.RequiredItems.Count == 0)

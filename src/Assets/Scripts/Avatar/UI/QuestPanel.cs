@@ -399,7 +399,7 @@ namespace DraroZo.Avatar.UI
 
             if (rewards.Count == 1)
             {
-                showExperience = rewards[0].Id != (int)ItemIdentifier.COIN;
+                showExperience = rewards[0].Id != (int)ItemIdentifier.COINS;
 
                 ItemConfigData item = _config.GetItem(rewards[0].Id);
                 if (item != null)
@@ -459,7 +459,7 @@ namespace DraroZo.Avatar.UI
         {
             if (_currentNPC != null && _npcActionHandler != null)
             {
-                _npcActionHandler.HandleAnswer(_currentNPC, answerId);
+                _npcActionHandler.HandleAnswer(_currentNPC, answerId, true);
             }
         }
         #endregion

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using DraroZo.Avatar.Utils;
 
 namespace DraroZo.Avatar.UI
 {

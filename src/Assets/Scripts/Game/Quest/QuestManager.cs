@@ -92,6 +92,26 @@ namespace DraroZo.Avatar
 
         protected override void SetupAsLocalClient() { }
 
+		// Mirrors the synced list into the cached quests and reports the quests that came and went
+		private void OnActiveQuestListModified(SyncList<SyncedQuest>.Operation op, int index)
+		{
+			List<DraroZo.Services.Shared.Quest> previousQuests = _cachedActiveQuests;
+			_cachedActiveQuests = new List<DraroZo.Services.Shared.Quest>(_activeQuestList.Count);
+			for (int i = 0; i < _activeQuestList.Count; i++)
+			{
+				_cachedActiveQuests.Add((DraroZo.Services.Shared.Quest)_activeQuestList[i]);
+			}
+
+			foreach (DraroZo.Services.Shared.Quest quest in _cachedActiveQuests.Where(q => !previousQuests.Exists(p => p.QuestId == q.QuestId && p.Giver == q.Giver)))
+			{
+				if (ActiveQuestAdded != null) ActiveQuestAdded(quest);
+			}
+			foreach (DraroZo.Services.Shared.Quest quest in previousQuests.Where(p => !_cachedActiveQuests.Exists(q => q.QuestId == p.QuestId && q.Giver == p.Giver)))
+			{
+				if (ActiveQuestRemoved != null) ActiveQuestRemoved(quest);
+			}
+		}
+
         public static bool IsCommonTownQuest( DraroZo.Services.Shared.Quest quest ) => _commonTownQuestSizes.Contains( quest.Size );
         public static bool IsQuestFromQuestGiverBuilding( DraroZo.Services.Shared.Quest quest ) => _questGiverBuildingQuestSizes.Contains( quest.Size );
 

@@ -186,7 +186,7 @@ namespace DraroZo.Services.Client
             }
         }
 
-        public void SendInternalNotification(string targetLanroraTag, NotificationContentIdentifier contentId, string content)
+        public void SendInternalNotification(string targetLanroraTag, NotificationContentIdentifier contentId, string content = null)
         {
             if (_status != ServiceStatus.ONLINE)
             {

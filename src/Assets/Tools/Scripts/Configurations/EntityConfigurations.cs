@@ -75,6 +75,7 @@ namespace DraroZo.Avatar
         [Tooltip("Controls whether the finger should be above or below UI elements. Auto means it will automatically determine the layer based on the Target.")]
 		public OnboardingFingerTargetLayerIdentifier TargetLayer;
 		public OnboardingFingerAnimationIdentifier FingerAnimation;
+		public Vector3 TargetOffset;
 		public AnimationCurve PositionCurve;
 	}
 

@@ -47,7 +47,7 @@ namespace DraroZo.Avatar
 
             UI.PopupArgs args = new UI.PopupArgs();
             args.IntArgs.Add(category);
-            _buildingUIManager.ShowBuildingPopup(UI.BuildingPopupIdentifier.OPEN_STORE, args, clearPopupStates: false);
+            _buildingUIManager.ShowBuildingPopup(UI.BuildingPopupIdentifier.OPEN_STORE, args, false);
         }
 
         [TargetRpc]

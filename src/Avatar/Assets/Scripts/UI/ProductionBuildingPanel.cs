@@ -23,12 +23,12 @@ namespace DraroZo.Avatar {
 				return;
 			}
 
-			List<BaseProductionBuildingPanel.ProductionOptionData> productionOptions = GetProductionOptions(_building);
+			List<BaseProductionBuildingPanel.ProductionOptionData> productionOptions = GetProductionOptions(bar);
 			if(productionOptions.Count > 0) {
-				_productionOptionItem.Setup(_building, productionOptions[0].ProductionConfigData, productionOptions[0].RequiredLevel,
+				_productionOptionItem.Setup(bar, productionOptions[0].ProductionConfigData, productionOptions[0].RequiredLevel,
 					null, null, null, SpeedUp, CollectProducts);
 			} else {
-				Debug.LogError("Null production options on production building: " + _building.ConfigData.BuildingId);
+				Debug.LogError("Null production options on production building: " + bar.ConfigData.BuildingId);
 			}
 		}
 

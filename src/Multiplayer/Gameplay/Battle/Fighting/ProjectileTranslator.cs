@@ -21,6 +21,9 @@ namespace DraroZo.Avatar
         private float   _disableTimer       = 0f;
 
         private float   _timeToTarget;
+        private Vector3 _origin;
+        private Vector3 _target;
+        private Vector3 _directionVector;
         
         private Action  _attackHitCallback;
 

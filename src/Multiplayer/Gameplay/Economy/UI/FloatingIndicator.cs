@@ -29,6 +29,8 @@ namespace DraroZo.Avatar
 		private float           _inverseLifetime;
 		private Camera          _renderCam;
 		private bool            _initialized;
+		private Vector3         _initialSize;
+		private Vector3         _sourceWorldPos;
 
 		private void Update()
 		{

@@ -22,6 +22,10 @@ namespace DraroZo.Avatar
 
 		private const float TRANSLATION_TIME            = 0.5f;
 		private float       _timer                      = 0f;
+		private Vector2     _translateFrom;
+		private Vector2     _translateTo;
+		private Vector2     _delta;
+		private Vector2     _rhDelta;
 
 		public delegate void DestinationReachedEvent();
 		public event DestinationReachedEvent DestinationReached;

@@ -12,6 +12,8 @@ namespace DraroZo.Avatar
 
 		private float _valueChangeTimer;
 
+		private Vector2 _valueIconSize;
+
 		private int _currentValue;
 
 		private int _oldValue;

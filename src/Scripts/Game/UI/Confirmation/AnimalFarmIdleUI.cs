@@ -1,7 +1,6 @@
 using System;
 using DraroZo.Avatar.Buildings;
 using DraroZo.Avatar.Configs;
-using DraroZo.Avatar.Input;
 using DraroZo.Avatar.Utils;
 using UnityEngine;
 
@@ -10,6 +9,7 @@ namespace DraroZo.Avatar.UI {
         private static LanroraLogger _logger = new LanroraLogger(typeof(AnimalFarmIdleUI));
 
         private Action _animalTooltipHandler;
+        private GhostIndicatorDragEvent _animalDragAndDropBeganHandler;
 
         [SerializeField]
         private TMPro.TextMeshProUGUI _animalAmountLabel = null;

@@ -21,6 +21,8 @@ namespace DraroZo.Avatar.UI {
         private Button _upgradeBuildingButton = null;
         [SerializeField]
         private BuildingPopupIdentifier _upgradePopupIdentifier = BuildingPopupIdentifier.UPGRADE_PRODUCTION;
+        [SerializeField]
+        private Vector3 _offset;
 
         protected BaseBuilding _currentBuilding;
         

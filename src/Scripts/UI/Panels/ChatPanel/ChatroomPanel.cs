@@ -76,6 +76,10 @@ namespace DraroZo.Avatar
 		private ChatContentIdentifier _currentContentIdentifier;
 		private ChatContentInfo _currentContentInfo;
 		private CanvasScaler _canvasScaler;
+		private Vector2 _chatInputBarOriginalPosition;
+		private Vector2 _viewPortOriginalPosition;
+		private Vector2 _viewPortOriginalSize;
+		private Vector2 _chatContentOriginalPosition;
 
 		protected virtual void Awake()
 		{

@@ -31,6 +31,7 @@ namespace DraroZo.Avatar
 		private AnimalState _animalState;
 		private float _animalStateTimer;
 		private float _eatingTimer;
+		private Vector3 _centerPosition;
 
 		[ClientRpc]
 		private void RpcHandleAnimalStateChange(int animalState, Vector3 targetPosition)

@@ -20,6 +20,8 @@ namespace DraroZo.Avatar.UI
         [SerializeField] private float _minRefreshRequestsThreshold = -75f;
         [SerializeField] private float _refreshRequestExtremeValue = -250f;
         [SerializeField] private float _rotationSmoothSpeed = 75f;
+        [SerializeField] private Vector3 _minRefreshIndicatorRotation;
+        [SerializeField] private Vector3 _maxRefreshIndicatorRotation;
 
         private List<FriendRequestItem> _cachedFriendRequestItems;
         private bool _draggingScrollRect;

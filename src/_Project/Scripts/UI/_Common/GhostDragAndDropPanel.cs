@@ -30,6 +30,9 @@ namespace DraroZo.Avatar
         protected TintHandler _ghostItemTintHandler;
         
         protected TileData _ghostTileRef;
+        protected Vector3 _ghostTilePosition;
+        protected Vector3 _lastValidGhostPosition;
+        protected Vector2 _ghostTileSize;
         protected bool _validTile;
         protected int _ghostRotation;
         protected List<TileData> _ghostPlacementGrid;

@@ -26,7 +26,7 @@ namespace DraroZo.Avatar
             // Setup the inventory container to display the player's inventory.
             if (_inventoryContainer != null)
             {
-                _inventoryContainer.Setup(serviceLocatorContainer: null, itemPressedAction: OnInventoryItemPressed);
+                _inventoryContainer.Setup(null, OnInventoryItemPressed, null);
             }
         }
 

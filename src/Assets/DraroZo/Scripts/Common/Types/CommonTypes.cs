@@ -1048,6 +1048,12 @@ namespace DraroZo.Avatar
 		/// </summary>
 		void Interact(PermissionsType permissions);
 		void EndInteraction();
+
+		/// <summary>
+		/// Where a character stands to interact with this object, and where the camera pans to when it is interacted with.
+		/// </summary>
+		Vector3 GetInteractionPoint();
+		Vector3 GetPanningPoint();
 	}
 	/// <summary>
 	/// Marks network-specific interactable that deals with case of identifying remote client.
@@ -1067,6 +1073,15 @@ namespace DraroZo.Avatar
 		Animator DragAndDropAnimator { get; }
 		float DragInputHoldTime { get; }
 		bool AllowWorldViewScrolling { get; }
+		Vector2 DragInputDirectionality { get; }
+
+		event GhostIndicatorDragEvent DragAndDropBegun;
+		event GhostIndicatorDragEvent DragAndDropUpdated;
+		event GhostIndicatorDragEvent DragAndDropEnded;
+
+		void BeginDragAndDrop(DragAndDropInput input);
+		void UpdateDragAndDrop(DragAndDropInput input);
+		void EndDragAndDrop(DragAndDropInput input);
     }
 
 	/// <summary>
@@ -1166,6 +1181,10 @@ namespace DraroZo.Avatar
         bool IsMovementBlocked { get; }
 
         void SetInteractionTarget(IInteractable target, PermissionsType permissions);
+        void SetInteractionTarget(IInteractable target, PermissionsType permissions, InputInformationData data);
+        void MoveTo(Vector3 destination, float minDistance = 0);
+        void TeleportTo(Vector3 position);
+        void HandleLookTowards(Vector3 point, bool snap = false);
         void StopInteraction(IInteractable target);
         void Attack(IAttackable target);
         void ReceiveHit();

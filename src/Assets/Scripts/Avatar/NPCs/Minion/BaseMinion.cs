@@ -80,6 +80,8 @@ namespace DraroZo.Avatar
         [SyncVar]
         private bool _minionDestroyed;
 
+        private Vector3 _lastPosition;
+
         protected MinionConfigData _minionConfig { get; private set; }
 
         public int CurrentActions => _currentActions;

@@ -15,6 +15,7 @@ namespace DraroZo.Avatar
 
         private DateTime _nextActionTime;
         private ProductionBuilding _targetBuilding;
+        private Vector3 _graphicGroupPosition;
 
         public ProductionBuilding TargetBuilding => _targetBuilding;
 

@@ -259,7 +259,7 @@ namespace DraroZo.Avatar.UI
 					BuildingUI = baseBuildingUI,
 					RequiredBuildingType = _buildingUIData[i].RequiredBuildingType
 				});
-				GameObjectUtils.SetParent(baseBuildingUI, base.transform, resetPosition: false);
+				GameObjectUtils.SetParent(baseBuildingUI, base.transform, worldPositionStays: false);
 				GameObjectUtils.SetGameObjectActive(baseBuildingUI, activeState: false);
 			}
 			_buildingUIData = list;
@@ -288,7 +288,7 @@ namespace DraroZo.Avatar.UI
 				if (!(baseBuildingPopup == null))
 				{
 					GameObjectUtils.SetGameObjectActive(baseBuildingPopup, activeState: false);
-					GameObjectUtils.SetParent(baseBuildingPopup, base.transform, resetPosition: false);
+					GameObjectUtils.SetParent(baseBuildingPopup, base.transform, worldPositionStays: false);
 					_popupLookup[_popupData[i].Id] = baseBuildingPopup;
 				}
 			}

@@ -13,6 +13,8 @@ namespace DraroZo.Avatar {
         public FishState State;
         public DateTime StateStartTime;
         public DateTime NextHookCheckTime;
+        public Vector2 Position;
+        public Vector2 Target;
 
         public Fish(Vector2 position, int type, int state, long id) {
             _waitTime = 2;

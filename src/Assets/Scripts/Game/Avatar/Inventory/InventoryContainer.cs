@@ -40,6 +40,7 @@ namespace DraroZo.Avatar
         private bool _isDragging = false;
         private float _normalizedPositionOnDragStart;
         private float _normalizedPageSize;
+        private Vector2 _targetNormalizedPosition;
         private List<InventoryItem> _cachedInventoryItems;
         private List<LayoutElement> _inventoryPages;
         private List<PaginationIndicatorItem> _paginationIndicators;

@@ -27,7 +27,7 @@ namespace DraroZo.Avatar
 		[JsonProperty("CumulativeUnlockData")]
 		public List<UnlockTuple> CumulativeUnlockDataSetter { set { CumulativeUnlockData = value; } }
 
-		public bool GetUnlockAmount(UnlockCategoryIdentifier unlockCategory, int unlockId, out int count, bool cumulative)
+		public bool GetUnlockAmount(UnlockCategoryIdentifier unlockCategory, int unlockId, out int count, bool cumulative = true)
 		{
 			return GetUnlockAmount((int)unlockCategory, unlockId, out count, cumulative);
 		}
@@ -56,7 +56,7 @@ namespace DraroZo.Avatar
 			return false;
 		}
 
-		public bool GetUnlockEntriesOfCategory(UnlockCategoryIdentifier unlockCategory, out List<UnlockTuple> entries, bool cumulative)
+		public bool GetUnlockEntriesOfCategory(UnlockCategoryIdentifier unlockCategory, out List<UnlockTuple> entries, bool cumulative = false)
 		{
 			return GetUnlockEntriesOfCategory((int)unlockCategory, out entries, cumulative);
 		}

@@ -54,7 +54,7 @@ namespace DraroZo.Avatar
 			get { return new SerializableVector2i(1, 1); }
 		}
 
-		public static explicit operator UnityEngine.Vector2(SerializableVector2i v2i)
+		public static implicit operator UnityEngine.Vector2(SerializableVector2i v2i)
 		{
 			return new UnityEngine.Vector2(v2i.x, v2i.y);
 		}

@@ -6,6 +6,8 @@ namespace DraroZo.Avatar
 	{
 		[SerializeField]
 		private float _dragInputHoldTime;
+		[SerializeField]
+		private Vector2 _dragInputDirectionality;
 
 		private bool _blockDragAndDrop;
 

@@ -48,7 +48,7 @@ namespace DraroZo.Services
 
         //--- CONTROL ---
         void RegisterForNotifications();
-        void SendInternalNotification(string targetLanroraTag, NotificationContentIdentifier contentId, string content);
+        void SendInternalNotification(string targetLanroraTag, NotificationContentIdentifier contentId, string content = null);
 
         //--- Query ---
         List<NotificationDataTuple> GetReceivedNotifications(NotificationCategory categoryId);

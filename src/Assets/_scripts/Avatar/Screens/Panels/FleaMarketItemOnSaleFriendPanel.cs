@@ -59,7 +59,7 @@ namespace DraroZo.Avatar
 					Debug.LogWarning("Unable to Log Fleamarket event -- No access to Game Event Service");
 				}
 				else {
-					var soldItems = new System.Collections.Generic.List<KeyValueTuple>(){new KeyValueTuple{Key = ItemIdentifier.COINS, Value = _currentSaleSlot.SlotData.Price}};
+					var soldItems = new System.Collections.Generic.List<KeyValueTuple>(){new KeyValueTuple{Key = (int)ItemIdentifier.COINS, Value = _currentSaleSlot.SlotData.Price}};
 					var purchasedItems = new System.Collections.Generic.List<KeyValueTuple>(){new KeyValueTuple{Key = _currentSaleSlot.SlotData.ItemId, Value = _currentSaleSlot.SlotData.ItemAmount}};
 					var transactionSource = _levelInstanceService.CurrentInstanceType == InstanceType.NPC
 						? TransactionSource.FLEA_MARKET_FROM_NPC

@@ -164,7 +164,7 @@ namespace DraroZo.Avatar
 					Debug.LogWarning("Unable to Log Daily Offer claim event -- No access to Game Event Service");
 				}
 				else {
-					var soldItems = new List<KeyValueTuple>(){new KeyValueTuple{Key = ItemIdentifier.COINS, Value = price}};
+					var soldItems = new List<KeyValueTuple>(){new KeyValueTuple{Key = (int)ItemIdentifier.COINS, Value = price}};
 					var purchasedItems = new List<KeyValueTuple>(){new KeyValueTuple{Key = itemId, Value = itemAmount}};
 					_events.RecordVirtualTransaction(TransactionSource.DAILY_OFFER_STAND, TransactionTarget.ITEM, purchasedItems, soldItems);
 					if (_dailyOfferBuilding != null) {

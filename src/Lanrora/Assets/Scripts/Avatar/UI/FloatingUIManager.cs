@@ -38,6 +38,7 @@ namespace DraroZo.Avatar.UI
         private List<BaseFloatingUIItem> _floatingUIItems;
         private int _previousFloatingUIItemCount;
         private Camera _renderCamera;
+        private Vector3 _previousCameraPosition;
         private bool _isDirty;
         private float _floatingUISortTimer;
 

@@ -135,6 +135,8 @@ namespace DraroZo.Avatar
 		private List<ProductionOptionRequirementItem> _requirementDetailsItems;
 		private bool _requirementDetailsOpen;
 
+		private GhostIndicatorDragEvent _dragAndDropHandler;
+
 		[Header("Values")]
 		[SerializeField]
 		private Sprite _buildingAvailableBackground;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DraroZo.Avatar.Services;
 using DraroZo.Avatar.UI;
 using DraroZo.Avatar.Utils;
 using UnityEngine;

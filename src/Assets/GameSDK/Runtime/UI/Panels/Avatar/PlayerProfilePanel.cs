@@ -87,6 +87,7 @@ namespace DraroZo.Avatar
 
         // Camera View Vars        
         Animator _playerAnimator;
+        Vector2 _prevPointerPosition;
 
         // Pose Group Vars
         List<ProfileAnimationConfigData> _profileAnimationData;

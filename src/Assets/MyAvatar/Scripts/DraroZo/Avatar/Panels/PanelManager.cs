@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using DraroZo.Avatar.UI;
 using DraroZo.Avatar.Utils;
-using DraroZo.Avatar.Services;
 using DraroZo.Services;
 
 namespace DraroZo.Avatar
@@ -714,7 +713,7 @@ namespace DraroZo.Avatar
             _popup.Setup(popupData);
         }
 
-        public BasePopup ShowPopup(PopupIdentifier popupId, Action closePopupCallback, PopupArgs args = null, bool enableClickblocker = true)
+        public BasePopup ShowPopup(PopupIdentifier popupId, Action closePopupCallback = null, PopupArgs args = null, bool enableClickblocker = true)
         {
             BasePopup popup;
             if (_popupLookup == null || !_popupLookup.TryGetValue(popupId, out popup))

@@ -13,6 +13,9 @@ namespace DraroZo.Avatar
         private AnimationCurve  _scaleCurve;
         
         private Color           _originalLabelColor;
+        private Vector2         _originalLabelPosition;
+        private Vector2         _originalIconPosition;
+        private Vector2         _originalIconScale;
         private const float     SHAKE_TIME          = 0.55f;
         private const float     SHAKE_MAGNITUDE     = 25f;
         private float           _shakeTimer;

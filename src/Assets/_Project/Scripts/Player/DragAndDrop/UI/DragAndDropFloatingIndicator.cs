@@ -8,6 +8,8 @@ namespace DraroZo.Avatar.UI
 	{
 		[SerializeField]
 		protected Image _itemImage = null;
+		[SerializeField]
+		private Vector2 _inputPositionOffset;
 
 		public void Setup(string iconPath)
 		{

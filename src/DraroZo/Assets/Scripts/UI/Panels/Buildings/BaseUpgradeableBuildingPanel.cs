@@ -182,7 +182,7 @@ namespace DraroZo.Avatar
                 else
                 {
                     NotEnoughResourcesPanel notEnoughResourcesPanel =
-                        _panelManager.ShowPanel(PanelViewIdentifier.NOT_ENOUGH_RESOURCES, modal: true, replace: true, popCurrent: true) as
+                        _panelManager.ShowPanel(PanelViewIdentifier.NOT_ENOUGH_RESOURCES, true, true, true) as
                             NotEnoughResourcesPanel;
 
                     if (notEnoughResourcesPanel != null)
@@ -242,7 +242,7 @@ namespace DraroZo.Avatar
             if (_currentBuilding == null || _panelManager == null) return;
 
             var destroyBuildingPanel =
-                _panelManager.ShowPanel(PanelViewIdentifier.DESTROY_BUILDING, replace:true, popCurrent:true) as DestroyBuildingPanel;
+                _panelManager.ShowPanel(PanelViewIdentifier.DESTROY_BUILDING, false, true, true) as DestroyBuildingPanel;
 
             if (destroyBuildingPanel != null)
             {

@@ -20,6 +20,10 @@ namespace DraroZo.Server
         Inventory = 207,
         GameState = 208,
         Presence = 209,
+        LatencyCheck = 210,
+        UpdateTownDataRequest = 211,
+        GameStateUpdateReadStatic = 212,
+        LargeMessageClientReceived = 213,
         PlayerRelationship = 310,
     }
 }

@@ -9,6 +9,7 @@ namespace DraroZo.Services.Client
         HOME = 1,
         COMMON = 2,
         NPC = 3,
-        PLAYER = 4
+        PLAYER = 4,
+        PUBLIC = 5
     }
 }

@@ -20,9 +20,12 @@ namespace DraroZo.Avatar
 
     private bool _flyToPlayer;
     private float _flyTimer;
+    private Vector3 _flyOrigin;
 
     private bool _isInitializing;
     private float _initPushTimer;
+    private Vector3 _initPushOrigin;
+    private Vector3 _initPushTarget;
     public void Init(Vector3 startPoint, Vector3 endPoint)
     {
       _initPushOrigin = startPoint;

@@ -8,6 +8,9 @@ namespace DraroZo.Avatar {
     public int ItemId;
     
     public GameObject ReplacementPrefab;
+    public Vector3 LocalPosition;
+    public Vector3 LocalRotation;
+    public Vector3 LocalScale;
 
     public ItemPlaceholderData() {
       LocalPosition = Vector3.zero;

@@ -7,6 +7,7 @@ namespace DraroZo.Avatar
     {
         [SerializeField] protected CardinalRotationIdentifier _desiredRotation;
         [SerializeField] private GameObject _previewPrefab = null;
+        [SerializeField] protected Vector2 _size;
 
         public abstract PlaceholderTypeIdentifier Type { get; }
 

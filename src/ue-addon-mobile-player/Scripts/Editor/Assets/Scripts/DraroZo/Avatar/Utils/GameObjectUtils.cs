@@ -27,31 +27,31 @@ namespace DraroZo.Avatar.Utils
 
 		#region Transform Utilities
 
-		public static void SetParent(MonoBehaviour monoBehaviour, Transform parent, bool maintainWorldPosition = true)
+		public static void SetParent(this MonoBehaviour monoBehaviour, Transform parent, bool worldPositionStays = true)
 		{
 			if (monoBehaviour != null)
 			{
-				SetParent(monoBehaviour.transform, parent, maintainWorldPosition);
+				SetParent(monoBehaviour.transform, parent, worldPositionStays);
 			}
 		}
 
-		public static void SetParent(GameObject gameObject, Transform parent, bool maintainWorldPosition = true)
+		public static void SetParent(this GameObject gameObject, Transform parent, bool worldPositionStays = true)
 		{
 			if (gameObject != null)
 			{
-				SetParent(gameObject.transform, parent, maintainWorldPosition);
+				SetParent(gameObject.transform, parent, worldPositionStays);
 			}
 		}
 
-		public static void SetParent(Transform transform, Transform parent, bool maintainWorldPosition = true)
+		public static void SetParent(this Transform transform, Transform parent, bool worldPositionStays = true)
 		{
 			if (transform != null && parent != null)
 			{
-				transform.SetParent(parent, maintainWorldPosition);
+				transform.SetParent(parent, worldPositionStays);
 			}
 		}
 
-		public static void SetSiblingIndex(MonoBehaviour behaviour, int siblingIndex)
+		public static void SetSiblingIndex(this MonoBehaviour behaviour, int siblingIndex)
 		{
 			if (behaviour != null && behaviour.transform != null)
 			{
@@ -59,7 +59,7 @@ namespace DraroZo.Avatar.Utils
 			}
 		}
 
-		public static void SetSiblingIndex(GameObject gameObject, int siblingIndex)
+		public static void SetSiblingIndex(this GameObject gameObject, int siblingIndex)
 		{
 			if (gameObject != null)
 			{
@@ -67,7 +67,7 @@ namespace DraroZo.Avatar.Utils
 			}
 		}
 
-		public static void SetSiblingIndex(Transform transform, int siblingIndex)
+		public static void SetSiblingIndex(this Transform transform, int siblingIndex)
 		{
 			if (transform != null)
 			{
@@ -82,31 +82,31 @@ namespace DraroZo.Avatar.Utils
 			}
 		}
 
-		public static void SetGameObjectActive(MonoBehaviour behaviour, bool active)
+		public static void SetGameObjectActive(this Component behaviour, bool activeState)
 		{
 			if (behaviour != null && behaviour.gameObject)
 			{
-				SetGameObjectActive(behaviour.gameObject, active);
+				SetGameObjectActive(behaviour.gameObject, activeState);
 			}
 		}
 
-		public static void SetGameObjectActive(GameObject gameObject, bool active)
+		public static void SetGameObjectActive(this GameObject gameObject, bool activeState)
 		{
-			if (gameObject && gameObject.activeSelf != active)
+			if (gameObject && gameObject.activeSelf != activeState)
 			{
-				gameObject.SetActive(active);
+				gameObject.SetActive(activeState);
 			}
 		}
 
-		public static void SetGameObjectActive(Transform transform, bool active)
+		public static void SetGameObjectActive(this Transform transform, bool activeState)
 		{
 			if (transform != null && transform.gameObject != null)
 			{
-				SetGameObjectActive(transform.gameObject, active);
+				SetGameObjectActive(transform.gameObject, activeState);
 			}
 		}
 
-		public static void SetBehaviourEnabled(Behaviour behaviour, bool enabled)
+		public static void SetBehaviourEnabled(this Behaviour behaviour, bool enabled)
 		{
 			if (behaviour != null)
 			{
@@ -169,7 +169,7 @@ namespace DraroZo.Avatar.Utils
 			return null;
 		}
 
-		public static GameObject InstantiateResource(string path, Vector3 position, Quaternion rotation)
+		public static GameObject InstantiateResource(this string path, Vector3 position, Quaternion rotation)
 		{
 			GameObject resource = InstantiateResource(path);
 

@@ -49,7 +49,7 @@ namespace DraroZo.Avatar.Utils
             }
         }
 
-        public static int ConvertTimeToGems(TimeSpan time)
+        public static int ConvertTimeToGems(this TimeSpan time)
         {
             // LONGER than a week: Rewards * week amount
             if(time.TotalSeconds >= SEC_PER_WEEK)
