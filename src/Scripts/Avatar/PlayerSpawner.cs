@@ -150,7 +150,7 @@ namespace DraroZo.Avatar
 		{
 			if(trackingId == _playerObjectTrackingId)
 			{
-				if(status == NetworkedObjectStatusIdentifier.INITIALIZED)
+				if(status == NetworkedObjectStatusIdentifier.SPAWNED)
 				{
 					if(trackingInfo != null && trackingInfo.TrackedObject != null)
 					{

@@ -9,6 +9,7 @@ namespace DraroZo.Avatar
         PRODUCTION,
         FREE_BUILDER,
         FLEA_MARKET_POST_AD,
-        BUILDING_REPAIRING
+        BUILDING_REPAIRING,
+        NONE
     }
 }

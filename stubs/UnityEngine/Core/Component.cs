@@ -122,7 +122,7 @@ namespace UnityEngine
             }
             if (_gameObject == null || !_gameObject.IsLive || !_gameObject.activeInHierarchy || _destroyed)
             {
-                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
                 return null;
             }
             return Coroutines.Start(this, routine);

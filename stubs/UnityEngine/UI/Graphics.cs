@@ -13,7 +13,17 @@ namespace UnityEngine.UI
         [SerializeField] private Material m_Material;
         [SerializeField] private bool m_RaycastTarget = true;
 
-        public static Material defaultGraphicMaterial => _defaultGraphicMaterial ??= new Material(Shader.Find("UI/Default"));
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (_defaultGraphicMaterial == null)
+                {
+                    _defaultGraphicMaterial = new Material(Shader.Find("UI/Default"));
+                }
+                return _defaultGraphicMaterial;
+            }
+        }
 
         public virtual Color color
         {

@@ -57,7 +57,7 @@ namespace DraroZo.Services.Utils
             return paths.Aggregate(System.IO.Path.Combine);
         }
 
-        public static LevelInstance ConvertToLevelInstance(SavedInstance savedInstance)
+        public static LevelInstance ConvertToLevelInstance(this SavedInstance savedInstance)
         {
             try
             {
@@ -250,7 +250,7 @@ namespace DraroZo.Services.Utils
             }
         }
 
-        public static BaseEventStateData DeserializeEventData(AvatarEventType eventType, string data)
+        public static BaseEventStateData DeserializeEventData(this AvatarEventType eventType, string data)
         {
             switch (eventType)
             {

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.Networking;
+using NetworkSystem = UnityEngine.Networking.NetworkSystem;
 using DraroZo.Services.Client.Internal;
 using DraroZo.Avatar;
 using DraroZo.Server;

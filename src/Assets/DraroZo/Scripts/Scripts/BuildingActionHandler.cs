@@ -308,7 +308,7 @@ namespace DraroZo.Avatar
             if (_constructBuildingCallback != null)
             {
                 _constructBuildingCallback((ConstructResultIdentifier)result);
-                if(result == (int)ConstructResultIdentifier.SUCCESS)
+                if(result == (int)ConstructResultIdentifier.OK)
                     _constructBuildingCallback = null;
             }
         }

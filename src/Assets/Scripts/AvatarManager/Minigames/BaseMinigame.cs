@@ -38,7 +38,7 @@ namespace DraroZo.Avatar {
                 if(_minigameStateData != null) {
                     return $"MinigameTutorial{_minigameStateData.MinigameIdentifier.ToString()}Seen";
                 }
-                else if(MinigameIdentifier != MinigameIdentifier.None) {
+                else if(MinigameIdentifier != MinigameIdentifier.NONE) {
                     return $"MinigameTutorial{MinigameIdentifier.ToString()}Seen";
                 }
 
@@ -144,7 +144,7 @@ namespace DraroZo.Avatar {
             }
 
             if(_minigameTutorialPopupList != null && _minigameTutorialPopupList.Count > 0 && PlayerPrefs.GetInt(_minigamePopupString, 0) == 0) {
-                if(_minigameStateData != null || MinigameIdentifier != MinigameIdentifier.None) {
+                if(_minigameStateData != null || MinigameIdentifier != MinigameIdentifier.NONE) {
                     ShowTutorial();
                     PlayerPrefs.SetInt(_minigamePopupString, 1);
                 }

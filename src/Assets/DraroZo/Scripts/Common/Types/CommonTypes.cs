@@ -423,6 +423,7 @@ namespace DraroZo.Avatar
 	[Flags]
 	public enum BuildingStateIdentifier
 	{
+		NONE = 0,
 		IDLE = 1 << 0,
 		UNDER_CONSTRUCTION = 1 << 1,		
 		OPERATING = 1 << 2,

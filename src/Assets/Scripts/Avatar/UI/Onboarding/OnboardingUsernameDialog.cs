@@ -101,7 +101,7 @@ namespace DraroZo.Avatar {
 
 			_inputTextField.text = result.PlayerName;
 
-			if( result.Result != PlayerDataService.UserNameUpdateResult.SUCCESS ) {
+			if( result.Result != PlayerNameChangeResultIdentifier.SUCCESSFUL ) {
 				GameObjectUtils.SetGameObjectActive(_invalidPlayerNameLabel, true);
 				UIUtils.SetText(_invalidPlayerNameLabel, UIUtils.GetPlayerNameErrorMessage(result.Result));
 			} else {

@@ -39,5 +39,10 @@ namespace DraroZo.Services
         /// Removes a tracked object of the provided tracking id.
         /// </summary>
         void RemoveTrackedObject(int trackingId);
+
+        /// <summary>
+        /// Asks the server to spawn the local player's networked object; trackingId follows its spawn status.
+        /// </summary>
+        void SpawnNetworkedPlayer(string playerPrefabPath, Vector3 position, Quaternion rotation, out int trackingId, NetworkedObjectTrackingInfoUpdateHandler updateDataCallback);
     }
 }
