@@ -127,8 +127,8 @@ namespace DraroZo.Avatar
                 };
 
                 TransactionTarget target = _currentBuilding.StateData.IsStateActive(BuildingStateIdentifier.UNDER_CONSTRUCTION)
-                    ? TransactionTarget.BUILD_UPGRADE_CONSTRUCTION
-                    : TransactionTarget.BUILD_UPGRADE_PRODUCTION;
+                    ? TransactionTarget.BUILDING_CONSTRUCTION
+                    : TransactionTarget.BUILDING_UPGRADING;
 
                 _events.RecordVirtualTransaction(TransactionSource.SPEED_UP, target, wares, currency);
                 HandleSpeedUp();

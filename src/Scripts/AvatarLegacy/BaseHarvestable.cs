@@ -533,5 +533,44 @@ namespace DraroZo.Avatar
             SetFloatingUIVisibility(visible);
         }
         #endregion NETWORK EVENTS
+
+        static int kTargetRpcTargetHandleHarvestingComplete;
+
+        protected static void InvokeRpcTargetHandleHarvestingComplete(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("TargetRPC TargetHandleHarvestingComplete called on server.");
+                return;
+            }
+            ((BaseHarvestable)obj).TargetHandleHarvestingComplete(ClientScene.readyConnection);
+        }
+
+        public void CallTargetHandleHarvestingComplete(NetworkConnection connection)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("TargetRPC Function TargetHandleHarvestingComplete called on client.");
+                return;
+            }
+            if (connection is ULocalConnectionToServer)
+            {
+                Debug.LogError("TargetRPC Function TargetHandleHarvestingComplete called on connection to server");
+                return;
+            }
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)2);
+            writer.WritePackedUInt32((uint)kTargetRpcTargetHandleHarvestingComplete);
+            writer.Write(GetComponent<NetworkIdentity>().netId);
+            SendTargetRPCInternal(connection, writer, 0, "TargetHandleHarvestingComplete");
+        }
+
+        static BaseHarvestable()
+        {
+            kTargetRpcTargetHandleHarvestingComplete = -2038971655;
+            NetworkBehaviour.RegisterRpcDelegate(typeof(BaseHarvestable), kTargetRpcTargetHandleHarvestingComplete, InvokeRpcTargetHandleHarvestingComplete);
+            NetworkCRC.RegisterBehaviour("BaseHarvestable", 0);
+        }
     }
 }

@@ -9,7 +9,7 @@ using UnityEngine.Networking;
 
 namespace DraroZo.Services.Client
 {
-    public delegate void PlayerPresenceHandler(PlayerProfile player);
+    // PlayerPresenceHandler is declared beside IPlayerPresenceService (the same delegate stood here too)
 
     /// <summary>
     /// Client side system for handling the Presence of other players on the server

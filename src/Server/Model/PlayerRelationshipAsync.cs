@@ -22,10 +22,12 @@ namespace DraroZo.Server.Model
         public DateTime LastUpdated { get; set; }
     }
 
+#if DUPLICATE_TYPE // the build takes the fuller [Flags] RelationshipStatus of src/Assets/_Scripts_External/Loader/Services/Player/RelationshipStatus.cs
     public enum RelationshipStatus
     {
         FRIENDS = 0,
         NEITHER = 1,
         BLOCKED = 2
     }
+#endif
 }

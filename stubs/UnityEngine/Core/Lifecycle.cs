@@ -14,6 +14,7 @@ namespace UnityEngine
 
         internal static readonly List<GameObject> LiveObjects = new List<GameObject>();
         internal static readonly List<Component> LiveComponents = new List<Component>();
+        private static readonly List<(GameObject, Type)> s_adding = new List<(GameObject, Type)>();
 
         internal static Component AddComponent(GameObject go, Type type)
         {
@@ -30,16 +31,19 @@ namespace UnityEngine
             {
                 return type.IsInstanceOfType(go.transform) ? go.transform : ReplaceTransform(go, type);
             }
+            // Two components may require each other, as Unity allows: one being added is not added again.
+            s_adding.Add((go, type));
             foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (Type t in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
                 {
-                    if (t != null && !t.IsAbstract && go.GetComponent(t) == null)
+                    if (t != null && !t.IsAbstract && go.GetComponent(t) == null && !s_adding.Exists(a => a.Item1 == go && t.IsAssignableFrom(a.Item2)))
                     {
                         AddComponent(go, t);
                     }
                 }
             }
+            s_adding.Remove((go, type));
             Component c = Create(type);
             c._gameObject = go;
             go._components.Add(c);

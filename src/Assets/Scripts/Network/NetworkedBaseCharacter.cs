@@ -85,6 +85,7 @@ namespace DraroZo.Avatar {
         }
 
         protected virtual void OnDestinationSet(Vector3 destination) {
+            Network_currentDestination = destination;
             if (_agent != null) {
                 _agent.SetDestination(destination);
             }
@@ -139,5 +140,126 @@ namespace DraroZo.Avatar {
         }
 
         #endregion
+
+        static int kCmdCmdMoveTo;
+        static int kCmdCmdStopMovement;
+
+        public Vector3 Network_currentDestination
+        {
+            get { return _currentDestination; }
+            set
+            {
+                if (NetworkServer.localClientActive && !syncVarHookGuard)
+                {
+                    syncVarHookGuard = true;
+                    OnDestinationSet(value);
+                    syncVarHookGuard = false;
+                }
+                SetSyncVar(value, ref _currentDestination, 2u);
+            }
+        }
+
+        protected static void InvokeCmdCmdMoveTo(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdMoveTo called on client.");
+                return;
+            }
+            ((NetworkedBaseCharacter)obj).CmdMoveTo(reader.ReadVector3(), reader.ReadSingle());
+        }
+
+        protected static void InvokeCmdCmdStopMovement(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("Command CmdStopMovement called on client.");
+                return;
+            }
+            ((NetworkedBaseCharacter)obj).CmdStopMovement();
+        }
+
+        public void CallCmdMoveTo(Vector3 destination, float minDistance)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdMoveTo called on server.");
+                return;
+            }
+            if (base.isServer)
+            {
+                CmdMoveTo(destination, minDistance);
+                return;
+            }
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)5);
+            writer.WritePackedUInt32((uint)kCmdCmdMoveTo);
+            writer.Write(GetComponent<NetworkIdentity>().netId);
+            writer.Write(destination);
+            writer.Write(minDistance);
+            SendCommandInternal(writer, 0, "CmdMoveTo");
+        }
+
+        public void CallCmdStopMovement()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdStopMovement called on server.");
+                return;
+            }
+            if (base.isServer)
+            {
+                CmdStopMovement();
+                return;
+            }
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)5);
+            writer.WritePackedUInt32((uint)kCmdCmdStopMovement);
+            writer.Write(GetComponent<NetworkIdentity>().netId);
+            SendCommandInternal(writer, 0, "CmdStopMovement");
+        }
+
+        static NetworkedBaseCharacter()
+        {
+            kCmdCmdMoveTo = -1743723145;
+            NetworkBehaviour.RegisterCommandDelegate(typeof(NetworkedBaseCharacter), kCmdCmdMoveTo, InvokeCmdCmdMoveTo);
+            kCmdCmdStopMovement = -1784891940;
+            NetworkBehaviour.RegisterCommandDelegate(typeof(NetworkedBaseCharacter), kCmdCmdStopMovement, InvokeCmdCmdStopMovement);
+            NetworkCRC.RegisterBehaviour("NetworkedBaseCharacter", 0);
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool flag = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.Write(_currentDestination);
+                return true;
+            }
+            writer.WritePackedUInt32(base.syncVarDirtyBits);
+            if ((base.syncVarDirtyBits & 2u) != 0u)
+            {
+                writer.Write(_currentDestination);
+                return true;
+            }
+            return flag;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                _currentDestination = reader.ReadVector3();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 2) != 0)
+            {
+                OnDestinationSet(reader.ReadVector3());
+            }
+        }
     }
 }

@@ -57,7 +57,7 @@ namespace DraroZo.Avatar
                 return;
             }
 
-            int coinsIndex = requiredItems.FindIndex(item => item.Id == (int)ItemIdentifier.COINS || item.Id == (int)ItemIdentifier.PROD_ORB);
+            int coinsIndex = requiredItems.FindIndex(item => item.Id == (int)ItemIdentifier.COINS || item.Id == (int)ItemIdentifier.GEMS);
             if (coinsIndex >= 0)
             {
                 if (_playerDataService.GetItemCount(requiredItems[coinsIndex].Id) < requiredItems[coinsIndex].Value)
@@ -66,7 +66,7 @@ namespace DraroZo.Avatar
                     StorePanel storePanel = _panelManager.ShowPanel(PanelViewIdentifier.STORE, false, true, true) as StorePanel;
                     if (storePanel != null)
                     {
-                        ProductCategoryIdentifier category = requiredItems[coinsIndex].Id == (int)ItemIdentifier.COINS ? ProductCategoryIdentifier.CURRENCY : ProductCategoryIdentifier.PRODUCT;
+                        ProductCategoryIdentifier category = requiredItems[coinsIndex].Id == (int)ItemIdentifier.COINS ? ProductCategoryIdentifier.COINS : ProductCategoryIdentifier.GEMS;
                         storePanel.ChangeCategory((int)category);
                     }
                     return;
@@ -251,7 +251,7 @@ namespace DraroZo.Avatar
             ItemConversionCategoryTuple conversionCategory = null;
             foreach (ItemConversionCategoryTuple category in conversionTuple.ConversionCategories)
             {
-                if (category.Category == (int)ItemConversionCategoryIdentifier.DEFAULT)
+                if (category.Category == (int)ConversionCategoryIdentifier.MISSING_MATERIALS)
                 {
                     conversionCategory = category;
                     break;

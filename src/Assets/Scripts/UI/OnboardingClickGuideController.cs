@@ -691,7 +691,7 @@ namespace DraroZo.Avatar.UI
 
         private void SetupChat(NPCCommentTuple comment)
         {
-            if (comment.NpcId == NPCIdentifier.NONE)
+            if (comment.NpcId == CharacterIdentifier.NONE)
             {
                 _npcCommentDialog.SetGameObjectActive(false);
                 return;

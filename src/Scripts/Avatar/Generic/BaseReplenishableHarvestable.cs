@@ -371,5 +371,11 @@ namespace DraroZo.Avatar
         }
 
         #endregion
+
+        public int Network_currentAmountOfCollectables
+        {
+            get { return _currentAmountOfCollectables; }
+            set { SetSyncVar(value, ref _currentAmountOfCollectables, 1024u); }
+        }
     }
 }

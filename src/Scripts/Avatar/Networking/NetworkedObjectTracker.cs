@@ -43,5 +43,60 @@ namespace DraroZo.Avatar {
             _storedTrackingId = trackingId;
         }
         #endregion
+
+        public int Network_trackingId
+        {
+            get { return _trackingId; }
+            set { SetSyncVar(value, ref _trackingId, 2u); }
+        }
+
+        public string Network_connectionId
+        {
+            get { return _connectionId; }
+            set { SetSyncVar(value, ref _connectionId, 4u); }
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool flag = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.WritePackedUInt32((uint)_trackingId);
+                writer.Write(_connectionId);
+                return true;
+            }
+            writer.WritePackedUInt32(base.syncVarDirtyBits);
+            if ((base.syncVarDirtyBits & 2u) != 0u)
+            {
+                writer.WritePackedUInt32((uint)_trackingId);
+                flag = true;
+            }
+            if ((base.syncVarDirtyBits & 4u) != 0u)
+            {
+                writer.Write(_connectionId);
+                flag = true;
+            }
+            return flag;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                _trackingId = (int)reader.ReadPackedUInt32();
+                _connectionId = reader.ReadString();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 2) != 0)
+            {
+                _trackingId = (int)reader.ReadPackedUInt32();
+            }
+            if ((num & 4) != 0)
+            {
+                _connectionId = reader.ReadString();
+            }
+        }
     }
 }

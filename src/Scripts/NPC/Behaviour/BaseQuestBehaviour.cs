@@ -93,7 +93,7 @@ namespace DraroZo.Avatar
                     {
                         rewardScreenPanel.ShowRewardBox(new RewardBoxContentTuple() 
                         {
-                            RewardBoxType = RewardBoxType.GIFT_BOX, 
+                            RewardBoxType = (int)RewardBoxIdentifier.REWARD_BOX_GENERIC, 
                             Contents = rewardList
                         }, () => 
                         {

@@ -47,7 +47,7 @@ namespace DraroZo.Avatar
 
             if(_config == null || _levelInstanceService == null || _playerDataService == null) { return; }
 
-            BuildingStateData homeBuilding = _levelInstanceService.GetFirstBuildingOfType((int)BuildingTypeIdentifier.HOME);
+            BuildingStateData homeBuilding = _levelInstanceService.GetFirstBuildingOfType((int)BuildingIdentifier.HOME);
             if(homeBuilding == null) { return; }
 
             BuildingConfigData homeBuildingConfig = _config.GetBuilding(BuildingIdentifier.HOME);

@@ -316,7 +316,7 @@ namespace DraroZo.Avatar
         public override void HandleShowMissingMaterialsPopup(MissingMaterialsIdentifier identifier, int[] missingMaterialsParameters, 
             int[] missingItemAmounts, string[] missingItemIconPaths)
         {
-            if(identifier == MissingMaterialsIdentifier.CONSTRUCT_BUILDING_VIA_INSTANT_FINISH)
+            if(identifier == MissingMaterialsIdentifier.CONSTRUCT)
             {
                 if(_buildingUIManager == null)
                 {

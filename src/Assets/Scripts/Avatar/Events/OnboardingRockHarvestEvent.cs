@@ -136,7 +136,7 @@ namespace DraroZo.Avatar.Events
                             for (var i = 0; i < harvestablesCount; i++)
                             {
                                 if (harvestables[i] == null || harvestables[i].StateData == null ||
-                                    harvestables[i].StateData.CurrentState != HarvestableStateIdentifier.INSTALLED)
+                                    harvestables[i].StateData.CurrentState != HarvestableStateIdentifier.HARVESTABLE)
                                 {
                                     continue;
                                 }

@@ -361,5 +361,142 @@ namespace DraroZo.Avatar
         {
             HandleHarvestingComplete();
         }
+
+        static int kRpcRpcHandleToolHit;
+        static int kRpcRpcHandleInstantToolHit;
+        static int kRpcRpcHandleHarvestingComplete;
+
+        public int Network_insideItemID
+        {
+            get { return _insideItemID; }
+            set
+            {
+                if (NetworkServer.localClientActive && !syncVarHookGuard)
+                {
+                    syncVarHookGuard = true;
+                    OnInsideItemIDChanged(value);
+                    syncVarHookGuard = false;
+                }
+                SetSyncVar(value, ref _insideItemID, 32768u);
+            }
+        }
+
+        protected static void InvokeRpcRpcHandleToolHit(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcHandleToolHit called on server.");
+                return;
+            }
+            ((MiningHarvestable)obj).RpcHandleToolHit();
+        }
+
+        protected static void InvokeRpcRpcHandleInstantToolHit(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcHandleInstantToolHit called on server.");
+                return;
+            }
+            ((MiningHarvestable)obj).RpcHandleInstantToolHit();
+        }
+
+        protected static void InvokeRpcRpcHandleHarvestingComplete(NetworkBehaviour obj, NetworkReader reader)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("RPC RpcHandleHarvestingComplete called on server.");
+                return;
+            }
+            ((MiningHarvestable)obj).RpcHandleHarvestingComplete();
+        }
+
+        public void CallRpcHandleToolHit()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcHandleToolHit called on client.");
+                return;
+            }
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)2);
+            writer.WritePackedUInt32((uint)kRpcRpcHandleToolHit);
+            writer.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(writer, 0, "RpcHandleToolHit");
+        }
+
+        public void CallRpcHandleInstantToolHit()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcHandleInstantToolHit called on client.");
+                return;
+            }
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)2);
+            writer.WritePackedUInt32((uint)kRpcRpcHandleInstantToolHit);
+            writer.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(writer, 0, "RpcHandleInstantToolHit");
+        }
+
+        public void CallRpcHandleHarvestingComplete()
+        {
+            if (!NetworkServer.active)
+            {
+                Debug.LogError("RPC Function RpcHandleHarvestingComplete called on client.");
+                return;
+            }
+            NetworkWriter writer = new NetworkWriter();
+            writer.Write((short)0);
+            writer.Write((short)2);
+            writer.WritePackedUInt32((uint)kRpcRpcHandleHarvestingComplete);
+            writer.Write(GetComponent<NetworkIdentity>().netId);
+            SendRPCInternal(writer, 0, "RpcHandleHarvestingComplete");
+        }
+
+        static MiningHarvestable()
+        {
+            kRpcRpcHandleToolHit = -1088055734;
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MiningHarvestable), kRpcRpcHandleToolHit, InvokeRpcRpcHandleToolHit);
+            kRpcRpcHandleInstantToolHit = -683403413;
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MiningHarvestable), kRpcRpcHandleInstantToolHit, InvokeRpcRpcHandleInstantToolHit);
+            kRpcRpcHandleHarvestingComplete = 392412515;
+            NetworkBehaviour.RegisterRpcDelegate(typeof(MiningHarvestable), kRpcRpcHandleHarvestingComplete, InvokeRpcRpcHandleHarvestingComplete);
+            NetworkCRC.RegisterBehaviour("MiningHarvestable", 0);
+        }
+
+        public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+        {
+            bool flag = base.OnSerialize(writer, forceAll);
+            if (forceAll)
+            {
+                writer.WritePackedUInt32((uint)_insideItemID);
+                return true;
+            }
+            writer.WritePackedUInt32(base.syncVarDirtyBits);
+            if ((base.syncVarDirtyBits & 32768u) != 0u)
+            {
+                writer.WritePackedUInt32((uint)_insideItemID);
+                return true;
+            }
+            return flag;
+        }
+
+        public override void OnDeserialize(NetworkReader reader, bool initialState)
+        {
+            base.OnDeserialize(reader, initialState);
+            if (initialState)
+            {
+                _insideItemID = (int)reader.ReadPackedUInt32();
+                return;
+            }
+            int num = (int)reader.ReadPackedUInt32();
+            if ((num & 32768) != 0)
+            {
+                OnInsideItemIDChanged((int)reader.ReadPackedUInt32());
+            }
+        }
     }
 }

@@ -52,7 +52,7 @@ namespace DraroZo.Avatar
 
             if (_emotionController != null)
             {
-                _emotionController.ChangeEmotion(completable ? CharacterStateIdentifier.QUEST_COMPLETABLE : CharacterStateIdentifier.QUEST_NOT_COMPLETABLE);                
+                _emotionController.ChangeEmotion(completable ? CharacterStateIdentifier.QUEST_COMPLETE : CharacterStateIdentifier.QUEST_ACTIVE);                
             }
         }
     }

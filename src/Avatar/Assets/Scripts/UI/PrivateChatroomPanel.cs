@@ -175,7 +175,7 @@ namespace DraroZo.Avatar {
             } else {
 				List<DraroZo.Services.NotificationDataTuple> received = _notificationService.GetReceivedNotifications(DraroZo.Services.NotificationCategory.INTERNAL);
 				foreach(DraroZo.Services.NotificationDataTuple notification in received) {
-					if(notification.SenderId == _privateMessageTarget.LanroraTag && notification.ContentId == (int)ChatNotificationContentIdentifier.PRIVATE_MESSAGE) {
+					if(notification.SenderId == _privateMessageTarget.LanroraTag && notification.ContentId == DraroZo.Services.NotificationContentIdentifier.WHISPER_RECEIVED) {
 						_notificationService.RemoveNotification(notification.UniqueId);
 					}
 				}
@@ -202,7 +202,7 @@ namespace DraroZo.Avatar {
 		}
 
 		protected override void AddMessagePayload(ref ChatMessageData messageData) {
-			messageData.PayloadType = (int)ChatMessagePayloadIdentifier.GIFT;
+			messageData.PayloadType = (int)ChatPayloadType.GIFT;
 
 			if(_playerDataService == null || _privateMessageTarget == null || _currentGiftId == 0) {
 				base.AddMessagePayload(ref messageData);

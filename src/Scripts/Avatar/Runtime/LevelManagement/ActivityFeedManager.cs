@@ -250,8 +250,8 @@ namespace DraroZo.Avatar {
             if (_allowedActivityFeedBuildingStates.Contains(newState)) {
                 int typeId =
                     uniqueId == FeedBoardUniqueId ? (int)
-                        ActivityFeedDataTypeIdentifier.COMMON_AREA_BUILDING_STATUS : (int)
-                        ActivityFeedDataTypeIdentifier.BUILDING_STATUS;
+                        ActivityFeedDataTypeIdentifier.COMMON_AREA_BONFIRE_STATE : (int)
+                        ActivityFeedDataTypeIdentifier.BUILDING_STATE;
 
                 AddActivityFeedItem(uniqueId, typeId);
             }

@@ -403,7 +403,7 @@ namespace DraroZo.Avatar
 
 		protected virtual void AddMessagePayload(ref ChatMessageData messageData)
 		{
-			messageData.PayloadType = (int) ChatMessagePayloadType.TEXT;
+			messageData.PayloadType = (int) ChatPayloadType.MESSAGE;
 
 			var message = ParseMessage();
 			if (String.IsNullOrEmpty(message))

@@ -391,7 +391,10 @@ namespace DraroZo.Avatar
 		SUPPLIER = 2,
 		DISTRIBUTOR = 3,
 		ANIMAL_FARM = 4,
-		BROKEN = 5
+		BROKEN = 5,
+
+		// The common area's bonfire; the activity feed keys its state by this value as the building's unique id
+		BONFIRE = 100
 	}
 
 	/// <summary>
@@ -461,12 +464,14 @@ namespace DraroZo.Avatar
 	/// Types of missing materials;
 	/// Each hardcoded value is related to the PPK Object called MisingMaterials
 	/// </summary>
+#if DUPLICATE_TYPE // the build takes src/constants/placeholders/MissingMaterialsIdentifier.cs, which has the members the callers use
 	public enum MissingMaterialsIdentifier
 	{
 		MISSING_MATERIALS = 1,
 		FLEA_MARKET = 2,
         COMMON_AREA_PRICE_POINT = 3
 	}
+#endif
 
 
 	/// <summary>

@@ -81,6 +81,41 @@ namespace DraroZo.Avatar {
             }));
         }
 
+        // Applies a change of the server's fish list to the client's fishes, which are kept at the same indices.
+        private void OnFishChangedEvent(SyncList<SyncedFish>.Operation op, int index) {
+            switch(op) {
+                case SyncList<SyncedFish>.Operation.OP_ADD:
+                case SyncList<SyncedFish>.Operation.OP_INSERT:
+                    SyncedFish added = _syncedFishes[index];
+                    AddFishClient((FishType)added.Type, added.Position, added.UniqueId, index);
+                    _fishes[index].State = (FishState)added.State;
+                    _fishes[index].Target = added.Target;
+                    FishAdded?.Invoke(_fishes[index]);
+                    break;
+                case SyncList<SyncedFish>.Operation.OP_SET:
+                case SyncList<SyncedFish>.Operation.OP_DIRTY:
+                    Fish changed = _fishes[index];
+                    changed.State = (FishState)_syncedFishes[index].State;
+                    changed.Target = _syncedFishes[index].Target;
+                    FishChanged?.Invoke(changed);
+                    break;
+                default:
+                    // Removed or cleared: drop the fishes that the server no longer has
+                    for(int i = _fishes.Count - 1; i >= 0; i--) {
+                        Fish fish = _fishes[i];
+                        bool kept = false;
+                        foreach(SyncedFish synced in _syncedFishes) {
+                            kept |= synced.UniqueId == fish.UniqueId;
+                        }
+                        if(!kept) {
+                            RemoveFish(i);
+                            FishRemoved?.Invoke(fish);
+                        }
+                    }
+                    break;
+            }
+        }
+
         public event FishEvent FishBites;
 
         public void Init() {

@@ -235,7 +235,7 @@ namespace DraroZo.Avatar
         private bool IsItemAllowed(ItemConfigData itemData, InventoryFilterTuple filterData)
         {
             // check for weird data
-            if (itemData == null || itemData.Category == ItemCategoryIdentifier.INVALID)
+            if (itemData == null || itemData.CategoryId == ItemCategoryIdentifier.NONE)
             {
                 return false;
             }

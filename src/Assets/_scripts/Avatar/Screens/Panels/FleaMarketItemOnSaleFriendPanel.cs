@@ -62,8 +62,8 @@ namespace DraroZo.Avatar
 					var soldItems = new System.Collections.Generic.List<KeyValueTuple>(){new KeyValueTuple{Key = (int)ItemIdentifier.COINS, Value = _currentSaleSlot.SlotData.Price}};
 					var purchasedItems = new System.Collections.Generic.List<KeyValueTuple>(){new KeyValueTuple{Key = _currentSaleSlot.SlotData.ItemId, Value = _currentSaleSlot.SlotData.ItemAmount}};
 					var transactionSource = _levelInstanceService.CurrentInstanceType == InstanceType.NPC
-						? TransactionSource.FLEA_MARKET_FROM_NPC
-						: TransactionSource.FLEA_MARKET_FROM_TOWN;
+						? TransactionSource.FLEA_MARKET_SARAH
+						: TransactionSource.FLEA_MARKET_PLAYER;
 					_events.RecordVirtualTransaction(transactionSource, TransactionTarget.ITEM, purchasedItems, soldItems);
 					string sellerType;
 					if (_levelInstanceService.CurrentInstanceType == InstanceType.NPC) {

@@ -636,7 +636,7 @@ namespace DraroZo.Avatar
             var tile = GetTileGeneratorAt(x, y);
             if (tile != null)
             {
-                var randomTile = (TileType)UnityEngine.Random.Range((int)TileType.Polluted01, (int)TileType.Tree1);
+                var randomTile = (TileType)UnityEngine.Random.Range((int)TileType.POLLUTED_TILE_1, (int)TileType.POLLUTED_TILE_9 + 1);
                 tile.Data.TileType = randomTile;
                 SetTileDirty(tile);
             }

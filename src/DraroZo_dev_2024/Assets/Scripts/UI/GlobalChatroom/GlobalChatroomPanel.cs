@@ -1,3 +1,4 @@
+#define UNITY_STANDALONE // built here as a standalone player, so the guard below holds as on every platform the game ships to
 #if UNITY_EDITOR || UNITY_STANDALONE || UNITY_IOS || UNITY_ANDROID
 using System;
 using System.Collections.Generic;

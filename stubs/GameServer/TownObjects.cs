@@ -1,0 +1,231 @@
+// Stand-in for the game's server (a plain stand-in in this process, on 127.0.0.1): the networked objects of the town. When
+// the first player joins, the server spawns the networked managers of a town and one object for each building,
+// harvestable, item, statue, gift and NPC the town holds, from the prefab paths of config.json (Resources.Load, then
+// NetworkServer.Spawn); the town update requests add, move and remove them. Each gets the [SyncVar] _uniqueId by which
+// its client copy finds its state in LevelInstanceService, which the server's own (not rebuilt) init code would set.
+// World positions are the tiles' coordinates at one unit a tile.
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace DraroZo.GameServer
+{
+    internal sealed class TownObjects
+    {
+        internal enum Kind
+        {
+            Building,
+            Harvestable,
+            Item,
+            Statue,
+            Gift,
+            Npc
+        }
+
+        // The SavedInstance lists whose entries are networked objects.
+        internal static readonly (string List, Kind Kind)[] SpawnedLists =
+        {
+            ("Buildings", Kind.Building), ("Harvestables", Kind.Harvestable), ("Items", Kind.Item),
+            ("Statues", Kind.Statue), ("Gifts", Kind.Gift), ("NPCs", Kind.Npc)
+        };
+
+        // The networked managers of a town (the game's AvatarPrefabPaths).
+        private static readonly string[] ManagerPrefabs =
+        {
+            "NetworkedPrefabs/EventManager", "NetworkedPrefabs/QuestManager", "NetworkedPrefabs/NPCManager",
+            "NetworkedPrefabs/NPCChatController", "NetworkedPrefabs/MinigameManager"
+        };
+
+        // AvatarPrefabPaths.GIFT_BOX_PREFAB_PATH
+        private const string GiftBoxPrefab = "NetworkedPrefabs/Decorations/MVP_Decoration_GiftBox";
+
+        // CardinalRotationIdentifier by value; a quarter turn each.
+        private static readonly string[] Rotations = { "SOUTH", "WEST", "NORTH", "EAST" };
+
+        private readonly ServerData _data;
+        private readonly Dictionary<long, GameObject> _spawned = new Dictionary<long, GameObject>();
+        private readonly List<GameObject> _managers = new List<GameObject>();
+        private bool _townSpawned;
+
+        public TownObjects(ServerData data)
+        {
+            _data = data;
+        }
+
+        public void SpawnTown()
+        {
+            if (_townSpawned)
+            {
+                return;
+            }
+            _townSpawned = true;
+            foreach (string path in ManagerPrefabs)
+            {
+                GameObject manager = Instantiate(path, Vector3.zero, Quaternion.identity);
+                if (manager != null)
+                {
+                    NetworkServer.Spawn(manager);
+                    _managers.Add(manager);
+                }
+            }
+            foreach ((string list, Kind kind) in SpawnedLists)
+            {
+                foreach (JObject state in _data.TownList(list).OfType<JObject>())
+                {
+                    Spawn(kind, state);
+                }
+            }
+            Debug.Log("GameServer -- Town spawned: " + _managers.Count + " managers, " + _spawned.Count + " objects");
+        }
+
+        public void Spawn(Kind kind, JObject state)
+        {
+            long uniqueId = (long)state["UniqueId"];
+            string path = PrefabPath(kind, state);
+            if (string.IsNullOrEmpty(path))
+            {
+                Debug.LogWarning("GameServer -- No prefab path in the configuration for " + kind + " " + uniqueId);
+                return;
+            }
+            GameObject obj = Instantiate(path, Position(kind, state), Rotation(state));
+            if (obj == null)
+            {
+                return;
+            }
+            SetUniqueId(obj, uniqueId);
+            NetworkServer.Spawn(obj);
+            _spawned[uniqueId] = obj;
+        }
+
+        public void Place(Kind kind, JObject state)
+        {
+            if (_spawned.TryGetValue((long)state["UniqueId"], out GameObject obj) && obj != null)
+            {
+                obj.transform.position = Position(kind, state);
+                obj.transform.rotation = Rotation(state);
+            }
+        }
+
+        public void Despawn(long uniqueId)
+        {
+            if (_spawned.Remove(uniqueId, out GameObject obj) && obj != null)
+            {
+                NetworkServer.Destroy(obj);
+            }
+        }
+
+        public void DestroyAll()
+        {
+            foreach (GameObject obj in _spawned.Values.Concat(_managers))
+            {
+                if (obj != null)
+                {
+                    Object.Destroy(obj);
+                }
+            }
+            _spawned.Clear();
+            _managers.Clear();
+            _townSpawned = false;
+        }
+
+        // A server copy of the prefab at that Resources path; null (and a warning) when there is no such prefab.
+        public GameObject Instantiate(string path, Vector3 position, Quaternion rotation)
+        {
+            GameObject prefab = string.IsNullOrEmpty(path) ? null : Resources.Load<GameObject>(path);
+            if (prefab == null)
+            {
+                Debug.LogWarning("GameServer -- No networked prefab at Resources path '" + path + "'");
+                return null;
+            }
+            return Object.Instantiate(prefab, position, rotation);
+        }
+
+        private string PrefabPath(Kind kind, JObject state)
+        {
+            switch (kind)
+            {
+                case Kind.Building:
+                {
+                    JArray levels = _data.ConfigEntry("BuildingData", (int)state["BuildingId"])?["BuildingLevels"] as JArray;
+                    JToken level = levels?.FirstOrDefault(l => (int?)l["Level"] == ((int?)state["Level"] ?? 1)) ?? levels?.FirstOrDefault();
+                    return (string)level?["PrefabPath"];
+                }
+                case Kind.Harvestable:
+                    return (string)_data.ConfigEntry("HarvestableData", (int)state["HarvestableId"])?["PrefabPath"];
+                case Kind.Item:
+                case Kind.Statue:
+                    return (string)_data.ConfigEntry("ItemData", (int)state["ItemId"])?["PrefabPath"];
+                case Kind.Gift:
+                    return GiftBoxPrefab;
+                case Kind.Npc:
+                    return (string)_data.ConfigEntry("NPCData", (int)state["CharacterId"])?["PrefabPath"];
+                default:
+                    return null;
+            }
+        }
+
+        private static Vector3 Position(Kind kind, JObject state)
+        {
+            switch (kind)
+            {
+                case Kind.Building:
+                    return TilesCenter(state["BuildingsTiles"] as JArray, state["OriginTile"]);
+                case Kind.Harvestable:
+                    return TilesCenter(null, state["TileCoordinates"]);
+                case Kind.Npc:
+                    JToken p = state["CurrentPosition"];
+                    return p == null ? Vector3.zero : new Vector3((float?)p["x"] ?? 0, (float?)p["y"] ?? 0, (float?)p["z"] ?? 0);
+                default:
+                    return TilesCenter(state["OccupiedTiles"] as JArray, state["TileCoordinate"]);
+            }
+        }
+
+        private static Vector3 TilesCenter(JArray tiles, JToken origin)
+        {
+            List<JToken> all = tiles != null && tiles.Count > 0 ? tiles.ToList() : new List<JToken> { origin };
+            all.RemoveAll(t => t == null || t.Type == JTokenType.Null);
+            if (all.Count == 0)
+            {
+                return Vector3.zero;
+            }
+            return new Vector3((float)all.Average(t => (float?)t["x"] ?? 0), 0f, (float)all.Average(t => (float?)t["y"] ?? 0));
+        }
+
+        private static Quaternion Rotation(JObject state)
+        {
+            JToken rotation = state["Rotation"];
+            int quarter = rotation == null ? 0 : rotation.Type == JTokenType.String ? System.Array.IndexOf(Rotations, (string)rotation) : (int)rotation;
+            return Quaternion.Euler(0f, 90f * System.Math.Max(quarter, 0), 0f);
+        }
+
+        // The _uniqueId [SyncVar] of the object's networked scripts (BaseBuilding, BaseHarvestable, BaseItem, NPC...).
+        private static void SetUniqueId(GameObject obj, long uniqueId)
+        {
+            foreach (NetworkBehaviour behaviour in obj.GetComponents<NetworkBehaviour>())
+            {
+                for (System.Type type = behaviour.GetType(); type != null && type != typeof(NetworkBehaviour); type = type.BaseType)
+                {
+                    FieldInfo field = type.GetField("_uniqueId", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                    if (field != null && field.FieldType == typeof(long))
+                    {
+                        field.SetValue(behaviour, uniqueId);
+                    }
+                }
+            }
+        }
+
+        // NetworkedObjectTracker.SetInfo(connectionId, trackingId) on the spawned object: its client copy then tells
+        // UNETService which of its spawn requests it answers.
+        public static void SetTrackingInfo(GameObject obj, string connectionId, int trackingId)
+        {
+            foreach (NetworkBehaviour behaviour in obj.GetComponents<NetworkBehaviour>())
+            {
+                MethodInfo setInfo = behaviour.GetType().GetMethod("SetInfo", new[] { typeof(string), typeof(int) });
+                setInfo?.Invoke(behaviour, new object[] { connectionId, trackingId });
+            }
+        }
+    }
+}
