@@ -7,6 +7,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using DraroZo.Avatar;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -32,18 +33,12 @@ namespace DraroZo.GameServer
             ("Statues", Kind.Statue), ("Gifts", Kind.Gift), ("NPCs", Kind.Npc)
         };
 
-        // The networked managers of a town (the game's AvatarPrefabPaths).
+        // The networked managers of a town.
         private static readonly string[] ManagerPrefabs =
         {
-            "NetworkedPrefabs/EventManager", "NetworkedPrefabs/QuestManager", "NetworkedPrefabs/NPCManager",
-            "NetworkedPrefabs/NPCChatController", "NetworkedPrefabs/MinigameManager"
+            AvatarPrefabPaths.EVENT_MANAGER_PREFAB, AvatarPrefabPaths.QUEST_MANAGER_PREFAB, AvatarPrefabPaths.NPC_MANAGER_PREFAB,
+            AvatarPrefabPaths.NPC_CHAT_CONTROLLER_PREFAB, AvatarPrefabPaths.MINIGAME_MANAGER_PREFAB
         };
-
-        // AvatarPrefabPaths.GIFT_BOX_PREFAB_PATH
-        private const string GiftBoxPrefab = "NetworkedPrefabs/Decorations/MVP_Decoration_GiftBox";
-
-        // CardinalRotationIdentifier by value; a quarter turn each.
-        private static readonly string[] Rotations = { "SOUTH", "WEST", "NORTH", "EAST" };
 
         private readonly ServerData _data;
         private readonly Dictionary<long, GameObject> _spawned = new Dictionary<long, GameObject>();
@@ -159,7 +154,7 @@ namespace DraroZo.GameServer
                 case Kind.Statue:
                     return (string)_data.ConfigEntry("ItemData", (int)state["ItemId"])?["PrefabPath"];
                 case Kind.Gift:
-                    return GiftBoxPrefab;
+                    return AvatarPrefabPaths.GIFT_BOX_PREFAB_PATH;
                 case Kind.Npc:
                     return (string)_data.ConfigEntry("NPCData", (int)state["CharacterId"])?["PrefabPath"];
                 default:
@@ -196,9 +191,9 @@ namespace DraroZo.GameServer
 
         private static Quaternion Rotation(JObject state)
         {
-            JToken rotation = state["Rotation"];
-            int quarter = rotation == null ? 0 : rotation.Type == JTokenType.String ? System.Array.IndexOf(Rotations, (string)rotation) : (int)rotation;
-            return Quaternion.Euler(0f, 90f * System.Math.Max(quarter, 0), 0f);
+            // CardinalRotationIdentifier, a quarter turn each
+            CardinalRotationIdentifier rotation = state["Rotation"]?.ToObject<CardinalRotationIdentifier>() ?? CardinalRotationIdentifier.SOUTH;
+            return Quaternion.Euler(0f, 90f * (int)rotation, 0f);
         }
 
         // The _uniqueId [SyncVar] of the object's networked scripts (BaseBuilding, BaseHarvestable, BaseItem, NPC...).
@@ -217,14 +212,14 @@ namespace DraroZo.GameServer
             }
         }
 
-        // NetworkedObjectTracker.SetInfo(connectionId, trackingId) on the spawned object: its client copy then tells
-        // UNETService which of its spawn requests it answers.
+        // The spawned object's NetworkedObjectTracker: its client copy then tells UNETService which of its spawn requests
+        // it answers.
         public static void SetTrackingInfo(GameObject obj, string connectionId, int trackingId)
         {
-            foreach (NetworkBehaviour behaviour in obj.GetComponents<NetworkBehaviour>())
+            NetworkedObjectTracker tracker = obj.GetComponent<NetworkedObjectTracker>();
+            if (tracker != null)
             {
-                MethodInfo setInfo = behaviour.GetType().GetMethod("SetInfo", new[] { typeof(string), typeof(int) });
-                setInfo?.Invoke(behaviour, new object[] { connectionId, trackingId });
+                tracker.SetInfo(connectionId, trackingId);
             }
         }
     }

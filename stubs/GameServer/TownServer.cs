@@ -18,6 +18,7 @@ using System.Linq;
 using System.Text;
 using DraroZo.Avatar;
 using DraroZo.Server;
+using DraroZo.Services.Client;
 using DraroZo.Services.Shared;
 using DraroZo.Services.Shared.Identifiers;
 using Newtonsoft.Json;
@@ -30,29 +31,6 @@ namespace DraroZo.GameServer
 {
     internal sealed class TownServer
     {
-        // The wire form of the game's PlayerRelationshipRequestMessage (ActionId: PlayerRelationshipActionIdentifier).
-        private sealed class RelationshipRequest : BaseAvatarRequestMessage
-        {
-            public int ActionId;
-            public string LanroraTag;
-
-            public override void Deserialize(NetworkReader reader)
-            {
-                base.Deserialize(reader);
-                ActionId = reader.ReadInt32();
-                LanroraTag = reader.ReadString();
-            }
-        }
-
-        // The values of the game's PlayerRelationshipActionIdentifier.
-        private const int Follow = 1;
-        private const int Unfollow = 2;
-        private const int UpdateRelationships = 3;
-
-        // PlayerDataService.MIN_PLAYER_NAME_LENGTH and MAX_PLAYER_NAME_LENGTH.
-        private const int MinNameLength = 2;
-        private const int MaxNameLength = 10;
-
         // Bytes of JSON in one Fragmented message.
         private const int FragmentSize = 8192;
 
@@ -363,6 +341,15 @@ namespace DraroZo.GameServer
                     }
                     return id;
                 }
+                case GameStateUpdateIdentifiers.EXPERIENCE_AND_LEVEL:
+                {
+                    // PlayerDataService.SkipToLevel: the level, with at least the experience that reaching it takes.
+                    int level = Int(p, GameStateParameterIdentifier.ID);
+                    int needed = (int?)_data.ConfigEntry("PlayerLevelData", level, "Level")?["CumulativeExperience"] ?? 0;
+                    profile["PlayerLevel"] = level;
+                    state["CurrentExperience"] = Math.Max((int?)state["CurrentExperience"] ?? 0, needed);
+                    return new JObject { ["Level"] = level, ["Experience"] = state["CurrentExperience"] };
+                }
                 case GameStateUpdateIdentifiers.ONBOARDING_QUEST_REMOVE:
                 {
                     int id = Int(p, GameStateParameterIdentifier.ID);
@@ -380,8 +367,8 @@ namespace DraroZo.GameServer
         {
             name = (name ?? string.Empty).Trim();
             PlayerNameChangeResultIdentifier result =
-                name.Length < MinNameLength ? PlayerNameChangeResultIdentifier.TOO_SHORT :
-                name.Length > MaxNameLength ? PlayerNameChangeResultIdentifier.TOO_LONG :
+                name.Length < PlayerDataService.MIN_PLAYER_NAME_LENGTH ? PlayerNameChangeResultIdentifier.TOO_SHORT :
+                name.Length > PlayerDataService.MAX_PLAYER_NAME_LENGTH ? PlayerNameChangeResultIdentifier.TOO_LONG :
                 !name.All(char.IsLetterOrDigit) ? PlayerNameChangeResultIdentifier.INVALID_CHARACTERS :
                 PlayerNameChangeResultIdentifier.SUCCESSFUL;
             if (result == PlayerNameChangeResultIdentifier.SUCCESSFUL)
@@ -406,7 +393,7 @@ namespace DraroZo.GameServer
             string payload;
             lock (_data.Sync)
             {
-                payload = _updates.Apply((TownUpdates.TownAction)request.ActionId, request.Parameters ?? new Dictionary<TownDataParameterIdentifier, object>());
+                payload = _updates.Apply((InstanceActionIdentifier)request.ActionId, request.Parameters ?? new Dictionary<TownDataParameterIdentifier, object>());
             }
             if (payload == null)
             {
@@ -422,7 +409,7 @@ namespace DraroZo.GameServer
 
         private void OnRelationship(NetworkMessage netMsg)
         {
-            RelationshipRequest request = netMsg.ReadMessage<RelationshipRequest>();
+            PlayerRelationshipRequestMessage request = netMsg.ReadMessage<PlayerRelationshipRequestMessage>();
             if (!InTown(netMsg, AvatarMessageCode.PlayerRelationship))
             {
                 return;
@@ -434,17 +421,17 @@ namespace DraroZo.GameServer
             }
             if (payload != null)
             {
-                // PlayerRelationshipResponseMessage, read by PlayerRelationshipService from the reassembled fragments.
-                string json = new JObject { ["ActionId"] = request.ActionId, ["Payload"] = payload }.ToString(Formatting.None);
+                // Read by PlayerRelationshipService from the reassembled fragments.
+                string json = JsonConvert.SerializeObject(new PlayerRelationshipResponseMessage { ActionId = request.ActionId, Payload = payload });
                 SendFragmented(netMsg.conn, AvatarMessageCode.PlayerRelationship, json);
             }
         }
 
-        private string ApplyRelationship(int action, string lanroraTag)
+        private string ApplyRelationship(PlayerRelationshipActionIdentifier action, string lanroraTag)
         {
             switch (action)
             {
-                case Follow:
+                case PlayerRelationshipActionIdentifier.FOLLOW:
                 {
                     JObject profile = _data.KnownProfile(lanroraTag);
                     if (profile == null || lanroraTag == _data.OwnerTag)
@@ -456,7 +443,7 @@ namespace DraroZo.GameServer
                     _data.FollowedPlayers.Add(profile);
                     return profile.ToString(Formatting.None);
                 }
-                case Unfollow:
+                case PlayerRelationshipActionIdentifier.UNFOLLOW:
                 {
                     JObject profile = _data.FollowedPlayers.FirstOrDefault(f => (string)f["LanroraTag"] == lanroraTag);
                     if (profile == null)
@@ -466,7 +453,7 @@ namespace DraroZo.GameServer
                     _data.FollowedPlayers.Remove(profile);
                     return profile.ToString(Formatting.None);
                 }
-                case UpdateRelationships:
+                case PlayerRelationshipActionIdentifier.UPDATE:
                     // PlayerRelationshipUpdateTuple
                     return new JObject
                     {

@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DraroZo.Avatar;
 using DraroZo.Services.Shared;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,43 +17,6 @@ namespace DraroZo.GameServer
 {
     internal sealed class TownUpdates
     {
-        // The values of the game's InstanceActionIdentifier: the ActionId of a town request and of its answer.
-        internal enum TownAction
-        {
-            BUILDING_ADD = 1,
-            BUILDING_REMOVE = 2,
-            ITEM_ADD = 3,
-            ITEM_REMOVE = 4,
-            GIFT_ADD = 5,
-            GIFT_REMOVE = 6,
-            STATUE_ADD = 7,
-            STATUE_UPDATE = 8,
-            STATUE_REMOVE = 9,
-            BUILDING_MOVE = 10,
-            NPC_ADD = 14,
-            NPC_REMOVE = 16,
-            ITEM_UPDATE = 17,
-            AREA_UNLOCK = 18,
-            HARVESTABLE_REMOVE = 20,
-            LOOT_ADD = 21,
-            LOOT_REMOVE = 22,
-            TILE_UPDATE = 23,
-            GIFT_UPDATE = 24,
-            ANIMAL_ADD = 25,
-            ANIMAL_REMOVE = 26,
-            EVENT_ADD = 27,
-            EVENT_REMOVE = 28,
-            MINION_ADD = 29,
-            MINION_REMOVE = 30,
-            LEVELUP_REWARD_ADD = 31,
-            LEVELUP_REWARD_REMOVE = 33,
-            MINIGAME_ADD = 34
-        }
-
-        // ItemIdentifier.STATUE and ItemIdentifier.LEVELUP_REWARD_BOX
-        private const int StatueItemId = 211;
-        private const int RewardBoxItemId = 1337;
-
         private readonly ServerData _data;
         private readonly TownObjects _objects;
 
@@ -63,7 +27,7 @@ namespace DraroZo.GameServer
         }
 
         // The answer's payload, or null when the request changes nothing (an unknown object, an action the client never sends).
-        public string Apply(TownAction action, Dictionary<TownDataParameterIdentifier, object> p)
+        public string Apply(InstanceActionIdentifier action, Dictionary<TownDataParameterIdentifier, object> p)
         {
             JToken answer = ApplyToTown(action, p);
             if (answer == null)
@@ -73,12 +37,12 @@ namespace DraroZo.GameServer
             return answer?.ToString(Formatting.None);
         }
 
-        private JToken ApplyToTown(TownAction action, Dictionary<TownDataParameterIdentifier, object> p)
+        private JToken ApplyToTown(InstanceActionIdentifier action, Dictionary<TownDataParameterIdentifier, object> p)
         {
             string now = DateTime.UtcNow.ToString("o");
             switch (action)
             {
-                case TownAction.BUILDING_ADD:
+                case InstanceActionIdentifier.BUILDING_ADD:
                 {
                     int buildingId = Int(p, TownDataParameterIdentifier.OBJECT_ID);
                     int initialState = Int(p, TownDataParameterIdentifier.INITIAL_STATE);
@@ -98,27 +62,27 @@ namespace DraroZo.GameServer
                     };
                     return Add("Buildings", building, TownObjects.Kind.Building);
                 }
-                case TownAction.BUILDING_MOVE:
+                case InstanceActionIdentifier.BUILDING_MOVE:
                     return Change("Buildings", p, TownObjects.Kind.Building, building =>
                     {
                         building["Rotation"] = Int(p, TownDataParameterIdentifier.OBJECT_ROTATION);
                         building["OriginTile"] = Json(p, TownDataParameterIdentifier.SINGLE_TILE);
                         building["BuildingsTiles"] = Json(p, TownDataParameterIdentifier.MULTI_TILE);
                     });
-                case TownAction.BUILDING_REMOVE:
+                case InstanceActionIdentifier.BUILDING_REMOVE:
                     return Remove("Buildings", p);
-                case TownAction.ITEM_ADD:
+                case InstanceActionIdentifier.ITEM_ADD:
                     return Add("Items", Item(Int(p, TownDataParameterIdentifier.OBJECT_ID), p, Json(p, TownDataParameterIdentifier.MULTI_TILE)), TownObjects.Kind.Item);
-                case TownAction.ITEM_UPDATE:
+                case InstanceActionIdentifier.ITEM_UPDATE:
                     return Change("Items", p, TownObjects.Kind.Item, item =>
                     {
                         item["TileCoordinate"] = Json(p, TownDataParameterIdentifier.SINGLE_TILE);
                         item["OccupiedTiles"] = Json(p, TownDataParameterIdentifier.MULTI_TILE);
                         item["Rotation"] = Int(p, TownDataParameterIdentifier.OBJECT_ROTATION);
                     });
-                case TownAction.ITEM_REMOVE:
+                case InstanceActionIdentifier.ITEM_REMOVE:
                     return Remove("Items", p);
-                case TownAction.GIFT_ADD:
+                case InstanceActionIdentifier.GIFT_ADD:
                 {
                     JObject gift = Item(Int(p, TownDataParameterIdentifier.OBJECT_ID), p, null);
                     gift["ItemAmount"] = Int(p, TownDataParameterIdentifier.OBJECT_AMOUNT);
@@ -128,26 +92,42 @@ namespace DraroZo.GameServer
                     gift["IsOpen"] = false;
                     return Add("Gifts", gift, TownObjects.Kind.Gift);
                 }
-                case TownAction.GIFT_UPDATE:
+                case InstanceActionIdentifier.GIFT_UPDATE:
                     return Change("Gifts", p, null, gift => gift["IsOpen"] = Convert.ToBoolean(p[TownDataParameterIdentifier.GIFT_OPEN]));
-                case TownAction.GIFT_REMOVE:
+                case InstanceActionIdentifier.GIFT_REMOVE:
                     return Remove("Gifts", p);
-                case TownAction.STATUE_ADD:
+                case InstanceActionIdentifier.STATUE_ADD:
                 {
-                    JObject statue = Item(StatueItemId, p, null);
+                    JObject statue = Item((int)ItemIdentifier.STATUE, p, null);
                     statue["CurrentHatId"] = 0;
                     statue["CurrentMaskId"] = 0;
                     return Add("Statues", statue, TownObjects.Kind.Statue);
                 }
-                case TownAction.STATUE_UPDATE:
+                case InstanceActionIdentifier.STATUE_UPDATE:
                     return Change("Statues", p, null, statue =>
                     {
                         statue["CurrentHatId"] = Int(p, TownDataParameterIdentifier.HAT_ID);
                         statue["CurrentMaskId"] = Int(p, TownDataParameterIdentifier.MASK_ID);
                     });
-                case TownAction.STATUE_REMOVE:
+                case InstanceActionIdentifier.STATUE_REMOVE:
                     return Remove("Statues", p);
-                case TownAction.NPC_ADD:
+                case InstanceActionIdentifier.SALE_SLOT_UPDATE:
+                {
+                    JObject slot = (JObject)Json(p, TownDataParameterIdentifier.OBJECT);
+                    JObject stored = _data.FindInTown("SaleSlots", Long(p, TownDataParameterIdentifier.OBJECT_ID));
+                    if (stored == null)
+                    {
+                        _data.TownList("SaleSlots").Add(slot);
+                    }
+                    else
+                    {
+                        stored.Replace(slot);
+                    }
+                    return slot.DeepClone();
+                }
+                case InstanceActionIdentifier.SALE_SLOT_REMOVE:
+                    return Remove("SaleSlots", p);
+                case InstanceActionIdentifier.NPC_ADD:
                 {
                     JObject npc = Character(p);
                     npc["PreviousBehaviourId"] = 0;
@@ -157,25 +137,25 @@ namespace DraroZo.GameServer
                     npc["NpcStateInfo"] = new JObject();
                     return Add("NPCs", npc, TownObjects.Kind.Npc);
                 }
-                case TownAction.NPC_REMOVE:
+                case InstanceActionIdentifier.NPC_REMOVE:
                     return Remove("NPCs", p);
-                case TownAction.ANIMAL_ADD:
+                case InstanceActionIdentifier.ANIMAL_ADD:
                     return Add("Animals", Character(p), null);
-                case TownAction.ANIMAL_REMOVE:
+                case InstanceActionIdentifier.ANIMAL_REMOVE:
                     return Remove("Animals", p);
-                case TownAction.MINION_ADD:
+                case InstanceActionIdentifier.MINION_ADD:
                 {
                     JObject minion = Character(p);
                     minion["ActionTargets"] = new JArray();
                     return Add("Minions", minion, null);
                 }
-                case TownAction.MINION_REMOVE:
+                case InstanceActionIdentifier.MINION_REMOVE:
                     return Remove("Minions", p);
-                case TownAction.AREA_UNLOCK:
+                case InstanceActionIdentifier.AREA_UNLOCK:
                     return UnlockArea(Int(p, TownDataParameterIdentifier.OBJECT_ID));
-                case TownAction.HARVESTABLE_REMOVE:
+                case InstanceActionIdentifier.HARVESTABLE_REMOVE:
                     return Remove("Harvestables", p);
-                case TownAction.LOOT_ADD:
+                case InstanceActionIdentifier.LOOT_ADD:
                 {
                     JObject loot = new JObject
                     {
@@ -189,21 +169,21 @@ namespace DraroZo.GameServer
                     };
                     return Add("Loot", loot, null);
                 }
-                case TownAction.LOOT_REMOVE:
+                case InstanceActionIdentifier.LOOT_REMOVE:
                     return Remove("Loot", p);
-                case TownAction.TILE_UPDATE:
+                case InstanceActionIdentifier.TILE_UPDATE:
                     return UpdateTiles((JArray)Json(p, TownDataParameterIdentifier.MULTI_TILE));
-                case TownAction.EVENT_ADD:
+                case InstanceActionIdentifier.EVENT_ADD:
                 {
                     JToken stored = Json(p, TownDataParameterIdentifier.OBJECT);
                     _data.TownList("Events").Add(stored.DeepClone());
                     return stored;
                 }
-                case TownAction.EVENT_REMOVE:
+                case InstanceActionIdentifier.EVENT_REMOVE:
                     return RemoveEvent(Int(p, TownDataParameterIdentifier.OBJECT_TYPE), Str(p, TownDataParameterIdentifier.OBJECT_ID));
-                case TownAction.LEVELUP_REWARD_ADD:
+                case InstanceActionIdentifier.LEVELUP_REWARD_ADD:
                 {
-                    JObject box = Item(RewardBoxItemId, p, new JArray());
+                    JObject box = Item((int)ItemIdentifier.LEVELUP_REWARD_BOX, p, new JArray());
                     box["TileCoordinate"] = new JObject { ["x"] = 0, ["y"] = 0 };
                     box["PlayerLevel"] = Int(p, TownDataParameterIdentifier.PLAYER_LEVEL);
                     box["Spawned"] = false;
@@ -213,9 +193,9 @@ namespace DraroZo.GameServer
                     box["Rewards"] = new JArray();
                     return Add("LevelUpRewardBoxes", box, null);
                 }
-                case TownAction.LEVELUP_REWARD_REMOVE:
+                case InstanceActionIdentifier.LEVELUP_REWARD_REMOVE:
                     return Remove("LevelUpRewardBoxes", p);
-                case TownAction.MINIGAME_ADD:
+                case InstanceActionIdentifier.MINIGAME_ADD:
                 {
                     JObject fishing = new JObject
                     {

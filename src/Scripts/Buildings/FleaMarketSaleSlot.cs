@@ -39,6 +39,19 @@ namespace DraroZo.Avatar
         /// <param name="isSelected">True if the slot was selected, false if it was deselected</param>
         public void HandleSlotSelection(bool isSelected)
         {
+            if (_cameraManager == null)
+            {
+                return;
+            }
+
+            if (isSelected)
+            {
+                _cameraManager.SetFocusTarget(transform);
+            }
+            else
+            {
+                _cameraManager.ClearFocusTarget();
+            }
         }
 
         /// <summary>
@@ -49,6 +62,24 @@ namespace DraroZo.Avatar
         /// <param name="totalPrice">Total price in Meteor Stones of that amount of the item to put up for sale</param>
         public void SetItemOnSale(int itemId, int itemAmount, int totalPrice)
         {
+            if (_slotData == null)
+            {
+                FleaMarketBuilding fleaMarket = GetComponentInParent<FleaMarketBuilding>();
+                _slotData = new SaleSlotStateData(fleaMarket != null ? fleaMarket.UniqueId : 0, SaleSlotStateIdentifier.EMPTY, _slotId);
+            }
+
+            _slotData.ItemId = itemId;
+            _slotData.ItemAmount = itemAmount;
+            _slotData.Price = totalPrice;
+            _slotData.PurchasingPlayer = null;
+            _slotData.IsAdvertised = false;
+            _slotData.SaleStartTime = DateTime.UtcNow;
+            _slotData.SlotState = SaleSlotStateIdentifier.ON_SALE;
+
+            if (_levelInstanceService != null)
+            {
+                _levelInstanceService.UpdateSaleSlot(_slotData);
+            }
         }
 
         /// <summary>
@@ -57,6 +88,18 @@ namespace DraroZo.Avatar
         /// <param name="purchasingPlayer">PlayerProfile of the purchasing player</param>
         public virtual void MarkItemAsSold(PlayerProfile purchasingPlayer)
         {
+            if (_slotData == null)
+            {
+                return;
+            }
+
+            _slotData.PurchasingPlayer = purchasingPlayer;
+            _slotData.SlotState = SaleSlotStateIdentifier.WAITING_FOR_COLLECTION;
+
+            if (_levelInstanceService != null)
+            {
+                _levelInstanceService.UpdateSaleSlot(_slotData);
+            }
         }
 
         /// <summary>
@@ -64,6 +107,22 @@ namespace DraroZo.Avatar
         /// </summary>
         public void RemoveItem()
         {
+            if (_slotData == null)
+            {
+                return;
+            }
+
+            _slotData.ItemId = 0;
+            _slotData.ItemAmount = 0;
+            _slotData.Price = 0;
+            _slotData.PurchasingPlayer = null;
+            _slotData.IsAdvertised = false;
+            _slotData.SlotState = SaleSlotStateIdentifier.EMPTY;
+
+            if (_levelInstanceService != null)
+            {
+                _levelInstanceService.RemoveSaleSlot(_slotData.UniqueId);
+            }
         }
     }
 }

@@ -12,6 +12,8 @@ namespace UnityEngine
         internal bool _activeSelf = true;
         internal bool _isAsset;
         internal bool _dontDestroyOnLoad;
+        // Spawned by the game's server, which is another machine: the client's searches don't find it.
+        internal bool _serverWorld;
         internal int _sceneHandle = SceneManager.GetActiveScene().handle;
         private string _tag = "Untagged";
 
@@ -180,7 +182,7 @@ namespace UnityEngine
             bool rooted = name.StartsWith("/");
             foreach (GameObject go in Lifecycle.LiveObjects.ToArray())
             {
-                if (!IsAlive(go) || !go.activeInHierarchy || go.name != parts[parts.Length - 1])
+                if (!IsAlive(go) || !go.activeInHierarchy || go._serverWorld || go.name != parts[parts.Length - 1])
                 {
                     continue;
                 }
@@ -202,7 +204,7 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
         public static GameObject FindGameObjectWithTag(string tag) =>
-            Lifecycle.LiveObjects.FirstOrDefault(go => IsAlive(go) && go.activeInHierarchy && go._tag == tag);
+            Lifecycle.LiveObjects.FirstOrDefault(go => IsAlive(go) && go.activeInHierarchy && !go._serverWorld && go._tag == tag);
 
         #endregion
     }

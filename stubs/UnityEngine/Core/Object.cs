@@ -134,7 +134,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in Lifecycle.LiveObjects.ToArray())
             {
-                if (!IsAlive(go) || !go.activeInHierarchy)
+                if (!IsAlive(go) || !go.activeInHierarchy || go._serverWorld)
                 {
                     continue;
                 }

@@ -530,6 +530,10 @@ namespace UnityEngine.Networking
             {
                 Object.DontDestroyOnLoad(obj);
             }
+            foreach (Transform t in obj.GetComponentsInChildren<Transform>(true))
+            {
+                t.gameObject._serverWorld = true;
+            }
             uv.OnStartServer();
             uv.RebuildObservers(true);
         }

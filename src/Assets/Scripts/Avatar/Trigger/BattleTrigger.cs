@@ -31,6 +31,20 @@ namespace DraroZo.Avatar
 
         private void OnTriggerEnter(Collider collider)
         {
+            IPlayer player = collider.GetComponentInParent<IPlayer>();
+            if (_battleManager == null || player == null || !player.IsLocalPlayer)
+            {
+                return;
+            }
+
+            if (_isEntryTrigger)
+            {
+                _battleManager.StartBattle();
+            }
+            else
+            {
+                _battleManager.EndBattle();
+            }
         }
     }
 }

@@ -434,6 +434,12 @@ namespace DraroZo.Services.Client
 
         public void SkipToLevel(int level)
         {
+            Dictionary<GameStateParameterIdentifier, object> parameters = new Dictionary<GameStateParameterIdentifier, object>
+                {
+                    { GameStateParameterIdentifier.ID, level}
+                };
+
+            SendGameStateUpdateRequest(GameStateUpdateIdentifiers.EXPERIENCE_AND_LEVEL, parameters);
         }
 
         public bool RemoveItems(List<ItemTuple> items)

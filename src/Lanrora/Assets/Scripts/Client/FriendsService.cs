@@ -84,7 +84,55 @@ namespace DraroZo.Services.Client
 
         public void SendFriendRequest(PlayerProfile playerProfile)
         {
-            
+            if (_status != ServiceStatus.ONLINE)
+                return;
+
+            Status response = null;
+            Exception catchedException = null;
+
+            ThreadDispatcher.ExecuteThreadedAction(() =>
+            {
+                try
+                {
+                    UserId userId = new UserId(playerProfile.LanroraTag);
+                    response = _friendApi.FriendsAddPost(userId);
+                }
+                catch (Exception e)
+                {
+                    catchedException = e;
+                    response = null;
+                }
+            }, () =>
+            {
+                if (catchedException != null)
+                {
+                    Debug.LogError(string.Format("FriendsService -- Failed to Send a friend request, exception: {0}", catchedException.Message));
+                    return;
+                }
+
+                if (response == null)
+                {
+                    Debug.LogError(string.Format("FriendsService -- Received a null response when sending a friend request"));
+                    return;
+                }
+
+                // Add to Outgoing Friend Requests
+                _outgoingFriendRequests[playerProfile.LanroraTag] = playerProfile;
+
+                if (_notificationService == null)
+                {
+                    Debug.LogWarning("FriendsService -- Unable to send Friend Request Received notification, no access to notifications service");
+                }
+                else
+                {
+                    _notificationService.SendInternalNotification(playerProfile.LanroraTag, NotificationContentIdentifier.FRIEND_REQUEST_RECEIVED);
+                }
+
+                if (FriendRequestSent != null)
+                {
+                    FriendRequestSent(playerProfile);
+                }
+            });
         }
 
         public void CancelFriendRequest(PlayerProfile player)

@@ -45,6 +45,16 @@ namespace DraroZo.Avatar
 
 		private void ConfirmDestroy(BaseBuilding building)
 		{
+			if (_levelInstanceService == null || _panelManager == null) {
+				return;
+			}
+
+			_levelInstanceService.RemoveBuilding(building.UniqueId);
+
+			var buildingDestroyedPanel = _panelManager.ShowPanel(PanelViewIdentifier.BUILDING_DESTROYED, false, true, true) as BuildingDestroyedPanel;
+			if (buildingDestroyedPanel != null && building.ConfigData != null) {
+				buildingDestroyedPanel.ShowRefundInfo(building.ConfigData.GetLevel(1), building.CenterPoint);
+			}
 		}
 
 		private void Cancel(BaseBuilding building)

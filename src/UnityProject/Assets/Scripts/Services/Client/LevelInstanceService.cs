@@ -60,6 +60,30 @@ namespace DraroZo.Services.Client
 
         public void ChangeToNPCInstance()
         {
+            if (_serverProxy == null)
+            {
+                Debug.LogError("LevelInstanceService -- Failed to Join Session, unable to access Proxy Service");
+                return;
+            }
+
+            if (InstanceChangeBegan != null)
+            {
+                InstanceChangeBegan(_currentInstanceType, InstanceType.NPC);
+            }
+
+            //
+            // Record that we joined a town for analytic reasons
+            //
+            if (_events == null)
+            {
+                Debug.LogWarning("LevelInstanceService -- Unable to access GameEventService");
+            }
+            else
+            {
+                _events.RecordTownVisit("sarahTown", "SARAH#1000");
+            }
+
+            _serverProxy.JoinSession("SARAH#1000");
         }
 
         public void ChangeToHomeInstance()
@@ -1013,8 +1037,21 @@ namespace DraroZo.Services.Client
             return new List<SaleSlotStateData>(instance.SaleSlots.Values);
         }
 
+        public void UpdateSaleSlot(SaleSlotStateData slotData)
+        {
+            SendTownUpdateRequest(InstanceActionIdentifier.SALE_SLOT_UPDATE, new Dictionary<TownDataParameterIdentifier, object>
+            {
+                { TownDataParameterIdentifier.OBJECT_ID, slotData.UniqueId },
+                { TownDataParameterIdentifier.OBJECT, JsonConvert.SerializeObject(slotData) },
+            });
+        }
+
         public void RemoveSaleSlot(long uniqueId)
         {
+            SendTownUpdateRequest(InstanceActionIdentifier.SALE_SLOT_REMOVE, new Dictionary<TownDataParameterIdentifier, object>
+            {
+                { TownDataParameterIdentifier.OBJECT_ID, uniqueId },
+            });
         }
         #endregion //SaleSlot Functions
 
@@ -1308,9 +1345,19 @@ namespace DraroZo.Services.Client
                             break;
                         }
                     case InstanceActionIdentifier.SALE_SLOT_ADD:
+                    case InstanceActionIdentifier.SALE_SLOT_UPDATE:
+                        {
+                            SaleSlotStateData saleSlot = DeserializeResponsePayload<SaleSlotStateData>(payload);
+                            if (saleSlot != null)
+                            {
+                                _currentInstance.SaleSlots[saleSlot.UniqueId] = saleSlot;
+                            }
+                            break;
+                        }
                     case InstanceActionIdentifier.SALE_SLOT_REMOVE:
                         {
-                            throw new NotImplementedException("LevelInstanceService -- Sale Slot response handling hasn't been setup");
+                            _currentInstance.SaleSlots.Remove(DeserializeResponsePayload<long>(payload));
+                            break;
                         }
                     case InstanceActionIdentifier.NPC_ADD:
                         {

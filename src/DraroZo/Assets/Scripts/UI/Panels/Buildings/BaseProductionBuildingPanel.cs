@@ -187,6 +187,14 @@ namespace DraroZo.Avatar
 
         protected void CollectProducts()
         {
+            if (bar == null || _inputController == null)
+            {
+                return;
+            }
+
+            // Interacting with a building whose production is completed collects its products on the server
+            _inputController.HandleInteraction(bar);
+            StartCoroutine(HandleCollectProductsCallback());
         }
 
         private IEnumerator HandleCollectProductsCallback()

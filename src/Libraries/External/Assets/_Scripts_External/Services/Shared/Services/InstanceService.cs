@@ -157,6 +157,7 @@ namespace DraroZo.Services.Shared
         void AddSaleSlot(long buildingUid, SaleSlotStateIdentifier slotState);
         SaleSlotStateData GetSaleSlot(long uniqueId, bool fromHomeInstance = false);
         List<SaleSlotStateData> GetAllSaleSlots(bool fromHomeInstance = false);
+        void UpdateSaleSlot(SaleSlotStateData slotData);
         void RemoveSaleSlot(long uniqueId);
 
         //--- Areas ---
