@@ -134,10 +134,5 @@ namespace DraroZo.GameServer
             ["IsOnline"] = false,
             ["LocationId"] = user.UserId
         };
-
-        // The player's own profile as a REST UserProfile.
-        public UserProfile OwnerUserProfile() =>
-            new UserProfile(OwnerTag, (string)Profile["Name"], (int?)Profile["AvatarId"], (int?)Profile["CustomizationId"],
-                            (int?)Profile["PlayerLevel"], (string)Profile["PersonalQuote"]);
     }
 }

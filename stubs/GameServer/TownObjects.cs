@@ -1,8 +1,8 @@
 // Stand-in for the game's server (a plain stand-in in this process, on 127.0.0.1): the networked objects of the town. When
 // the first player joins, the server spawns the networked managers of a town and one object for each building,
-// harvestable, item, statue, gift and NPC the town holds, from the prefab paths of config.json (Resources.Load, then
-// NetworkServer.Spawn); the town update requests add, move and remove them. Each gets the [SyncVar] _uniqueId by which
-// its client copy finds its state in LevelInstanceService, which the server's own (not rebuilt) init code would set.
+// harvestable, item, statue, gift and NPC the town holds, from the prefab paths of config.json (Resources.Load, the
+// script's server-side init with its state, then NetworkServer.Spawn); the town update requests add, move and remove
+// them. The client copy finds its state in LevelInstanceService by the UniqueId that the init gives it.
 // World positions are the tiles' coordinates at one unit a tile.
 using System.Collections.Generic;
 using System.Linq;
@@ -90,7 +90,14 @@ namespace DraroZo.GameServer
             {
                 return;
             }
-            SetUniqueId(obj, uniqueId);
+            try
+            {
+                Initialize(kind, obj, state);
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogError("GameServer -- " + kind + " " + uniqueId + " (" + path + ") failed its server-side init: " + e);
+            }
             NetworkServer.Spawn(obj);
             _spawned[uniqueId] = obj;
         }
@@ -196,19 +203,41 @@ namespace DraroZo.GameServer
             return Quaternion.Euler(0f, 90f * (int)rotation, 0f);
         }
 
-        // The _uniqueId [SyncVar] of the object's networked scripts (BaseBuilding, BaseHarvestable, BaseItem, NPC...).
-        private static void SetUniqueId(GameObject obj, long uniqueId)
+        // The server-side init of the object's script with its state, before it is spawned: what the game's server does.
+        private static void Initialize(Kind kind, GameObject obj, JObject state)
         {
-            foreach (NetworkBehaviour behaviour in obj.GetComponents<NetworkBehaviour>())
+            switch (kind)
             {
-                for (System.Type type = behaviour.GetType(); type != null && type != typeof(NetworkBehaviour); type = type.BaseType)
-                {
-                    FieldInfo field = type.GetField("_uniqueId", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                    if (field != null && field.FieldType == typeof(long))
+                case Kind.Building:
+                    BaseBuilding building = obj.GetComponent<BaseBuilding>();
+                    if (building != null)
                     {
-                        field.SetValue(behaviour, uniqueId);
+                        building.InitBuilding(state.ToObject<BuildingStateData>(), false);
+                        // InitBuilding's body is empty in the first commit: the [SyncVar] _uniqueId by which the client's
+                        // copy finds its state in LevelInstanceService is set here.
+                        typeof(BaseBuilding).GetField("_uniqueId", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(building, (long)state["UniqueId"]);
                     }
-                }
+                    break;
+                case Kind.Harvestable:
+                    obj.GetComponent<BaseHarvestable>()?.Init(state.ToObject<HarvestableStateData>());
+                    break;
+                case Kind.Item:
+                    obj.GetComponent<BaseItem>()?.InitItem(state.ToObject<ItemStateData>());
+                    break;
+                case Kind.Statue:
+                    obj.GetComponent<BaseItem>()?.InitItem(state.ToObject<StatueStateData>());
+                    break;
+                case Kind.Gift:
+                    obj.GetComponent<BaseItem>()?.InitItem(state.ToObject<GiftStateData>());
+                    break;
+                case Kind.Npc:
+                    NPC npc = obj.GetComponent<NPC>();
+                    if (npc != null)
+                    {
+                        npc.Network_uniqueId = (long)state["UniqueId"];
+                    }
+                    obj.GetComponent<NPCTracker>()?.SetInfo((int)state["CharacterId"], (long)state["UniqueId"]);
+                    break;
             }
         }
 

@@ -3,10 +3,10 @@
 // - on connect: ConnectionInfo, a StringMessage with the connection's new Guid;
 // - SessionInfo request (a session id from the session endpoint): the JSON of SessionInfoResponseMessage (IsValid,
 //   SceneName, Config, TownData, InstanceOwnerProfile, InstanceType, PlayerPermissions, PlayerState, Profile) cut into
-//   Fragmented messages (the last one Complete) as ServerProxyService reassembles them; then the town's networked objects
-//   are spawned (once) and the online players sent (Presence);
+//   Fragmented messages (the last one Complete) as ServerProxyService reassembles them; then the online players (Presence);
 // - KeepAlive: noted; LatencyCheck: answered with Ping carrying the same sent time (UNETService reads the latency);
-// - AddPlayer / RequestObjectSpawn (a RequestSpawnMessage): the named prefab spawned for that connection;
+// - AddPlayer / RequestObjectSpawn (a RequestSpawnMessage): the named prefab spawned for that connection; the first
+//   player spawns the town's networked objects, which the connection gets once it is ready (AddPlayer makes it ready);
 // - Inventory, GameStateUpdateReadStatic, UpdateTownDataRequest and PlayerRelationship requests: applied to the stored
 //   data and answered with the Inventory, GameState, Town and (fragmented) PlayerRelationship messages that
 //   PlayerDataService, LevelInstanceService and PlayerRelationshipService read.
@@ -37,8 +37,8 @@ namespace DraroZo.GameServer
         private readonly ServerData _data;
         private readonly TownObjects _objects;
         private readonly TownUpdates _updates;
-        private readonly Dictionary<NetworkConnection, Guid> _connectionIds = new Dictionary<NetworkConnection, Guid>();
         private readonly List<NetworkConnection> _inTown = new List<NetworkConnection>();
+        private int _fragmentedChannel = Channels.DefaultReliable;
 
         public TownServer(ServerData data)
         {
@@ -49,6 +49,7 @@ namespace DraroZo.GameServer
 
         public bool Start(string address, int port)
         {
+            Configure();
             NetworkServer.RegisterHandler(MsgType.Connect, OnConnect);
             NetworkServer.RegisterHandler(MsgType.Disconnect, OnDisconnect);
             NetworkServer.RegisterHandler(MsgType.AddPlayer, OnAddPlayer);
@@ -67,9 +68,32 @@ namespace DraroZo.GameServer
         {
             _objects.DestroyAll();
             NetworkServer.Shutdown();
-            _connectionIds.Clear();
             _inTown.Clear();
         }
+
+        // The connection settings that the game's client and server share (Resources "ServerConnectionSettings"): the same
+        // channels in the same order. The game's messages go on the fragmented channel, as the client sends its own.
+        private void Configure()
+        {
+            ServerConnectionSettings settings = Resources.Load<ServerConnectionSettings>("ServerConnectionSettings");
+            if (settings == null)
+            {
+                Debug.LogError("GameServer -- No ServerConnectionSettings in Resources, the UNET server keeps UNET's default channels");
+                return;
+            }
+            ConnectionConfig config = new ConnectionConfig(settings.Settings);
+            foreach (QosType channelType in settings.ChannelTypes)
+            {
+                int channelId = config.AddChannel(channelType);
+                if (channelType == QosType.ReliableFragmented)
+                {
+                    _fragmentedChannel = channelId;
+                }
+            }
+            NetworkServer.Configure(new HostTopology(config, settings.MaxDefaultConnections));
+        }
+
+        private void Send(NetworkConnection conn, AvatarMessageCode code, MessageBase msg) => conn.SendByChannel((short)code, msg, _fragmentedChannel);
 
         private static void Register(AvatarMessageCode code, NetworkMessageDelegate handler) => NetworkServer.RegisterHandler((short)code, handler);
 
@@ -78,14 +102,12 @@ namespace DraroZo.GameServer
         private void OnConnect(NetworkMessage netMsg)
         {
             Guid id = Guid.NewGuid();
-            _connectionIds[netMsg.conn] = id;
             Debug.Log("GameServer -- Connection " + netMsg.conn.connectionId + " gets id " + id);
             netMsg.conn.Send((short)AvatarMessageCode.ConnectionInfo, new StringMessage { value = id.ToString() });
         }
 
         private void OnDisconnect(NetworkMessage netMsg)
         {
-            _connectionIds.Remove(netMsg.conn);
             NetworkServer.DestroyPlayersForConnection(netMsg.conn);
             if (_inTown.Remove(netMsg.conn))
             {
@@ -130,12 +152,12 @@ namespace DraroZo.GameServer
             }
             lock (_data.Sync)
             {
-                _objects.SpawnTown();
-                SendPresence(PresenceUpdateIdentifier.ONLINE_PLAYERS, new JArray(_inTown.Select(_ => _data.Profile.DeepClone())));
+                // The players in the town: this server's one player.
+                SendPresence(PresenceUpdateIdentifier.ONLINE_PLAYERS, new JArray(_data.Profile.DeepClone()));
             }
         }
 
-        private static void SendFragmented(NetworkConnection conn, AvatarMessageCode code, string json)
+        private void SendFragmented(NetworkConnection conn, AvatarMessageCode code, string json)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(json);
             int offset = 0;
@@ -145,7 +167,7 @@ namespace DraroZo.GameServer
                 byte[] chunk = new byte[count];
                 Array.Copy(bytes, offset, chunk, 0, count);
                 offset += count;
-                conn.Send((short)AvatarMessageCode.Fragmented, new FragmentedResponseMessage(code, offset >= bytes.Length, chunk));
+                Send(conn, AvatarMessageCode.Fragmented, new FragmentedResponseMessage(code, offset >= bytes.Length, chunk));
             }
             while (offset < bytes.Length);
         }
@@ -155,7 +177,7 @@ namespace DraroZo.GameServer
             ActionPayloadEventMessage msg = new ActionPayloadEventMessage((int)action, profiles.ToString(Formatting.None));
             foreach (NetworkConnection conn in _inTown)
             {
-                conn.Send((short)AvatarMessageCode.Presence, msg);
+                Send(conn, AvatarMessageCode.Presence, msg);
             }
         }
 
@@ -187,6 +209,12 @@ namespace DraroZo.GameServer
             }
             TownObjects.SetTrackingInfo(player, request.ConnectionId, request.TrackingId);
             Debug.Log("GameServer -- Player " + request.PrefabPath + " for connection " + netMsg.conn.connectionId);
+            // The town's objects are spawned when its first player enters: their server-side init reads the game
+            // configuration through the services of this process, which the client sets up from the session info.
+            lock (_data.Sync)
+            {
+                _objects.SpawnTown();
+            }
             NetworkServer.AddPlayerForConnection(netMsg.conn, player, msg.playerControllerId);
         }
 
@@ -268,7 +296,7 @@ namespace DraroZo.GameServer
                     answer = new ActionPayloadEventMessage((int)InventoryUpdateIdentifier.ENTIRE_INVENTORY, inventory.ToString(Formatting.None));
                 }
             }
-            netMsg.conn.Send((short)AvatarMessageCode.Inventory, answer);
+            Send(netMsg.conn, AvatarMessageCode.Inventory, answer);
         }
 
         // PlayerDataService's profile, milestone and onboarding requests; answered with the GameState message of the same action.
@@ -291,7 +319,7 @@ namespace DraroZo.GameServer
                 Debug.LogWarning("GameServer -- Game state request " + action + " is not one the client sends, ignored");
                 return;
             }
-            netMsg.conn.Send((short)AvatarMessageCode.GameState, new ActionPayloadEventMessage((int)action, payload.ToString(Formatting.None)));
+            Send(netMsg.conn, AvatarMessageCode.GameState, new ActionPayloadEventMessage((int)action, payload.ToString(Formatting.None)));
         }
 
         private JToken ApplyGameState(GameStateUpdateIdentifiers action, Dictionary<GameStateParameterIdentifier, object> p)
@@ -403,7 +431,11 @@ namespace DraroZo.GameServer
             TownDataUpdateEventMessage answer = new TownDataUpdateEventMessage(request.ActionId, payload);
             foreach (NetworkConnection conn in _inTown)
             {
-                conn.Send((short)AvatarMessageCode.Town, answer);
+                Send(conn, AvatarMessageCode.Town, answer);
+            }
+            lock (_data.Sync)
+            {
+                _updates.ApplyToObjects();
             }
         }
 

@@ -2,8 +2,8 @@
 // (TownDataUpdateRequestMessage, sent by LevelInstanceService) applied to the stored town (SavedInstance JSON). Each
 // answer's payload is what LevelInstanceService.ProcessTownUpdateEvent reads for that action: the added or changed
 // state data (BuildingStateData, ItemStateData, ... as the game serializes them), the removed object's UniqueId, the
-// unlocked area's id, the updated tiles. Added and removed buildings, items, statues, gifts and NPCs are spawned and
-// destroyed with them.
+// unlocked area's id, the updated tiles. Added, moved and removed buildings, items, statues, gifts and NPCs are spawned,
+// placed and destroyed once the answer is sent (their client copies read their state from it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +19,8 @@ namespace DraroZo.GameServer
     {
         private readonly ServerData _data;
         private readonly TownObjects _objects;
+        // Changes of the networked objects, made once the answer is sent: a client copy finds its state in the answer.
+        private readonly List<Action> _objectChanges = new List<Action>();
 
         public TownUpdates(ServerData data, TownObjects objects)
         {
@@ -35,6 +37,16 @@ namespace DraroZo.GameServer
                 Debug.LogWarning("GameServer -- Town request " + action + " changed nothing");
             }
             return answer?.ToString(Formatting.None);
+        }
+
+        // Spawns, moves and destroys the networked objects of the last applied request.
+        public void ApplyToObjects()
+        {
+            foreach (Action change in _objectChanges)
+            {
+                change();
+            }
+            _objectChanges.Clear();
         }
 
         private JToken ApplyToTown(InstanceActionIdentifier action, Dictionary<TownDataParameterIdentifier, object> p)
@@ -221,7 +233,7 @@ namespace DraroZo.GameServer
             _data.TownList(list).Add(state);
             if (kind.HasValue)
             {
-                _objects.Spawn(kind.Value, state);
+                _objectChanges.Add(() => _objects.Spawn(kind.Value, state));
             }
             return state.DeepClone();
         }
@@ -236,7 +248,7 @@ namespace DraroZo.GameServer
             change(state);
             if (kind.HasValue)
             {
-                _objects.Place(kind.Value, state);
+                _objectChanges.Add(() => _objects.Place(kind.Value, state));
             }
             return state.DeepClone();
         }
@@ -250,7 +262,7 @@ namespace DraroZo.GameServer
                 return null;
             }
             state.Remove();
-            _objects.Despawn(uniqueId);
+            _objectChanges.Add(() => _objects.Despawn(uniqueId));
             return uniqueId;
         }
 

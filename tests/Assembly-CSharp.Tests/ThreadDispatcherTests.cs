@@ -6,13 +6,12 @@ using Xunit;
 namespace DraroZo.Tests
 {
     // The game hands worker-thread results back to the main thread through ThreadDispatcher (the session request does).
-    [Collection("Engine")]
+    [Collection("Game")]
     public class ThreadDispatcherTests
     {
         [Fact]
         public void ThreadedActionCallbackRunsOnTheMainThreadInTheFrameLoop()
         {
-            PlayerLoop.Reset();
             ThreadDispatcher.AttachToGameObject(new GameObject("Dispatcher"));
             int mainThread = Thread.CurrentThread.ManagedThreadId;
             int workerThread = -1, callbackThread = -1;

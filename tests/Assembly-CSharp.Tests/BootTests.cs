@@ -1,0 +1,47 @@
+using DraroZo.Avatar;
+using DraroZo.Services;
+using DraroZo.Services.Client;
+using DraroZo.Services.Shared;
+using Newtonsoft.Json.Linq;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace DraroZo.Tests
+{
+    // Job 1, launch and join the home town: the start (AvatarInitializer) against the game-server stand-in.
+    [Collection("Game")]
+    public class BootTests
+    {
+        private readonly GameFixture _game;
+
+        public BootTests(GameFixture game)
+        {
+            _game = game;
+        }
+
+        [Fact]
+        public void StartLoadsTheSessionsTownWithItsConfigurationPlayerAndTown()
+        {
+            Assert.True(_game.Booted);
+            Assert.Equal(_game.Server.Data.SceneName, SceneManager.GetActiveScene().name);
+            Assert.NotEmpty(ClientScene.objects);
+
+            JObject building = (JObject)_game.Server.Data.Config["BuildingData"][0];
+            BaseGameConfigurationService config = _game.Service<BaseGameConfigurationService>();
+            Assert.Equal((string)building["Name"], config.GetBuilding((int)building["Id"]).Name);
+
+            PlayerDataService player = _game.Service<PlayerDataService>();
+            Assert.Equal((string)_game.Server.Data.Profile["Name"], player.PlayerName);
+
+            JObject placed = (JObject)_game.Server.Data.Town["Buildings"][0];
+            IInstanceService town = _game.Service<IInstanceService>();
+            Assert.Equal((int)placed["BuildingId"], town.GetBuilding((long)placed["UniqueId"]).BuildingId);
+
+            Assert.Equal(ServiceStatus.ONLINE, player.Status);
+            Assert.Equal(ServiceStatus.ONLINE, town.Status);
+            Assert.Equal(ServiceStatus.ONLINE, _game.Service<IMultiplayerService>().Status);
+            Assert.Equal(ServiceStatus.ONLINE, _game.Service<SceneControlService>().Status);
+        }
+    }
+}
