@@ -38,12 +38,9 @@ namespace Amazon.Runtime
         public object State { get; set; }
     }
 
-    // Runs callbacks on the main thread: queued and run at the start of the engine's next frame, as the Unity SDK's dispatcher does.
+    // Callbacks run on the main thread at the next frame, as the Unity SDK's dispatcher does, unless the options ask otherwise.
     internal static class MainThreadDispatcher
     {
-        private static readonly Queue<Action> s_pending = new Queue<Action>();
-        private static bool s_registered;
-
         public static void Post(Action action, AsyncOptions options)
         {
             if (options != null && !options.ExecuteCallbackOnMainThread)
@@ -51,36 +48,7 @@ namespace Amazon.Runtime
                 action();
                 return;
             }
-            lock (s_pending)
-            {
-                if (!s_registered)
-                {
-                    s_registered = true;
-                    PlayerLoop.AddFrameCallback(Drain);
-                }
-                s_pending.Enqueue(action);
-            }
-        }
-
-        private static void Drain()
-        {
-            Action[] actions;
-            lock (s_pending)
-            {
-                actions = s_pending.ToArray();
-                s_pending.Clear();
-            }
-            foreach (Action action in actions)
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
+            PlayerLoop.Post(action);
         }
     }
 }

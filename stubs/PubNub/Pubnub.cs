@@ -153,7 +153,7 @@ namespace PubNubMessaging.Core
                     string json = new JArray(payload.DeepClone(), timetoken.ToString(), channel).ToString(Formatting.None);
                     if (callback != null)
                     {
-                        MainThreadDispatcher.Post(() => callback(json));
+                        UnityEngine.PlayerLoop.Post(() => callback(json));
                     }
                 }
                 Deliver(userCallback, new JArray(1, "Sent", timetoken.ToString(), channel));
@@ -282,7 +282,7 @@ namespace PubNubMessaging.Core
             {
                 if (listener != null)
                 {
-                    MainThreadDispatcher.Post(() => listener(json));
+                    UnityEngine.PlayerLoop.Post(() => listener(json));
                 }
             }
         }
@@ -293,7 +293,7 @@ namespace PubNubMessaging.Core
             if (wrapped != null)
             {
                 string json = response.ToString(Formatting.None);
-                MainThreadDispatcher.Post(() => wrapped(json));
+                UnityEngine.PlayerLoop.Post(() => wrapped(json));
             }
         }
 
@@ -316,7 +316,7 @@ namespace PubNubMessaging.Core
             if (errorCallback != null)
             {
                 var error = new PubnubClientError(statusCode, message, description, channel);
-                MainThreadDispatcher.Post(() => errorCallback(error));
+                UnityEngine.PlayerLoop.Post(() => errorCallback(error));
             }
         }
 

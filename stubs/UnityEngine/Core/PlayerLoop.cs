@@ -22,6 +22,38 @@ namespace UnityEngine
 
         public static void RemoveFrameCallback(Action callback) => s_frameCallbacks.Remove(callback);
 
+        // Runs an action on the main thread at the start of the next frame (SDK callbacks from other threads come this way).
+        public static void Post(Action action)
+        {
+            lock (s_posted)
+            {
+                s_posted.Enqueue(action);
+            }
+        }
+
+        private static readonly Queue<Action> s_posted = new Queue<Action>();
+
+        private static void RunPosted()
+        {
+            Action[] actions;
+            lock (s_posted)
+            {
+                actions = s_posted.ToArray();
+                s_posted.Clear();
+            }
+            foreach (Action action in actions)
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+
         public static void RunFrames(int frames)
         {
             for (int i = 0; i < frames; i++)
@@ -97,6 +129,7 @@ namespace UnityEngine
                 System.Threading.Thread.Sleep(1);
             }
             Time.Advance(DeltaTime);
+            RunPosted();
             foreach (Action callback in s_frameCallbacks.ToArray())
             {
                 try

@@ -217,7 +217,7 @@ namespace UnityEngine.Purchasing
             var products = builder.products
                 .Select(d => new Product(d, new ProductMetadata("$0.00", d.id, string.Empty, "USD", 0m)))
                 .ToArray();
-            PurchasingDispatcher.Post(() =>
+            PlayerLoop.Post(() =>
             {
                 if (products.Length == 0)
                 {
@@ -262,17 +262,17 @@ namespace UnityEngine.Purchasing
                 StandardPurchasingModule.TestPayNextPurchase = false;
                 if (_inFlight != null || _pending.Contains(product))
                 {
-                    PurchasingDispatcher.Post(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
+                    PlayerLoop.Post(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
                     return;
                 }
                 if (!pay)
                 {
                     Debug.Log("UnityPurchasing -- no payment on this machine: purchase of " + product.definition.id + " fails");
-                    PurchasingDispatcher.Post(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable));
+                    PlayerLoop.Post(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable));
                     return;
                 }
                 _inFlight = product;
-                PurchasingDispatcher.Post(() =>
+                PlayerLoop.Post(() =>
                 {
                     _inFlight = null;
                     product.transactionID = Guid.NewGuid().ToString();
@@ -294,44 +294,4 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    // Store answers reach the listener as Unity IAP's do: later, on the main thread (the engine's next frame).
-    internal static class PurchasingDispatcher
-    {
-        private static readonly Queue<Action> s_pending = new Queue<Action>();
-        private static bool s_registered;
-
-        public static void Post(Action action)
-        {
-            lock (s_pending)
-            {
-                if (!s_registered)
-                {
-                    s_registered = true;
-                    PlayerLoop.AddFrameCallback(Drain);
-                }
-                s_pending.Enqueue(action);
-            }
-        }
-
-        private static void Drain()
-        {
-            Action[] actions;
-            lock (s_pending)
-            {
-                actions = s_pending.ToArray();
-                s_pending.Clear();
-            }
-            foreach (Action action in actions)
-            {
-                try
-                {
-                    action();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
-        }
-    }
 }
