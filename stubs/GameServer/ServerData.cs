@@ -1,7 +1,9 @@
 // Stand-in for the game's server (a plain stand-in in this process, on 127.0.0.1): its stored data. It starts from the
 // files in Data/ (config.json: GameConfigurationWrapper JSON, town.json: SavedInstance, player.json: PlayerStateData,
 // profile.json: PlayerProfile, session.json: the scene, instance type and permissions of a session, and, when present,
-// friends.json: {"friends","incoming","outgoing"} lists of REST UserProfiles) and keeps every change in memory. The REST
+// friends.json: {"friends","incoming","outgoing"} lists of REST UserProfiles, and visits.json: the towns that a session may
+// visit instead of the player's own, by session type ("common", "SARAH#1000", a player's LanroraTag): {InstanceType,
+// PlayerPermissions, InstanceOwnerProfile, TownData (SavedInstance), SceneName (optional)}) and keeps every change in memory. The REST
 // endpoints run on worker threads and the UNET handlers on the frame loop: both hold Sync while they touch the data.
 using System;
 using System.Collections.Generic;
@@ -23,12 +25,23 @@ namespace DraroZo.GameServer
         };
 
         private long _lastUniqueId;
+        private JObject _sessionTown;
 
         public readonly object Sync = new object();
 
         public JObject Config { get; private set; }
 
         public JObject Town { get; set; }
+
+        // The town that the sessions are in, which the town requests change and whose objects are spawned: the player's
+        // own (Town) unless the last session visits another.
+        public JObject SessionTown
+        {
+            get => _sessionTown ?? Town;
+            set => _sessionTown = value == Town ? null : value;
+        }
+
+        public Dictionary<string, JObject> Visits { get; private set; }
 
         public JObject PlayerState { get; private set; }
 
@@ -60,6 +73,7 @@ namespace DraroZo.GameServer
         {
             JObject session = Read(folder, "session.json");
             JObject friends = File.Exists(Path.Combine(folder, "friends.json")) ? Read(folder, "friends.json") : new JObject();
+            JObject visits = File.Exists(Path.Combine(folder, "visits.json")) ? Read(folder, "visits.json") : new JObject();
             ServerData data = new ServerData
             {
                 Config = Read(folder, "config.json"),
@@ -71,7 +85,8 @@ namespace DraroZo.GameServer
                 PlayerPermissions = (int?)session["PlayerPermissions"] ?? 0,
                 Friends = friends["friends"]?.ToObject<List<UserProfile>>() ?? new List<UserProfile>(),
                 IncomingRequests = friends["incoming"]?.ToObject<List<UserProfile>>() ?? new List<UserProfile>(),
-                OutgoingRequests = friends["outgoing"]?.ToObject<List<UserProfile>>() ?? new List<UserProfile>()
+                OutgoingRequests = friends["outgoing"]?.ToObject<List<UserProfile>>() ?? new List<UserProfile>(),
+                Visits = visits.Properties().ToDictionary(p => p.Name, p => (JObject)p.Value, StringComparer.OrdinalIgnoreCase)
             };
             data._lastUniqueId = data.AllUniqueIds().DefaultIfEmpty(0).Max();
             return data;
@@ -86,19 +101,20 @@ namespace DraroZo.GameServer
         }
 
         private IEnumerable<long> AllUniqueIds() =>
-            UniqueIdLists.SelectMany(name => Town[name] as JArray ?? new JArray())
-                         .Select(entry => (long?)entry["UniqueId"] ?? 0);
+            Visits.Values.Select(visit => (JObject)visit["TownData"]).Append(Town)
+                  .SelectMany(town => UniqueIdLists.SelectMany(name => town[name] as JArray ?? new JArray()))
+                  .Select(entry => (long?)entry["UniqueId"] ?? 0);
 
         // A new id for an object of the town, above every id it holds.
         public long NextUniqueId() => ++_lastUniqueId;
 
-        // The town's list of that name (SavedInstance field), made when missing.
+        // The session town's list of that name (SavedInstance field), made when missing.
         public JArray TownList(string name)
         {
-            if (!(Town[name] is JArray list))
+            if (!(SessionTown[name] is JArray list))
             {
                 list = new JArray();
-                Town[name] = list;
+                SessionTown[name] = list;
             }
             return list;
         }

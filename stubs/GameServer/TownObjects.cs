@@ -1,13 +1,16 @@
 // Stand-in for the game's server (a plain stand-in in this process, on 127.0.0.1): the networked objects of the town. When
 // the first player joins, the server spawns the networked managers of a town and one object for each building,
-// harvestable, item, statue, gift and NPC the town holds, from the prefab paths of config.json (Resources.Load, the
-// script's server-side init with its state, then NetworkServer.Spawn); the town update requests add, move and remove
-// them. The client copy finds its state in LevelInstanceService by the UniqueId that the init gives it.
+// harvestable, item, statue, gift, NPC, minion, loot and level-up reward box the town holds, from the prefab paths of
+// config.json (loot and reward boxes: the game's own; Resources.Load, the script's server-side init with its state, then
+// NetworkServer.Spawn); the town update requests add, move and remove them. The client copy finds its state in
+// LevelInstanceService by the UniqueId that the init gives it.
 // World positions are the tiles' coordinates at one unit a tile.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using DraroZo.Avatar;
+using DraroZo.Services;
+using DraroZo.Services.Shared;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -23,14 +26,18 @@ namespace DraroZo.GameServer
             Item,
             Statue,
             Gift,
-            Npc
+            Npc,
+            Minion,
+            Loot,
+            RewardBox
         }
 
         // The SavedInstance lists whose entries are networked objects.
         internal static readonly (string List, Kind Kind)[] SpawnedLists =
         {
             ("Buildings", Kind.Building), ("Harvestables", Kind.Harvestable), ("Items", Kind.Item),
-            ("Statues", Kind.Statue), ("Gifts", Kind.Gift), ("NPCs", Kind.Npc)
+            ("Statues", Kind.Statue), ("Gifts", Kind.Gift), ("NPCs", Kind.Npc), ("Minions", Kind.Minion),
+            ("Loot", Kind.Loot), ("LevelUpRewardBoxes", Kind.RewardBox)
         };
 
         // The networked managers of a town.
@@ -93,6 +100,10 @@ namespace DraroZo.GameServer
             try
             {
                 Initialize(kind, obj, state);
+                if (kind == Kind.Npc)
+                {
+                    InitializeFakePlayer(obj, state);
+                }
             }
             catch (System.Exception e)
             {
@@ -164,6 +175,12 @@ namespace DraroZo.GameServer
                     return AvatarPrefabPaths.GIFT_BOX_PREFAB_PATH;
                 case Kind.Npc:
                     return (string)_data.ConfigEntry("NPCData", (int)state["CharacterId"])?["PrefabPath"];
+                case Kind.Minion:
+                    return (string)_data.ConfigEntry("MinionData", (int)state["CharacterId"], "MinionId")?["PrefabPath"];
+                case Kind.Loot:
+                    return AvatarInitializer.Instance.ServiceManager.GetGameService<BaseGameConfigurationService>().GetLootItemPath((int)state["LootId"]);
+                case Kind.RewardBox:
+                    return state.ToObject<RewardBoxStateData>().PrefabPath;
                 default:
                     return null;
             }
@@ -178,7 +195,9 @@ namespace DraroZo.GameServer
                 case Kind.Harvestable:
                     return TilesCenter(null, state["TileCoordinates"]);
                 case Kind.Npc:
-                    JToken p = state["CurrentPosition"];
+                case Kind.Minion:
+                case Kind.Loot:
+                    JToken p = state[kind == Kind.Loot ? "LootPosition" : "CurrentPosition"];
                     return p == null ? Vector3.zero : new Vector3((float?)p["x"] ?? 0, (float?)p["y"] ?? 0, (float?)p["z"] ?? 0);
                 default:
                     return TilesCenter(state["OccupiedTiles"] as JArray, state["TileCoordinate"]);
@@ -231,6 +250,7 @@ namespace DraroZo.GameServer
                     obj.GetComponent<BaseItem>()?.InitItem(state.ToObject<GiftStateData>());
                     break;
                 case Kind.Npc:
+                case Kind.Minion:
                     NPC npc = obj.GetComponent<NPC>();
                     if (npc != null)
                     {
@@ -238,6 +258,31 @@ namespace DraroZo.GameServer
                     }
                     obj.GetComponent<NPCTracker>()?.SetInfo((int)state["CharacterId"], (long)state["UniqueId"]);
                     break;
+                case Kind.Loot:
+                    obj.GetComponent<LootItem>()?.Init(state.ToObject<LootStateData>());
+                    break;
+                case Kind.RewardBox:
+                    obj.GetComponent<BaseItem>()?.InitItem(state.ToObject<RewardBoxStateData>());
+                    break;
+            }
+        }
+
+        // A fake player NPC (Sarah) shows a player's profile: its name from NPCData, its town's location id ("SARAH#1000",
+        // the id that LevelInstanceService joins for Sarah's town).
+        private void InitializeFakePlayer(GameObject obj, JObject state)
+        {
+            FakePlayerNPC fakePlayer = obj.GetComponent<FakePlayerNPC>();
+            if (fakePlayer != null)
+            {
+                SyncedPlayerProfile profile = new SyncedPlayerProfile
+                {
+                    Name = (string)_data.ConfigEntry("NPCData", (int)state["CharacterId"])?["Name"],
+                    LanroraTag = "SARAH#1000",
+                    PlayerLevel = 1,
+                    AvatarId = 1,
+                    CustomizationId = 1
+                };
+                typeof(FakePlayerNPC).GetField("_fakePlayerProfile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(fakePlayer, profile);
             }
         }
 

@@ -2,7 +2,8 @@
 // the engine's NetworkServer and speaks the game's protocol (AvatarMessageCode, the messages of src/Scripts/Game):
 // - on connect: ConnectionInfo, a StringMessage with the connection's new Guid;
 // - SessionInfo request (a session id from the session endpoint): the JSON of SessionInfoResponseMessage (IsValid,
-//   SceneName, Config, TownData, InstanceOwnerProfile, InstanceType, PlayerPermissions, PlayerState, Profile) cut into
+//   SceneName, Config, TownData, InstanceOwnerProfile, InstanceType, PlayerPermissions, PlayerState, Profile) of the town
+//   that the session type names (the player's own, or a town of ServerData.Visits with its permissions) cut into
 //   Fragmented messages (the last one Complete) as ServerProxyService reassembles them; then the online players (Presence);
 // - KeepAlive: noted; LatencyCheck: answered with Ping carrying the same sent time (UNETService reads the latency);
 // - AddPlayer / RequestObjectSpawn (a RequestSpawnMessage): the named prefab spawned for that connection; the first
@@ -125,22 +126,33 @@ namespace DraroZo.GameServer
             bool valid;
             lock (_data.Sync)
             {
-                valid = !string.IsNullOrEmpty(request.SessionId) && _data.Sessions.ContainsKey(request.SessionId);
+                // The session type that the session was asked for: the player's own town ("" or its own tag) or a visit.
+                string type = null;
+                JObject visit = null;
+                valid = !string.IsNullOrEmpty(request.SessionId) && _data.Sessions.TryGetValue(request.SessionId, out type)
+                        && (type.Length == 0 || string.Equals(type, _data.OwnerTag, StringComparison.OrdinalIgnoreCase) || _data.Visits.TryGetValue(type, out visit));
                 JObject response = new JObject { ["IsValid"] = valid };
                 if (valid)
                 {
-                    response["SceneName"] = _data.SceneName;
+                    JObject town = visit != null ? (JObject)visit["TownData"] : _data.Town;
+                    if (town != _data.SessionTown)
+                    {
+                        // Another town: its objects replace those of the last one once its first player enters.
+                        _objects.DestroyAll();
+                        _data.SessionTown = town;
+                    }
+                    response["SceneName"] = (string)visit?["SceneName"] ?? _data.SceneName;
                     response["Config"] = _data.Config.DeepClone();
-                    response["TownData"] = _data.Town.DeepClone();
-                    response["InstanceOwnerProfile"] = _data.Profile.DeepClone();
-                    response["InstanceType"] = _data.InstanceType;
-                    response["PlayerPermissions"] = _data.PlayerPermissions;
+                    response["TownData"] = town.DeepClone();
+                    response["InstanceOwnerProfile"] = visit != null ? visit["InstanceOwnerProfile"].DeepClone() : _data.Profile.DeepClone();
+                    response["InstanceType"] = (int?)visit?["InstanceType"] ?? _data.InstanceType;
+                    response["PlayerPermissions"] = (int?)visit?["PlayerPermissions"] ?? _data.PlayerPermissions;
                     response["PlayerState"] = _data.PlayerState.DeepClone();
                     response["Profile"] = _data.Profile.DeepClone();
                 }
                 json = response.ToString(Formatting.None);
             }
-            Debug.Log("GameServer -- Session " + request.SessionId + (valid ? " joins " + _data.SceneName : " is not known"));
+            Debug.Log("GameServer -- Session " + request.SessionId + (valid ? " joins the town of '" + _data.Sessions[request.SessionId] + "'" : " is not known"));
             SendFragmented(netMsg.conn, AvatarMessageCode.SessionInfo, json);
             if (!valid)
             {

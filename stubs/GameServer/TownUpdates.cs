@@ -2,7 +2,7 @@
 // (TownDataUpdateRequestMessage, sent by LevelInstanceService) applied to the stored town (SavedInstance JSON). Each
 // answer's payload is what LevelInstanceService.ProcessTownUpdateEvent reads for that action: the added or changed
 // state data (BuildingStateData, ItemStateData, ... as the game serializes them), the removed object's UniqueId, the
-// unlocked area's id, the updated tiles. Added, moved and removed buildings, items, statues, gifts and NPCs are spawned,
+// unlocked area's id, the updated tiles. Added, moved and removed buildings, items, statues, gifts, NPCs, minions, loot and reward boxes are spawned,
 // placed and destroyed once the answer is sent (their client copies read their state from it).
 using System;
 using System.Collections.Generic;
@@ -159,7 +159,7 @@ namespace DraroZo.GameServer
                 {
                     JObject minion = Character(p);
                     minion["ActionTargets"] = new JArray();
-                    return Add("Minions", minion, null);
+                    return Add("Minions", minion, TownObjects.Kind.Minion);
                 }
                 case InstanceActionIdentifier.MINION_REMOVE:
                     return Remove("Minions", p);
@@ -179,7 +179,7 @@ namespace DraroZo.GameServer
                         ["TileCoordinates"] = Json(p, TownDataParameterIdentifier.SINGLE_TILE),
                         ["StateInfo"] = new JObject()
                     };
-                    return Add("Loot", loot, null);
+                    return Add("Loot", loot, TownObjects.Kind.Loot);
                 }
                 case InstanceActionIdentifier.LOOT_REMOVE:
                     return Remove("Loot", p);
@@ -203,7 +203,7 @@ namespace DraroZo.GameServer
                     box["ItemsClaimed"] = false;
                     box["ItemsPopulated"] = false;
                     box["Rewards"] = new JArray();
-                    return Add("LevelUpRewardBoxes", box, null);
+                    return Add("LevelUpRewardBoxes", box, TownObjects.Kind.RewardBox);
                 }
                 case InstanceActionIdentifier.LEVELUP_REWARD_REMOVE:
                     return Remove("LevelUpRewardBoxes", p);

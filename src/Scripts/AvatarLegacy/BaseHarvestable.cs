@@ -402,7 +402,7 @@ namespace DraroZo.Avatar
                     RpcChangeState((int)HarvestableStateIdentifier.COLLECTED, false);
                     ChangeState(HarvestableStateIdentifier.HARVESTED, false);
                     RpcHandleHarvestingComplete();
-                    TargetHandleHarvestingComplete(sender.connectionToClient);
+                    CallTargetHandleHarvestingComplete(sender.connectionToClient);
                     HandleHarvestingComplete();
                 }
             }

@@ -33,6 +33,14 @@ namespace DraroZo.Avatar
         /// </summary>
         public SaleSlotStateData SlotData => _slotData;
 
+        private void Start()
+        {
+            if (_levelInstanceService != null)
+            {
+                _slotData = _levelInstanceService.GetSaleSlot(_slotId);
+            }
+        }
+
         /// <summary>
         /// Handles actions when this slot is selected or deselected
         /// </summary>

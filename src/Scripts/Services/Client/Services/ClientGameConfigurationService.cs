@@ -88,6 +88,7 @@ namespace DraroZo.Services.Client
                 {
                     _economy[economyList[i].EconomyId] = economyList[i];
                 }
+                DraroZo.Avatar.Utils.GemUtils.UpdateConversionData(economyList);
 
                 List<QuestConfigData> questList = _currentConfiguration.QuestData;
                 for (int i = 0; i < questList.Count; i++)

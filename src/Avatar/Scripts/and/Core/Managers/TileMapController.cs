@@ -165,6 +165,8 @@ namespace DraroZo.Avatar
 
         private IEnumerator RebuildTileMap()
         {
+            // StartCoroutine runs the routine up to its first yield: yield once, so that it ends after LateUpdate keeps it.
+            yield return null;
             var tilesToEncode = new HashSet<TileGenerator>();
             for (var i = 0; i < _dirtyTiles.Count; i++)
             {

@@ -144,7 +144,7 @@ namespace DraroZo.Services.Client
 
             if (InstanceChangeBegan != null)
             {
-                InstanceChangeBegan(_currentInstanceType, ServiceUtils.IsPlayerTown(instanceOwnerId) ? InstanceType.COMMON : InstanceType.PUBLIC);
+                InstanceChangeBegan(_currentInstanceType, ServiceUtils.IsPlayerTown(instanceOwnerId) ? InstanceType.PUBLIC : InstanceType.COMMON);
             }
 
             //
@@ -156,7 +156,7 @@ namespace DraroZo.Services.Client
             }
             else
             {
-                string locationType = ServiceUtils.IsPlayerTown(instanceOwnerId) ? "commonTown" : "playersTown";
+                string locationType = ServiceUtils.IsPlayerTown(instanceOwnerId) ? "playersTown" : "commonTown";
                 _events.RecordTownVisit(locationType, instanceOwnerId);
             }
 

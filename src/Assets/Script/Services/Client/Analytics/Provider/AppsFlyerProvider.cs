@@ -80,7 +80,7 @@ namespace DraroZo.Services.Client.Internal
         {
             switch (eventName)
             {
-                case "adEnded":
+                case "adEnd":
                     AppsFlyer.trackRichEvent(eventName, eventParameters);
                     break;
                 default:
