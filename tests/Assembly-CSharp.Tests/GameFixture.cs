@@ -15,7 +15,9 @@ namespace DraroZo.Tests
         public GameFixture()
         {
             Host = GameHost.Start();
-            Booted = Host.RunUntil(() => Host.InTown, TimeSpan.FromSeconds(60));
+            // In the town, and the loading screen gone: a rejoin while it fades out would be ignored.
+            Booted = Host.RunUntil(() => Host.InTown && !Services.GetGameService<DraroZo.Services.Client.SceneControlService>().LoadingLevel,
+                                   TimeSpan.FromSeconds(60));
         }
 
         public GameHost Host { get; }

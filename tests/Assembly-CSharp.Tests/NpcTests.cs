@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DraroZo.Avatar;
+using DraroZo.Avatar.Events;
+using DraroZo.Avatar.UI;
+using DraroZo.Services;
+using DraroZo.Services.Client;
+using DraroZo.Services.Shared;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DraroZo.Tests
+{
+    // Jobs 27-31, NPCs, minions, battle and minigames: chat with an NPC (and the Sarah fake player), the minions' attack on
+    // the town, the common-area battle waves, the fishing minigame and the bonfire.
+    [Collection("Game")]
+    public class NpcTests
+    {
+        private const BindingFlags Declared = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly;
+
+        private readonly GameFixture _game;
+
+        public NpcTests(GameFixture game)
+        {
+            _game = game;
+        }
+
+        private static GameManager Game => AvatarInitializer.Instance.GameManager;
+
+        private static UNETPlayer LocalPlayer() => Object.FindObjectsOfType<UNETPlayer>().FirstOrDefault(p => p.IsLocalPlayer);
+
+        private static T ClientObject<T>(Func<T, bool> match = null) where T : Component =>
+            ClientScene.objects.Values.Select(v => v.GetComponent<T>()).FirstOrDefault(c => c != null && (match == null || match(c)));
+
+        // The server's copy of a networked object of the client, and the server's connection to the client.
+        private static T ServerCopy<T>(NetworkBehaviour client) where T : Component =>
+            NetworkServer.objects[client.netId].GetComponent<T>();
+
+        private static NetworkConnection ToClient => ServerCopy<UNETPlayer>(LocalPlayer()).connectionToClient;
+
+        // A serialized field of a script, as the scene sets it (declared on the script's class or a base).
+        private static FieldInfo Field(object target, string field)
+        {
+            Type type = target.GetType();
+            while (type.GetField(field, Declared) == null)
+            {
+                type = type.BaseType;
+            }
+            return type.GetField(field, Declared);
+        }
+
+        private static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+
+        private static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
+
+        // A serialized array of a script's [Serializable] entries, as the scene holds it: here one entry with these values.
+        private static void SetOne(object target, string field, params (string Name, object Value)[] values)
+        {
+            Type type = Field(target, field).FieldType.GetElementType();
+            object entry = Activator.CreateInstance(type, true);
+            foreach ((string name, object value) in values)
+            {
+                type.GetField(name).SetValue(entry, value);
+            }
+            Array array = Array.CreateInstance(type, 1);
+            array.SetValue(entry, 0);
+            Set(target, field, array);
+        }
+
+        // A message that the engine or the server delivers to a script: a physics callback, or an RPC of a class without
+        // weaver output, which the client's copy runs as the server's message arrives.
+        private static void Deliver(Component target, string message, params object[] args)
+        {
+            Type type = target.GetType();
+            while (type.GetMethod(message, Declared) == null)
+            {
+                type = type.BaseType;
+            }
+            type.GetMethod(message, Declared).Invoke(target, args);
+        }
+
+        // A scene object carrying T and the engine widgets that its fields name (as the scene wires them), still inactive.
+        private static T SceneObject<T>(string name) where T : Component
+        {
+            GameObject template = new GameObject(name);
+            template.SetActive(false);
+            template.AddComponent<T>();
+            GameObject go = Object.Instantiate(template);
+            Object.Destroy(template);
+            return go.GetComponent<T>();
+        }
+
+        // The town scene's click blocker (a scene object): one FULL_SCREEN blocker with its button.
+        private static ClickBlockerController AddClickBlocker()
+        {
+            GameObject go = new GameObject("ClickBlockerController");
+            go.SetActive(false);
+            ClickBlockerController controller = go.AddComponent<ClickBlockerController>();
+            GameObject blocker = new GameObject("FullScreen");
+            blocker.transform.SetParent(go.transform);
+            SetOne(controller, "_clickBlockerSets", ("Id", ClickBlockerIdentifier.FULL_SCREEN),
+                   ("ClickBlockerGroup", blocker.AddComponent<RectTransform>()), ("Button", blocker.AddComponent<Button>()));
+            go.SetActive(true);
+            return controller;
+        }
+
+        [Fact]
+        public void ChatWithAnNpcRunsFromStartToEnd()
+        {
+            NPC kiyu = ClientObject<NPC>(n => n.CharacterIdentifier == CharacterIdentifier.KIYU);
+            Assert.True(kiyu.HasBehaviour(NPCBehaviourIdentifier.QUEST_ACTIVE));
+            ClickBlockerController blocker = AddClickBlocker();
+            try
+            {
+                bool ended = false;
+                NPCChatController chat = Game.NPCChatController;
+                chat.StartChat(kiyu, 1, () => ended = true);
+
+                // The server's answers: the chat begins, the player's tap goes on, a line, the end.
+                NPCChatController serverChat = ServerCopy<NPCChatController>(chat);
+                serverChat.CallTargetHandleChatBegun(ToClient, ServerCopy<NetworkIdentity>(kiyu));
+                Assert.True(_game.RunUntil(() => chat.NPCChatActive));
+                GameObject fullScreen = blocker.transform.Find("FullScreen").gameObject;
+                Assert.True(fullScreen.activeSelf);
+
+                serverChat.CallTargetHandleChatUpdated(ToClient, "Hello there");
+                Assert.True(_game.RunUntil(() => kiyu.transform.Find("ChatBubble/Label").GetComponent<TextMeshProUGUI>().text == "Hello there"));
+
+                serverChat.CallTargetHandleChatEnded(ToClient);
+                Assert.True(_game.RunUntil(() => ended));
+                Assert.False(chat.NPCChatActive);
+                Assert.False(fullScreen.activeSelf);
+            }
+            finally
+            {
+                Object.Destroy(blocker.gameObject);
+            }
+        }
+
+        [Fact]
+        public void TappingSarahShowsHerAsAPlayer()
+        {
+            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+            SetOne(panels, "_popups", ("Id", PopupIdentifier.SOCIAL_INTERACTION), ("PrefabPath", "Prefabs/UI/Popups/SocialInteractionPopup"),
+                   ("Type", PanelTypeIdentifier.OVERLAY));
+            IInstanceService town = _game.Service<IInstanceService>();
+            UNETPlayer player = LocalPlayer();
+            CharacterIdentifier interacted = CharacterIdentifier.NONE;
+            NPC.NPCEventHandler onInteracted = id => interacted = id;
+            NPC.InteractedWithNPC += onInteracted;
+            // Sarah visits the town: the server adds her (here on the town request that adds an NPC).
+            Vector3 at = player.transform.position + new Vector3(2f, 0f, 0f);
+            town.AddNPC((int)CharacterIdentifier.SARAH, new SerializableVector3(at.x, at.y, at.z));
+            FakePlayerNPC sarah = null;
+            try
+            {
+                Assert.True(_game.RunUntil(() => (sarah = ClientObject<FakePlayerNPC>()) != null));
+                Assert.True(sarah.HasBehaviour(NPCBehaviourIdentifier.PATROLLING));
+                // The tap (its server part is the server's), then the server's answer to the tapping player.
+                player.SetInteractionTarget(sarah, town.CurrentPermissions);
+                ServerCopy<NPC>(sarah).CallTargetInteract(ToClient);
+                Assert.True(_game.RunUntil(() => interacted == CharacterIdentifier.SARAH));
+                SocialInteractionPopup popup = Object.FindObjectOfType<SocialInteractionPopup>();
+                Assert.Equal("Sarah", popup.transform.Find("Name").GetComponent<TextMeshProUGUI>().text);
+                Assert.True(popup.transform.Find("Visit").gameObject.activeSelf);
+            }
+            finally
+            {
+                NPC.InteractedWithNPC -= onInteracted;
+                if (sarah != null)
+                {
+                    town.RemoveNPC(sarah.UniqueId);
+                    _game.RunUntil(() => sarah == null);
+                }
+                Object.Destroy(panels.gameObject);
+                foreach (SocialInteractionPopup popup in Object.FindObjectsOfType<SocialInteractionPopup>())
+                {
+                    Object.Destroy(popup.gameObject);
+                }
+            }
+        }
+
+        [Fact]
+        public void MinionsAttackingTheTownAreFoughtOff()
+        {
+            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+            IInstanceService town = _game.Service<IInstanceService>();
+            int began = 0, ended = 0;
+            BaseMinion minion = null, died = null;
+            PlayerTownBattleEventHandler.BattleEventHandler onBegan = () => began++, onEnded = () => ended++;
+            BaseMinion.MinionEventHandler onAdded = (id, m) => minion = m, onDied = (id, m) => died = m;
+            PlayerTownBattleEventHandler.PlayerTownBattleBegan += onBegan;
+            PlayerTownBattleEventHandler.PlayerTownBattleEnded += onEnded;
+            BaseMinion.MinionAdded += onAdded;
+            BaseMinion.MinionDied += onDied;
+            try
+            {
+                PlayerTownBattleEventHandler battle = ClientObject<PlayerTownBattleEventHandler>();
+                Deliver(battle, "RpcBattleBegan");
+                Assert.Equal(1, began);
+                TextMeshProUGUI toast = Object.FindObjectOfType<Toast>().GetComponentInChildren<TextMeshProUGUI>();
+                Assert.Equal(PlayerTownBattleEventHandler.EVENT_NOTIFICATION_MESSAGE, toast.text);
+
+                // A minion enters the town (the request that onboarding sends): the server spawns it.
+                UNETPlayer player = LocalPlayer();
+                Vector3 at = player.transform.position + new Vector3(3f, 0f, 1f);
+                town.AddMinion((int)CharacterIdentifier.ENEMY_1, new SerializableVector3(at.x, at.y, at.z));
+                Assert.True(_game.RunUntil(() => minion != null));
+                long uniqueId = minion.UniqueId;
+                Assert.NotNull(town.GetMinion(uniqueId));
+
+                // The player's tap on the minion: walk up to it and strike (the hit is the server's).
+                NavMeshAgent agent = player.GetComponent<UnityEngine.AI.NavMeshAgent>();
+                player.Attack(minion);
+                Assert.True(agent.hasPath);
+                Assert.True(_game.RunUntil(() => !agent.hasPath));
+                Assert.True(Vector3.Distance(player.transform.position, minion.AttackTarget.position) <= 1.75f);
+
+                // The server: the minion dies and is removed, the battle ends.
+                Deliver(minion, "RpcMinionDied");
+                Assert.Same(minion, died);
+                town.RemoveMinion(uniqueId);
+                Assert.True(_game.RunUntil(() => minion == null && town.GetMinion(uniqueId) == null));
+                Deliver(battle, "RpcBattleEnded");
+                Assert.Equal(1, ended);
+            }
+            finally
+            {
+                PlayerTownBattleEventHandler.PlayerTownBattleBegan -= onBegan;
+                PlayerTownBattleEventHandler.PlayerTownBattleEnded -= onEnded;
+                BaseMinion.MinionAdded -= onAdded;
+                BaseMinion.MinionDied -= onDied;
+                Object.Destroy(panels.gameObject);
+            }
+        }
+
+        [Fact]
+        public void CommonAreaBattleWonPaysItsLoot()
+        {
+            // The common area's battle ground: its manager and the entry and exit triggers (scene objects), and the panels.
+            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+            Set(panels, "_panelViews", new[]
+            {
+                new PanelView { Id = PanelViewIdentifier.BATTLE_SCORE, PanelPrefabPath = "Prefabs/UI/Panels/BattleResultsPanel" }
+            });
+            GameObject ground = new GameObject("BattleGround");
+            BattleManager battle = ground.AddComponent<BattleManager>();
+            BattleTrigger entry = new GameObject("Entry").AddComponent<BattleTrigger>();
+            BattleTrigger exit = new GameObject("Exit").AddComponent<BattleTrigger>();
+            Set(entry, "_isEntryTrigger", true);
+            entry.transform.SetParent(ground.transform);
+            exit.transform.SetParent(ground.transform);
+            PlayerDataService player = _game.Service<PlayerDataService>();
+            int coins = player.GetItemCount(ItemIdentifier.COINS);
+            UNETPlayer local = LocalPlayer();
+            try
+            {
+                UnityEngine.PlayerLoop.RunFrames(1);
+                // The player walks through the entry (physics calls the trigger).
+                Deliver(entry, "OnTriggerEnter", local.GetComponent<Collider>());
+                Assert.True(battle.BattleModeEnabled);
+                Assert.Equal(100, local.HealthController.HP);
+
+                // A coin dropped beside the player flies to it and is collected.
+                BattleCollectableItem loot = new GameObject("Loot").AddComponent<BattleCollectableItem>();
+                loot.transform.position = local.transform.position + new Vector3(1f, 0f, 0f);
+                Assert.True(_game.RunUntil(() => loot == null));
+
+                Deliver(exit, "OnTriggerEnter", local.GetComponent<Collider>());
+                Assert.False(battle.BattleModeEnabled);
+                Assert.True(_game.RunUntil(() => player.GetItemCount(ItemIdentifier.COINS) == coins + 1));
+                Assert.Equal(coins + 1, (int)_game.Server.Data.PlayerState["Inventory"]["1"]);
+                BattleResultsPanel results = (BattleResultsPanel)panels.CurrentPanel;
+                Assert.Equal("Gold collected: 1", results.transform.Find("Loot").GetComponent<TextMeshProUGUI>().text);
+                Assert.True(results.transform.Find("Won").gameObject.activeSelf);
+            }
+            finally
+            {
+                Object.Destroy(ground);
+                Object.Destroy(panels.gameObject);
+                foreach (BasePanel panel in Object.FindObjectsOfType<BasePanel>())
+                {
+                    Object.Destroy(panel.gameObject);
+                }
+            }
+        }
+
+        [Fact]
+        public void FishingRunsFromTheSpotToTheCatchAndOut()
+        {
+            // What the scene holds around the pond: panels, input, camera, the tagged fishing UI and the pond with its spot.
+            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+            InputController input = new GameObject("InputController").AddComponent<InputController>();
+            CameraManager cameras = new GameObject("Camera", typeof(Camera)).AddComponent<CameraManager>();
+            FishingMinigameUI ui = SceneObject<FishingMinigameUI>("FishingUI");
+            GameObject uiObject = ui.gameObject;
+            uiObject.tag = "FishingUI";
+            LureUIItem lures = new GameObject("Lures").AddComponent<LureUIItem>();
+            Set(ui, "_lureUIItem", lures);
+            uiObject.SetActive(true);
+            GameObject pondObject = new GameObject("Pond");
+            pondObject.SetActive(false);
+            FishingMinigame pond = pondObject.AddComponent<FishingMinigame>();
+            FishingMinigameSpot spot = new GameObject("Spot").AddComponent<FishingMinigameSpot>();
+            spot.transform.SetParent(pondObject.transform);
+            Set(pond, "_identifier", "Pond");
+            Set(pond, "MinigameIdentifier", MinigameIdentifier.FISHING);
+            Set(pond, "_minigameUITag", "FishingUI");
+            Set(pond, "_minigamePlayerSpots", new List<MinigameSpot> { spot });
+            Set(pond, "_minigameTutorialPopupList", new List<PopupIdentifier> { PopupIdentifier.FISHING_TUTORIAL_LURE });
+            spot.SetCurrentMinigame(pond, 0);
+            pondObject.SetActive(true);
+            PlayerPrefs.DeleteKey("FishingMinigameTutorialSeen");
+            UNETPlayer player = LocalPlayer();
+            NetworkConnection toClient = ClientScene.readyConnection;
+            try
+            {
+                // The tap on the spot asks the server to enter; the server lets the player in.
+                player.SetInteractionTarget(spot, _game.Service<IInstanceService>().CurrentPermissions);
+                Deliver(pond, "TargetEnterMinigame", toClient, player.NetworkIdentity, 0);
+                Assert.True(uiObject.activeSelf);
+                Assert.True(ui.ExitButton.gameObject.activeSelf);
+                Assert.Equal(1, PlayerPrefs.GetInt("FishingMinigameTutorialSeen"));
+
+                // A fish bites: the catch indicator shows, the player taps it in time and the catch goes to the server.
+                Deliver(pond, "TargetFishHooked", toClient, 0, 5f, pond.transform.position, false);
+                GameObject indicator = Get<GameObject>(ui, "_catchIndicatorParent");
+                Assert.True(_game.RunUntil(() => indicator.activeSelf));
+                Get<Button>(ui, "_catchIndicator").onClick.Invoke();
+                Assert.False(indicator.activeSelf);
+                Assert.True(ui.ExitButton.gameObject.activeSelf);
+
+                // The exit button leaves the minigame.
+                ui.ExitButton.onClick.Invoke();
+                Assert.False(uiObject.activeSelf);
+            }
+            finally
+            {
+                foreach (Component c in new Component[] { panels, input, cameras, ui, lures, pond })
+                {
+                    Object.Destroy(c.gameObject);
+                }
+            }
+        }
+
+        [Fact]
+        public void TappingTheBonfireStirsIt()
+        {
+            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+            BonFire bonfire = SceneObject<BonFire>("BonFire");
+            bonfire.gameObject.SetActive(true);
+            try
+            {
+                LocalPlayer().SetInteractionTarget(bonfire, _game.Service<IInstanceService>().CurrentPermissions);
+                Assert.True(Get<Animator>(bonfire, "_animator").GetBool("Tap"));
+                Assert.True(Get<ParticleSystem>(bonfire, "_starParticles").isPlaying);
+            }
+            finally
+            {
+                Object.Destroy(panels.gameObject);
+                Object.Destroy(bonfire.gameObject);
+            }
+        }
+    }
+}

@@ -1,0 +1,303 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using DraroZo.Avatar;
+using DraroZo.Avatar.UI;
+using DraroZo.Services;
+using DraroZo.Services.Client;
+using DraroZo.Services.Shared;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DraroZo.Tests
+{
+    // Jobs 20-26, harvesting, loot, quests and progression: berry bushes, mining and bombs, loot, onboarding steps, NPC
+    // quests, the quest board, level-ups with their rewards, milestones and feature unlocks.
+    [Collection("Game")]
+    public class ProgressTests
+    {
+        private readonly GameFixture _game;
+
+        public ProgressTests(GameFixture game)
+        {
+            _game = game;
+        }
+
+        private PlayerDataService Player => _game.Service<PlayerDataService>();
+
+        private IInstanceService Town => _game.Service<IInstanceService>();
+
+        private BaseGameConfigurationService Config => _game.Service<BaseGameConfigurationService>();
+
+        private static UNETPlayer LocalPlayer => Object.FindObjectsOfType<UNETPlayer>().First(p => p.IsLocalPlayer);
+
+        private static T ClientObject<T>(Func<T, bool> match = null) where T : Component =>
+            ClientScene.objects.Values.Select(v => v != null ? v.GetComponent<T>() : null).FirstOrDefault(c => c != null && (match == null || match(c)));
+
+        private int ServerItem(int item) => (int?)_game.Server.Data.PlayerState["Inventory"][item.ToString()] ?? 0;
+
+        // The town scene's panel manager, with the views (panel prefabs) that a job opens.
+        private static PanelManager AddPanelManager(params (PanelViewIdentifier Id, string Path)[] views)
+        {
+            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+            PanelView[] panelViews = views.Select(v => new PanelView { Id = v.Id, PanelPrefabPath = v.Path, PanelType = PanelTypeIdentifier.FULL_SCREEN }).ToArray();
+            typeof(PanelManager).GetField("_panelViews", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panels, panelViews);
+            return panels;
+        }
+
+        // The panel manager with the panels, toast and popup that it loaded.
+        private static void DestroyPanels(PanelManager panels)
+        {
+            foreach (PanelView view in (PanelView[])Field(panels, "_panelViews"))
+            {
+                if (view.PanelObject != null)
+                {
+                    Object.Destroy(view.PanelObject.gameObject);
+                }
+            }
+            Object.Destroy(((Component)Field(panels, "_toast")).gameObject);
+            Object.Destroy(((Component)Field(panels, "_popup")).gameObject);
+            Object.Destroy(panels.gameObject);
+            PlayerLoop.RunFrames(1);
+        }
+
+        private static object Field(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return field.GetValue(owner);
+                }
+            }
+            throw new MissingFieldException(name);
+        }
+
+        // A [TargetRpc] of a class without weaver output: the client's copy runs it as the server's message arrives.
+        private static void ServerRpc(Component client, string rpc, params object[] args)
+        {
+            for (Type type = client.GetType(); type != null; type = type.BaseType)
+            {
+                MethodInfo method = type.GetMethod(rpc, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (method != null)
+                {
+                    method.Invoke(client, args);
+                    return;
+                }
+            }
+            throw new MissingMethodException(rpc);
+        }
+
+        // Job 20: the player taps a berry bush, walks to it and picks its berries (the server's collect message).
+        [Fact]
+        public void PickingABerryBushAddsItsBerries()
+        {
+            BerryBushHarvestable bush = ClientObject<BerryBushHarvestable>();
+            int berries = Player.GetItemCount((int)bush.CollectedItemId);
+            LocalPlayer.SetInteractionTarget(bush, Town.CurrentPermissions);
+            Assert.True(_game.RunUntil(() => Vector3.Distance(LocalPlayer.transform.position, bush.GetInteractionPoint()) < 0.5f));
+
+            ServerRpc(bush, "TargetCollectCollectable", null, (int)bush.CollectedItemId, false, 1);
+            Assert.True(_game.RunUntil(() => Player.GetItemCount((int)bush.CollectedItemId) == berries + 1));
+            Assert.Equal(berries + 1, ServerItem((int)bush.CollectedItemId));
+        }
+
+        // Job 20, the tool branch: the bush harvested with its tool (dropped on it) uses the tool up and ends the harvest.
+        [Fact]
+        public void HarvestingABerryBushWithItsToolUsesTheTool()
+        {
+            BerryBushHarvestable bush = ClientObject<BerryBushHarvestable>();
+            int tools = Player.GetItemCount(bush.RequiredToolId);
+            bush.Harvest();
+            Assert.True(_game.RunUntil(() => Player.GetItemCount(bush.RequiredToolId) == tools - bush.RequiredToolAmount));
+            Assert.Equal(tools - bush.RequiredToolAmount, ServerItem(bush.RequiredToolId));
+            Assert.True(_game.RunUntil(() => LocalPlayer.TargetHarvestable == null));
+        }
+
+        // Job 21: a rock mined with a shovel takes a hit for each of its stones, then uses the tool up.
+        [Fact]
+        public void MiningARockUsesTheToolOnceItIsEmptied()
+        {
+            MiningHarvestable rock = ClientObject<MiningHarvestable>();
+            int tools = Player.GetItemCount(rock.RequiredToolId);
+            rock.Harvest();
+            Assert.True(_game.RunUntil(() => Player.GetItemCount(rock.RequiredToolId) == tools - rock.RequiredToolAmount));
+            Assert.Equal(tools - rock.RequiredToolAmount, ServerItem(rock.RequiredToolId));
+            Assert.Equal(0, rock.CurrentAmountOfCollectables);
+            Assert.True(_game.RunUntil(() => LocalPlayer.TargetHarvestable == null));
+        }
+
+        // Job 21, bombs: once its explosion has played, a bomb removes itself from the town.
+        [Fact]
+        public void ABombThatExplodedLeavesTheTown()
+        {
+            BombItem bomb = ClientObject<BombItem>();
+            long uniqueId = bomb.StateData.UniqueId;
+            bomb.GetComponentInChildren<AnimationEventHandler>().CallEvent(AnimationEventIdentifier.BOMB_EXPLOSION_END);
+            Assert.True(_game.RunUntil(() => Town.GetHarvestable(uniqueId) == null && bomb == null));
+            Assert.Null(_game.Server.Data.FindInTown("Harvestables", uniqueId));
+        }
+
+        // Job 22: a coin dropped in the town lies there to be tapped, and is gone from the town once picked up.
+        [Fact]
+        public void DroppedLootIsSpawnedAndPickedUp()
+        {
+            Town.AddLoot(1, 10, new SerializableVector3(4, 0, 4), new SerializableVector3(4, 0, 5), null);
+            Assert.True(_game.RunUntil(() => ClientObject<LootItem>() != null));
+            LootItem coin = ClientObject<LootItem>();
+            long uniqueId = (long)_game.Server.Data.TownList("Loot").Last()["UniqueId"];
+            Assert.NotNull(Town.GetLoot(uniqueId));
+            Assert.Equal(new Vector3(4, 0, 5), coin.transform.position);
+
+            LocalPlayer.SetInteractionTarget(coin, Town.CurrentPermissions);
+            Town.RemoveLoot(uniqueId);
+            Assert.True(_game.RunUntil(() => Town.GetLoot(uniqueId) == null && coin == null));
+        }
+
+        // Job 23: the next onboarding step (INTRODUCE_DECORATION, open from level 3 on) starts by itself, its giver Kiyu
+        // is asked to take it up, and once the player has talked to Kiyu (the server's answers) the step is complete.
+        [Fact]
+        public void OnboardingStepStartsAndIsCompletedAfterTheGiversDialog()
+        {
+            const int quest = (int)OnboardingQuestIdentifier.INTRODUCE_DECORATION;
+            int level = Player.PlayerLevel;
+            ClickBlockerController blocker = new GameObject("ClickBlockerController").AddComponent<ClickBlockerController>();
+            OnboardingManager onboarding = null;
+            try
+            {
+                Player.SkipToLevel(Math.Max(level, 3));
+                Assert.True(_game.RunUntil(() => Player.PlayerLevel >= 3));
+                Assert.False(Player.IsOnboardingQuestComplete((OnboardingQuestIdentifier)quest));
+                onboarding = new GameObject("OnboardingManager").AddComponent<OnboardingManager>();
+                Assert.True(_game.RunUntil(() => Player.GetAllOngoingOnboardingQuests().Any(q => q.Id == quest)));
+
+                // After the quest's delay, the manager asks Kiyu (a [Command]); the server answers once the player talks to Kiyu.
+                NPCActionHandler npcActions = LocalPlayer.GetComponent<NPCActionHandler>();
+                Assert.True(_game.RunUntil(() => Field(npcActions, "_interactionOnboardingCallback") != null));
+                ServerRpc(npcActions, "TargetInvokeImmediateOnboardingCallback", (NetworkConnection)null);
+                ServerRpc(npcActions, "TargetInvokeInteractionOnboardingCallback", (NetworkConnection)null);
+                Assert.Equal(quest, (int)onboarding.ActiveQuestID);
+
+                // The step's dialog with Kiyu runs, then ends: the quest is complete.
+                NPCChatController chat = AvatarInitializer.Instance.GameManager.NPCChatController;
+                NPCChatController serverChat = NetworkServer.objects[chat.netId].GetComponent<NPCChatController>();
+                serverChat.CallTargetHandleChatEnded(NetworkServer.objects[LocalPlayer.netId].connectionToClient);
+                Assert.True(_game.RunUntil(() => Player.IsOnboardingQuestComplete((OnboardingQuestIdentifier)quest)));
+                Assert.Contains(quest, _game.Server.Data.PlayerState["CompletedOnboardingQuests"].Select(q => (int)q));
+            }
+            finally
+            {
+                if (onboarding != null)
+                {
+                    Object.Destroy(onboarding.gameObject);
+                }
+                Object.Destroy(blocker.gameObject);
+                Player.SkipToLevel(level);
+                _game.RunUntil(() => Player.PlayerLevel == level);
+            }
+        }
+
+        // Job 24: Kiyu's quest (the server's message) opens the quest panel with the player's progress; it can be accepted
+        // only with the required items, and answering it closes the panel.
+        [Fact]
+        public void NpcQuestPanelShowsTheProgressAndClosesOnAnswer()
+        {
+            NPC kiyu = ClientObject<NPC>(n => n.CharacterIdentifier == CharacterIdentifier.KIYU);
+            Quest quest = Player.GetOngoingQuest((int)CharacterIdentifier.KIYU);
+            ItemTuple required = quest.RequiredItems[0];
+            int have = Player.GetItemCount(required.Id);
+            PanelManager panels = AddPanelManager((PanelViewIdentifier.QUESTS, "Prefabs/UI/Panels/QuestPanel"));
+            try
+            {
+                ServerRpc(kiyu.GetComponent<QuestActiveBehaviour>(), "TargetShowQuestPanel", null, new[] { required.Id }, new[] { required.Value },
+                          new[] { have }, new[] { (int)ItemIdentifier.COINS }, new[] { quest.GoldReward }, quest.ExpReward, "Berries!", have >= required.Value, false);
+                QuestPanel panel = panels.CurrentPanel as QuestPanel;
+                Assert.NotNull(panel);
+                Assert.Equal(PanelViewIdentifier.QUESTS, panels.CurrentPanelId);
+                TradeQuestProgressItem progress = Object.FindObjectsOfType<TradeQuestProgressItem>().Single(i => i.isActiveAndEnabled);
+                Assert.Equal(Math.Min(have, required.Value) + "/" + required.Value, progress.transform.Find("_progressAmountLabel").GetComponent<TextMeshProUGUI>().text);
+                Assert.Equal(have >= required.Value, panel.transform.Find("_acceptButton").GetComponent<Button>().interactable);
+
+                panel.transform.Find("_declineButton").GetComponent<Button>().onClick.Invoke();
+                Assert.Equal(PanelViewIdentifier.IDLE, panels.CurrentPanelId);
+            }
+            finally
+            {
+                DestroyPanels(panels);
+            }
+        }
+
+        // Job 25: the quest board (opened by the server's answer to a tap) lists the quest of its slot; completing it asks the
+        // server, and on its answer the slot shows the quest complete.
+        [Fact]
+        public void QuestBoardCompletesTheQuestOfASlot()
+        {
+            QuestGiverBuilding board = ClientObject<QuestGiverBuilding>();
+            QuestGiverBuilding serverBoard = NetworkServer.objects[board.netId].GetComponent<QuestGiverBuilding>();
+            Quest quest = new Quest(2, QuestSize.QUEST_BUILDING_SHORT, 0, 1) { GoldReward = 30, ExpReward = 10 };
+            quest.RequiredItems.Add(new ItemTuple { Id = (int)ItemIdentifier.WOOD, Value = 1 });
+            PanelManager panels = AddPanelManager((PanelViewIdentifier.QUEST_GIVER_BUILDING, "Prefabs/UI/Panels/QuestGiverBuildingPanel"));
+            try
+            {
+                // The server's quest roll fills the slot, and the server answers the player's tap on the board.
+                serverBoard.QuestSlotList.Add(new QuestGiverBuilding.SyncedQuestSlot { SlotId = 1, Quest = new SyncedQuest(quest, 500), QuestAvailable = true });
+                Assert.True(_game.RunUntil(() => board.QuestSlotList.Count == 1));
+                ServerRpc(board, "TargetHandleInteraction", null, Town.CurrentPermissions, true);
+                Assert.Equal(PanelViewIdentifier.QUEST_GIVER_BUILDING, panels.CurrentPanelId);
+
+                QuestSlotItem slot = Object.FindObjectsOfType<QuestSlotItem>().Single();
+                Button complete = slot.transform.Find("_completeQuestButton").GetComponent<Button>();
+                Assert.True(complete.interactable);
+                complete.onClick.Invoke();
+                ServerRpc(LocalPlayer.GetComponent<BuildingActionHandler>(), "TargetInvokeCompleteQuestCallback", null, true);
+                Assert.True(slot.transform.Find("_questCompleteGroup").gameObject.activeSelf);
+            }
+            finally
+            {
+                serverBoard.QuestSlotList.Clear();
+                DestroyPanels(panels);
+            }
+        }
+
+        // Job 26: a level-up from the server raises the player's level and unlocks the level's features; the level's reward
+        // box, placed in the town on a level-up, gives the level's rewards when the player taps it.
+        [Fact]
+        public void LevelingUpUnlocksFeaturesAndTheRewardBoxGivesTheLevelsRewards()
+        {
+            PanelManager panels = AddPanelManager();
+            FeatureManager features = AvatarInitializer.Instance.GameManager.FeatureManager;
+            int level = Player.PlayerLevel;
+            PlayerLevelConfigData next = Config.GetPlayerLevelData(level + 1);
+            Assert.True(next.GetUnlockEntriesOfCategory(UnlockCategoryIdentifier.FEATURE, out var unlocks, false));
+            FeatureUnlockIdentifier feature = (FeatureUnlockIdentifier)unlocks[0].UnlockId;
+            try
+            {
+                Assert.False(features.IsFeatureUnlocked(feature, Player.PlayerLevel));
+                Player.SkipToLevel(level + 1);
+                Assert.True(_game.RunUntil(() => Player.PlayerLevel == level + 1));
+                Assert.True(features.IsFeatureUnlocked(feature, Player.PlayerLevel));
+
+                int coins = Player.GetItemCount(ItemIdentifier.COINS);
+                Town.AddLevelRewardBox(level + 1, Player.LanroraTag);
+                Assert.True(_game.RunUntil(() => ClientObject<LevelUpRewardBox>(b => b.RewardBoxStateData?.Rewards.Count > 0) != null));
+                LevelUpRewardBox box = ClientObject<LevelUpRewardBox>();
+                long uniqueId = box.RewardBoxStateData.UniqueId;
+                LocalPlayer.SetInteractionTarget(box, Town.CurrentPermissions);
+                int reward = next.LevelUpRewards.First(r => r.Id == (int)ItemIdentifier.COINS).Value;
+                Assert.True(_game.RunUntil(() => Player.GetItemCount(ItemIdentifier.COINS) == coins + reward && box == null));
+                Assert.Null(Town.GetLevelRewardBox(uniqueId));
+            }
+            finally
+            {
+                DestroyPanels(panels);
+                Player.SkipToLevel(level);
+                _game.RunUntil(() => Player.PlayerLevel == level);
+            }
+        }
+    }
+}
