@@ -1,0 +1,465 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using DraroZo.Avatar;
+using DraroZo.Avatar.UI;
+using DraroZo.Server;
+using DraroZo.Services;
+using DraroZo.Services.Client;
+using DraroZo.Services.Shared;
+using DraroZo.Services.Shared.Identifiers;
+using DraroZo.Services.Utils;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using PubNubMessaging.Core;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DraroZo.Tests
+{
+    // Jobs 32-38, social and chat: town chat bubbles, the chatrooms over PubNub, the Sarah bot, friends and Facebook,
+    // follows, presence and the feed, visiting other towns, and gifts. The other players are the server stand-in's
+    // (GameServer/Data friends.json and visits.json): Kai (a friend with a town), Mia and Noa (asking to be friends), Ole
+    // (asked by the player).
+    [Collection("Game")]
+    public class SocialTests
+    {
+        private const string Kai = "eu-west-1:00000000-0000-4000-8000-000000000002";
+        private const string Mia = "eu-west-1:00000000-0000-4000-8000-000000000003";
+        private const string Noa = "eu-west-1:00000000-0000-4000-8000-000000000005";
+        private const string Ole = "eu-west-1:00000000-0000-4000-8000-000000000004";
+        private const int Berries = 201;
+
+        private readonly GameFixture _game;
+
+        public SocialTests(GameFixture game)
+        {
+            _game = game;
+        }
+
+        private PlayerDataService Player => _game.Service<PlayerDataService>();
+
+        private IInstanceService Town => _game.Service<IInstanceService>();
+
+        private static UNETPlayer LocalPlayer => Object.FindObjectOfType<PlayerSpawner>()?.Player as UNETPlayer;
+
+        private T Stored<T>(Func<DraroZo.GameServer.ServerData, T> read)
+        {
+            lock (_game.Server.Data.Sync)
+            {
+                return read(_game.Server.Data);
+            }
+        }
+
+        // A scene object as its prefab would be: its engine widgets filled in before it wakes, its references to the
+        // game's own components given.
+        private static T Arrange<T>(params (string Field, object Value)[] references) where T : Component
+        {
+            GameObject template = new GameObject(typeof(T).Name);
+            template.SetActive(false);
+            template.AddComponent<RectTransform>();
+            T component = template.AddComponent<T>();
+            foreach ((string field, object value) in references)
+            {
+                Field(typeof(T), field).SetValue(component, value);
+            }
+            GameObject instance = Object.Instantiate(template);
+            Object.DestroyImmediate(template);
+            instance.SetActive(true);
+            return instance.GetComponent<T>();
+        }
+
+        private static T Widget<T>(Component owner, string field) where T : Component => owner.transform.Find(field).GetComponent<T>();
+
+        private static FieldInfo Field(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            throw new MissingFieldException(name);
+        }
+
+        // A chat bubble prefab with one content item (an inactive template that the chatroom instantiates).
+        private static ChatBubbleItem BubblePrefab<TContent>() where TContent : BaseBubbleContentItem
+        {
+            GameObject template = new GameObject("ChatBubble");
+            template.SetActive(false);
+            ChatBubbleItem bubble = template.AddComponent<ChatBubbleItem>();
+            GameObject content = new GameObject(typeof(TContent).Name);
+            content.transform.SetParent(template.transform);
+            Field(typeof(ChatBubbleItem), "_contentItems").SetValue(bubble, new BaseBubbleContentItem[] { content.AddComponent<TContent>() });
+            return bubble;
+        }
+
+        private static T Chatroom<T>(ChatBubbleItem bubble, params (string Field, object Value)[] references) where T : ChatroomPanel =>
+            Arrange<T>(references.Concat(new (string, object)[]
+            {
+                ("_pendingChatItem", Arrange<PendingChatItem>()), ("_chatScrollRect", Arrange<AvatarScrollRect>()),
+                ("_localChatBubbleItemPrefab", bubble), ("_remoteChatBubbleItemPrefab", bubble)
+            }).ToArray());
+
+        private static string Label(Component owner, string field) => ((TextMeshProUGUI)Field(owner.GetType(), field).GetValue(owner)).text;
+
+        // Another player's PubNub client, as the game's MessagingService makes one.
+        private static Pubnub OtherPlayersPubnub(string lanroraTag) =>
+            new Pubnub(GameConfig.PubnubPublishKey, GameConfig.PubnubSubscribeKey, string.Empty, string.Empty, true) { SessionUUID = lanroraTag };
+
+        private static ChatMessageData Message(PlayerProfile sender, ChatMessagePayloadData payload, ChatPayloadType type = ChatPayloadType.MESSAGE) =>
+            new ChatMessageData { PlayerProfile = sender, PayloadType = (int)type, Payload = JsonConvert.SerializeObject(payload) };
+
+        // Runs a session change to its end: the loading screen comes and goes, the town's objects are there.
+        private void Travel(Action go)
+        {
+            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() == null));
+            go();
+            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() != null));
+            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() == null && _game.Host.InTown && LocalPlayer != null));
+        }
+
+        #region Job 32: town chat bubbles
+
+        [Fact]
+        public void TownChatEmojiAndTextShowInTheLocalPlayersBubble()
+        {
+            UNETPlayer player = LocalPlayer;
+            GameObject bubble = player.transform.Find("ChatBubble").gameObject;
+            Assert.False(bubble.activeSelf);
+
+            _game.Service<ChatService>().SendTownChatMessage(1);
+
+            Assert.True(bubble.activeSelf);
+            Assert.True(player.transform.Find("ChatBubble/Emoji").gameObject.activeSelf);
+            Assert.Equal("Emoji_Smile", Widget<Image>(player, "ChatBubble/Emoji").sprite.name);
+            Assert.True(_game.RunUntil(() => !bubble.activeSelf));
+
+            _game.Service<ChatService>().SendTownChatMessage("hello town");
+
+            Assert.True(bubble.activeSelf);
+            Assert.Equal("hello town", Widget<TextMeshProUGUI>(player, "ChatBubble/Label").text);
+        }
+
+        #endregion
+
+        #region Job 33: chatrooms
+
+        [Fact]
+        public void GlobalChatReachesOtherPlayersAndTheirAnswersArrive()
+        {
+            ChatService chat = _game.Service<ChatService>();
+            string channel = MessageUtils.GenerateChannelName(ChannelIdentifier.PUBLIC_CHAT, GameConfig.GeneralChatName);
+            List<string> heardByKai = new List<string>();
+            Pubnub kai = OtherPlayersPubnub(Kai);
+            kai.Subscribe<string>(channel, heardByKai.Add, c => { }, e => { });
+            List<ChatMessageData> received = new List<ChatMessageData>();
+            Assert.True(chat.SubscribeToGlobalChannel(received.Add, r => { }, h => { }, (c, i, con, p) => { }));
+            try
+            {
+                ChatMessageData mine = Message(Player.Profile, new ChatMessagePayloadData { SenderProfile = Player.Profile, Message = "hello town" });
+                chat.SendGlobalMessage(mine);
+                Assert.True(_game.RunUntil(() => heardByKai.Any(m => m.Contains(mine.MessageId))));
+
+                PlayerProfile kaiProfile = new PlayerProfile("Kai", 1, 1, string.Empty) { LanroraTag = Kai };
+                ChatMessageData answer = Message(kaiProfile, new ChatMessagePayloadData { SenderProfile = kaiProfile, Message = "hi Pip" });
+                kai.Publish<string>(channel, answer, r => { }, e => { });
+                Assert.True(_game.RunUntil(() => received.Any(m => m.MessageId == answer.MessageId)));
+                Assert.Contains(chat.GetGlobalMessages(), m => m.MessageId == answer.MessageId);
+            }
+            finally
+            {
+                chat.UnsubscribeFromGlobalChannel(received.Add, r => { }, h => { }, (c, i, con, p) => { });
+                kai.Unsubscribe<string>(channel, r => { }, r => { }, r => { }, e => { });
+            }
+        }
+
+        [Fact]
+        public void PrivateChatroomSendsAGiftAndOpensTheFriendsGift()
+        {
+            PlayerProfile kaiProfile = _game.Service<IFriendsService>().GetFriend(Kai);
+            string channel = MessageUtils.GenerateChannelName(ChannelIdentifier.PRIVATE_CHAT, Player.LanroraTag, Kai);
+            List<ChatGiftPayloadData> heardByKai = new List<ChatGiftPayloadData>();
+            Pubnub kai = OtherPlayersPubnub(Kai);
+            kai.Subscribe<string>(channel, m => heardByKai.Add(JsonConvert.DeserializeObject<ChatGiftPayloadData>(
+                JsonConvert.DeserializeObject<ChatMessageData>(JArray.Parse(m)[0].ToString()).Payload)), c => { }, e => { });
+            int berries = Player.GetItemCount(Berries);
+
+            ChatBubbleItem bubble = BubblePrefab<GiftBubbleContentItem>();
+            PrivateChatroomPanel panel = Chatroom<PrivateChatroomPanel>(bubble);
+            try
+            {
+                panel.Setup();
+                panel.SwitchChannel(kaiProfile);
+
+                // A berry from the gift inventory, then the send button.
+                typeof(PrivateChatroomPanel).GetMethod("OnGiftInventoryItemPressed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { Berries });
+                Widget<Button>(panel, "_sendMessageButton").onClick.Invoke();
+                Assert.True(_game.RunUntil(() => heardByKai.Any(g => g.Gift.Id == Berries && g.Gift.Value == 1) && Player.GetItemCount(Berries) == berries - 1));
+
+                // Kai's gift arrives in a bubble; its open button adds it to the inventory and tells Kai it was opened.
+                ChatMessageData fromKai = Message(kaiProfile, new ChatGiftPayloadData
+                {
+                    SenderProfile = kaiProfile,
+                    RecipientsProfile = Player.Profile,
+                    Gift = new ItemTuple { Id = Berries, Value = 3 },
+                    HasBeenOpened = false
+                }, ChatPayloadType.GIFT);
+                kai.Publish<string>(channel, fromKai, r => { }, e => { });
+                GiftBubbleContentItem received = null;
+                Assert.True(_game.RunUntil(() => (received = panel.GetComponentsInChildren<GiftBubbleContentItem>().FirstOrDefault(g => Label(g, "_giftItemAmountLabel") == "x3")) != null));
+                Widget<Button>(received, "_openGiftButton").onClick.Invoke();
+
+                Assert.True(_game.RunUntil(() => heardByKai.Any(g => g.Gift.Value == 3 && g.HasBeenOpened) && Player.GetItemCount(Berries) == berries + 2));
+            }
+            finally
+            {
+                Object.Destroy(panel.gameObject);
+                Object.Destroy(bubble.gameObject);
+                kai.Unsubscribe<string>(channel, r => { }, r => { }, r => { }, e => { });
+            }
+        }
+
+        #endregion
+
+        #region Job 34: the Sarah bot
+
+        [Fact]
+        public void SarahAnswersInTheBotChatroomAndTheChatIsCached()
+        {
+            ChatBubbleItem bubble = BubblePrefab<TextBubbleContentItem>();
+            AvatarInputFieldTMPro input = Arrange<AvatarInputFieldTMPro>();
+            BotChatroomPanel panel = Chatroom<BotChatroomPanel>(bubble, ("_inputField", input));
+            try
+            {
+                panel.Setup();
+                input.text = "hello Sarah";
+                Widget<Button>(panel, "_sendMessageButton").onClick.Invoke();
+
+                const string answer = "Hello! How is your town coming along?";
+                Assert.True(_game.RunUntil(() => panel.GetComponentsInChildren<TextBubbleContentItem>().Any(t => Label(t, "_messageLabel") == answer)));
+                Assert.Contains(panel.GetComponentsInChildren<TextBubbleContentItem>(), t => Label(t, "_messageLabel") == "hello Sarah");
+                List<ChatMessageData> cached = JsonConvert.DeserializeObject<List<ChatMessageData>>(PlayerPrefs.GetString("BotMessages"));
+                Assert.Contains(cached, m => m.PlayerProfile.LanroraTag == "Sarah#1" && m.Payload.Contains(answer));
+            }
+            finally
+            {
+                Object.Destroy(panel.gameObject);
+                Object.Destroy(input.gameObject);
+                Object.Destroy(bubble.gameObject);
+            }
+        }
+
+        #endregion
+
+        #region Job 35: friends and Facebook
+
+        [Fact]
+        public void FriendRequestsAreAcceptedDeclinedCancelledAndSent()
+        {
+            IFriendsService friends = _game.Service<IFriendsService>();
+            Assert.NotNull(friends.GetFriend(Kai));
+            PlayerProfile mia = friends.GetIncomingFriendRequests().Single(p => p.LanroraTag == Mia);
+            PlayerProfile noa = friends.GetIncomingFriendRequests().Single(p => p.LanroraTag == Noa);
+            PlayerProfile ole = friends.GetOutgoingFriendRequests().Single(p => p.LanroraTag == Ole);
+            PlayerProfile ria = new PlayerProfile("Ria", 1, 1, string.Empty) { LanroraTag = "eu-west-1:00000000-0000-4000-8000-000000000006" };
+
+            friends.AcceptFriendRequest(mia);
+            friends.DeclineFriendRequest(noa);
+            friends.CancelFriendRequest(ole);
+            friends.SendFriendRequest(ria);
+
+            Assert.True(_game.RunUntil(() => friends.GetFriend(Mia) != null && !friends.IsRequestPending(Noa) && !friends.IsRequestPending(Ole) && friends.IsRequestPending(ria.LanroraTag)));
+            Assert.True(Stored(d => d.Friends.Any(p => p.UserId == Mia) && d.IncomingRequests.Count == 0));
+            Assert.True(Stored(d => d.OutgoingRequests.Select(p => p.UserId).SequenceEqual(new[] { ria.LanroraTag })));
+
+            // The list as the server has it now.
+            bool updated = false;
+            FriendListEventHandler onUpdate = list => updated = true;
+            friends.FriendListUpdated += onUpdate;
+            friends.FetchFriends();
+            Assert.True(_game.RunUntil(() => updated));
+            friends.FriendListUpdated -= onUpdate;
+            Assert.Equal(new[] { Kai, Mia }, friends.GetAllFriends().Select(p => p.LanroraTag).OrderBy(t => t));
+        }
+
+        [Fact]
+        public void ConnectFacebookButtonEndsAtTheCancelledSignIn()
+        {
+            ConnectSocialPlatformButton button = Arrange<ConnectSocialPlatformButton>();
+            try
+            {
+                Assert.True(button.Setup());
+                Assert.Equal("Connect", Widget<TextMeshProUGUI>(button, "_connectionButtonLabel").text);
+
+                Widget<Button>(button, "_connectionButton").onClick.Invoke();
+
+                Assert.False(_game.Service<SocialService>().IsSocialPlatformConnected(SocialPlatformIdentifier.FACEBOOK));
+                Assert.Equal("Connect", Widget<TextMeshProUGUI>(button, "_connectionButtonLabel").text);
+            }
+            finally
+            {
+                Object.Destroy(button.gameObject);
+            }
+        }
+
+        #endregion
+
+        #region Job 36: follows, presence and the feed
+
+        [Fact]
+        public void FollowingAFriendFeedsItsComingOnlineUntilUnfollowed()
+        {
+            PlayerRelationshipService relationships = _game.Service<PlayerRelationshipService>();
+            IPlayerPresenceService presence = _game.Service<IPlayerPresenceService>();
+            List<string> feed = new List<string>();
+            FeedService.FeedMessageHandler onFeed = feed.Add;
+            _game.Service<FeedService>().FeedMessageReceived += onFeed;
+            PlayerInfoDropdown dropdown = Arrange<PlayerInfoDropdown>();
+            try
+            {
+                dropdown.Setup(_game.Service<IFriendsService>().GetFriend(Kai), p => { });
+                Widget<Button>(dropdown, "_followButton").onClick.Invoke();
+
+                Assert.True(_game.RunUntil(() => relationships.IsFollowingPlayer(Kai)));
+                Assert.Equal("Unfollow", Widget<TextMeshProUGUI>(dropdown, "_followButtonLabel").text);
+                Assert.Contains("Started following Kai", feed);
+                Assert.True(Stored(d => d.FollowedPlayers.Any(p => (string)p["LanroraTag"] == Kai)));
+
+                // Kai enters the town: the server's presence message.
+                JObject kai = Stored(d => d.KnownProfile(Kai));
+                kai["IsOnline"] = true;
+                NetworkServer.SendToAll((short)AvatarMessageCode.Presence,
+                    new ActionPayloadEventMessage((int)PresenceUpdateIdentifier.ONLINE_PLAYERS, new JArray(kai).ToString(Formatting.None)));
+                Assert.True(_game.RunUntil(() => feed.Contains("Kai came online!")));
+                Assert.True(presence.IsPlayerOnline(Kai));
+                Assert.Contains(presence.GetPresentPlayers(), p => p.LanroraTag == Kai);
+
+                Widget<Button>(dropdown, "_followButton").onClick.Invoke();
+                Assert.True(_game.RunUntil(() => !relationships.IsFollowingPlayer(Kai)));
+                Assert.Equal("Follow", Widget<TextMeshProUGUI>(dropdown, "_followButtonLabel").text);
+                Assert.Contains("Stopped following Kai", feed);
+            }
+            finally
+            {
+                _game.Service<FeedService>().FeedMessageReceived -= onFeed;
+                Object.Destroy(dropdown.gameObject);
+            }
+        }
+
+        #endregion
+
+        #region Job 37: visiting
+
+        [Fact]
+        public void VisitingAFriendsTownAndReturningHome()
+        {
+            long home = Stored(d => (long)d.Town["Buildings"][0]["UniqueId"]);
+            FriendProfileItem item = Arrange<FriendProfileItem>();
+            Assert.True(item.Setup(_game.Service<IFriendsService>().GetFriend(Kai)));
+
+            Travel(() => Widget<Button>(item, "_visitFriendButton").onClick.Invoke());
+
+            Assert.Equal(InstanceType.PLAYER, Town.CurrentInstanceType);
+            Assert.Equal(PermissionsType.VISIT, Town.CurrentPermissions);
+            Assert.Equal(Kai, Town.OwnerProfile.LanroraTag);
+            Assert.Null(Town.GetBuilding(home));
+            Assert.Contains(Object.FindObjectsOfType<BaseBuilding>(), b => b.StateData != null && b.StateData.UniqueId == 901);
+
+            Travel(Town.ChangeToHomeInstance);
+
+            Assert.Equal(InstanceType.HOME, Town.CurrentInstanceType);
+            Assert.Equal(PermissionsType.OWN, Town.CurrentPermissions & PermissionsType.OWN);
+            Assert.Equal(Player.LanroraTag, Town.OwnerProfile.LanroraTag);
+            Assert.NotNull(Town.GetBuilding(home));
+            Assert.Contains(Object.FindObjectsOfType<BaseBuilding>(), b => b.StateData != null && b.StateData.UniqueId == home);
+        }
+
+        [Fact]
+        public void CommonAreaAndNpcTownAreAnnouncedAsWhatTheyAre()
+        {
+            List<InstanceType> announced = new List<InstanceType>();
+            LevelInstanceService.InstanceChangeEventHandler onChange = (from, to) => announced.Add(to);
+            LevelInstanceService.InstanceChangeBegan += onChange;
+            try
+            {
+                Travel(() => Town.ChangeInstance("common"));
+                Assert.Equal(InstanceType.COMMON, Town.CurrentInstanceType);
+                Travel(Town.ChangeToNPCInstance);
+                Assert.Equal(InstanceType.NPC, Town.CurrentInstanceType);
+                Travel(Town.ChangeToHomeInstance);
+                Assert.Equal(InstanceType.HOME, Town.CurrentInstanceType);
+            }
+            finally
+            {
+                LevelInstanceService.InstanceChangeBegan -= onChange;
+            }
+            Assert.Equal(new[] { InstanceType.COMMON, InstanceType.NPC, InstanceType.HOME }, announced);
+        }
+
+        #endregion
+
+        #region Job 38: gifts
+
+        [Fact]
+        public void GiftPlacedInAFriendsTownLeavesTheInventoryAndStaysThere()
+        {
+            int berries = Player.GetItemCount(Berries);
+            Travel(() => Town.ChangeInstance(Kai));
+
+            // PlaceGiftPanel's place button on a free tile.
+            Assert.True(Player.RemoveItem(Berries, 1));
+            Town.AddGift(Berries, 1, Player.PlayerName, Player.AvatarId, Player.LanroraTag, "from Pip", Town.GetTile(0, 0));
+
+            Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GiftItem>().Any(g => g.isClient) && Player.GetItemCount(Berries) == berries - 1));
+            Travel(Town.ChangeToHomeInstance);
+            JObject placed = Stored(d => (JObject)d.Visits[Kai]["TownData"]["Gifts"].Single());
+            Assert.Equal(Player.LanroraTag, (string)placed["PlacerId"]);
+            Assert.Equal(Berries, (int)placed["ItemId"]);
+            Assert.Empty(Object.FindObjectsOfType<GiftItem>());
+        }
+
+        [Fact]
+        public void GiftFromAFriendIsOpenedAndCollected()
+        {
+            int berries = Player.GetItemCount(Berries);
+            int gifts = Stored(d => d.Town["Gifts"].Count());
+
+            // Kai's client places the gift on a free tile of the player's town.
+            Town.AddGift(Berries, 2, "Kai", 1, Kai, "for you", Town.GetTile(3, 3));
+            Assert.True(_game.RunUntil(() => Stored(d => d.Town["Gifts"].Count()) == gifts + 1));
+            long id = Stored(d => (long)d.Town["Gifts"].Last()["UniqueId"]);
+            GiftItem box = null;
+            Assert.True(_game.RunUntil(() => Town.GetGift(id) != null && (box = Object.FindObjectsOfType<GiftItem>().FirstOrDefault(g => g.isClient)) != null));
+            GiftStateData gift = Town.GetGift(id);
+            Assert.Equal(Kai, gift.PlacerId);
+
+            // OpenGiftPanel's open button, then CollectGiftPanel's collect button.
+            Town.UpdateGift(gift.UniqueId, true);
+            Assert.True(_game.RunUntil(() => Town.GetGift(gift.UniqueId).IsOpen));
+            CollectGiftPanel panel = Arrange<CollectGiftPanel>();
+            try
+            {
+                panel.ShowGiftInfo(Town.GetGift(gift.UniqueId), box);
+                Widget<Button>(panel, "_collectGiftButton").onClick.Invoke();
+            }
+            finally
+            {
+                Object.Destroy(panel.gameObject);
+            }
+
+            Assert.True(_game.RunUntil(() => Player.GetItemCount(Berries) == berries + 2 && Town.GetGift(gift.UniqueId) == null));
+            Assert.Equal(gifts, Stored(d => d.Town["Gifts"].Count()));
+            Assert.True(_game.RunUntil(() => box == null));
+        }
+
+        #endregion
+    }
+}
