@@ -1,4 +1,3 @@
-using DraroZo.Avatar;
 using DraroZo.Services;
 using DraroZo.Services.Client;
 using DraroZo.Services.Shared;
@@ -6,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static DraroZo.Tests.TestArrange;
 
 namespace DraroZo.Tests
 {
@@ -28,20 +28,20 @@ namespace DraroZo.Tests
             Assert.NotEmpty(ClientScene.objects);
 
             JObject building = (JObject)_game.Server.Data.Config["BuildingData"][0];
-            BaseGameConfigurationService config = _game.Service<BaseGameConfigurationService>();
+            BaseGameConfigurationService config = Config;
             Assert.Equal((string)building["Name"], config.GetBuilding((int)building["Id"]).Name);
 
-            PlayerDataService player = _game.Service<PlayerDataService>();
+            PlayerDataService player = Player;
             Assert.Equal((string)_game.Server.Data.Profile["Name"], player.PlayerName);
 
             JObject placed = (JObject)_game.Server.Data.Town["Buildings"][0];
-            IInstanceService town = _game.Service<IInstanceService>();
+            IInstanceService town = Town;
             Assert.Equal((int)placed["BuildingId"], town.GetBuilding((long)placed["UniqueId"]).BuildingId);
 
             Assert.Equal(ServiceStatus.ONLINE, player.Status);
             Assert.Equal(ServiceStatus.ONLINE, town.Status);
-            Assert.Equal(ServiceStatus.ONLINE, _game.Service<IMultiplayerService>().Status);
-            Assert.Equal(ServiceStatus.ONLINE, _game.Service<SceneControlService>().Status);
+            Assert.Equal(ServiceStatus.ONLINE, Service<IMultiplayerService>().Status);
+            Assert.Equal(ServiceStatus.ONLINE, Service<SceneControlService>().Status);
         }
     }
 }

@@ -6,12 +6,10 @@ using System.Reflection;
 using DraroZo.Avatar;
 using DraroZo.Avatar.UI;
 using DraroZo.Services.Client;
-using DraroZo.Services.Shared;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.UI;
 using Xunit;
+using static DraroZo.Tests.TestArrange;
 using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
@@ -33,40 +31,21 @@ namespace DraroZo.Tests
             _game = game;
         }
 
-        private PlayerDataService Player => _game.Service<PlayerDataService>();
+        // A UI object as its prefab holds it (TestArrange.Arrange), destroyed at the end: a live one, or a prefab kept under
+        // an inactive holder, as an asset is out of the scene.
+        private T Live<T>(params (string Field, object Value)[] references) where T : Component => Keep(Arrange<T>(references));
 
-        private BaseGameConfigurationService Config => _game.Service<BaseGameConfigurationService>();
-
-        private int ServerItem(ItemIdentifier item) => (int?)_game.Server.Data.PlayerState["Inventory"][((int)item).ToString()] ?? 0;
-
-        // A UI object as its prefab holds it: the component on a new RectTransform object, its engine widgets filled (named
-        // after their fields) and the given game-class references set. A live one, or a prefab: kept under an inactive
-        // holder, as an asset is out of the scene.
-        private T Widget<T>(params (string Field, object Value)[] references) where T : Component => Make<T>(false, references);
-
-        private T Prefab<T>(params (string Field, object Value)[] references) where T : Component => Make<T>(true, references);
-
-        private T Make<T>(bool prefab, (string Field, object Value)[] references) where T : Component
+        private T Prefab<T>(params (string Field, object Value)[] references) where T : Component
         {
-            GameObject template = new GameObject(typeof(T).Name);
-            template.SetActive(false);
-            template.AddComponent<RectTransform>();
-            T component = template.AddComponent<T>();
-            foreach ((string field, object value) in references)
-            {
-                Field(typeof(T), field).SetValue(component, value);
-            }
-            GameObject clone = Object.Instantiate(template);
-            Object.DestroyImmediate(template);
-            if (prefab)
-            {
-                _prefabs = _prefabs != null ? _prefabs : new GameObject("Prefabs");
-                _prefabs.SetActive(false);
-                clone.transform.SetParent(_prefabs.transform);
-            }
-            clone.SetActive(true);
-            _arranged.Add(clone);
-            return clone.GetComponent<T>();
+            _prefabs = _prefabs != null ? _prefabs : new GameObject("Prefabs");
+            _prefabs.SetActive(false);
+            return Keep(Arrange<T>(_prefabs.transform, references));
+        }
+
+        private T Keep<T>(T arranged) where T : Component
+        {
+            _arranged.Add(arranged.gameObject);
+            return arranged;
         }
 
         // A scene object that the job reaches (the town scene holds it; engine scenes bring no objects here).
@@ -83,7 +62,7 @@ namespace DraroZo.Tests
             GameObject camera = new GameObject("RenderCamera") { tag = "RenderCamera" };
             camera.AddComponent<Camera>();
             _arranged.Add(camera);
-            return Widget<FloatingUIManager>(references);
+            return Live<FloatingUIManager>(references);
         }
 
         // The town scene's building UI manager with its popup prefabs (BuildingPopupData entries).
@@ -98,33 +77,22 @@ namespace DraroZo.Tests
                 dataType.GetField("PopupPrefab").SetValue(entry, prefab);
                 data.Add(entry);
             }
-            return Widget<BuildingUIManager>(("_popupData", data));
+            return Live<BuildingUIManager>(("_popupData", data));
         }
 
-        // A building that the town does not hold yet, placed through the town service (Town BUILDING_ADD) on the 2x2 tiles
-        // from (x, y): the server spawns it and the client's copy sets itself up. RemoveBuilding takes it away again.
-        private T AddBuilding<T>(BuildingIdentifier buildingId, int x, int y) where T : BaseBuilding
-        {
-            IInstanceService town = _game.Service<IInstanceService>();
-            HashSet<long> placed = new HashSet<long>(BaseBuilding.AllBuildings.Select(b => b.UniqueId));
-            List<TileData> tiles = new List<TileData> { town.GetTile(x, y), town.GetTile(x + 1, y), town.GetTile(x, y + 1), town.GetTile(x + 1, y + 1) };
-            town.AddBuilding((int)buildingId, tiles, CardinalRotationIdentifier.SOUTH, BuildingStateIdentifier.IDLE);
-            T added = null;
-            Assert.True(_game.RunUntil(() => (added = BaseBuilding.AllBuildings.OfType<T>().FirstOrDefault(b => b.isClient && b.StateData != null && !placed.Contains(b.UniqueId))) != null));
-            return added;
-        }
+        // A building that the town does not hold yet, placed on the 2x2 tiles from (x, y); RemoveBuilding takes it away again.
+        private T AddBuilding<T>(BuildingIdentifier buildingId, int x, int y) where T : BaseBuilding =>
+            _game.Construct<T>((int)buildingId, BuildingStateIdentifier.IDLE, Tiles((x, y), (x + 1, y), (x, y + 1), (x + 1, y + 1)));
 
         private void RemoveBuilding(BaseBuilding building)
         {
             if (building != null)
             {
                 long uniqueId = building.UniqueId;
-                _game.Service<IInstanceService>().RemoveBuilding(uniqueId);
+                Town.RemoveBuilding(uniqueId);
                 Assert.True(_game.RunUntil(() => BaseBuilding.GetBuildingWithUniqueId(uniqueId) == null));
             }
         }
-
-        private static T OnServer<T>(T clientCopy) where T : NetworkBehaviour => NetworkServer.FindLocalObject(clientCopy.netId).GetComponent<T>();
 
         private void DestroyArranged()
         {
@@ -137,52 +105,16 @@ namespace DraroZo.Tests
             PlayerLoop.RunFrames(1);
         }
 
-        private static FieldInfo Field(Type type, string name)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                FieldInfo f = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    return f;
-                }
-            }
-            throw new MissingFieldException(name);
-        }
-
-        private static Button ButtonOf(Component owner, string field) => owner.transform.Find(field).GetComponent<Button>();
-
-        private static bool Shown(Component owner, string field) => owner.transform.Find(field).gameObject.activeSelf;
-
-        private static T ClientBuilding<T>(long uniqueId) where T : BaseBuilding =>
-            BaseBuilding.AllBuildings.OfType<T>().Single(b => b.isClient && b.UniqueId == uniqueId);
-
-        private static BuildingActionHandler ActionHandler => DraroZo.Services.AvatarInitializer.Instance.GameManager.BuildingActionHandler;
-
-        // A server message arriving at the client's copy: the [ClientRpc]/[TargetRpc] body runs there (the town server's
-        // logic that sends it is not rebuilt).
-        private static void FromServer(object clientCopy, string method, params object[] args)
-        {
-            Type type = clientCopy.GetType();
-            while (type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
-            {
-                type = type.BaseType;
-            }
-            type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).Invoke(clientCopy, args);
-        }
-
         // The building's state as the server's RpcChangeBuildingState and RpcAddStateInfo/RpcRemoveStateInfo set it.
         private static void ChangeState(BaseBuilding building, BuildingStateIdentifier state, long production = 0)
         {
-            FromServer(building, "RpcChangeBuildingState", (int)building.StateData.CurrentState, (int)state, DateTime.UtcNow.Ticks, true, false);
-            FromServer(building, "RpcRemoveStateInfo", (int)StateInfoIdentifier.CURRENT_PRODUCTION);
+            Call(building, "RpcChangeBuildingState", (int)building.StateData.CurrentState, (int)state, DateTime.UtcNow.Ticks, true, false);
+            Call(building, "RpcRemoveStateInfo", (int)StateInfoIdentifier.CURRENT_PRODUCTION);
             if (production != 0)
             {
-                FromServer(building, "RpcAddStateInfo", (int)StateInfoIdentifier.CURRENT_PRODUCTION, production);
+                Call(building, "RpcAddStateInfo", (int)StateInfoIdentifier.CURRENT_PRODUCTION, production);
             }
         }
-
-        private static string LabelOf(Component owner, string field) => owner.transform.Find(field).GetComponent<TextMeshProUGUI>().text;
 
         // Job 13, start: a product card dropped on the supplier panel's production slot asks the server to start that
         // production; the card follows once the server has started it.
@@ -193,7 +125,7 @@ namespace DraroZo.Tests
             try
             {
                 FloatingUIManager floatingUI = FloatingUI();
-                SupplierBuildingPanel panel = Widget<SupplierBuildingPanel>(("_productionOptionItemPrefab", Prefab<ProductionOptionItem>()),
+                SupplierBuildingPanel panel = Live<SupplierBuildingPanel>(("_productionOptionItemPrefab", Prefab<ProductionOptionItem>()),
                                                                            ("_productionUISlotPrefab", Prefab<DragAndDropTargetSlot>()));
                 PlayerLoop.RunFrames(1);
                 panel.Setup();
@@ -206,7 +138,7 @@ namespace DraroZo.Tests
                 card.EndDragAndDrop(drop);
                 Assert.True(panel.StateSyncPending);
 
-                FromServer(ActionHandler, "TargetInvokeStartProductionCallback", null, true);
+                Call(Game.BuildingActionHandler, "TargetInvokeStartProductionCallback", null, true);
                 ChangeState(blacksmith, BuildingStateIdentifier.OPERATING, 2);
                 Assert.True(_game.RunUntil(() => !panel.StateSyncPending));
                 Assert.True(Shown(card, "_productionGroup"));
@@ -224,7 +156,7 @@ namespace DraroZo.Tests
         public void ProductDraggedOnTheBuildingsSlotAsksTheServer()
         {
             ProductionBuilding blacksmith = ClientBuilding<ProductionBuilding>(1002);
-            ProductionBuilding.ProductionDataSyncList options = OnServer(blacksmith).ProductionOptions;
+            ProductionBuilding.ProductionDataSyncList options = ServerCopy<ProductionBuilding>(blacksmith).ProductionOptions;
             try
             {
                 // The server's init of the building: its production options from the level's productions.
@@ -246,10 +178,10 @@ namespace DraroZo.Tests
 
                 FloatingUIManager floatingUI = FloatingUI();
                 BuildingUI();
-                ProductionBuildingIdleUI idleUI = Widget<ProductionBuildingIdleUI>(("_productOptionPrefab", Prefab<FloatingProductOptionItem>()),
+                ProductionBuildingIdleUI idleUI = Live<ProductionBuildingIdleUI>(("_productOptionPrefab", Prefab<FloatingProductOptionItem>()),
                                                                                    ("_targetSlotPrefab", Prefab<DragAndDropTargetSlot>()),
-                                                                                   ("_dragAndDropIndicator", Widget<DragAndDropFloatingIndicator>()),
-                                                                                   ("_tooltip", Widget<ProducedItemTooltip>()));
+                                                                                   ("_dragAndDropIndicator", Live<DragAndDropFloatingIndicator>()),
+                                                                                   ("_tooltip", Live<ProducedItemTooltip>()));
                 idleUI.Open(blacksmith);
                 FloatingProductOptionItem[] cards = idleUI.GetComponentsInChildren<FloatingProductOptionItem>();
                 Assert.Equal(productions.Count, cards.Length);
@@ -258,7 +190,7 @@ namespace DraroZo.Tests
                 cards[0].BeginDragAndDrop(drop);
                 Assert.Equal(0f, cards[0].GetComponent<CanvasGroup>().alpha);
                 cards[0].EndDragAndDrop(drop);
-                FromServer(ActionHandler, "TargetInvokeStartProductionCallback", null, false);
+                Call(Game.BuildingActionHandler, "TargetInvokeStartProductionCallback", null, false);
                 Assert.Equal(1f, cards[0].GetComponent<CanvasGroup>().alpha);
             }
             finally
@@ -274,7 +206,7 @@ namespace DraroZo.Tests
         public void CollectedProductShowsItsIndicator()
         {
             ProductionBuilding blacksmith = ClientBuilding<ProductionBuilding>(1002);
-            ProductionBuilding onServer = OnServer(blacksmith);
+            ProductionBuilding onServer = ServerCopy<ProductionBuilding>(blacksmith);
             try
             {
                 FloatingUIManager floatingUI = FloatingUI(("_itemCollectionIndicatorPrefab", Prefab<FloatingIndicator>()));
@@ -296,11 +228,11 @@ namespace DraroZo.Tests
         public void SpeedUpSpendsGemsAndTheCardTurnsToCollection()
         {
             ProductionBuilding blacksmith = ClientBuilding<ProductionBuilding>(1002);
-            int gems = ServerItem(ItemIdentifier.GEMS);
+            int gems = _game.ServerItem(ItemIdentifier.GEMS);
             try
             {
-                ProductionOptionItem card = Widget<ProductionOptionItem>();
-                ProductionBuildingPanel panel = Widget<ProductionBuildingPanel>(("_productionOptionItem", card));
+                ProductionOptionItem card = Live<ProductionOptionItem>();
+                ProductionBuildingPanel panel = Live<ProductionBuildingPanel>(("_productionOptionItem", card));
                 ChangeState(blacksmith, BuildingStateIdentifier.OPERATING, 2);
                 panel.Setup();
                 panel.SetBuildingInfo(blacksmith);
@@ -309,9 +241,9 @@ namespace DraroZo.Tests
                 Assert.True(blacksmith.TimeRemaining.TotalMinutes < 1);
                 int cost = (int)_game.Server.Data.ConfigEntry("EconomyData", (int)EconomyIdentifier.MINUTE_TO_GEMS)["Value"];
 
-                ButtonOf(card, "_speedUpButton").onClick.Invoke();
-                Assert.True(_game.RunUntil(() => ServerItem(ItemIdentifier.GEMS) == gems - cost));
-                FromServer(ActionHandler, "TargetInvokeInstantFinishCallback", null, true);
+                Press(card, "_speedUpButton");
+                Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == gems - cost));
+                Call(Game.BuildingActionHandler, "TargetInvokeInstantFinishCallback", null, true);
                 ChangeState(blacksmith, BuildingStateIdentifier.PRODUCTION_COMPLETED, 2);
                 Assert.True(_game.RunUntil(() => Shown(card, "_collectionGroup")));
             }
@@ -327,25 +259,25 @@ namespace DraroZo.Tests
         public void KeyMakerSpeedUpWatchesAnAdInsteadOfGems()
         {
             ProductionBuilding blacksmith = ClientBuilding<ProductionBuilding>(1002);
-            IAdsService ads = _game.Service<IAdsService>();
+            IAdsService ads = Service<IAdsService>();
             List<AdViewStatus> watched = new List<AdViewStatus>();
             AdEventHandler onWatched = s => watched.Add(s);
-            int gems = ServerItem(ItemIdentifier.GEMS);
+            int gems = _game.ServerItem(ItemIdentifier.GEMS);
             ads.AdWatched += onWatched;
             try
             {
-                ProductionOptionItem card = Widget<ProductionOptionItem>();
-                KeyBuildingOperating panel = Widget<KeyBuildingOperating>(("_productionOptionItem", card));
+                ProductionOptionItem card = Live<ProductionOptionItem>();
+                KeyBuildingOperating panel = Live<KeyBuildingOperating>(("_productionOptionItem", card));
                 ChangeState(blacksmith, BuildingStateIdentifier.OPERATING, 2);
                 panel.Setup();
                 panel.SetBuildingInfo(blacksmith);
 
-                ButtonOf(card, "_speedUpButton").onClick.Invoke();
+                Press(card, "_speedUpButton");
                 Assert.Equal(new[] { AdViewStatus.WATCHED }, watched);
-                FromServer(ActionHandler, "TargetInvokeInstantFinishCallback", null, true);
+                Call(Game.BuildingActionHandler, "TargetInvokeInstantFinishCallback", null, true);
                 ChangeState(blacksmith, BuildingStateIdentifier.PRODUCTION_COMPLETED, 2);
                 Assert.True(_game.RunUntil(() => Shown(card, "_collectionGroup")));
-                Assert.Equal(gems, ServerItem(ItemIdentifier.GEMS));
+                Assert.Equal(gems, _game.ServerItem(ItemIdentifier.GEMS));
             }
             finally
             {
@@ -365,32 +297,32 @@ namespace DraroZo.Tests
             {
                 farm = AddBuilding<AnimalFarmBuilding>(BuildingIdentifier.CHICKEN_FARM, 0, 3);
                 // The server's init of the farm: its animal and capacity from the level's stats.
-                AnimalFarmBuilding onServer = OnServer(farm);
+                AnimalFarmBuilding onServer = ServerCopy<AnimalFarmBuilding>(farm);
                 farm.LevelData.GetStat(BuildingStatIdentifier.ANIMAL_ITEM_ID, out float animal);
                 farm.LevelData.GetStat(BuildingStatIdentifier.ANIMAL_CAPACITY, out float capacity);
-                Field(typeof(AnimalFarmBuilding), "_acceptedAnimalItem").SetValue(onServer, (int)animal);
-                Field(typeof(AnimalFarmBuilding), "_animalCapacity").SetValue(onServer, (int)capacity);
+                Set(onServer, "_acceptedAnimalItem", (int)animal);
+                Set(onServer, "_animalCapacity", (int)capacity);
                 Assert.True(_game.RunUntil(() => farm.AnimalCapacity == (int)capacity));
 
                 FloatingUI();
                 BuildingUI();
-                FloatingProductOptionItem animalCard = Widget<FloatingProductOptionItem>();
-                AnimalFarmIdleUI farmUI = Widget<AnimalFarmIdleUI>(("_productOptionPrefab", Prefab<FloatingProductOptionItem>()),
+                FloatingProductOptionItem animalCard = Live<FloatingProductOptionItem>();
+                AnimalFarmIdleUI farmUI = Live<AnimalFarmIdleUI>(("_productOptionPrefab", Prefab<FloatingProductOptionItem>()),
                                                                   ("_targetSlotPrefab", Prefab<DragAndDropTargetSlot>()),
-                                                                  ("_dragAndDropIndicator", Widget<DragAndDropFloatingIndicator>()),
-                                                                  ("_tooltip", Widget<ProducedItemTooltip>()),
+                                                                  ("_dragAndDropIndicator", Live<DragAndDropFloatingIndicator>()),
+                                                                  ("_tooltip", Live<ProducedItemTooltip>()),
                                                                   ("_animalItem", animalCard),
-                                                                  ("_animalTooltip", Widget<AnimalAmountTooltip>()));
+                                                                  ("_animalTooltip", Live<AnimalAmountTooltip>()));
                 farmUI.Open(farm);
-                Assert.Equal("0/" + capacity, LabelOf(farmUI, "_animalAmountLabel"));
+                Assert.Equal("0/" + capacity, Label(farmUI, "_animalAmountLabel"));
 
                 DragAndDropInput drop = new DragAndDropInput { CurrentTarget = farm };
                 animalCard.BeginDragAndDrop(drop);
                 animalCard.EndDragAndDrop(drop);
-                Field(typeof(AnimalFarmBuilding), "_animalAmount").SetValue(onServer, 1);
+                Set(onServer, "_animalAmount", 1);
                 Assert.True(_game.RunUntil(() => farm.AnimalAmount == 1));
-                ((Delegate)Field(typeof(AnimalFarmBuilding), "EventAnimalAmountUpdated").GetValue(farm)).DynamicInvoke(1, farm.RemainingAnimalCapacity);
-                Assert.Equal("1/" + capacity, LabelOf(farmUI, "_animalAmountLabel"));
+                Get<Delegate>(farm, "EventAnimalAmountUpdated").DynamicInvoke(1, farm.RemainingAnimalCapacity);
+                Assert.Equal("1/" + capacity, Label(farmUI, "_animalAmountLabel"));
             }
             finally
             {
@@ -409,23 +341,23 @@ namespace DraroZo.Tests
             try
             {
                 mine = AddBuilding<CanMineBuilding>(BuildingIdentifier.CAN_MINE, 0, 3);
-                CanMineBuildingPanel minePanel = Widget<CanMineBuildingPanel>();
+                CanMineBuildingPanel minePanel = Live<CanMineBuildingPanel>();
                 minePanel.Setup();
                 minePanel.SetBuildingInfo(mine);
                 Assert.True(Shown(minePanel, "_boostInactiveGroup"));
 
-                ButtonOf(minePanel, "_boostActivateButton").onClick.Invoke();
-                Field(typeof(CanMineBuilding), "_boostActive").SetValue(OnServer(mine), true);
+                Press(minePanel, "_boostActivateButton");
+                Set(ServerCopy<CanMineBuilding>(mine), "_boostActive", true);
                 Assert.True(_game.RunUntil(() => Shown(minePanel, "_boostActiveGroup")));
                 Assert.False(Shown(minePanel, "_boostInactiveGroup"));
 
                 storage = AddBuilding<CanInventoryBuilding>(BuildingIdentifier.CAN_INVENTORY, 2, 3);
-                CanInventoryBuildingPanel storagePanel = Widget<CanInventoryBuildingPanel>();
+                CanInventoryBuildingPanel storagePanel = Live<CanInventoryBuildingPanel>();
                 storagePanel.Setup();
                 storagePanel.SetBuildingInfo(storage);
                 storage.LevelData.GetStat(BuildingStatIdentifier.ITEM_CAPACITY, out float capacity);
-                Assert.Equal(Player.GetItemCount(ItemIdentifier.CAN) + "/" + capacity, LabelOf(storagePanel, "_canInventoryLabel"));
-                ButtonOf(storagePanel, "_upgradeButton").onClick.Invoke();
+                Assert.Equal(Player.GetItemCount(ItemIdentifier.CAN) + "/" + capacity, Label(storagePanel, "_canInventoryLabel"));
+                Press(storagePanel, "_upgradeButton");
             }
             finally
             {
@@ -445,15 +377,15 @@ namespace DraroZo.Tests
             {
                 BuildingUIManager buildingUI = BuildingUI((BuildingPopupIdentifier.MISSING_MATERIALS,
                                                            Prefab<MissingMaterialsPopup>(("_missingMaterialItemPrefab", Prefab<IconWithText>()))));
-                FromServer(ActionHandler, "TargetShowMissingMaterialsPopup", null, blacksmith.NetworkIdentity, (int)MissingMaterialsIdentifier.PRODUCTION,
+                Call(Game.BuildingActionHandler, "TargetShowMissingMaterialsPopup", null, blacksmith.NetworkIdentity, (int)MissingMaterialsIdentifier.PRODUCTION,
                            new[] { 3, 2 }, new[] { 2 }, new[] { Config.GetItem(ItemIdentifier.WOOD).IconPath });
                 MissingMaterialsPopup popup = buildingUI.GetComponentInChildren<MissingMaterialsPopup>();
                 Assert.NotNull(popup);
                 Assert.Equal(BuildingPopupIdentifier.MISSING_MATERIALS, buildingUI.CurrentPopupId);
-                Assert.Equal("3", LabelOf(popup, "_gemAmountLabel"));
+                Assert.Equal("3", Label(popup, "_gemAmountLabel"));
                 Assert.Single(popup.GetComponentsInChildren<IconWithText>());
 
-                ButtonOf(popup, "_purchaseMaterialsButton").onClick.Invoke();
+                Press(popup, "_purchaseMaterialsButton");
             }
             finally
             {
@@ -466,19 +398,19 @@ namespace DraroZo.Tests
         [Fact]
         public void NotEnoughResourcesPanelBuysTheMissingMaterialsWithGems()
         {
-            int planks = Player.GetItemCount(ItemIdentifier.PLANKS), gems = ServerItem(ItemIdentifier.GEMS);
+            int planks = Player.GetItemCount(ItemIdentifier.PLANKS), gems = _game.ServerItem(ItemIdentifier.GEMS);
             List<ItemTuple> required = new List<ItemTuple> { new ItemTuple { Id = (int)ItemIdentifier.PLANKS, Value = planks + 2 } };
             bool completed = false;
             try
             {
-                NotEnoughResourcesPanel panel = Widget<NotEnoughResourcesPanel>(("_missingResourceItemPrefab", Prefab<MissingResourceItem>()));
+                NotEnoughResourcesPanel panel = Live<NotEnoughResourcesPanel>(("_missingResourceItemPrefab", Prefab<MissingResourceItem>()));
                 panel.ShowNotEnoughResources(required, () => completed = true);
-                int cost = int.Parse(LabelOf(panel, "_purchaseCostLabel"));
+                int cost = int.Parse(Label(panel, "_purchaseCostLabel"));
 
-                ButtonOf(panel, "_purchaseButton").onClick.Invoke();
+                Press(panel, "_purchaseButton");
                 Assert.True(_game.RunUntil(() => completed));
-                Assert.Equal(planks + 2, ServerItem(ItemIdentifier.PLANKS));
-                Assert.Equal(gems - cost, ServerItem(ItemIdentifier.GEMS));
+                Assert.Equal(planks + 2, _game.ServerItem(ItemIdentifier.PLANKS));
+                Assert.Equal(gems - cost, _game.ServerItem(ItemIdentifier.GEMS));
             }
             finally
             {
@@ -493,23 +425,23 @@ namespace DraroZo.Tests
             DailyOfferConfigData offers = Config.DailyOfferConfig;
             int index = (int)(DateTime.UtcNow - DateTime.Parse(offers.DailyOfferRotationStartTime).ToUniversalTime()).TotalSeconds / offers.DailyOfferChangeInterval;
             DailyOfferTuple offer = offers.GetDailyOffer(index);
-            int coins = ServerItem(ItemIdentifier.COINS), gems = ServerItem(ItemIdentifier.GEMS), items = ServerItem((ItemIdentifier)offer.ItemId);
+            int coins = _game.ServerItem(ItemIdentifier.COINS), gems = _game.ServerItem(ItemIdentifier.GEMS), items = _game.ServerItem((ItemIdentifier)offer.ItemId);
             try
             {
-                DailyOfferBuildingPanel panel = Widget<DailyOfferBuildingPanel>(("_buildingInfoPrefab", Prefab<BuildingInfoItem>()));
+                DailyOfferBuildingPanel panel = Live<DailyOfferBuildingPanel>(("_buildingInfoPrefab", Prefab<BuildingInfoItem>()));
                 panel.Setup();
                 panel.SetupBuilding(null, offer.ItemId, offer.ItemAmount, offers.GetDailyOfferCategory(offer.OfferCategory).OfferFactor);
-                int price = int.Parse(LabelOf(panel, "_claimOfferButtonLabel"));
+                int price = int.Parse(Label(panel, "_claimOfferButtonLabel"));
 
-                ButtonOf(panel, "_claimOfferButton").onClick.Invoke();
-                Assert.True(_game.RunUntil(() => ServerItem((ItemIdentifier)offer.ItemId) == items + offer.ItemAmount));
-                Assert.Equal(coins - price, ServerItem(ItemIdentifier.COINS));
+                Press(panel, "_claimOfferButton");
+                Assert.True(_game.RunUntil(() => _game.ServerItem((ItemIdentifier)offer.ItemId) == items + offer.ItemAmount));
+                Assert.Equal(coins - price, _game.ServerItem(ItemIdentifier.COINS));
                 Assert.False(Player.DailyOfferClaimAllowed);
                 Assert.True(Shown(panel, "_unlockOfferButton"));
-                int unlockCost = int.Parse(LabelOf(panel, "_unlockOfferButtonLabel").Split(' ').Last());
+                int unlockCost = int.Parse(Label(panel, "_unlockOfferButtonLabel").Split(' ').Last());
 
-                ButtonOf(panel, "_unlockOfferButton").onClick.Invoke();
-                Assert.True(_game.RunUntil(() => ServerItem(ItemIdentifier.GEMS) == gems - unlockCost));
+                Press(panel, "_unlockOfferButton");
+                Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == gems - unlockCost));
                 Assert.True(Player.DailyOfferClaimAllowed);
                 Assert.True(Shown(panel, "_claimOfferButton"));
             }
@@ -532,7 +464,7 @@ namespace DraroZo.Tests
                 foreach (MarketSaleTuple sale in Config.GetMarketShopData(1).Sales)
                 {
                     ItemConfigData item = Config.GetItem(sale.SoldItem.Id);
-                    OnServer(shop).SaleList.Add(new SyncedSaleData
+                    ServerCopy<MarketShopBuilding>(shop).SaleList.Add(new SyncedSaleData
                     {
                         SaleId = sale.SaleId, SoldItemId = item.Id, SoldItemAmount = sale.SoldItem.Value, SoldItemName = item.Name,
                         SoldItemIconPath = item.IconPath, CurrencyItemId = sale.Price.Id, CurrencyItemAmount = sale.Price.Value,
@@ -542,14 +474,14 @@ namespace DraroZo.Tests
                 }
                 Assert.True(_game.RunUntil(() => shop.SaleList.Count == 2));
 
-                MarketShopPanel panel = Widget<MarketShopPanel>(("_marketShopItemPrefab", Prefab<MarketShopItem>()));
+                MarketShopPanel panel = Live<MarketShopPanel>(("_marketShopItemPrefab", Prefab<MarketShopItem>()));
                 panel.SetupMarketShopInfo(shop, new Dictionary<int, float> { { 1, 1f } });
                 MarketShopItem[] items = panel.GetComponentsInChildren<MarketShopItem>();
-                Assert.Equal(new[] { "50", "60" }, items.Select(i => LabelOf(i, "_currencyAmountLabel")));
+                Assert.Equal(new[] { "50", "60" }, items.Select(i => Label(i, "_currencyAmountLabel")));
 
-                ButtonOf(items[0], "_purchaseItemButton").onClick.Invoke();
-                FromServer(ActionHandler, "TargetInvokePurchaseMarketShopItemCallback", null, true, 1.2f, 60);
-                Assert.Equal("60", LabelOf(items[0], "_currencyAmountLabel"));
+                Press(items[0], "_purchaseItemButton");
+                Call(Game.BuildingActionHandler, "TargetInvokePurchaseMarketShopItemCallback", null, true, 1.2f, 60);
+                Assert.Equal("60", Label(items[0], "_currencyAmountLabel"));
             }
             finally
             {
@@ -563,21 +495,21 @@ namespace DraroZo.Tests
         public void MarketStallSellsItsItemsForCoins()
         {
             ItemTuple sold = Config.CommonAreaConfig.MarketBuildings[0].SoldItems[0];
-            int coins = ServerItem(ItemIdentifier.COINS), items = ServerItem((ItemIdentifier)sold.Id);
+            int coins = _game.ServerItem(ItemIdentifier.COINS), items = _game.ServerItem((ItemIdentifier)sold.Id);
             try
             {
                 SceneObject<UIFXManager>();
-                MarketStallPanel panel = Widget<MarketStallPanel>(("_buildingInfoPrefab", Prefab<BuildingInfoItem>()),
+                MarketStallPanel panel = Live<MarketStallPanel>(("_buildingInfoPrefab", Prefab<BuildingInfoItem>()),
                                                                   ("_marketStallItemPrefab", Prefab<MarketStallItem>()));
                 ItemSyncList soldItems = new ItemSyncList();
                 soldItems.Add(sold);
                 panel.SetupItems(soldItems, Config.CommonAreaConfig.MarketBuildings[0].Name, null);
                 MarketStallItem shown = panel.GetComponentsInChildren<MarketStallItem>().Single();
-                int price = int.Parse(LabelOf(shown, "_currencyAmountLabel"));
+                int price = int.Parse(Label(shown, "_currencyAmountLabel"));
 
-                ButtonOf(shown, "_purchaseButton").onClick.Invoke();
-                Assert.True(_game.RunUntil(() => ServerItem((ItemIdentifier)sold.Id) == items + sold.Value));
-                Assert.Equal(coins - price, ServerItem(ItemIdentifier.COINS));
+                Press(shown, "_purchaseButton");
+                Assert.True(_game.RunUntil(() => _game.ServerItem((ItemIdentifier)sold.Id) == items + sold.Value));
+                Assert.Equal(coins - price, _game.ServerItem(ItemIdentifier.COINS));
             }
             finally
             {

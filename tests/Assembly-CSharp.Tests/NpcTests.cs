@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
 using DraroZo.Avatar;
 using DraroZo.Avatar.Events;
 using DraroZo.Avatar.UI;
-using DraroZo.Services;
 using DraroZo.Services.Client;
 using DraroZo.Services.Shared;
 using TMPro;
@@ -14,6 +11,7 @@ using UnityEngine.AI;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
+using static DraroZo.Tests.TestArrange;
 using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
@@ -23,8 +21,6 @@ namespace DraroZo.Tests
     [Collection("Game")]
     public class NpcTests
     {
-        private const BindingFlags Declared = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly;
-
         private readonly GameFixture _game;
 
         public NpcTests(GameFixture game)
@@ -32,38 +28,10 @@ namespace DraroZo.Tests
             _game = game;
         }
 
-        private static GameManager Game => AvatarInitializer.Instance.GameManager;
-
-        private static UNETPlayer LocalPlayer() => Object.FindObjectsOfType<UNETPlayer>().FirstOrDefault(p => p.IsLocalPlayer);
-
-        private static T ClientObject<T>(Func<T, bool> match = null) where T : Component =>
-            ClientScene.objects.Values.Select(v => v.GetComponent<T>()).FirstOrDefault(c => c != null && (match == null || match(c)));
-
-        // The server's copy of a networked object of the client, and the server's connection to the client.
-        private static T ServerCopy<T>(NetworkBehaviour client) where T : Component =>
-            NetworkServer.objects[client.netId].GetComponent<T>();
-
-        private static NetworkConnection ToClient => ServerCopy<UNETPlayer>(LocalPlayer()).connectionToClient;
-
-        // A serialized field of a script, as the scene sets it (declared on the script's class or a base).
-        private static FieldInfo Field(object target, string field)
-        {
-            Type type = target.GetType();
-            while (type.GetField(field, Declared) == null)
-            {
-                type = type.BaseType;
-            }
-            return type.GetField(field, Declared);
-        }
-
-        private static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-
-        private static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
-
         // A serialized array of a script's [Serializable] entries, as the scene holds it: here one entry with these values.
         private static void SetOne(object target, string field, params (string Name, object Value)[] values)
         {
-            Type type = Field(target, field).FieldType.GetElementType();
+            Type type = Field(target.GetType(), field).FieldType.GetElementType();
             object entry = Activator.CreateInstance(type, true);
             foreach ((string name, object value) in values)
             {
@@ -72,29 +40,6 @@ namespace DraroZo.Tests
             Array array = Array.CreateInstance(type, 1);
             array.SetValue(entry, 0);
             Set(target, field, array);
-        }
-
-        // A message that the engine or the server delivers to a script: a physics callback, or an RPC of a class without
-        // weaver output, which the client's copy runs as the server's message arrives.
-        private static void Deliver(Component target, string message, params object[] args)
-        {
-            Type type = target.GetType();
-            while (type.GetMethod(message, Declared) == null)
-            {
-                type = type.BaseType;
-            }
-            type.GetMethod(message, Declared).Invoke(target, args);
-        }
-
-        // A scene object carrying T and the engine widgets that its fields name (as the scene wires them), still inactive.
-        private static T SceneObject<T>(string name) where T : Component
-        {
-            GameObject template = new GameObject(name);
-            template.SetActive(false);
-            template.AddComponent<T>();
-            GameObject go = Object.Instantiate(template);
-            Object.Destroy(template);
-            return go.GetComponent<T>();
         }
 
         // The town scene's click blocker (a scene object): one FULL_SCREEN blocker with its button.
@@ -131,7 +76,7 @@ namespace DraroZo.Tests
                 Assert.True(fullScreen.activeSelf);
 
                 serverChat.CallTargetHandleChatUpdated(ToClient, "Hello there");
-                Assert.True(_game.RunUntil(() => kiyu.transform.Find("ChatBubble/Label").GetComponent<TextMeshProUGUI>().text == "Hello there"));
+                Assert.True(_game.RunUntil(() => Label(kiyu, "ChatBubble/Label") == "Hello there"));
 
                 serverChat.CallTargetHandleChatEnded(ToClient);
                 Assert.True(_game.RunUntil(() => ended));
@@ -150,33 +95,32 @@ namespace DraroZo.Tests
             PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
             SetOne(panels, "_popups", ("Id", PopupIdentifier.SOCIAL_INTERACTION), ("PrefabPath", "Prefabs/UI/Popups/SocialInteractionPopup"),
                    ("Type", PanelTypeIdentifier.OVERLAY));
-            IInstanceService town = _game.Service<IInstanceService>();
-            UNETPlayer player = LocalPlayer();
+            UNETPlayer player = LocalPlayer;
             CharacterIdentifier interacted = CharacterIdentifier.NONE;
             NPC.NPCEventHandler onInteracted = id => interacted = id;
             NPC.InteractedWithNPC += onInteracted;
             // Sarah visits the town: the server adds her (here on the town request that adds an NPC).
             Vector3 at = player.transform.position + new Vector3(2f, 0f, 0f);
-            town.AddNPC((int)CharacterIdentifier.SARAH, new SerializableVector3(at.x, at.y, at.z));
+            Town.AddNPC((int)CharacterIdentifier.SARAH, new SerializableVector3(at.x, at.y, at.z));
             FakePlayerNPC sarah = null;
             try
             {
                 Assert.True(_game.RunUntil(() => (sarah = ClientObject<FakePlayerNPC>()) != null));
                 Assert.True(sarah.HasBehaviour(NPCBehaviourIdentifier.PATROLLING));
                 // The tap (its server part is the server's), then the server's answer to the tapping player.
-                player.SetInteractionTarget(sarah, town.CurrentPermissions);
+                player.SetInteractionTarget(sarah, Town.CurrentPermissions);
                 ServerCopy<NPC>(sarah).CallTargetInteract(ToClient);
                 Assert.True(_game.RunUntil(() => interacted == CharacterIdentifier.SARAH));
                 SocialInteractionPopup popup = Object.FindObjectOfType<SocialInteractionPopup>();
-                Assert.Equal("Sarah", popup.transform.Find("Name").GetComponent<TextMeshProUGUI>().text);
-                Assert.True(popup.transform.Find("Visit").gameObject.activeSelf);
+                Assert.Equal("Sarah", Label(popup, "Name"));
+                Assert.True(Shown(popup, "Visit"));
             }
             finally
             {
                 NPC.InteractedWithNPC -= onInteracted;
                 if (sarah != null)
                 {
-                    town.RemoveNPC(sarah.UniqueId);
+                    Town.RemoveNPC(sarah.UniqueId);
                     _game.RunUntil(() => sarah == null);
                 }
                 Object.Destroy(panels.gameObject);
@@ -191,7 +135,6 @@ namespace DraroZo.Tests
         public void MinionsAttackingTheTownAreFoughtOff()
         {
             PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
-            IInstanceService town = _game.Service<IInstanceService>();
             int began = 0, ended = 0;
             BaseMinion minion = null, died = null;
             PlayerTownBattleEventHandler.BattleEventHandler onBegan = () => began++, onEnded = () => ended++;
@@ -203,18 +146,18 @@ namespace DraroZo.Tests
             try
             {
                 PlayerTownBattleEventHandler battle = ClientObject<PlayerTownBattleEventHandler>();
-                Deliver(battle, "RpcBattleBegan");
+                Call(battle, "RpcBattleBegan");
                 Assert.Equal(1, began);
                 TextMeshProUGUI toast = Object.FindObjectOfType<Toast>().GetComponentInChildren<TextMeshProUGUI>();
                 Assert.Equal(PlayerTownBattleEventHandler.EVENT_NOTIFICATION_MESSAGE, toast.text);
 
                 // A minion enters the town (the request that onboarding sends): the server spawns it.
-                UNETPlayer player = LocalPlayer();
+                UNETPlayer player = LocalPlayer;
                 Vector3 at = player.transform.position + new Vector3(3f, 0f, 1f);
-                town.AddMinion((int)CharacterIdentifier.ENEMY_1, new SerializableVector3(at.x, at.y, at.z));
+                Town.AddMinion((int)CharacterIdentifier.ENEMY_1, new SerializableVector3(at.x, at.y, at.z));
                 Assert.True(_game.RunUntil(() => minion != null));
                 long uniqueId = minion.UniqueId;
-                Assert.NotNull(town.GetMinion(uniqueId));
+                Assert.NotNull(Town.GetMinion(uniqueId));
 
                 // The player's tap on the minion: walk up to it and strike (the hit is the server's).
                 NavMeshAgent agent = player.GetComponent<UnityEngine.AI.NavMeshAgent>();
@@ -224,11 +167,11 @@ namespace DraroZo.Tests
                 Assert.True(Vector3.Distance(player.transform.position, minion.AttackTarget.position) <= 1.75f);
 
                 // The server: the minion dies and is removed, the battle ends.
-                Deliver(minion, "RpcMinionDied");
+                Call(minion, "RpcMinionDied");
                 Assert.Same(minion, died);
-                town.RemoveMinion(uniqueId);
-                Assert.True(_game.RunUntil(() => minion == null && town.GetMinion(uniqueId) == null));
-                Deliver(battle, "RpcBattleEnded");
+                Town.RemoveMinion(uniqueId);
+                Assert.True(_game.RunUntil(() => minion == null && Town.GetMinion(uniqueId) == null));
+                Call(battle, "RpcBattleEnded");
                 Assert.Equal(1, ended);
             }
             finally
@@ -257,14 +200,13 @@ namespace DraroZo.Tests
             Set(entry, "_isEntryTrigger", true);
             entry.transform.SetParent(ground.transform);
             exit.transform.SetParent(ground.transform);
-            PlayerDataService player = _game.Service<PlayerDataService>();
-            int coins = player.GetItemCount(ItemIdentifier.COINS);
-            UNETPlayer local = LocalPlayer();
+            int coins = Player.GetItemCount(ItemIdentifier.COINS);
+            UNETPlayer local = LocalPlayer;
             try
             {
                 UnityEngine.PlayerLoop.RunFrames(1);
                 // The player walks through the entry (physics calls the trigger).
-                Deliver(entry, "OnTriggerEnter", local.GetComponent<Collider>());
+                Call(entry, "OnTriggerEnter", local.GetComponent<Collider>());
                 Assert.True(battle.BattleModeEnabled);
                 Assert.Equal(100, local.HealthController.HP);
 
@@ -273,13 +215,13 @@ namespace DraroZo.Tests
                 loot.transform.position = local.transform.position + new Vector3(1f, 0f, 0f);
                 Assert.True(_game.RunUntil(() => loot == null));
 
-                Deliver(exit, "OnTriggerEnter", local.GetComponent<Collider>());
+                Call(exit, "OnTriggerEnter", local.GetComponent<Collider>());
                 Assert.False(battle.BattleModeEnabled);
-                Assert.True(_game.RunUntil(() => player.GetItemCount(ItemIdentifier.COINS) == coins + 1));
-                Assert.Equal(coins + 1, (int)_game.Server.Data.PlayerState["Inventory"]["1"]);
+                Assert.True(_game.RunUntil(() => Player.GetItemCount(ItemIdentifier.COINS) == coins + 1));
+                Assert.Equal(coins + 1, _game.ServerItem(ItemIdentifier.COINS));
                 BattleResultsPanel results = (BattleResultsPanel)panels.CurrentPanel;
-                Assert.Equal("Gold collected: 1", results.transform.Find("Loot").GetComponent<TextMeshProUGUI>().text);
-                Assert.True(results.transform.Find("Won").gameObject.activeSelf);
+                Assert.Equal("Gold collected: 1", Label(results, "Loot"));
+                Assert.True(Shown(results, "Won"));
             }
             finally
             {
@@ -299,12 +241,10 @@ namespace DraroZo.Tests
             PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
             InputController input = new GameObject("InputController").AddComponent<InputController>();
             CameraManager cameras = new GameObject("Camera", typeof(Camera)).AddComponent<CameraManager>();
-            FishingMinigameUI ui = SceneObject<FishingMinigameUI>("FishingUI");
+            LureUIItem lures = new GameObject("Lures").AddComponent<LureUIItem>();
+            FishingMinigameUI ui = Arrange<FishingMinigameUI>(("_lureUIItem", lures));
             GameObject uiObject = ui.gameObject;
             uiObject.tag = "FishingUI";
-            LureUIItem lures = new GameObject("Lures").AddComponent<LureUIItem>();
-            Set(ui, "_lureUIItem", lures);
-            uiObject.SetActive(true);
             GameObject pondObject = new GameObject("Pond");
             pondObject.SetActive(false);
             FishingMinigame pond = pondObject.AddComponent<FishingMinigame>();
@@ -318,19 +258,19 @@ namespace DraroZo.Tests
             spot.SetCurrentMinigame(pond, 0);
             pondObject.SetActive(true);
             PlayerPrefs.DeleteKey("FishingMinigameTutorialSeen");
-            UNETPlayer player = LocalPlayer();
+            UNETPlayer player = LocalPlayer;
             NetworkConnection toClient = ClientScene.readyConnection;
             try
             {
                 // The tap on the spot asks the server to enter; the server lets the player in.
-                player.SetInteractionTarget(spot, _game.Service<IInstanceService>().CurrentPermissions);
-                Deliver(pond, "TargetEnterMinigame", toClient, player.NetworkIdentity, 0);
+                player.SetInteractionTarget(spot, Town.CurrentPermissions);
+                Call(pond, "TargetEnterMinigame", toClient, player.NetworkIdentity, 0);
                 Assert.True(uiObject.activeSelf);
                 Assert.True(ui.ExitButton.gameObject.activeSelf);
                 Assert.Equal(1, PlayerPrefs.GetInt("FishingMinigameTutorialSeen"));
 
                 // A fish bites: the catch indicator shows, the player taps it in time and the catch goes to the server.
-                Deliver(pond, "TargetFishHooked", toClient, 0, 5f, pond.transform.position, false);
+                Call(pond, "TargetFishHooked", toClient, 0, 5f, pond.transform.position, false);
                 GameObject indicator = Get<GameObject>(ui, "_catchIndicatorParent");
                 Assert.True(_game.RunUntil(() => indicator.activeSelf));
                 Get<Button>(ui, "_catchIndicator").onClick.Invoke();
@@ -354,11 +294,10 @@ namespace DraroZo.Tests
         public void TappingTheBonfireStirsIt()
         {
             PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
-            BonFire bonfire = SceneObject<BonFire>("BonFire");
-            bonfire.gameObject.SetActive(true);
+            BonFire bonfire = Arrange<BonFire>();
             try
             {
-                LocalPlayer().SetInteractionTarget(bonfire, _game.Service<IInstanceService>().CurrentPermissions);
+                LocalPlayer.SetInteractionTarget(bonfire, Town.CurrentPermissions);
                 Assert.True(Get<Animator>(bonfire, "_animator").GetBool("Tap"));
                 Assert.True(Get<ParticleSystem>(bonfire, "_starParticles").isPlaying);
             }

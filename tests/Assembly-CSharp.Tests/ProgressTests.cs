@@ -1,16 +1,13 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using DraroZo.Avatar;
 using DraroZo.Avatar.UI;
-using DraroZo.Services;
-using DraroZo.Services.Client;
 using DraroZo.Services.Shared;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
+using static DraroZo.Tests.TestArrange;
 using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
@@ -27,70 +24,29 @@ namespace DraroZo.Tests
             _game = game;
         }
 
-        private PlayerDataService Player => _game.Service<PlayerDataService>();
-
-        private IInstanceService Town => _game.Service<IInstanceService>();
-
-        private BaseGameConfigurationService Config => _game.Service<BaseGameConfigurationService>();
-
-        private static UNETPlayer LocalPlayer => Object.FindObjectsOfType<UNETPlayer>().First(p => p.IsLocalPlayer);
-
-        private static T ClientObject<T>(Func<T, bool> match = null) where T : Component =>
-            ClientScene.objects.Values.Select(v => v != null ? v.GetComponent<T>() : null).FirstOrDefault(c => c != null && (match == null || match(c)));
-
-        private int ServerItem(int item) => (int?)_game.Server.Data.PlayerState["Inventory"][item.ToString()] ?? 0;
-
         // The town scene's panel manager, with the views (panel prefabs) that a job opens.
         private static PanelManager AddPanelManager(params (PanelViewIdentifier Id, string Path)[] views)
         {
             PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
             PanelView[] panelViews = views.Select(v => new PanelView { Id = v.Id, PanelPrefabPath = v.Path, PanelType = PanelTypeIdentifier.FULL_SCREEN }).ToArray();
-            typeof(PanelManager).GetField("_panelViews", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panels, panelViews);
+            Set(panels, "_panelViews", panelViews);
             return panels;
         }
 
         // The panel manager with the panels, toast and popup that it loaded.
         private static void DestroyPanels(PanelManager panels)
         {
-            foreach (PanelView view in (PanelView[])Field(panels, "_panelViews"))
+            foreach (PanelView view in Get<PanelView[]>(panels, "_panelViews"))
             {
                 if (view.PanelObject != null)
                 {
                     Object.Destroy(view.PanelObject.gameObject);
                 }
             }
-            Object.Destroy(((Component)Field(panels, "_toast")).gameObject);
-            Object.Destroy(((Component)Field(panels, "_popup")).gameObject);
+            Object.Destroy(Get<Component>(panels, "_toast").gameObject);
+            Object.Destroy(Get<Component>(panels, "_popup").gameObject);
             Object.Destroy(panels.gameObject);
             PlayerLoop.RunFrames(1);
-        }
-
-        private static object Field(object owner, string name)
-        {
-            for (Type type = owner.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return field.GetValue(owner);
-                }
-            }
-            throw new MissingFieldException(name);
-        }
-
-        // A [TargetRpc] of a class without weaver output: the client's copy runs it as the server's message arrives.
-        private static void ServerRpc(Component client, string rpc, params object[] args)
-        {
-            for (Type type = client.GetType(); type != null; type = type.BaseType)
-            {
-                MethodInfo method = type.GetMethod(rpc, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (method != null)
-                {
-                    method.Invoke(client, args);
-                    return;
-                }
-            }
-            throw new MissingMethodException(rpc);
         }
 
         // Job 20: the player taps a berry bush, walks to it and picks its berries (the server's collect message).
@@ -102,9 +58,9 @@ namespace DraroZo.Tests
             LocalPlayer.SetInteractionTarget(bush, Town.CurrentPermissions);
             Assert.True(_game.RunUntil(() => Vector3.Distance(LocalPlayer.transform.position, bush.GetInteractionPoint()) < 0.5f));
 
-            ServerRpc(bush, "TargetCollectCollectable", null, (int)bush.CollectedItemId, false, 1);
+            Call(bush, "TargetCollectCollectable", null, (int)bush.CollectedItemId, false, 1);
             Assert.True(_game.RunUntil(() => Player.GetItemCount((int)bush.CollectedItemId) == berries + 1));
-            Assert.Equal(berries + 1, ServerItem((int)bush.CollectedItemId));
+            Assert.Equal(berries + 1, _game.ServerItem((int)bush.CollectedItemId));
         }
 
         // Job 20, the tool branch: the bush harvested with its tool (dropped on it) uses the tool up and ends the harvest.
@@ -115,7 +71,7 @@ namespace DraroZo.Tests
             int tools = Player.GetItemCount(bush.RequiredToolId);
             bush.Harvest();
             Assert.True(_game.RunUntil(() => Player.GetItemCount(bush.RequiredToolId) == tools - bush.RequiredToolAmount));
-            Assert.Equal(tools - bush.RequiredToolAmount, ServerItem(bush.RequiredToolId));
+            Assert.Equal(tools - bush.RequiredToolAmount, _game.ServerItem(bush.RequiredToolId));
             Assert.True(_game.RunUntil(() => LocalPlayer.TargetHarvestable == null));
         }
 
@@ -127,7 +83,7 @@ namespace DraroZo.Tests
             int tools = Player.GetItemCount(rock.RequiredToolId);
             rock.Harvest();
             Assert.True(_game.RunUntil(() => Player.GetItemCount(rock.RequiredToolId) == tools - rock.RequiredToolAmount));
-            Assert.Equal(tools - rock.RequiredToolAmount, ServerItem(rock.RequiredToolId));
+            Assert.Equal(tools - rock.RequiredToolAmount, _game.ServerItem(rock.RequiredToolId));
             Assert.Equal(0, rock.CurrentAmountOfCollectables);
             Assert.True(_game.RunUntil(() => LocalPlayer.TargetHarvestable == null));
         }
@@ -178,15 +134,15 @@ namespace DraroZo.Tests
 
                 // After the quest's delay, the manager asks Kiyu (a [Command]); the server answers once the player talks to Kiyu.
                 NPCActionHandler npcActions = LocalPlayer.GetComponent<NPCActionHandler>();
-                Assert.True(_game.RunUntil(() => Field(npcActions, "_interactionOnboardingCallback") != null));
-                ServerRpc(npcActions, "TargetInvokeImmediateOnboardingCallback", (NetworkConnection)null);
-                ServerRpc(npcActions, "TargetInvokeInteractionOnboardingCallback", (NetworkConnection)null);
+                Assert.True(_game.RunUntil(() => Get<object>(npcActions, "_interactionOnboardingCallback") != null));
+                Call(npcActions, "TargetInvokeImmediateOnboardingCallback", (NetworkConnection)null);
+                Call(npcActions, "TargetInvokeInteractionOnboardingCallback", (NetworkConnection)null);
                 Assert.Equal(quest, (int)onboarding.ActiveQuestID);
 
                 // The step's dialog with Kiyu runs, then ends: the quest is complete.
-                NPCChatController chat = AvatarInitializer.Instance.GameManager.NPCChatController;
-                NPCChatController serverChat = NetworkServer.objects[chat.netId].GetComponent<NPCChatController>();
-                serverChat.CallTargetHandleChatEnded(NetworkServer.objects[LocalPlayer.netId].connectionToClient);
+                NPCChatController chat = Game.NPCChatController;
+                NPCChatController serverChat = ServerCopy<NPCChatController>(chat);
+                serverChat.CallTargetHandleChatEnded(ToClient);
                 Assert.True(_game.RunUntil(() => Player.IsOnboardingQuestComplete((OnboardingQuestIdentifier)quest)));
                 Assert.Contains(quest, _game.Server.Data.PlayerState["CompletedOnboardingQuests"].Select(q => (int)q));
             }
@@ -214,16 +170,16 @@ namespace DraroZo.Tests
             PanelManager panels = AddPanelManager((PanelViewIdentifier.QUESTS, "Prefabs/UI/Panels/QuestPanel"));
             try
             {
-                ServerRpc(kiyu.GetComponent<QuestActiveBehaviour>(), "TargetShowQuestPanel", null, new[] { required.Id }, new[] { required.Value },
+                Call(kiyu.GetComponent<QuestActiveBehaviour>(), "TargetShowQuestPanel", null, new[] { required.Id }, new[] { required.Value },
                           new[] { have }, new[] { (int)ItemIdentifier.COINS }, new[] { quest.GoldReward }, quest.ExpReward, "Berries!", have >= required.Value, false);
                 QuestPanel panel = panels.CurrentPanel as QuestPanel;
                 Assert.NotNull(panel);
                 Assert.Equal(PanelViewIdentifier.QUESTS, panels.CurrentPanelId);
                 TradeQuestProgressItem progress = Object.FindObjectsOfType<TradeQuestProgressItem>().Single(i => i.isActiveAndEnabled);
-                Assert.Equal(Math.Min(have, required.Value) + "/" + required.Value, progress.transform.Find("_progressAmountLabel").GetComponent<TextMeshProUGUI>().text);
-                Assert.Equal(have >= required.Value, panel.transform.Find("_acceptButton").GetComponent<Button>().interactable);
+                Assert.Equal(Math.Min(have, required.Value) + "/" + required.Value, Label(progress, "_progressAmountLabel"));
+                Assert.Equal(have >= required.Value, Widget<Button>(panel, "_acceptButton").interactable);
 
-                panel.transform.Find("_declineButton").GetComponent<Button>().onClick.Invoke();
+                Press(panel, "_declineButton");
                 Assert.Equal(PanelViewIdentifier.IDLE, panels.CurrentPanelId);
             }
             finally
@@ -238,7 +194,7 @@ namespace DraroZo.Tests
         public void QuestBoardCompletesTheQuestOfASlot()
         {
             QuestGiverBuilding board = ClientObject<QuestGiverBuilding>();
-            QuestGiverBuilding serverBoard = NetworkServer.objects[board.netId].GetComponent<QuestGiverBuilding>();
+            QuestGiverBuilding serverBoard = ServerCopy<QuestGiverBuilding>(board);
             Quest quest = new Quest(2, QuestSize.QUEST_BUILDING_SHORT, 0, 1) { GoldReward = 30, ExpReward = 10 };
             quest.RequiredItems.Add(new ItemTuple { Id = (int)ItemIdentifier.WOOD, Value = 1 });
             PanelManager panels = AddPanelManager((PanelViewIdentifier.QUEST_GIVER_BUILDING, "Prefabs/UI/Panels/QuestGiverBuildingPanel"));
@@ -247,15 +203,15 @@ namespace DraroZo.Tests
                 // The server's quest roll fills the slot, and the server answers the player's tap on the board.
                 serverBoard.QuestSlotList.Add(new QuestGiverBuilding.SyncedQuestSlot { SlotId = 1, Quest = new SyncedQuest(quest, 500), QuestAvailable = true });
                 Assert.True(_game.RunUntil(() => board.QuestSlotList.Count == 1));
-                ServerRpc(board, "TargetHandleInteraction", null, Town.CurrentPermissions, true);
+                Call(board, "TargetHandleInteraction", null, Town.CurrentPermissions, true);
                 Assert.Equal(PanelViewIdentifier.QUEST_GIVER_BUILDING, panels.CurrentPanelId);
 
                 QuestSlotItem slot = Object.FindObjectsOfType<QuestSlotItem>().Single();
-                Button complete = slot.transform.Find("_completeQuestButton").GetComponent<Button>();
+                Button complete = Widget<Button>(slot, "_completeQuestButton");
                 Assert.True(complete.interactable);
                 complete.onClick.Invoke();
-                ServerRpc(LocalPlayer.GetComponent<BuildingActionHandler>(), "TargetInvokeCompleteQuestCallback", null, true);
-                Assert.True(slot.transform.Find("_questCompleteGroup").gameObject.activeSelf);
+                Call(LocalPlayer.GetComponent<BuildingActionHandler>(), "TargetInvokeCompleteQuestCallback", null, true);
+                Assert.True(Shown(slot, "_questCompleteGroup"));
             }
             finally
             {
@@ -270,7 +226,7 @@ namespace DraroZo.Tests
         public void LevelingUpUnlocksFeaturesAndTheRewardBoxGivesTheLevelsRewards()
         {
             PanelManager panels = AddPanelManager();
-            FeatureManager features = AvatarInitializer.Instance.GameManager.FeatureManager;
+            FeatureManager features = Game.FeatureManager;
             int level = Player.PlayerLevel;
             PlayerLevelConfigData next = Config.GetPlayerLevelData(level + 1);
             Assert.True(next.GetUnlockEntriesOfCategory(UnlockCategoryIdentifier.FEATURE, out var unlocks, false));

@@ -4,7 +4,6 @@ using System.Reflection;
 using DraroZo.Avatar;
 using DraroZo.Avatar.UI;
 using DraroZo.Avatar.Utils;
-using DraroZo.GameServer;
 using DraroZo.Server;
 using DraroZo.Services;
 using DraroZo.Services.Client;
@@ -19,6 +18,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static DraroZo.Tests.TestArrange;
 
 namespace DraroZo.Tests
 {
@@ -38,40 +38,13 @@ namespace DraroZo.Tests
 
         private ServerProxyService Proxy => Internal<ServerProxyService>();
 
-        private PlayerDataService Player => _game.Service<PlayerDataService>();
-
         // In the home town with the player spawned and the loading screen gone (the boot's fixture returns as the town
         // loads, before the loading screen has faded out; a rejoin while it fades would not reload the scene).
-        private bool Settled => _game.Host.InTown && !_game.Service<SceneControlService>().LoadingLevel && LocalPlayer != null && Proxy.SessionActive;
-
-        private UNETPlayer LocalPlayer => Object.FindObjectOfType<PlayerSpawner>()?.Player as UNETPlayer;
+        private bool Settled => _game.Host.InTown && !Service<SceneControlService>().LoadingLevel && LocalPlayer != null && Proxy.SessionActive;
 
         // The core and internal services have no public getter on ServiceManager.
         private T Internal<T>() => (T)typeof(ServiceManager).GetMethod("GetService", BindingFlags.Instance | BindingFlags.NonPublic)
-                                                          .MakeGenericMethod(typeof(T)).Invoke(_game.Services, null);
-
-        // Reads the server stand-in's stored data (its REST side writes it from worker threads).
-        private T Stored<T>(System.Func<ServerData, T> read)
-        {
-            lock (_game.Server.Data.Sync)
-            {
-                return read(_game.Server.Data);
-            }
-        }
-
-        // A scene object or panel as its prefab would be: its engine widgets filled in before it wakes.
-        private static T Arrange<T>() where T : Component
-        {
-            GameObject template = new GameObject(typeof(T).Name);
-            template.SetActive(false);
-            template.AddComponent<T>();
-            GameObject instance = Object.Instantiate(template);
-            Object.DestroyImmediate(template);
-            instance.SetActive(true);
-            return instance.GetComponent<T>();
-        }
-
-        private static T Widget<T>(Component owner, string field) where T : Component => owner.transform.Find(field).GetComponent<T>();
+                                                          .MakeGenericMethod(typeof(T)).Invoke(AvatarInitializer.Instance.ServiceManager, null);
 
         // Shows the test each message that reaches one of the server's handlers, until disposed.
         private static System.IDisposable OnServer(short msgType, System.Action<NetworkMessage> seen)
@@ -104,7 +77,7 @@ namespace DraroZo.Tests
         public void ResumeChecksTheLatencyOverTheSameLink()
         {
             NetworkConnection link = Proxy.ClientConnection;
-            IMultiplayerService multiplayer = _game.Service<IMultiplayerService>();
+            IMultiplayerService multiplayer = Service<IMultiplayerService>();
             float latency = multiplayer.Latency;
             int checks = 0;
             using (OnServer((short)AvatarMessageCode.LatencyCheck, msg => checks++))
@@ -122,7 +95,7 @@ namespace DraroZo.Tests
         public void ReconnectButtonRejoinsTheSessionAndReloadsTheHomeTown()
         {
             Assert.True(_game.RunUntil(() => Settled));
-            int sessions = Stored(d => d.Sessions.Count);
+            int sessions = _game.Stored(d => d.Sessions.Count);
             UNETPlayer before = LocalPlayer;
             LoadingScreenHandler screen = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/LoadingScreenHandler")).GetComponent<LoadingScreenHandler>();
             screen.SetProxyService(Proxy);
@@ -131,16 +104,16 @@ namespace DraroZo.Tests
             int keepAlives = 0;
             using (OnServer((short)AvatarMessageCode.KeepAlive, msg => keepAlives++))
             {
-                screen.transform.Find("ReconnectDialog/ReconnectButton").GetComponent<Button>().onClick.Invoke();
+                Press(screen, "ReconnectDialog/ReconnectButton");
 
                 Assert.False(Proxy.SessionActive);
                 Assert.True(_game.RunUntil(() => SceneManager.GetActiveScene().name != _game.Server.Data.SceneName));
                 Assert.True(_game.RunUntil(() => Settled && keepAlives > 0));
             }
-            Assert.Equal(sessions + 1, Stored(d => d.Sessions.Count));
+            Assert.Equal(sessions + 1, _game.Stored(d => d.Sessions.Count));
             Assert.NotSame(before, LocalPlayer);
             Assert.True(LocalPlayer.IsLocalPlayer);
-            Assert.Equal(ServiceStatus.ONLINE, _game.Service<SceneControlService>().Status);
+            Assert.Equal(ServiceStatus.ONLINE, Service<SceneControlService>().Status);
         }
 
         // The quit itself (CloseAppPopup's confirm button -> Application.Quit -> AvatarInitializer.OnApplicationQuit ->
@@ -186,7 +159,7 @@ namespace DraroZo.Tests
             Object.Destroy(input.gameObject);
 
             Vector3 destination = player.transform.position + new Vector3(3f, 0f, -2f);
-            UNETPlayer serverCopy = NetworkServer.FindLocalObject(player.netId).GetComponent<UNETPlayer>();
+            UNETPlayer serverCopy = ServerCopy<UNETPlayer>(player);
             player.MoveTo(destination);
 
             Assert.True(_game.RunUntil(() => Vector3.Distance(player.transform.position, destination) < 0.1f
@@ -200,7 +173,7 @@ namespace DraroZo.Tests
         [Fact]
         public void SettingsPanelTogglesTheSoundAndTheGraphicsQuality()
         {
-            GameManager manager = AvatarInitializer.Instance.GameManager;
+            GameManager manager = Game;
             bool muted = manager.AudioController.IsMuted;
             QualitySettingIdentifier quality = manager.QualitySettingsController.CurrentQualitySetting;
             QualitySettingIdentifier switched = quality == QualitySettingIdentifier.LOW_SPEC ? QualitySettingIdentifier.HIGH_SPEC : QualitySettingIdentifier.LOW_SPEC;
@@ -208,17 +181,17 @@ namespace DraroZo.Tests
             panel.Setup();
             try
             {
-                Widget<Button>(panel, "_toggleSoundsButton").onClick.Invoke();
-                Widget<Button>(panel, "_toggleGraphicsQualityButton").onClick.Invoke();
+                Press(panel, "_toggleSoundsButton");
+                Press(panel, "_toggleGraphicsQualityButton");
 
                 Assert.Equal(!muted, manager.AudioController.IsMuted);
                 Assert.Equal(muted ? 1 : 0, PlayerPrefs.GetInt(PlayerPrefKeys.SoundOn));
-                Assert.Equal(muted ? "Sounds On" : "Sounds Off", Widget<TextMeshProUGUI>(panel, "_toggleSoundsButtonLabel").text);
+                Assert.Equal(muted ? "Sounds On" : "Sounds Off", Label(panel, "_toggleSoundsButtonLabel"));
                 Assert.Equal(switched, manager.QualitySettingsController.CurrentQualitySetting);
                 Assert.Equal((int)switched, PlayerPrefs.GetInt("GraphicsQuality"));
                 Assert.Equal(switched == QualitySettingIdentifier.HIGH_SPEC ? 60 : 30, Application.targetFrameRate);
                 Assert.Equal(switched == QualitySettingIdentifier.HIGH_SPEC ? "Graphics High" : "Graphics Low",
-                             Widget<TextMeshProUGUI>(panel, "_toggleGraphicsQualityButtonLabel").text);
+                             Label(panel, "_toggleGraphicsQualityButtonLabel"));
             }
             finally
             {
@@ -242,7 +215,7 @@ namespace DraroZo.Tests
             int customization = pds.CustomizationId;
             string newName = name == "Nova" ? "Lumen" : "Nova";
             int newAvatar = avatar == 1 ? 2 : 1;
-            List<CustomizationData> customizations = _game.Service<BaseGameConfigurationService>().GetAllCustomizations();
+            List<CustomizationData> customizations = Config.GetAllCustomizations();
             int nextCustomization = customizations[(customizations.FindIndex(c => c.CustomizationId == customization) + 1) % customizations.Count].CustomizationId;
             PanelManager panels = Arrange<PanelManager>();
             PlayerProfilePanel profile = Arrange<PlayerProfilePanel>();
@@ -257,16 +230,16 @@ namespace DraroZo.Tests
                 Widget<TMP_InputField>(profile, "_playerNameInputField").onEndEdit.Invoke(newName);
                 Widget<TMP_InputField>(profile, "_playerQuoteInputField").onEndEdit.Invoke("Carpe diem");
                 pds.ChangeAvatarId(newAvatar); // the profile panel's avatar group, whose options come from its prefab
-                Widget<Button>(characters, "_rightArrowButton").onClick.Invoke();
-                Widget<Button>(characters, "_selectButton").onClick.Invoke();
+                Press(characters, "_rightArrowButton");
+                Press(characters, "_selectButton");
 
                 Assert.True(_game.RunUntil(() => pds.PlayerName == newName && pds.PersonalQuote == "Carpe diem" && pds.AvatarId == newAvatar
                                                  && pds.CustomizationId == nextCustomization));
                 Assert.Equal(newName, Widget<TMP_InputField>(profile, "_playerNameInputField").text);
                 Assert.Equal("Carpe diem", Widget<TMP_InputField>(profile, "_playerQuoteInputField").text);
-                Assert.False(Widget<TextMeshProUGUI>(profile, "_invalidPlayerNameLabel").gameObject.activeSelf);
+                Assert.False(Shown(profile, "_invalidPlayerNameLabel"));
                 Assert.Equal((newName, "Carpe diem", newAvatar, nextCustomization),
-                             Stored(d => ((string)d.Profile["Name"], (string)d.Profile["PersonalQuote"], (int)d.Profile["AvatarId"], (int)d.Profile["CustomizationId"])));
+                             _game.Stored(d => ((string)d.Profile["Name"], (string)d.Profile["PersonalQuote"], (int)d.Profile["AvatarId"], (int)d.Profile["CustomizationId"])));
             }
             finally
             {
@@ -329,11 +302,11 @@ namespace DraroZo.Tests
             PlayerPrefs.SetInt("ShowRefundInfo", 1); // as the merge from a version before 1.14 leaves it
             try
             {
-                Widget<Button>(notice, "_confirmButton").onClick.Invoke();
+                Press(notice, "_confirmButton");
 
                 Assert.Equal(0, PlayerPrefs.GetInt("ShowRefundInfo"));
                 Assert.True(_game.RunUntil(() => Player.GetItemCount(ItemIdentifier.GEMS) == gems + 150));
-                Assert.Equal(gems + 150, Stored(d => (int)d.PlayerState["Inventory"][((int)ItemIdentifier.GEMS).ToString()]));
+                Assert.Equal(gems + 150, _game.ServerItem(ItemIdentifier.GEMS));
             }
             finally
             {
@@ -362,21 +335,21 @@ namespace DraroZo.Tests
                 InputField amount = Widget<InputField>(debug, "_itemAmountInput");
                 Assert.Equal(wood.ToString(), amount.text);
                 amount.text = (wood + 7).ToString();
-                Widget<Button>(debug, "_setItemAmountButton").onClick.Invoke();
+                Press(debug, "_setItemAmountButton");
                 Widget<InputField>(debug, "_targetPlayerLevelInput").text = (level + 1).ToString();
-                Widget<Button>(debug, "_skipToLevelButton").onClick.Invoke();
+                Press(debug, "_skipToLevelButton");
 
                 Assert.True(_game.RunUntil(() => pds.GetItemCount(ItemIdentifier.WOOD) == wood + 7 && pds.PlayerLevel == level + 1));
-                Assert.Equal((wood + 7, level + 1), Stored(d => ((int)d.PlayerState["Inventory"][((int)ItemIdentifier.WOOD).ToString()], (int)d.Profile["PlayerLevel"])));
+                Assert.Equal((wood + 7, level + 1), _game.Stored(d => ((int)d.PlayerState["Inventory"][((int)ItemIdentifier.WOOD).ToString()], (int)d.Profile["PlayerLevel"])));
 
-                Widget<Button>(debug, "_toggleDebugHUDButton").onClick.Invoke();
+                Press(debug, "_toggleDebugHUDButton");
                 PlayerLoop.RunFrames(2);
                 DebugHUD hud = panels.GetComponentInChildren<DebugHUD>();
                 Assert.Equal(1, PlayerPrefs.GetInt("DebugHUD"));
                 Assert.Contains("Latency", hud.GetComponentInChildren<TextMeshProUGUI>().text);
-                Assert.Equal("Debug HUD Enabled", Widget<TextMeshProUGUI>(debug, "_toggleDebugHUDButtonLabel").text);
+                Assert.Equal("Debug HUD Enabled", Label(debug, "_toggleDebugHUDButtonLabel"));
 
-                Widget<Button>(debug, "_toggleDebugHUDButton").onClick.Invoke();
+                Press(debug, "_toggleDebugHUDButton");
                 Assert.False(hud.gameObject.activeSelf);
                 Assert.Equal(0, PlayerPrefs.GetInt("DebugHUD"));
             }
@@ -394,21 +367,21 @@ namespace DraroZo.Tests
         public void SkipTutorialCompletesTheOnboardingUnderARandomNameAndReturnsHome()
         {
             Assert.True(_game.RunUntil(() => Settled));
-            BaseGameConfigurationService config = _game.Service<BaseGameConfigurationService>();
+            BaseGameConfigurationService config = Config;
             List<int> quests = config.GetAllOnboardingQuests().Select(q => q.Id).ToList();
             string name = Player.PlayerName;
-            JToken completed = Stored(d => d.PlayerState["CompletedOnboardingQuests"].DeepClone());
+            JToken completed = _game.Stored(d => d.PlayerState["CompletedOnboardingQuests"].DeepClone());
             DebugPanel debug = Arrange<DebugPanel>();
             debug.Setup();
 
-            Widget<Button>(debug, "_skipTutorialButton").onClick.Invoke();
+            Press(debug, "_skipTutorialButton");
 
             Assert.True(_game.RunUntil(() => !Proxy.SessionActive)); // ChangeToHomeInstance, once the quests are all complete
             string randomName = Player.PlayerName;
             Assert.Contains(config.RandomPlayerNames, n => randomName.StartsWith(n) && int.TryParse(randomName.Substring(n.Length), out _));
             Assert.All(quests, id => Assert.True(Player.IsOnboardingQuestComplete((OnboardingQuestIdentifier)id)));
-            Assert.Equal(randomName, Stored(d => (string)d.Profile["Name"]));
-            Assert.Empty(quests.Except(Stored(d => d.PlayerState["CompletedOnboardingQuests"].Values<int>().ToList())));
+            Assert.Equal(randomName, _game.Stored(d => (string)d.Profile["Name"]));
+            Assert.Empty(quests.Except(_game.Stored(d => d.PlayerState["CompletedOnboardingQuests"].Values<int>().ToList())));
 
             // The stored player as it was, which the home town's session brings back.
             lock (_game.Server.Data.Sync)
@@ -436,7 +409,7 @@ namespace DraroZo.Tests
                         new Dictionary<GameStateParameterIdentifier, object> { { GameStateParameterIdentifier.VALUE, sent } }));
 
                 Assert.True(_game.RunUntil(() => Player.PersonalQuote == sent));
-                Assert.Equal(sent, Stored(d => (string)d.Profile["PersonalQuote"]));
+                Assert.Equal(sent, _game.Stored(d => (string)d.Profile["PersonalQuote"]));
             }
             finally
             {

@@ -1,23 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using DraroZo.Avatar;
 using DraroZo.Avatar.UI;
 using DraroZo.Server;
-using DraroZo.Services;
 using DraroZo.Services.Client;
-using DraroZo.Services.Shared;
 using DraroZo.Services.Shared.Identifiers;
 using DraroZo.Services.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PubNubMessaging.Core;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
+using static DraroZo.Tests.TestArrange;
 using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
@@ -42,53 +39,6 @@ namespace DraroZo.Tests
             _game = game;
         }
 
-        private PlayerDataService Player => _game.Service<PlayerDataService>();
-
-        private IInstanceService Town => _game.Service<IInstanceService>();
-
-        private static UNETPlayer LocalPlayer => Object.FindObjectOfType<PlayerSpawner>()?.Player as UNETPlayer;
-
-        private T Stored<T>(Func<DraroZo.GameServer.ServerData, T> read)
-        {
-            lock (_game.Server.Data.Sync)
-            {
-                return read(_game.Server.Data);
-            }
-        }
-
-        // A scene object as its prefab would be: its engine widgets filled in before it wakes, its references to the
-        // game's own components given.
-        private static T Arrange<T>(params (string Field, object Value)[] references) where T : Component
-        {
-            GameObject template = new GameObject(typeof(T).Name);
-            template.SetActive(false);
-            template.AddComponent<RectTransform>();
-            T component = template.AddComponent<T>();
-            foreach ((string field, object value) in references)
-            {
-                Field(typeof(T), field).SetValue(component, value);
-            }
-            GameObject instance = Object.Instantiate(template);
-            Object.DestroyImmediate(template);
-            instance.SetActive(true);
-            return instance.GetComponent<T>();
-        }
-
-        private static T Widget<T>(Component owner, string field) where T : Component => owner.transform.Find(field).GetComponent<T>();
-
-        private static FieldInfo Field(Type type, string name)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return field;
-                }
-            }
-            throw new MissingFieldException(name);
-        }
-
         // A chat bubble prefab with one content item (an inactive template that the chatroom instantiates).
         private static ChatBubbleItem BubblePrefab<TContent>() where TContent : BaseBubbleContentItem
         {
@@ -97,7 +47,7 @@ namespace DraroZo.Tests
             ChatBubbleItem bubble = template.AddComponent<ChatBubbleItem>();
             GameObject content = new GameObject(typeof(TContent).Name);
             content.transform.SetParent(template.transform);
-            Field(typeof(ChatBubbleItem), "_contentItems").SetValue(bubble, new BaseBubbleContentItem[] { content.AddComponent<TContent>() });
+            Set(bubble, "_contentItems", new BaseBubbleContentItem[] { content.AddComponent<TContent>() });
             return bubble;
         }
 
@@ -108,23 +58,12 @@ namespace DraroZo.Tests
                 ("_localChatBubbleItemPrefab", bubble), ("_remoteChatBubbleItemPrefab", bubble)
             }).ToArray());
 
-        private static string Label(Component owner, string field) => ((TextMeshProUGUI)Field(owner.GetType(), field).GetValue(owner)).text;
-
         // Another player's PubNub client, as the game's MessagingService makes one.
         private static Pubnub OtherPlayersPubnub(string lanroraTag) =>
             new Pubnub(GameConfig.PubnubPublishKey, GameConfig.PubnubSubscribeKey, string.Empty, string.Empty, true) { SessionUUID = lanroraTag };
 
         private static ChatMessageData Message(PlayerProfile sender, ChatMessagePayloadData payload, ChatPayloadType type = ChatPayloadType.MESSAGE) =>
             new ChatMessageData { PlayerProfile = sender, PayloadType = (int)type, Payload = JsonConvert.SerializeObject(payload) };
-
-        // Runs a session change to its end: the loading screen comes and goes, the town's objects are there.
-        private void Travel(Action go)
-        {
-            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() == null));
-            go();
-            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() != null));
-            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() == null && _game.Host.InTown && LocalPlayer != null));
-        }
 
         #region Job 32: town chat bubbles
 
@@ -135,17 +74,17 @@ namespace DraroZo.Tests
             GameObject bubble = player.transform.Find("ChatBubble").gameObject;
             Assert.False(bubble.activeSelf);
 
-            _game.Service<ChatService>().SendTownChatMessage(1);
+            Service<ChatService>().SendTownChatMessage(1);
 
             Assert.True(bubble.activeSelf);
-            Assert.True(player.transform.Find("ChatBubble/Emoji").gameObject.activeSelf);
+            Assert.True(Shown(player, "ChatBubble/Emoji"));
             Assert.Equal("Emoji_Smile", Widget<Image>(player, "ChatBubble/Emoji").sprite.name);
             Assert.True(_game.RunUntil(() => !bubble.activeSelf));
 
-            _game.Service<ChatService>().SendTownChatMessage("hello town");
+            Service<ChatService>().SendTownChatMessage("hello town");
 
             Assert.True(bubble.activeSelf);
-            Assert.Equal("hello town", Widget<TextMeshProUGUI>(player, "ChatBubble/Label").text);
+            Assert.Equal("hello town", Label(player, "ChatBubble/Label"));
         }
 
         #endregion
@@ -155,7 +94,7 @@ namespace DraroZo.Tests
         [Fact]
         public void GlobalChatReachesOtherPlayersAndTheirAnswersArrive()
         {
-            ChatService chat = _game.Service<ChatService>();
+            ChatService chat = Service<ChatService>();
             string channel = MessageUtils.GenerateChannelName(ChannelIdentifier.PUBLIC_CHAT, GameConfig.GeneralChatName);
             List<string> heardByKai = new List<string>();
             Pubnub kai = OtherPlayersPubnub(Kai);
@@ -184,7 +123,7 @@ namespace DraroZo.Tests
         [Fact]
         public void PrivateChatroomSendsAGiftAndOpensTheFriendsGift()
         {
-            PlayerProfile kaiProfile = _game.Service<IFriendsService>().GetFriend(Kai);
+            PlayerProfile kaiProfile = Service<IFriendsService>().GetFriend(Kai);
             string channel = MessageUtils.GenerateChannelName(ChannelIdentifier.PRIVATE_CHAT, Player.LanroraTag, Kai);
             List<ChatGiftPayloadData> heardByKai = new List<ChatGiftPayloadData>();
             Pubnub kai = OtherPlayersPubnub(Kai);
@@ -200,8 +139,8 @@ namespace DraroZo.Tests
                 panel.SwitchChannel(kaiProfile);
 
                 // A berry from the gift inventory, then the send button.
-                typeof(PrivateChatroomPanel).GetMethod("OnGiftInventoryItemPressed", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { Berries });
-                Widget<Button>(panel, "_sendMessageButton").onClick.Invoke();
+                Call(panel, "OnGiftInventoryItemPressed", Berries);
+                Press(panel, "_sendMessageButton");
                 Assert.True(_game.RunUntil(() => heardByKai.Any(g => g.Gift.Id == Berries && g.Gift.Value == 1) && Player.GetItemCount(Berries) == berries - 1));
 
                 // Kai's gift arrives in a bubble; its open button adds it to the inventory and tells Kai it was opened.
@@ -215,7 +154,7 @@ namespace DraroZo.Tests
                 kai.Publish<string>(channel, fromKai, r => { }, e => { });
                 GiftBubbleContentItem received = null;
                 Assert.True(_game.RunUntil(() => (received = panel.GetComponentsInChildren<GiftBubbleContentItem>().FirstOrDefault(g => Label(g, "_giftItemAmountLabel") == "x3")) != null));
-                Widget<Button>(received, "_openGiftButton").onClick.Invoke();
+                Press(received, "_openGiftButton");
 
                 Assert.True(_game.RunUntil(() => heardByKai.Any(g => g.Gift.Value == 3 && g.HasBeenOpened) && Player.GetItemCount(Berries) == berries + 2));
             }
@@ -241,7 +180,7 @@ namespace DraroZo.Tests
             {
                 panel.Setup();
                 input.text = "hello Sarah";
-                Widget<Button>(panel, "_sendMessageButton").onClick.Invoke();
+                Press(panel, "_sendMessageButton");
 
                 const string answer = "Hello! How is your town coming along?";
                 Assert.True(_game.RunUntil(() => panel.GetComponentsInChildren<TextBubbleContentItem>().Any(t => Label(t, "_messageLabel") == answer)));
@@ -264,7 +203,7 @@ namespace DraroZo.Tests
         [Fact]
         public void FriendRequestsAreAcceptedDeclinedCancelledAndSent()
         {
-            IFriendsService friends = _game.Service<IFriendsService>();
+            IFriendsService friends = Service<IFriendsService>();
             Assert.NotNull(friends.GetFriend(Kai));
             PlayerProfile mia = friends.GetIncomingFriendRequests().Single(p => p.LanroraTag == Mia);
             PlayerProfile noa = friends.GetIncomingFriendRequests().Single(p => p.LanroraTag == Noa);
@@ -277,8 +216,8 @@ namespace DraroZo.Tests
             friends.SendFriendRequest(ria);
 
             Assert.True(_game.RunUntil(() => friends.GetFriend(Mia) != null && !friends.IsRequestPending(Noa) && !friends.IsRequestPending(Ole) && friends.IsRequestPending(ria.LanroraTag)));
-            Assert.True(Stored(d => d.Friends.Any(p => p.UserId == Mia) && d.IncomingRequests.Count == 0));
-            Assert.True(Stored(d => d.OutgoingRequests.Select(p => p.UserId).SequenceEqual(new[] { ria.LanroraTag })));
+            Assert.True(_game.Stored(d => d.Friends.Any(p => p.UserId == Mia) && d.IncomingRequests.Count == 0));
+            Assert.True(_game.Stored(d => d.OutgoingRequests.Select(p => p.UserId).SequenceEqual(new[] { ria.LanroraTag })));
 
             // The list as the server has it now.
             bool updated = false;
@@ -297,12 +236,12 @@ namespace DraroZo.Tests
             try
             {
                 Assert.True(button.Setup());
-                Assert.Equal("Connect", Widget<TextMeshProUGUI>(button, "_connectionButtonLabel").text);
+                Assert.Equal("Connect", Label(button, "_connectionButtonLabel"));
 
-                Widget<Button>(button, "_connectionButton").onClick.Invoke();
+                Press(button, "_connectionButton");
 
-                Assert.False(_game.Service<SocialService>().IsSocialPlatformConnected(SocialPlatformIdentifier.FACEBOOK));
-                Assert.Equal("Connect", Widget<TextMeshProUGUI>(button, "_connectionButtonLabel").text);
+                Assert.False(Service<SocialService>().IsSocialPlatformConnected(SocialPlatformIdentifier.FACEBOOK));
+                Assert.Equal("Connect", Label(button, "_connectionButtonLabel"));
             }
             finally
             {
@@ -317,24 +256,24 @@ namespace DraroZo.Tests
         [Fact]
         public void FollowingAFriendFeedsItsComingOnlineUntilUnfollowed()
         {
-            PlayerRelationshipService relationships = _game.Service<PlayerRelationshipService>();
-            IPlayerPresenceService presence = _game.Service<IPlayerPresenceService>();
+            PlayerRelationshipService relationships = Service<PlayerRelationshipService>();
+            IPlayerPresenceService presence = Service<IPlayerPresenceService>();
             List<string> feed = new List<string>();
             FeedService.FeedMessageHandler onFeed = feed.Add;
-            _game.Service<FeedService>().FeedMessageReceived += onFeed;
+            Service<FeedService>().FeedMessageReceived += onFeed;
             PlayerInfoDropdown dropdown = Arrange<PlayerInfoDropdown>();
             try
             {
-                dropdown.Setup(_game.Service<IFriendsService>().GetFriend(Kai), p => { });
-                Widget<Button>(dropdown, "_followButton").onClick.Invoke();
+                dropdown.Setup(Service<IFriendsService>().GetFriend(Kai), p => { });
+                Press(dropdown, "_followButton");
 
                 Assert.True(_game.RunUntil(() => relationships.IsFollowingPlayer(Kai)));
-                Assert.Equal("Unfollow", Widget<TextMeshProUGUI>(dropdown, "_followButtonLabel").text);
+                Assert.Equal("Unfollow", Label(dropdown, "_followButtonLabel"));
                 Assert.Contains("Started following Kai", feed);
-                Assert.True(Stored(d => d.FollowedPlayers.Any(p => (string)p["LanroraTag"] == Kai)));
+                Assert.True(_game.Stored(d => d.FollowedPlayers.Any(p => (string)p["LanroraTag"] == Kai)));
 
                 // Kai enters the town: the server's presence message.
-                JObject kai = Stored(d => d.KnownProfile(Kai));
+                JObject kai = _game.Stored(d => d.KnownProfile(Kai));
                 kai["IsOnline"] = true;
                 NetworkServer.SendToAll((short)AvatarMessageCode.Presence,
                     new ActionPayloadEventMessage((int)PresenceUpdateIdentifier.ONLINE_PLAYERS, new JArray(kai).ToString(Formatting.None)));
@@ -342,14 +281,14 @@ namespace DraroZo.Tests
                 Assert.True(presence.IsPlayerOnline(Kai));
                 Assert.Contains(presence.GetPresentPlayers(), p => p.LanroraTag == Kai);
 
-                Widget<Button>(dropdown, "_followButton").onClick.Invoke();
+                Press(dropdown, "_followButton");
                 Assert.True(_game.RunUntil(() => !relationships.IsFollowingPlayer(Kai)));
-                Assert.Equal("Follow", Widget<TextMeshProUGUI>(dropdown, "_followButtonLabel").text);
+                Assert.Equal("Follow", Label(dropdown, "_followButtonLabel"));
                 Assert.Contains("Stopped following Kai", feed);
             }
             finally
             {
-                _game.Service<FeedService>().FeedMessageReceived -= onFeed;
+                Service<FeedService>().FeedMessageReceived -= onFeed;
                 Object.Destroy(dropdown.gameObject);
             }
         }
@@ -361,11 +300,11 @@ namespace DraroZo.Tests
         [Fact]
         public void VisitingAFriendsTownAndReturningHome()
         {
-            long home = Stored(d => (long)d.Town["Buildings"][0]["UniqueId"]);
+            long home = _game.Stored(d => (long)d.Town["Buildings"][0]["UniqueId"]);
             FriendProfileItem item = Arrange<FriendProfileItem>();
-            Assert.True(item.Setup(_game.Service<IFriendsService>().GetFriend(Kai)));
+            Assert.True(item.Setup(Service<IFriendsService>().GetFriend(Kai)));
 
-            Travel(() => Widget<Button>(item, "_visitFriendButton").onClick.Invoke());
+            _game.Travel(() => Press(item, "_visitFriendButton"));
 
             Assert.Equal(InstanceType.PLAYER, Town.CurrentInstanceType);
             Assert.Equal(PermissionsType.VISIT, Town.CurrentPermissions);
@@ -373,7 +312,7 @@ namespace DraroZo.Tests
             Assert.Null(Town.GetBuilding(home));
             Assert.Contains(Object.FindObjectsOfType<BaseBuilding>(), b => b.StateData != null && b.StateData.UniqueId == 901);
 
-            Travel(Town.ChangeToHomeInstance);
+            _game.Travel(Town.ChangeToHomeInstance);
 
             Assert.Equal(InstanceType.HOME, Town.CurrentInstanceType);
             Assert.Equal(PermissionsType.OWN, Town.CurrentPermissions & PermissionsType.OWN);
@@ -390,11 +329,11 @@ namespace DraroZo.Tests
             LevelInstanceService.InstanceChangeBegan += onChange;
             try
             {
-                Travel(() => Town.ChangeInstance("common"));
+                _game.Travel(() => Town.ChangeInstance("common"));
                 Assert.Equal(InstanceType.COMMON, Town.CurrentInstanceType);
-                Travel(Town.ChangeToNPCInstance);
+                _game.Travel(Town.ChangeToNPCInstance);
                 Assert.Equal(InstanceType.NPC, Town.CurrentInstanceType);
-                Travel(Town.ChangeToHomeInstance);
+                _game.Travel(Town.ChangeToHomeInstance);
                 Assert.Equal(InstanceType.HOME, Town.CurrentInstanceType);
             }
             finally
@@ -412,15 +351,15 @@ namespace DraroZo.Tests
         public void GiftPlacedInAFriendsTownLeavesTheInventoryAndStaysThere()
         {
             int berries = Player.GetItemCount(Berries);
-            Travel(() => Town.ChangeInstance(Kai));
+            _game.Travel(() => Town.ChangeInstance(Kai));
 
             // PlaceGiftPanel's place button on a free tile.
             Assert.True(Player.RemoveItem(Berries, 1));
             Town.AddGift(Berries, 1, Player.PlayerName, Player.AvatarId, Player.LanroraTag, "from Pip", Town.GetTile(0, 0));
 
             Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GiftItem>().Any(g => g.isClient) && Player.GetItemCount(Berries) == berries - 1));
-            Travel(Town.ChangeToHomeInstance);
-            JObject placed = Stored(d => (JObject)d.Visits[Kai]["TownData"]["Gifts"].Single());
+            _game.Travel(Town.ChangeToHomeInstance);
+            JObject placed = _game.Stored(d => (JObject)d.Visits[Kai]["TownData"]["Gifts"].Single());
             Assert.Equal(Player.LanroraTag, (string)placed["PlacerId"]);
             Assert.Equal(Berries, (int)placed["ItemId"]);
             Assert.Empty(Object.FindObjectsOfType<GiftItem>());
@@ -430,12 +369,12 @@ namespace DraroZo.Tests
         public void GiftFromAFriendIsOpenedAndCollected()
         {
             int berries = Player.GetItemCount(Berries);
-            int gifts = Stored(d => d.Town["Gifts"].Count());
+            int gifts = _game.Stored(d => d.Town["Gifts"].Count());
 
             // Kai's client places the gift on a free tile of the player's town.
             Town.AddGift(Berries, 2, "Kai", 1, Kai, "for you", Town.GetTile(3, 3));
-            Assert.True(_game.RunUntil(() => Stored(d => d.Town["Gifts"].Count()) == gifts + 1));
-            long id = Stored(d => (long)d.Town["Gifts"].Last()["UniqueId"]);
+            Assert.True(_game.RunUntil(() => _game.Stored(d => d.Town["Gifts"].Count()) == gifts + 1));
+            long id = _game.Stored(d => (long)d.Town["Gifts"].Last()["UniqueId"]);
             GiftItem box = null;
             Assert.True(_game.RunUntil(() => Town.GetGift(id) != null && (box = Object.FindObjectsOfType<GiftItem>().FirstOrDefault(g => g.isClient)) != null));
             GiftStateData gift = Town.GetGift(id);
@@ -448,7 +387,7 @@ namespace DraroZo.Tests
             try
             {
                 panel.ShowGiftInfo(Town.GetGift(gift.UniqueId), box);
-                Widget<Button>(panel, "_collectGiftButton").onClick.Invoke();
+                Press(panel, "_collectGiftButton");
             }
             finally
             {
@@ -456,7 +395,7 @@ namespace DraroZo.Tests
             }
 
             Assert.True(_game.RunUntil(() => Player.GetItemCount(Berries) == berries + 2 && Town.GetGift(gift.UniqueId) == null));
-            Assert.Equal(gifts, Stored(d => d.Town["Gifts"].Count()));
+            Assert.Equal(gifts, _game.Stored(d => d.Town["Gifts"].Count()));
             Assert.True(_game.RunUntil(() => box == null));
         }
 

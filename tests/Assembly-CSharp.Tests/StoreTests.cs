@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using DraroZo.Avatar;
-using DraroZo.Avatar.UI;
 using DraroZo.Services;
 using DraroZo.Services.Client;
-using DraroZo.Services.Shared;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static DraroZo.Tests.TestArrange;
 using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
@@ -29,80 +26,19 @@ namespace DraroZo.Tests
             _game = game;
         }
 
-        private PlayerDataService Player => _game.Service<PlayerDataService>();
-
-        private IInstanceService Town => _game.Service<IInstanceService>();
-
-        private StoreService Store => _game.Service<StoreService>();
-
-        private int ServerItem(int itemId) => (int?)_game.Server.Data.PlayerState["Inventory"][itemId.ToString()] ?? 0;
+        private StoreService Store => Service<StoreService>();
 
         // The item's amount, once the client's inventory and the server's agree on it.
         private bool Has(ItemIdentifier item, int amount) => Has((int)item, amount);
 
-        private bool Has(int itemId, int amount) => ServerItem(itemId) == amount && Player.GetItemCount(itemId) == amount;
+        private bool Has(int itemId, int amount) => _game.ServerItem(itemId) == amount && Player.GetItemCount(itemId) == amount;
 
         private JObject ServerSaleSlot(long slotId) => _game.Server.Data.FindInTown("SaleSlots", slotId);
 
-        private static FleaMarketBuilding FleaMarket() =>
-            BaseBuilding.AllBuildings.OfType<FleaMarketBuilding>().First(b => b.isClient && b.UniqueId == FleaMarketId);
+        private static FleaMarketBuilding FleaMarket() => ClientBuilding<FleaMarketBuilding>(FleaMarketId);
 
         private static FleaMarketSaleSlot Slot(int slotId) =>
             FleaMarket().GetComponentsInChildren<FleaMarketSaleSlot>().First(s => s.SlotId == slotId);
-
-        // A panel as its prefab would be: the component on a new object, its engine widgets filled by the instantiation and
-        // its references to the game's own classes set from the given values.
-        private static T Panel<T>(params (string Field, object Value)[] references) where T : Component
-        {
-            GameObject template = new GameObject(typeof(T).Name);
-            template.SetActive(false);
-            template.AddComponent<RectTransform>();
-            T component = template.AddComponent<T>();
-            foreach ((string field, object value) in references)
-            {
-                Member(typeof(T), field).SetValue(component, value);
-            }
-            GameObject clone = Object.Instantiate(template);
-            Object.DestroyImmediate(template);
-            clone.SetActive(true);
-            return clone.GetComponent<T>();
-        }
-
-        private static void Press(Component panel, string buttonField) =>
-            ((Button)Member(panel.GetType(), buttonField).GetValue(panel)).onClick.Invoke();
-
-        private static void Call(object target, string method, params object[] args)
-        {
-            Type type = target.GetType();
-            while (type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
-            {
-                type = type.BaseType;
-            }
-            type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly).Invoke(target, args);
-        }
-
-        private static FieldInfo Member(Type type, string name)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (field != null)
-                {
-                    return field;
-                }
-            }
-            throw new MissingFieldException(name);
-        }
-
-        // Goes to another town (or home) and waits until the player is in it.
-        private void Travel(Action go)
-        {
-            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() == null));
-            go();
-            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() != null));
-            Assert.True(_game.RunUntil(() => Object.FindObjectOfType<LoadingScreenHandler>() == null && _game.Host.InTown
-                                             && Object.FindObjectOfType<PlayerSpawner>()?.Player != null));
-        }
 
         // Buys a store product the way the store panel's buttons do, and waits for the store's answer.
         private PurchaseResult? Buy(PurchaseTypeIdentifier type, int productId)
@@ -122,23 +58,6 @@ namespace DraroZo.Tests
             }
         }
 
-        // What the game prints (Debug.Log) while the action runs.
-        private static string Logged(Action action)
-        {
-            System.IO.TextWriter console = Console.Out;
-            System.IO.StringWriter log = new System.IO.StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return log.ToString();
-        }
-
         // Job 39: put half of the wood on sale at the flea market, then take it off sale again.
         [Fact]
         public void SellingPutsItemsOnSaleAndRemovingGivesThemBack()
@@ -147,7 +66,7 @@ namespace DraroZo.Tests
             int wood = Player.GetItemCount(ItemIdentifier.WOOD);
             int onSale = wood / 2;
 
-            FleaMarketSetupSalePanel setup = Panel<FleaMarketSetupSalePanel>();
+            FleaMarketSetupSalePanel setup = Arrange<FleaMarketSetupSalePanel>();
             setup.SetupBuildingAndSlot(FleaMarket(), slot);
             Call(setup, "OnInventoryItemPressed", (int)ItemIdentifier.WOOD);
             string log = Logged(() => Press(setup, "_confirmSaleButton"));
@@ -158,7 +77,7 @@ namespace DraroZo.Tests
             Assert.Equal(FleaMarketId, Town.GetSaleSlot(2).BuildingId);
             Assert.Matches("DDNA -- event .*\"eventName\":\"fleaMarketSale\".*\"saleStatus\":\"putOnSale\"", log);
 
-            FleaMarketRemoveFromSalePanel remove = Panel<FleaMarketRemoveFromSalePanel>();
+            FleaMarketRemoveFromSalePanel remove = Arrange<FleaMarketRemoveFromSalePanel>();
             remove.SetupBuildingAndSlot(FleaMarket(), slot);
             Press(remove, "_removeFromSaleButton");
 
@@ -177,19 +96,19 @@ namespace DraroZo.Tests
             slot.SetItemOnSale((int)ItemIdentifier.BERRIES, 1, 4);
             Assert.True(_game.RunUntil(() => Town.GetSaleSlot(3)?.SlotState == SaleSlotStateIdentifier.ON_SALE));
             int gems = Player.GetItemCount(ItemIdentifier.GEMS);
-            ChatService chat = _game.Service<ChatService>();
+            ChatService chat = Service<ChatService>();
             int posted = chat.GetGlobalMessages().Count;
 
-            ChatAdvertOwnItem advertItem = Panel<ChatAdvertOwnItem>();
-            ChatAdvertsContainer adverts = Panel<ChatAdvertsContainer>(("_chatAdvertOwnItemPrefab", advertItem));
-            ChatBubbleItem bubble = Panel<ChatBubbleItem>(("_contentItems", new BaseBubbleContentItem[0]));
-            PendingChatItem pending = Panel<PendingChatItem>();
-            AvatarScrollRect scroll = Panel<AvatarScrollRect>();
-            GlobalChatroomPanel chatroom = Panel<GlobalChatroomPanel>(("_pendingChatItem", pending), ("_advertsContainer", adverts),
+            ChatAdvertOwnItem advertItem = Arrange<ChatAdvertOwnItem>();
+            ChatAdvertsContainer adverts = Arrange<ChatAdvertsContainer>(("_chatAdvertOwnItemPrefab", advertItem));
+            ChatBubbleItem bubble = Arrange<ChatBubbleItem>(("_contentItems", new BaseBubbleContentItem[0]));
+            PendingChatItem pending = Arrange<PendingChatItem>();
+            AvatarScrollRect scroll = Arrange<AvatarScrollRect>();
+            GlobalChatroomPanel chatroom = Arrange<GlobalChatroomPanel>(("_pendingChatItem", pending), ("_advertsContainer", adverts),
                                                                       ("_chatScrollRect", scroll), ("_localChatBubbleItemPrefab", bubble));
             chatroom.ChangeContent(ChatContentIdentifier.ADVERTS);
             chatroom.UpdateChatAdvertPanel(true);
-            Press(adverts.GetComponentsInChildren<ChatAdvertOwnItem>().First(item => ((SaleSlotStateData)Member(typeof(ChatAdvertOwnItem), "_saleSlotStateData").GetValue(item)).UniqueId == 3),
+            Press(adverts.GetComponentsInChildren<ChatAdvertOwnItem>().First(item => Get<SaleSlotStateData>(item, "_saleSlotStateData").UniqueId == 3),
                   "_advertiseItemButton");
             Call(chatroom, "TrySendMessage");
 
@@ -215,7 +134,7 @@ namespace DraroZo.Tests
             Assert.Equal(SaleSlotStateIdentifier.WAITING_FOR_COLLECTION, slot.SlotData.SlotState);
             int coins = Player.GetItemCount(ItemIdentifier.COINS);
 
-            FleaMarketItemSoldOwnPanel sold = Panel<FleaMarketItemSoldOwnPanel>();
+            FleaMarketItemSoldOwnPanel sold = Arrange<FleaMarketItemSoldOwnPanel>();
             sold.SetupBuildingAndSlot(FleaMarket(), slot);
             Press(sold, "_collectButton");
 
@@ -230,14 +149,14 @@ namespace DraroZo.Tests
         {
             int coins = Player.GetItemCount(ItemIdentifier.COINS);
             int eggs = Player.GetItemCount(ItemIdentifier.EGG);
-            Travel(Town.ChangeToNPCInstance);
+            _game.Travel(Town.ChangeToNPCInstance);
             try
             {
-                FleaMarketBuilding market = BaseBuilding.AllBuildings.OfType<FleaMarketBuilding>().First(b => b.isClient && b.UniqueId == 903);
+                FleaMarketBuilding market = ClientBuilding<FleaMarketBuilding>(903);
                 FleaMarketSaleSlot slot = market.GetComponentsInChildren<FleaMarketSaleSlot>().First(s => s.SlotId == 1);
                 Assert.Equal(SaleSlotStateIdentifier.ON_SALE, slot.SlotData.SlotState);
 
-                FleaMarketItemOnSaleFriendPanel buy = Panel<FleaMarketItemOnSaleFriendPanel>();
+                FleaMarketItemOnSaleFriendPanel buy = Arrange<FleaMarketItemOnSaleFriendPanel>();
                 buy.SetupBuildingAndSlot(market, slot);
                 Press(buy, "_buyItemButton");
 
@@ -251,7 +170,7 @@ namespace DraroZo.Tests
             }
             finally
             {
-                Travel(Town.ChangeToHomeInstance);
+                _game.Travel(Town.ChangeToHomeInstance);
             }
         }
 
@@ -337,7 +256,7 @@ namespace DraroZo.Tests
         [Fact]
         public void InternalNotificationFromAFriendIsReceivedAndKeptOnPause()
         {
-            INotificationService notifications = _game.Service<INotificationService>();
+            INotificationService notifications = Service<INotificationService>();
             NotificationDataTuple received = null;
             NotificationEventHandler handler = n => received = n;
             notifications.NotificationReceived += handler;
@@ -372,8 +291,8 @@ namespace DraroZo.Tests
         {
             string log = Logged(() =>
             {
-                _game.Service<GameEventService>().RecordTownVisit("home", Player.LanroraTag);
-                ((UnityAdsService)_game.Service<IAdsService>()).RecordAdEnded(AdViewStatus.WATCHED);
+                Service<GameEventService>().RecordTownVisit("home", Player.LanroraTag);
+                ((UnityAdsService)Service<IAdsService>()).RecordAdEnded(AdViewStatus.WATCHED);
             });
 
             Assert.Matches("DDNA -- event .*\"eventName\":\"visitTown\".*\"townOwnerId\":\"" + Player.LanroraTag, log);

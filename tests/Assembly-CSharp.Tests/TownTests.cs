@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DraroZo.Avatar;
 using DraroZo.Avatar.UI;
 using DraroZo.Avatar.Utils;
-using DraroZo.Services;
-using DraroZo.Services.Client;
-using DraroZo.Services.Shared;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static DraroZo.Tests.TestArrange;
 using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
@@ -31,12 +27,6 @@ namespace DraroZo.Tests
             _game = game;
         }
 
-        private IInstanceService Town => _game.Service<IInstanceService>();
-
-        private PlayerDataService Player => _game.Service<PlayerDataService>();
-
-        private static GameManager Game => AvatarInitializer.Instance.GameManager;
-
         [Fact]
         public void PlacingABuildingSendsItsConstructionAndTheTownAddsIt()
         {
@@ -46,35 +36,35 @@ namespace DraroZo.Tests
             Assert.Empty(Errors(() => handler.ConstructBuilding(FOUNTAIN, 0, grid, result => { })));
 
             // The local path (ConstructionInfoPanel): the cost leaves the inventory, the town adds the construction site.
-            List<ItemTuple> cost = _game.Service<BaseGameConfigurationService>().GetBuilding(FOUNTAIN).GetLevel(1).RequiredItems;
+            List<ItemTuple> cost = Config.GetBuilding(FOUNTAIN).GetLevel(1).RequiredItems;
             cost.ForEach(item => TopUp(item.Id, item.Value));
-            Dictionary<int, int> stored = cost.ToDictionary(item => item.Id, item => Stored(item.Id));
+            Dictionary<int, int> stored = cost.ToDictionary(item => item.Id, item => _game.ServerItem(item.Id));
             int fountains = Town.GetBuildingCount(FOUNTAIN);
             Assert.True(Player.RemoveItems(cost));
-            BaseBuilding fountain = Construct(FOUNTAIN, BuildingStateIdentifier.UNDER_CONSTRUCTION, grid);
+            BaseBuilding fountain = _game.Construct<BaseBuilding>(FOUNTAIN, BuildingStateIdentifier.UNDER_CONSTRUCTION, grid);
 
             Assert.Equal(fountains + 1, Town.GetBuildingCount(FOUNTAIN));
             Assert.True(fountain.StateData.IsStateActive(BuildingStateIdentifier.UNDER_CONSTRUCTION));
             Assert.Equal(new SerializableVector2i(3, 3), fountain.StateData.OriginTile);
-            Assert.True(_game.RunUntil(() => cost.All(item => Stored(item.Id) == stored[item.Id] - item.Value)));
+            Assert.True(_game.RunUntil(() => cost.All(item => _game.ServerItem(item.Id) == stored[item.Id] - item.Value)));
         }
 
         [Fact]
         public void SpeedingUpAConstructionPaysGemsAndSendsTheInstantFinish()
         {
-            BaseBuilding fountain = Construct(FOUNTAIN, BuildingStateIdentifier.UNDER_CONSTRUCTION, Tiles((0, 0)));
-            BuildingUnderConstructionPanel panel = Panel<BuildingUnderConstructionPanel>();
+            BaseBuilding fountain = _game.Construct<BaseBuilding>(FOUNTAIN, BuildingStateIdentifier.UNDER_CONSTRUCTION, Tiles((0, 0)));
+            BuildingUnderConstructionPanel panel = Arrange<BuildingUnderConstructionPanel>();
             try
             {
                 panel.SetBuildingInfo(fountain);
-                int gems = Stored(ItemIdentifier.GEMS);
+                int gems = _game.ServerItem(ItemIdentifier.GEMS);
                 int cost = fountain.TimeRemaining.ConvertTimeToGems();
 
-                Assert.Empty(Errors(() => Click(panel, "_speedUpButton")));
+                Assert.Empty(Errors(() => Press(panel, "_speedUpButton")));
 
                 // The speed-up routine hides the timer as it sends the instant finish.
-                Assert.False(panel.transform.Find("_timeRemainingLabel").gameObject.activeSelf);
-                Assert.True(_game.RunUntil(() => Stored(ItemIdentifier.GEMS) == gems - cost));
+                Assert.False(Shown(panel, "_timeRemainingLabel"));
+                Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == gems - cost));
             }
             finally
             {
@@ -89,16 +79,16 @@ namespace DraroZo.Tests
             ItemTuple cost = home.ConfigData.GetLevel(home.StateData.Level + 1).RequiredItems[0];
             TopUp(cost.Id, cost.Value);
             PanelManager panelManager = new GameObject("PanelManager").AddComponent<PanelManager>();
-            UpgradeHomePanel panel = Panel<UpgradeHomePanel>(("_buildingUnlockPrefab", typeof(BuildingUnlockItem)));
+            UpgradeHomePanel panel = Arrange<UpgradeHomePanel>(("_buildingUnlockPrefab", typeof(BuildingUnlockItem)));
             try
             {
                 panel.Setup();
                 panel.SetBuildingInfo(home);
-                int stored = Stored(cost.Id);
+                int stored = _game.ServerItem(cost.Id);
 
-                Assert.Empty(Errors(() => Click(panel, "_upgradeButton")));
+                Assert.Empty(Errors(() => Press(panel, "_upgradeButton")));
 
-                Assert.True(_game.RunUntil(() => Stored(cost.Id) == stored - cost.Value));
+                Assert.True(_game.RunUntil(() => _game.ServerItem(cost.Id) == stored - cost.Value));
                 Assert.Empty(Errors(() => Game.BuildingActionHandler.CompleteBuildingUpgrade(home)));
             }
             finally
@@ -111,19 +101,19 @@ namespace DraroZo.Tests
         [Fact]
         public void RepairingABrokenBuildingPaysItsItemsAndSendsTheRepair()
         {
-            BrokenBuilding mine = (BrokenBuilding)Construct(BROKEN_CAN_MINE, BuildingStateIdentifier.IDLE, Tiles((4, 5), (5, 5), (4, 6), (5, 6)));
+            BrokenBuilding mine = _game.Construct<BrokenBuilding>(BROKEN_CAN_MINE, BuildingStateIdentifier.IDLE, Tiles((4, 5), (5, 5), (4, 6), (5, 6)));
             foreach (ItemTuple item in mine.RequiredRepairItems)
             {
                 TopUp(item.Id, item.Value);
             }
-            Dictionary<int, int> stored = mine.RequiredRepairItems.ToDictionary(i => i.Id, i => Stored(i.Id));
-            BrokenBuildingInfoPanel panel = Panel<BrokenBuildingInfoPanel>(("_costInfoItemPrefab", typeof(CostInfoItem)));
+            Dictionary<int, int> stored = mine.RequiredRepairItems.ToDictionary(i => i.Id, i => _game.ServerItem(i.Id));
+            BrokenBuildingInfoPanel panel = Arrange<BrokenBuildingInfoPanel>(("_costInfoItemPrefab", typeof(CostInfoItem)));
             try
             {
                 panel.ShowInfo(mine);
-                Click(panel, "_repairButton");
+                Press(panel, "_repairButton");
 
-                Assert.True(_game.RunUntil(() => mine.RequiredRepairItems.All(i => Stored(i.Id) == stored[i.Id] - i.Value)));
+                Assert.True(_game.RunUntil(() => mine.RequiredRepairItems.All(i => _game.ServerItem(i.Id) == stored[i.Id] - i.Value)));
                 Assert.True(panel.StateSyncPending);
             }
             finally
@@ -135,7 +125,7 @@ namespace DraroZo.Tests
         [Fact]
         public void MovingABuildingUpdatesTheTownAndDestroyingItRemovesItWithARefund()
         {
-            BaseBuilding fountain = Construct(FOUNTAIN, BuildingStateIdentifier.IDLE, Tiles((7, 0)));
+            BaseBuilding fountain = _game.Construct<BaseBuilding>(FOUNTAIN, BuildingStateIdentifier.IDLE, Tiles((7, 0)));
             long uniqueId = fountain.UniqueId;
 
             // BuildingRepositionPanel.RepositionObject
@@ -145,20 +135,20 @@ namespace DraroZo.Tests
             Assert.Equal(CardinalRotationIdentifier.EAST, Town.GetBuilding(uniqueId).Rotation);
 
             int fountains = Town.GetBuildingCount(FOUNTAIN);
-            int coins = Stored(ItemIdentifier.COINS);
+            int coins = _game.ServerItem(ItemIdentifier.COINS);
             PanelManager panelManager = new GameObject("PanelManager").AddComponent<PanelManager>();
-            DestroyBuildingPanel destroyPanel = Panel<DestroyBuildingPanel>();
-            BuildingDestroyedPanel refundPanel = Panel<BuildingDestroyedPanel>();
+            DestroyBuildingPanel destroyPanel = Arrange<DestroyBuildingPanel>();
+            BuildingDestroyedPanel refundPanel = Arrange<BuildingDestroyedPanel>();
             try
             {
                 destroyPanel.SetBuildingInfo(fountain);
-                Click(destroyPanel, "_confirmButton");
+                Press(destroyPanel, "_confirmButton");
                 // What the panel manager's BUILDING_DESTROYED panel is shown with.
                 refundPanel.ShowRefundInfo(fountain.ConfigData.GetLevel(1), fountain.CenterPoint);
 
                 Assert.True(_game.RunUntil(() => fountain == null));
                 Assert.Equal(fountains - 1, Town.GetBuildingCount(FOUNTAIN));
-                Assert.True(_game.RunUntil(() => Stored(ItemIdentifier.COINS) == coins + 50));
+                Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.COINS) == coins + 50));
             }
             finally
             {
@@ -172,7 +162,7 @@ namespace DraroZo.Tests
         public void ADecorationIsPlacedFromTheInventoryMovedAndPickedUp()
         {
             TopUp(BENCH, 1);
-            int benches = Stored(BENCH);
+            int benches = _game.ServerItem(BENCH);
             TileData tile = Town.GetTile(0, 3);
 
             // InventoryPanel.PlaceItem
@@ -180,22 +170,22 @@ namespace DraroZo.Tests
             DecorationItem bench = Placed<DecorationItem>(() => Town.AddItem(BENCH, Player.LanroraTag, tile, new List<TileData> { tile }, CardinalRotationIdentifier.SOUTH));
             long uniqueId = bench.ItemStateData.UniqueId;
             Assert.Equal(BENCH, Town.GetItem(uniqueId).ItemId);
-            Assert.Equal(benches - 1, Stored(BENCH));
+            Assert.Equal(benches - 1, _game.ServerItem(BENCH));
 
             // ItemInfoPanel.RepositionObject
             Town.UpdateItem(uniqueId, Town.GetTile(1, 3), null, CardinalRotationIdentifier.NORTH);
             Assert.True(_game.RunUntil(() => Town.GetItem(uniqueId).TileCoordinate.Equals(new SerializableVector2i(1, 3))));
 
-            ItemInfoPanel panel = Panel<ItemInfoPanel>();
+            ItemInfoPanel panel = Arrange<ItemInfoPanel>();
             try
             {
                 panel.ShowInfo(BENCH);
                 panel.SetUniqueId(uniqueId);
-                Click(panel, "_collectItemButton");
+                Press(panel, "_collectItemButton");
 
                 Assert.True(_game.RunUntil(() => bench == null));
                 Assert.Null(Town.GetItem(uniqueId));
-                Assert.Equal(benches, Stored(BENCH));
+                Assert.Equal(benches, _game.ServerItem(BENCH));
             }
             finally
             {
@@ -208,7 +198,7 @@ namespace DraroZo.Tests
         {
             (int X, int Y)[] path = { (3, 7), (4, 7), (5, 7), (6, 7) };
             TopUp((int)ItemIdentifier.SAND_ROAD, path.Length);
-            int roads = Stored(ItemIdentifier.SAND_ROAD);
+            int roads = _game.ServerItem(ItemIdentifier.SAND_ROAD);
             // The town scene's tile map and painting controller, with yellow grass, water and the sand road as paints.
             GameObject scene = new GameObject("TileMap");
             scene.SetActive(false);
@@ -241,7 +231,7 @@ namespace DraroZo.Tests
                 Assert.True(_game.RunUntil(() => !painter.StateSyncPending));
                 Assert.All(path, t => Assert.Equal(RoadType.SAND, StoredTile(t.X, t.Y).RoadType));
                 Assert.Equal(RoadConnection.WEST_EAST, StoredTile(4, 7).RoadConnection);
-                Assert.True(_game.RunUntil(() => Stored(ItemIdentifier.SAND_ROAD) == roads - path.Length));
+                Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.SAND_ROAD) == roads - path.Length));
                 // The water tile's generator rebuilds with a bridge.
                 Assert.True(_game.RunUntil(() => (bridge = GameObject.Find("Item_WoodBridge(Clone)")) != null));
                 Assert.Equal(map.GetWorldPos(6, 7), bridge.transform.position);
@@ -256,18 +246,18 @@ namespace DraroZo.Tests
         [Fact]
         public void TheExpansionAreaPopupSendsThePurchaseOfTheArea()
         {
-            AreaConfigData area = _game.Service<BaseGameConfigurationService>().GetAreaData(2);
+            AreaConfigData area = Config.GetAreaData(2);
             Assert.False(Town.IsAreaUnlocked(area.Id));
-            ExpansionAreaPopup popup = Panel<ExpansionAreaPopup>();
+            ExpansionAreaPopup popup = Arrange<ExpansionAreaPopup>();
             try
             {
                 PopupArgs args = new PopupArgs();
                 args.IntArgs.Add(area.Id);
                 popup.Setup(null, args);
-                Assert.True(popup.transform.Find("_areaAvailableGroup").gameObject.activeSelf);
-                Assert.Equal(area.UnlockCost.Value.ToString(), popup.transform.Find("_costLabel").GetComponent<TMPro.TextMeshProUGUI>().text);
+                Assert.True(Shown(popup, "_areaAvailableGroup"));
+                Assert.Equal(area.UnlockCost.Value.ToString(), Label(popup, "_costLabel"));
 
-                Assert.Empty(Errors(() => Click(popup, "_purchaseAreaButton")));
+                Assert.Empty(Errors(() => Press(popup, "_purchaseAreaButton")));
             }
             finally
             {
@@ -280,8 +270,8 @@ namespace DraroZo.Tests
         {
             TopUp((int)ItemIdentifier.STATUE, 1);
             TopUp(PARTY_HAT, 1);
-            int statues = Stored((int)ItemIdentifier.STATUE);
-            int hats = Stored(PARTY_HAT);
+            int statues = _game.ServerItem((int)ItemIdentifier.STATUE);
+            int hats = _game.ServerItem(PARTY_HAT);
 
             // InventoryPanel.PlaceItem, then StatueDecorationPanel.OnHatSelected
             Assert.True(Player.RemoveItem(ItemIdentifier.STATUE, 1));
@@ -290,18 +280,18 @@ namespace DraroZo.Tests
 
             Assert.True(statue.ChangeHat(PARTY_HAT));
             Assert.True(_game.RunUntil(() => Town.GetStatue(uniqueId).CurrentHatId == PARTY_HAT));
-            Assert.True(_game.RunUntil(() => Stored(PARTY_HAT) == hats - 1));
+            Assert.True(_game.RunUntil(() => _game.ServerItem(PARTY_HAT) == hats - 1));
 
             PanelManager panelManager = new GameObject("PanelManager").AddComponent<PanelManager>();
-            StatueLandingPanel panel = Panel<StatueLandingPanel>();
+            StatueLandingPanel panel = Arrange<StatueLandingPanel>();
             try
             {
                 panel.ShowStatueInfo(statue);
-                Click(panel, "_collectButton");
+                Press(panel, "_collectButton");
 
                 Assert.True(_game.RunUntil(() => statue == null));
                 Assert.Null(Town.GetStatue(uniqueId));
-                Assert.True(_game.RunUntil(() => Stored(PARTY_HAT) == hats && Stored((int)ItemIdentifier.STATUE) == statues));
+                Assert.True(_game.RunUntil(() => _game.ServerItem(PARTY_HAT) == hats && _game.ServerItem((int)ItemIdentifier.STATUE) == statues));
             }
             finally
             {
@@ -311,8 +301,6 @@ namespace DraroZo.Tests
         }
 
         #region Helpers
-
-        private List<TileData> Tiles(params (int x, int y)[] coordinates) => coordinates.Select(c => Town.GetTile(c.x, c.y)).ToList();
 
         private static IEnumerable<BaseBuilding> ClientBuildings() => BaseBuilding.AllBuildings.Where(b => b.isClient && b.StateData != null);
 
@@ -327,41 +315,16 @@ namespace DraroZo.Tests
             return item;
         }
 
-        // The Town request that places a building (LevelInstanceService.AddBuilding), and the building's client copy.
-        private BaseBuilding Construct(int buildingId, BuildingStateIdentifier state, List<TileData> tiles)
-        {
-            HashSet<long> known = ClientBuildings().Select(b => b.UniqueId).ToHashSet();
-            Town.AddBuilding(buildingId, tiles, CardinalRotationIdentifier.SOUTH, state);
-            BaseBuilding building = null;
-            Assert.True(_game.RunUntil(() => (building = ClientBuildings().FirstOrDefault(b => b.BuildingId == buildingId && !known.Contains(b.UniqueId))) != null));
-            return building;
-        }
-
-        // The amount of an item in the server's stored inventory.
-        private int Stored(int itemId)
-        {
-            lock (_game.Server.Data.Sync)
-            {
-                return (int?)_game.Server.Data.PlayerState["Inventory"]?[itemId.ToString()] ?? 0;
-            }
-        }
-
-        private int Stored(ItemIdentifier itemId) => Stored((int)itemId);
-
         // A tile of the server's stored town, as the game reads it.
-        private TileData StoredTile(int x, int y)
+        private TileData StoredTile(int x, int y) => _game.Stored(d =>
         {
-            lock (_game.Server.Data.Sync)
+            JObject saved = d.TownList("TileMap").OfType<JObject>().Single(t => (int)t["Coordinates"]["x"] == x && (int)t["Coordinates"]["y"] == y);
+            return new TileData(saved["Type"].ToObject<TileType>(), x, y)
             {
-                JObject saved = _game.Server.Data.TownList("TileMap").OfType<JObject>()
-                    .Single(t => (int)t["Coordinates"]["x"] == x && (int)t["Coordinates"]["y"] == y);
-                return new TileData(saved["Type"].ToObject<TileType>(), x, y)
-                {
-                    RoadType = saved["Road"].ToObject<RoadType>(),
-                    RoadConnection = saved["Connection"].ToObject<RoadConnection>()
-                };
-            }
-        }
+                RoadType = saved["Road"].ToObject<RoadType>(),
+                RoadConnection = saved["Connection"].ToObject<RoadConnection>()
+            };
+        });
 
         // Makes sure that the player holds at least that amount of an item (through PlayerDataService).
         private void TopUp(int itemId, int amount)
@@ -374,46 +337,9 @@ namespace DraroZo.Tests
             }
         }
 
-        // A panel as its prefab makes it: its widget fields (buttons, labels, groups) filled with blank child objects
-        // named after the fields, and the item prefabs that it instantiates given as (field, component type).
-        private static T Panel<T>(params (string Field, Type Component)[] prefabs) where T : Component
-        {
-            GameObject template = new GameObject(typeof(T).Name);
-            template.SetActive(false);
-            T panel = template.AddComponent<T>();
-            foreach ((string field, Type type) in prefabs)
-            {
-                GameObject prefab = new GameObject(field);
-                prefab.SetActive(false);
-                prefab.transform.SetParent(template.transform);
-                Component item = prefab.AddComponent(type);
-                JsonUtility.FromJsonOverwrite("{\"" + field + "\":{\"instanceID\":" + item.GetInstanceID() + "}}", panel);
-            }
-            GameObject clone = Object.Instantiate(template);
-            Object.DestroyImmediate(template);
-            clone.SetActive(true);
-            return clone.GetComponent<T>();
-        }
-
-        private static void Click(Component panel, string buttonField) => panel.transform.Find(buttonField).GetComponent<Button>().onClick.Invoke();
-
         // Runs the action and returns the errors that the game logged meanwhile.
-        private static List<string> Errors(Action action)
-        {
-            TextWriter console = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Console.SetOut(console);
-                console.Write(log.ToString());
-            }
-            return log.ToString().Split('\n').Where(line => line.StartsWith("Error:") || line.StartsWith("Exception:")).ToList();
-        }
+        private static List<string> Errors(Action action) =>
+            Logged(action).Split('\n').Where(line => line.StartsWith("Error:") || line.StartsWith("Exception:")).ToList();
 
         #endregion
     }

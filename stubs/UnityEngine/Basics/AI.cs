@@ -30,19 +30,6 @@ namespace UnityEngine.AI
         }
 
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-
-        public int GetCornersNonAlloc(Vector3[] results)
-        {
-            int count = Math.Min(results.Length, _corners.Length);
-            Array.Copy(_corners, results, count);
-            return count;
-        }
-
-        public void ClearCorners()
-        {
-            _corners = new Vector3[0];
-            status = NavMeshPathStatus.PathInvalid;
-        }
     }
 
     public static class NavMesh
@@ -64,17 +51,10 @@ namespace UnityEngine.AI
         }
     }
 
-    public enum NavMeshObstacleShape
-    {
-        Capsule,
-        Box,
-    }
-
     public sealed class NavMeshObstacle : Behaviour
     {
         public bool carving { get; set; }
         public bool carveOnlyStationary { get; set; } = true;
-        public NavMeshObstacleShape shape { get; set; } = NavMeshObstacleShape.Box;
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         public float radius { get; set; } = 0.5f;
@@ -96,15 +76,10 @@ namespace UnityEngine.AI
         public bool updatePosition { get; set; } = true;
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
         public int areaMask { get; set; } = NavMesh.AllAreas;
         public bool isStopped { get; set; }
-        public bool pathPending => false;
-        public bool isOnNavMesh => isActiveAndEnabled;
         public bool hasPath => _hasPath;
         public Vector3 velocity { get; set; }
-        public Vector3 nextPosition => transform.position;
-        public NavMeshPathStatus pathStatus => _hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid;
 
         public Vector3 destination
         {
@@ -113,8 +88,6 @@ namespace UnityEngine.AI
         }
 
         public Vector3 desiredVelocity => _hasPath && !isStopped ? (_destination - transform.position).normalized * speed : Vector3.zero;
-
-        public float remainingDistance => _hasPath ? Vector3.Distance(transform.position, _destination) : 0f;
 
         public NavMeshPath path
         {

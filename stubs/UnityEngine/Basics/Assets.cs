@@ -27,8 +27,6 @@ namespace UnityEngine
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public Vector2 texelSize => new Vector2(_width > 0 ? 1f / _width : 0f, _height > 0 ? 1f / _height : 0f);
     }
 
     // Holds its pixels (blank, clear) so that SetPixels/GetPixels/ReadPixels round-trip.
@@ -60,16 +58,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
-
-        private static Texture2D Filled(Color color)
-        {
-            Texture2D texture = new Texture2D(4, 4);
-            texture.SetPixels(Array.ConvertAll(texture._pixels, _ => color));
-            return texture;
-        }
 
         public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, _height - 1) * _width + Mathf.Clamp(x, 0, _width - 1)];
 
@@ -117,7 +105,6 @@ namespace UnityEngine
         }
 
         public Color32[] GetPixels32() => Array.ConvertAll(_pixels, c => (Color32)c);
-        public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
 
         public void Apply()
         {
@@ -224,8 +211,6 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool enableRandomWrite { get; set; }
         public bool isCreated { get; private set; }
 
         public override int width
@@ -287,8 +272,6 @@ namespace UnityEngine
             isCreated = true;
             return true;
         }
-
-        public bool IsCreated() => isCreated;
 
         public void Release()
         {
@@ -356,7 +339,6 @@ namespace UnityEngine
         }
 
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
@@ -399,7 +381,6 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, object> _globals = new Dictionary<string, object>();
         private static readonly HashSet<string> _globalKeywords = new HashSet<string>();
-        private static readonly Dictionary<string, int> _propertyIds = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
 
         private Shader()
@@ -427,19 +408,6 @@ namespace UnityEngine
             }
         }
 
-        public static int PropertyToID(string name)
-        {
-            lock (_propertyIds)
-            {
-                if (!_propertyIds.TryGetValue(name, out int id))
-                {
-                    id = _propertyIds.Count + 1;
-                    _propertyIds[name] = id;
-                }
-                return id;
-            }
-        }
-
         private static void SetGlobal(string name, object value)
         {
             lock (_globals)
@@ -448,26 +416,9 @@ namespace UnityEngine
             }
         }
 
-        private static T GetGlobal<T>(string name)
-        {
-            lock (_globals)
-            {
-                return _globals.TryGetValue(name, out object value) && value is T t ? t : default;
-            }
-        }
-
         public static void SetGlobalFloat(string name, float value) => SetGlobal(name, value);
-        public static void SetGlobalInt(string name, int value) => SetGlobal(name, (float)value);
         public static void SetGlobalVector(string name, Vector4 value) => SetGlobal(name, value);
-        public static void SetGlobalColor(string name, Color value) => SetGlobal(name, (Vector4)value);
-        public static void SetGlobalMatrix(string name, Matrix4x4 value) => SetGlobal(name, value);
         public static void SetGlobalTexture(string name, Texture value) => SetGlobal(name, value);
-        public static float GetGlobalFloat(string name) => GetGlobal<float>(name);
-        public static int GetGlobalInt(string name) => (int)GetGlobal<float>(name);
-        public static Vector4 GetGlobalVector(string name) => GetGlobal<Vector4>(name);
-        public static Color GetGlobalColor(string name) => GetGlobal<Vector4>(name);
-        public static Matrix4x4 GetGlobalMatrix(string name) => GetGlobal<Matrix4x4>(name);
-        public static Texture GetGlobalTexture(string name) => GetGlobal<Texture>(name);
 
         public static void EnableKeyword(string keyword)
         {
@@ -541,31 +492,6 @@ namespace UnityEngine
             set => SetTexture("_MainTex", value);
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get => GetTextureOffset("_MainTex");
-            set => SetTextureOffset("_MainTex", value);
-        }
-
-        public Vector2 mainTextureScale
-        {
-            get => GetTextureScale("_MainTex");
-            set => SetTextureScale("_MainTex", value);
-        }
-
-        public string[] shaderKeywords
-        {
-            get => new List<string>(_keywords).ToArray();
-            set
-            {
-                _keywords.Clear();
-                foreach (string keyword in value ?? new string[0])
-                {
-                    _keywords.Add(keyword);
-                }
-            }
-        }
-
         public void CopyPropertiesFromMaterial(Material mat)
         {
             foreach (KeyValuePair<string, object> pair in mat._values)
@@ -576,8 +502,6 @@ namespace UnityEngine
             _renderQueue = mat._renderQueue;
         }
 
-        public bool HasProperty(string name) => _values.ContainsKey(name);
-
         private T Get<T>(string name) => _values.TryGetValue(name, out object value) && value is T t ? t : default;
 
         public void SetFloat(string name, float value) => _values[name] = value;
@@ -586,8 +510,6 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) => _values[name] = value;
         public void SetMatrix(string name, Matrix4x4 value) => _values[name] = value;
         public void SetTexture(string name, Texture value) => _values[name] = value;
-        public void SetTextureOffset(string name, Vector2 value) => _values[name + "_ST.offset"] = value;
-        public void SetTextureScale(string name, Vector2 value) => _values[name + "_ST.scale"] = value;
         public void SetFloatArray(string name, float[] values) => _values[name] = (float[])values.Clone();
         public void SetFloatArray(string name, List<float> values) => _values[name] = values.ToArray();
         public void SetColorArray(string name, Color[] values) => _values[name] = Array.ConvertAll(values, c => (Vector4)c);
@@ -600,15 +522,7 @@ namespace UnityEngine
         public float GetFloat(string name) => Get<float>(name);
         public int GetInt(string name) => (int)Get<float>(name);
         public Color GetColor(string name) => _values.ContainsKey(name) ? (Color)Get<Vector4>(name) : Color.white;
-        public Vector4 GetVector(string name) => Get<Vector4>(name);
-        public Matrix4x4 GetMatrix(string name) => Get<Matrix4x4>(name);
         public Texture GetTexture(string name) => Get<Texture>(name);
-        public Vector2 GetTextureOffset(string name) => Get<Vector2>(name + "_ST.offset");
-        public Vector2 GetTextureScale(string name) => _values.ContainsKey(name + "_ST.scale") ? Get<Vector2>(name + "_ST.scale") : Vector2.one;
-        public float[] GetFloatArray(string name) => Get<float[]>(name);
-        public Color[] GetColorArray(string name) => Get<Vector4[]>(name) is Vector4[] v ? Array.ConvertAll(v, c => (Color)c) : null;
-        public Vector4[] GetVectorArray(string name) => Get<Vector4[]>(name);
-        public Matrix4x4[] GetMatrixArray(string name) => Get<Matrix4x4[]>(name);
 
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
@@ -640,8 +554,6 @@ namespace UnityEngine
         public Vector2[] uv3 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public int[] triangles { get; set; } = new int[0];
-        public int vertexCount => _vertices.Length;
-        public int subMeshCount { get; set; } = 1;
         public Bounds bounds { get; set; }
         public bool isReadable { get; private set; } = true;
 
@@ -675,24 +587,6 @@ namespace UnityEngine
             bounds = b;
         }
 
-        public void RecalculateNormals()
-        {
-            Vector3[] result = new Vector3[_vertices.Length];
-            int[] tris = triangles;
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                Vector3 n = Vector3.Cross(_vertices[tris[i + 1]] - _vertices[tris[i]], _vertices[tris[i + 2]] - _vertices[tris[i]]);
-                result[tris[i]] += n;
-                result[tris[i + 1]] += n;
-                result[tris[i + 2]] += n;
-            }
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = result[i].normalized;
-            }
-            normals = result;
-        }
-
         public void UploadMeshData(bool markNoLongerReadable)
         {
             if (markNoLongerReadable)
@@ -711,7 +605,6 @@ namespace UnityEngine
         public float length { get; private set; }
         public int samples { get; private set; }
         public int channels { get; private set; } = 1;
-        public int frequency { get; private set; } = 44100;
     }
 
     public class Font : Object
@@ -725,22 +618,7 @@ namespace UnityEngine
             this.name = name;
         }
 
-        public int fontSize { get; private set; } = 16;
         public bool dynamic => true;
-    }
-
-    public class RuntimeAnimatorController : Object
-    {
-        protected RuntimeAnimatorController()
-        {
-        }
-
-        [SerializeField] private AnimatorControllerParameter[] _parameters = new AnimatorControllerParameter[0];
-
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
-
-        // The parameters the controller declares (from its resource file, if any); an Animator given this controller reports them.
-        internal AnimatorControllerParameter[] Parameters => _parameters;
     }
 
     public class AnimationClip : Object
@@ -764,11 +642,7 @@ namespace UnityEngine.U2D
         {
         }
 
-        public bool isVariant => false;
         public string tag => name;
-        public int spriteCount => _sprites.Count;
-
-        public bool CanBindTo(Sprite sprite) => sprite != null && _sprites.ContainsValue(sprite);
 
         public Sprite GetSprite(string name)
         {

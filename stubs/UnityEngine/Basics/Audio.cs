@@ -12,7 +12,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public float time { get; set; }
         public bool isPlaying => _playing;
 
@@ -25,10 +24,6 @@ namespace UnityEngine
 
         public void Play(ulong delay) => Play();
 
-        public void PlayOneShot(AudioClip oneShotClip, float volumeScale = 1f)
-        {
-        }
-
         public void Stop()
         {
             _started = true;
@@ -37,8 +32,6 @@ namespace UnityEngine
         }
 
         public void Pause() => _playing = false;
-
-        public void UnPause() => _playing = clip != null;
 
         private void Start()
         {
@@ -78,6 +71,5 @@ namespace UnityEngine
     public class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }

@@ -15,12 +15,9 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public DepthTextureMode depthTextureMode { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; } = true;
 
         // Normalized viewport rectangle.
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -56,7 +53,6 @@ namespace UnityEngine
         }
 
         public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public Matrix4x4 projectionMatrix
         {
@@ -65,8 +61,6 @@ namespace UnityEngine
                 : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane));
             set => _projectionMatrix = value;
         }
-
-        public void ResetProjectionMatrix() => _projectionMatrix = null;
 
         // View space looks down -Z, as Unity's (OpenGL) camera matrices do.
         public Matrix4x4 worldToCameraMatrix =>
@@ -97,16 +91,6 @@ namespace UnityEngine
         {
             Rect r = pixelRect;
             return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-
-        // position.z is the distance in front of the camera.
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            ViewLine(position, out Vector3 near, out Vector3 far);
-            float t = Math.Abs(far.z - near.z) < 1E-12f ? 0f : (-position.z - near.z) / (far.z - near.z);
-            return cameraToWorldMatrix.MultiplyPoint(Vector3.LerpUnclamped(near, far, t));
         }
 
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));

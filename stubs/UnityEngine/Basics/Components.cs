@@ -14,7 +14,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
-        public bool receiveShadows { get; set; } = true;
         public Bounds bounds => new Bounds(transform != null ? transform.position : Vector3.zero, Vector3.zero);
 
         public Material sharedMaterial
@@ -70,16 +69,12 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class MeshFilter : Component
@@ -109,34 +104,12 @@ namespace UnityEngine
         public static void ForceUpdateCanvases() => willRenderCanvases?.Invoke();
 
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
         public bool overrideSorting { get; set; }
         public bool pixelPerfect { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-
-        public bool isRootCanvas => transform == null || transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform != null ? transform.parent : null; t != null; t = t.parent)
-                {
-                    Canvas c = t.GetComponent<Canvas>();
-                    if (c != null)
-                    {
-                        root = c;
-                    }
-                }
-                return root;
-            }
-        }
 
         public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
     }
@@ -145,8 +118,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     [Serializable]
@@ -157,53 +128,18 @@ namespace UnityEngine
         public float defaultFloat { get; set; }
         public int defaultInt { get; set; }
         public bool defaultBool { get; set; }
-        public int nameHash => Animator.StringToHash(name);
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal int _nameHash;
-        internal float _normalizedTime;
-
-        public int fullPathHash => _nameHash;
-        public int shortNameHash => _nameHash;
-        public float normalizedTime => _normalizedTime;
-        public float length => 1f;
-        public bool loop => false;
-
-        public bool IsName(string name) => Animator.StringToHash(name) == _nameHash;
-    }
-
-    // Holds parameter values and the state played; animates nothing. Parameters are the controller's declared ones plus any set here.
+    // Holds parameter values and the state played; animates nothing.
     public class Animator : Behaviour
     {
         private readonly Dictionary<int, AnimatorControllerParameter> _parameters = new Dictionary<int, AnimatorControllerParameter>();
         private readonly List<int> _order = new List<int>();
         private readonly Dictionary<int, int> _stateByLayer = new Dictionary<int, int>();
         private readonly Dictionary<int, float> _stateTimeByLayer = new Dictionary<int, float>();
-        private RuntimeAnimatorController _controller;
-
-        public RuntimeAnimatorController runtimeAnimatorController
-        {
-            get => _controller;
-            set
-            {
-                _controller = value;
-                foreach (AnimatorControllerParameter declared in value?.Parameters ?? new AnimatorControllerParameter[0])
-                {
-                    AnimatorControllerParameter p = Parameter(declared.name, declared.type);
-                    p.defaultBool = declared.defaultBool;
-                    p.defaultFloat = declared.defaultFloat;
-                    p.defaultInt = declared.defaultInt;
-                }
-            }
-        }
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public bool isInitialized => true;
-        public int parameterCount => _order.Count;
-        public int layerCount => 1;
 
         public AnimatorControllerParameter[] parameters
         {
@@ -302,20 +238,6 @@ namespace UnityEngine
             _stateTimeByLayer[l] = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTime = 0f)
-        {
-            Play(StringToHash(stateName), layer, normalizedTime);
-        }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            return new AnimatorStateInfo
-            {
-                _nameHash = _stateByLayer.TryGetValue(layerIndex, out int hash) ? hash : 0,
-                _normalizedTime = _stateTimeByLayer.TryGetValue(layerIndex, out float t) ? t : 0f,
-            };
-        }
-
         // Evaluates the animator by deltaTime: played states advance (a state is taken to last one second) and triggers are consumed.
         public void Update(float deltaTime)
         {
@@ -347,7 +269,6 @@ namespace UnityEngine
         public bool isPlaying => _playing;
         public bool isStopped => !_playing;
         public bool isPaused { get; private set; }
-        public bool isEmitting => _playing;
         public int particleCount { get; private set; }
         public float time { get; set; }
 
@@ -512,11 +433,5 @@ namespace UnityEngine
             };
             return true;
         }
-    }
-
-    public class Collider2D : Behaviour
-    {
-        public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
     }
 }

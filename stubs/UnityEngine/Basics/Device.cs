@@ -1,6 +1,5 @@
 // Stand-in for Unity's device-facing statics (Screen, Input, Touch, SystemInfo, QualitySettings, TouchScreenKeyboard): a 1920x1080 screen with no input device.
 using System;
-using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
@@ -9,18 +8,8 @@ namespace UnityEngine
         // Settable here (Unity's are the device's) so that tests and the host can pick the size.
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96f;
         public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; } = -2;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static Rect safeArea => new Rect(0f, 0f, width, height);
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
     }
 
     public enum ScreenOrientation
@@ -37,12 +26,8 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public float pressure { get; set; }
     }
 
     // No device is attached: no touches, no buttons, no keys, no axes.
@@ -50,14 +35,7 @@ namespace UnityEngine
     {
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
-        public static bool touchSupported => false;
-        public static bool mousePresent => false;
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool anyKey => false;
-        public static bool anyKeyDown => false;
-        public static string inputString => string.Empty;
         public static Vector3 mousePosition => Vector3.zero;
-        public static Vector2 mouseScrollDelta => Vector2.zero;
 
         public static Touch GetTouch(int index)
         {
@@ -73,41 +51,12 @@ namespace UnityEngine
         public static bool GetKey(string name) => false;
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(string name) => false;
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
     }
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
-
         public static bool supports3DTextures => true;
-        public static bool supportsImageEffects => true;
-        public static bool supportsRenderTextures => true;
-        public static int maxTextureSize => 16384;
-        public static int processorCount => Environment.ProcessorCount;
-        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static int graphicsMemorySize => 1024;
-        public static string graphicsDeviceName => "Null Device";
-        public static string operatingSystem => RuntimeInformation.OSDescription;
-        public static string deviceModel => "PC";
-        public static string deviceName => Environment.MachineName;
-
-        // Stable for this machine and user.
-        public static string deviceUniqueIdentifier
-        {
-            get
-            {
-                string source = Environment.MachineName + "/" + Environment.UserName;
-                return new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(source))).ToString("N");
-            }
-        }
-
-        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
-        public static bool SupportsTextureFormat(TextureFormat format) => true;
     }
 
     public static class QualitySettings
@@ -118,9 +67,6 @@ namespace UnityEngine
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
-        public static float shadowDistance { get; set; } = 40f;
-
-        public static int GetQualityLevel() => _level;
 
         public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
 
@@ -159,7 +105,6 @@ namespace UnityEngine
         public TouchScreenKeyboardType type { get; }
         public Status status { get; private set; } = Status.Visible;
         public bool done => status == Status.Done;
-        public bool wasCanceled => status == Status.Canceled;
         public int characterLimit { get; set; }
 
         public bool active

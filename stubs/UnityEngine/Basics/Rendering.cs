@@ -16,22 +16,6 @@ namespace UnityEngine
         public static void DrawWireCube(Vector3 center, Vector3 size)
         {
         }
-
-        public static void DrawSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawWireSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawLine(Vector3 from, Vector3 to)
-        {
-        }
-
-        public static void DrawRay(Vector3 from, Vector3 direction)
-        {
-        }
     }
 
     public static class Graphics
@@ -103,7 +87,6 @@ namespace UnityEngine.Rendering
         private readonly List<Action> _commands = new List<Action>();
 
         public string name { get; set; }
-        public int sizeInBytes => _commands.Count * 16;
 
         public void Clear() => _commands.Clear();
 
@@ -116,11 +99,6 @@ namespace UnityEngine.Rendering
                     RenderTexture.active = rt._texture;
                 }
             });
-        }
-
-        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor)
-        {
-            _commands.Add(() => RenderTexture.active?.DiscardContents(clearColor, clearDepth));
         }
 
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1)

@@ -132,15 +132,11 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
 
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
-
         #endregion
 
         #region Invoke
 
         public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time, -1f);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
 
         public void CancelInvoke() => PlayerLoop.CancelInvoke(this, null);
 

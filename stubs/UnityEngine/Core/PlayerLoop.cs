@@ -4,7 +4,6 @@
 // except a millisecond each while WWW/UnityWebRequest requests are running, so that their answers can arrive.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -19,8 +18,6 @@ namespace UnityEngine
         public static float DeltaTime { get; set; } = 1f / 30f;
 
         public static void AddFrameCallback(Action callback) => s_frameCallbacks.Add(callback);
-
-        public static void RemoveFrameCallback(Action callback) => s_frameCallbacks.Remove(callback);
 
         // Runs an action on the main thread at the start of the next frame (SDK callbacks from other threads come this way).
         public static void Post(Action action)
@@ -101,8 +98,6 @@ namespace UnityEngine
         }
 
         public static void ApplicationPause(bool paused) => SendToAll("OnApplicationPause", paused);
-
-        public static void ApplicationFocus(bool focused) => SendToAll("OnApplicationFocus", focused);
 
         internal static void SendToAll(string message, object arg = null)
         {
@@ -243,9 +238,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        private static readonly Stopwatch s_clock = Stopwatch.StartNew();
         private static double s_time;
-        private static double s_unscaledTime;
 
         internal static double TimeDouble => s_time;
 
@@ -253,31 +246,23 @@ namespace UnityEngine
 
         public static float deltaTime { get; private set; }
 
-        public static float unscaledTime => (float)s_unscaledTime;
-
         public static float unscaledDeltaTime { get; private set; }
-
-        public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
 
         public static int frameCount { get; private set; }
 
         public static float timeScale { get; set; } = 1f;
-
-        public static float fixedDeltaTime { get; set; } = 0.02f;
 
         internal static void Advance(float delta)
         {
             frameCount++;
             unscaledDeltaTime = delta;
             deltaTime = delta * timeScale;
-            s_unscaledTime += delta;
             s_time += deltaTime;
         }
 
         internal static void Reset()
         {
             s_time = 0;
-            s_unscaledTime = 0;
             deltaTime = 0f;
             unscaledDeltaTime = 0f;
             frameCount = 0;

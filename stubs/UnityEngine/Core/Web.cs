@@ -194,10 +194,6 @@ namespace UnityEngine.Networking
 
         public bool isDone => _exchange != null && _exchange.Done;
 
-        public bool isNetworkError => isDone && _exchange.Error != null;
-
-        public bool isHttpError => isDone && _exchange.Error == null && _exchange.Status >= 400;
-
         public string error => !isDone ? null : _exchange.Error ?? (_exchange.Status >= 400 ? $"HTTP/1.1 {_exchange.Status} {_exchange.Reason}" : null);
 
         public long responseCode => isDone && _exchange.Error == null ? _exchange.Status : 0;

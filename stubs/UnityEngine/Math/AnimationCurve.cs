@@ -75,17 +75,10 @@ namespace UnityEngine
 
         public Keyframe this[int index] => m_Curve[index];
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
@@ -106,20 +99,6 @@ namespace UnityEngine
             m_Curve = next;
             Sort();
             return Array.FindIndex(m_Curve, k => k.time == key.time);
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            Keyframe[] next = new Keyframe[m_Curve.Length - 1];
-            Array.Copy(m_Curve, 0, next, 0, index);
-            Array.Copy(m_Curve, index + 1, next, index, m_Curve.Length - index - 1);
-            m_Curve = next;
         }
 
         public float Evaluate(float time)

@@ -95,28 +95,9 @@ namespace UnityEngine
             }
         }
 
-        public bool isIdentity => this == identity;
-        public Matrix4x4 transpose => Transpose(this);
         public Matrix4x4 inverse => Inverse(this);
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x;
-            this[index, 1] = row.y;
-            this[index, 2] = row.z;
-            this[index, 3] = row.w;
-        }
 
         public void SetTRS(Vector3 pos, Quaternion q, Vector3 s)
         {
@@ -136,14 +117,6 @@ namespace UnityEngine
                 m00 * point.x + m01 * point.y + m02 * point.z + m03,
                 m10 * point.x + m11 * point.y + m12 * point.z + m13,
                 m20 * point.x + m21 * point.y + m22 * point.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 vector)
-        {
-            return new Vector3(
-                m00 * vector.x + m01 * vector.y + m02 * vector.z,
-                m10 * vector.x + m11 * vector.y + m12 * vector.z,
-                m20 * vector.x + m21 * vector.y + m22 * vector.z);
         }
 
         public static Matrix4x4 Translate(Vector3 vector)
@@ -198,19 +171,6 @@ namespace UnityEngine
             m.m13 = -(top + bottom) / (top - bottom);
             m.m23 = -(zFar + zNear) / (zFar - zNear);
             return m;
-        }
-
-        public static Matrix4x4 Transpose(Matrix4x4 m)
-        {
-            Matrix4x4 t = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    t[r, c] = m[c, r];
-                }
-            }
-            return t;
         }
 
         // General inverse by Gauss-Jordan elimination; a singular matrix gives zero, as Unity does.

@@ -24,8 +24,6 @@ namespace UnityEngine.Networking
         private static bool s_isReady;
         private static bool s_isSpawnFinished = true;
 
-        public static List<PlayerController> localPlayers => s_localPlayers;
-
         public static bool ready => s_isReady;
 
         public static NetworkConnection readyConnection => s_readyConnection;
@@ -57,15 +55,6 @@ namespace UnityEngine.Networking
             }
             uv.SetDynamicAssetId(newAssetId);
             s_prefabs[newAssetId] = prefab;
-        }
-
-        public static void UnregisterPrefab(GameObject prefab)
-        {
-            NetworkIdentity uv = prefab != null ? prefab.GetComponent<NetworkIdentity>() : null;
-            if (uv != null)
-            {
-                s_prefabs.Remove(uv.assetId);
-            }
         }
 
         #endregion
@@ -154,18 +143,6 @@ namespace UnityEngine.Networking
 
         public static GameObject FindLocalObject(NetworkInstanceId netId) =>
             s_objects.TryGetValue(netId, out NetworkIdentity uv) && uv != null ? uv.gameObject : null;
-
-        public static void DestroyAllClientObjects()
-        {
-            foreach (NetworkIdentity uv in s_objects.Values.ToArray())
-            {
-                if (uv != null)
-                {
-                    Object.Destroy(uv.gameObject);
-                }
-            }
-            s_objects.Clear();
-        }
 
         internal static void Shutdown()
         {

@@ -34,8 +34,6 @@ namespace UnityEngine.Networking
             s_clients.Add(this);
         }
 
-        public static List<NetworkClient> allClients => s_clients;
-
         public static bool active => s_isActive;
 
         public NetworkConnection connection => _connection;
@@ -45,8 +43,6 @@ namespace UnityEngine.Networking
         public string serverIp => _serverIp;
 
         public int serverPort => _serverPort;
-
-        public int hostPort => 0;
 
         public HostTopology hostTopology => _hostTopology;
 
@@ -184,17 +180,6 @@ namespace UnityEngine.Networking
             {
                 s_isActive = false;
             }
-        }
-
-        // Shuts every client down and clears the client scene (spawned objects, ready state, registered prefabs).
-        public static void ShutdownAll()
-        {
-            while (s_clients.Count > 0)
-            {
-                s_clients[0].Shutdown();
-            }
-            s_isActive = false;
-            ClientScene.Shutdown();
         }
 
         #endregion

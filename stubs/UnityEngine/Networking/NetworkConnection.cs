@@ -34,8 +34,6 @@ namespace UnityEngine.Networking
 
         public bool isConnected => hostId != -1;
 
-        internal HashSet<NetworkIdentity> visList => _visList;
-
         public virtual void Initialize(string networkAddress, int networkHostId, int networkConnectionId, HostTopology hostTopology)
         {
             address = networkAddress;
@@ -67,8 +65,6 @@ namespace UnityEngine.Networking
         internal void SetHandlers(Dictionary<short, NetworkMessageDelegate> handlers) => _handlers = handlers;
 
         #region Handlers
-
-        public bool CheckHandler(short msgType) => _handlers.ContainsKey(msgType);
 
         public void RegisterHandler(short msgType, NetworkMessageDelegate handler) => _handlers[msgType] = handler;
 

@@ -154,8 +154,6 @@ namespace UnityEngine.Networking
             _clientAuthorityOwner.AddOwnedObject(this);
         }
 
-        internal void ClearClientOwner() => _clientAuthorityOwner = null;
-
         internal void SetLocalPlayer(short localPlayerControllerId)
         {
             _isLocalPlayer = true;

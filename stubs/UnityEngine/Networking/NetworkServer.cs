@@ -33,10 +33,6 @@ namespace UnityEngine.Networking
         // A host (a server with its own local client) is not made in this process.
         public static bool localClientActive => false;
 
-        public static int listenPort => s_listenPort;
-
-        public static int serverHostId => s_serverHostId;
-
         public static HostTopology hostTopology => s_hostTopology;
 
         public static int numChannels => Topology.DefaultConfig.ChannelCount;
@@ -194,8 +190,6 @@ namespace UnityEngine.Networking
 
         public static void UnregisterHandler(short msgType) => s_handlers.Remove(msgType);
 
-        public static void ClearHandlers() => s_handlers.Clear();
-
         private static void OnClientReadyMessage(NetworkMessage netMsg) => SetClientReady(netMsg.conn);
 
         private static void OnRemovePlayerMessage(NetworkMessage netMsg)
@@ -242,8 +236,6 @@ namespace UnityEngine.Networking
 
         public static bool SendToAll(short msgType, MessageBase msg) => SendByChannelToAll(msgType, msg, Channels.DefaultReliable);
 
-        public static bool SendUnreliableToAll(short msgType, MessageBase msg) => SendByChannelToAll(msgType, msg, Channels.DefaultUnreliable);
-
         public static bool SendByChannelToAll(short msgType, MessageBase msg, int channelId)
         {
             bool result = true;
@@ -253,20 +245,6 @@ namespace UnityEngine.Networking
                 {
                     result &= conn.SendByChannel(msgType, msg, channelId);
                 }
-            }
-            return result;
-        }
-
-        // To the ready connections that observe contextObj (all ready connections when it is null).
-        public static bool SendToReady(GameObject contextObj, short msgType, MessageBase msg) =>
-            SendByChannelToReady(contextObj, msgType, msg, Channels.DefaultReliable);
-
-        public static bool SendByChannelToReady(GameObject contextObj, short msgType, MessageBase msg, int channelId)
-        {
-            bool result = true;
-            foreach (NetworkConnection conn in ReadyObservers(contextObj))
-            {
-                result &= conn.SendByChannel(msgType, msg, channelId);
             }
             return result;
         }
@@ -291,29 +269,6 @@ namespace UnityEngine.Networking
         private static IEnumerable<NetworkConnection> ReadyObservers(NetworkIdentity uv) =>
             uv == null || uv.observers == null ? new NetworkConnection[0] : uv.observers.Where(c => c != null && c.isReady).ToArray();
 
-        public static void SendToClient(int connectionId, short msgType, MessageBase msg)
-        {
-            if (connectionId >= 0 && connectionId < s_connections.Count && s_connections[connectionId] != null)
-            {
-                s_connections[connectionId].Send(msgType, msg);
-                return;
-            }
-            Debug.LogError("Failed to send message to connection ID '" + connectionId + ", not found in connection list");
-        }
-
-        public static void SendToClientOfPlayer(GameObject player, short msgType, MessageBase msg)
-        {
-            foreach (NetworkConnection conn in s_connections)
-            {
-                if (conn != null && conn.playerControllers.Any(pc => pc.IsValid && pc.gameObject == player))
-                {
-                    conn.Send(msgType, msg);
-                    return;
-                }
-            }
-            Debug.LogError("Failed to send message to player object '" + (player != null ? player.name : "null") + ", not found in connection list");
-        }
-
         #endregion
 
         #region Readiness and players
@@ -337,25 +292,6 @@ namespace UnityEngine.Networking
             conn.Send(MsgType.SpawnFinished, new ObjectSpawnFinishedMessage { state = 1 });
         }
 
-        public static void SetClientNotReady(NetworkConnection conn)
-        {
-            if (conn == null || !conn.isReady)
-            {
-                return;
-            }
-            conn.isReady = false;
-            conn.RemoveObservers();
-            conn.Send(MsgType.NotReady, new NotReadyMessage());
-        }
-
-        public static void SetAllClientsNotReady()
-        {
-            foreach (NetworkConnection conn in s_connections.ToArray())
-            {
-                SetClientNotReady(conn);
-            }
-        }
-
         // Makes player the connection's player object: spawns it (when not yet spawned) and tells its client (Owner).
         public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
         {
@@ -374,30 +310,6 @@ namespace UnityEngine.Networking
             conn.SetPlayerController(pc);
             uv.SetConnectionToClient(conn, playerControllerId);
             SetClientReady(conn);
-            FinishPlayerForConnection(conn, uv, player);
-            if (uv.localPlayerAuthority)
-            {
-                uv.SetClientOwner(conn);
-            }
-            return true;
-        }
-
-        public static bool ReplacePlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId)
-        {
-            NetworkIdentity uv = player != null ? player.GetComponent<NetworkIdentity>() : null;
-            if (uv == null)
-            {
-                Debug.LogError("ReplacePlayer: playerGameObject has no NetworkIdentity. Please add a NetworkIdentity to " + player);
-                return false;
-            }
-            if (conn.GetPlayerController(playerControllerId, out PlayerController old))
-            {
-                old.unetView.SetNotLocalPlayer();
-                old.unetView.ClearClientOwner();
-            }
-            PlayerController pc = new PlayerController(player, playerControllerId);
-            conn.SetPlayerController(pc);
-            uv.SetConnectionToClient(conn, playerControllerId);
             FinishPlayerForConnection(conn, uv, player);
             if (uv.localPlayerAuthority)
             {
@@ -575,16 +487,6 @@ namespace UnityEngine.Networking
             if (uv != null)
             {
                 DestroyObject(uv, true);
-            }
-        }
-
-        // As Destroy, but keeps this server's object.
-        public static void UnSpawn(GameObject obj)
-        {
-            NetworkIdentity uv = obj != null ? obj.GetComponent<NetworkIdentity>() : null;
-            if (uv != null)
-            {
-                DestroyObject(uv, false);
             }
         }
 

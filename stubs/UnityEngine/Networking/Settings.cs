@@ -55,7 +55,6 @@ namespace UnityEngine.Networking
         [SerializeField] private ushort m_PacketSize = 1440;
         [SerializeField] private ushort m_FragmentSize = 500;
         [SerializeField] private uint m_ConnectTimeout = 2000;
-        [SerializeField] private uint m_DisconnectTimeout = 2000;
         [SerializeField] private byte m_MaxConnectionAttempt = 10;
         [SerializeField] internal List<ChannelQOS> m_Channels = new List<ChannelQOS>();
 
@@ -73,7 +72,6 @@ namespace UnityEngine.Networking
             m_PacketSize = config.m_PacketSize;
             m_FragmentSize = config.m_FragmentSize;
             m_ConnectTimeout = config.m_ConnectTimeout;
-            m_DisconnectTimeout = config.m_DisconnectTimeout;
             m_MaxConnectionAttempt = config.m_MaxConnectionAttempt;
             foreach (ChannelQOS channel in config.m_Channels ?? new List<ChannelQOS>())
             {
@@ -97,12 +95,6 @@ namespace UnityEngine.Networking
         {
             get => m_ConnectTimeout;
             set => m_ConnectTimeout = value;
-        }
-
-        public uint DisconnectTimeout
-        {
-            get => m_DisconnectTimeout;
-            set => m_DisconnectTimeout = value;
         }
 
         public byte MaxConnectionAttempt
@@ -201,24 +193,16 @@ namespace UnityEngine.Networking
             set => current = (FilterLevel)value;
         }
 
-        public static bool logDev => current <= FilterLevel.Developer;
-
         public static bool logDebug => current <= FilterLevel.Debug;
-
-        public static bool logInfo => current <= FilterLevel.Info;
 
         public static bool logWarn => current <= FilterLevel.Warn;
 
         public static bool logError => current <= FilterLevel.Error;
-
-        public static bool logFatal => current <= FilterLevel.Fatal;
     }
 
     public class NetworkCRC
     {
         private static readonly Dictionary<string, int> s_scripts = new Dictionary<string, int>();
-
-        public static bool scriptCRCCheck { get; set; } = true;
 
         public static Dictionary<string, int> scripts => s_scripts;
 

@@ -129,8 +129,6 @@ namespace UnityEngine.Purchasing
 
         public string id { get; }
 
-        public string storeSpecificId => id;
-
         public ProductType type { get; }
     }
 
@@ -174,8 +172,6 @@ namespace UnityEngine.Purchasing
         public string transactionID { get; internal set; }
 
         public string receipt { get; internal set; }
-
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
 
         public override string ToString()
         {

@@ -45,11 +45,6 @@ namespace UnityEngine.Events
         {
             _listeners.Clear();
         }
-
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
     }
 
     [Serializable]

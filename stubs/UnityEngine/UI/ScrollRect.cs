@@ -39,7 +39,6 @@ namespace UnityEngine.UI
         public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
         public float elasticity { get { return m_Elasticity; } set { m_Elasticity = value; } }
         public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
         public Vector2 velocity { get { return _velocity; } set { _velocity = value; } }
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 

@@ -20,8 +20,6 @@ namespace UnityEngine.UI
 
         public virtual bool IsInteractable() => m_Interactable;
 
-        protected bool hasSelection => _hasSelection;
-
         // As in Unity: selection goes through the current EventSystem (none: nothing is selected).
         public virtual void Select()
         {
@@ -32,6 +30,8 @@ namespace UnityEngine.UI
             }
             eventSystem.SetSelectedGameObject(gameObject);
         }
+
+        protected bool hasSelection => _hasSelection;
 
         public virtual void OnSelect(BaseEventData eventData) => _hasSelection = true;
         public virtual void OnDeselect(BaseEventData eventData) => _hasSelection = false;
@@ -230,34 +230,10 @@ namespace UnityEngine.UI
             set { m_OnValueChanged = value; }
         }
 
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value, true); }
-        }
-
-        public float maxValue
-        {
-            get { return m_MaxValue; }
-            set { m_MaxValue = value; Set(m_Value, true); }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value, true); }
-        }
-
         public virtual float value
         {
             get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
             set { Set(value, true); }
-        }
-
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
         }
 
         protected virtual void Set(float input, bool sendCallback)
@@ -336,12 +312,6 @@ namespace UnityEngine.UI
         [SerializeField] private int m_Value;
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-
-        public Text captionText
-        {
-            get { return m_CaptionText; }
-            set { m_CaptionText = value; RefreshShownValue(); }
-        }
 
         public List<OptionData> options
         {
