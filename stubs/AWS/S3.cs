@@ -20,11 +20,8 @@ namespace Amazon.S3
 
     public class AmazonS3Client : IDisposable
     {
-        private readonly RegionEndpoint _region;
-
         public AmazonS3Client(string awsAccessKeyId, string awsSecretAccessKey, RegionEndpoint region)
         {
-            _region = region;
         }
 
         public void GetObjectAsync(string bucketName, string key, AmazonServiceCallback<GetObjectRequest, GetObjectResponse> callback, AsyncOptions options = null)

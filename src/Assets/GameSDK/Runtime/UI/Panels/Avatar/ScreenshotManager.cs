@@ -15,7 +15,7 @@ public static class ScreenshotManager
     /// </summary>
     public static event Action<string> OnImageSaved;
 
-    public static void SaveImage(Texture2D texture, string fileName, string albumName = "MyScreenshots", string fileType = "jpg")
+    public static void SaveImage(Texture2D texture, string fileName, string albumName, string fileType)
     {
         string folder = Path.Combine(Application.persistentDataPath, albumName);
         Directory.CreateDirectory(folder);
