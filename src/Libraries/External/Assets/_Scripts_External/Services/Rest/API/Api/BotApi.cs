@@ -5,21 +5,10 @@ using RestSharp.Portable;
 
 namespace DraroZo.Services.Rest.API.Api
 {
-    public class BotApi : IBotApi
+    public class BotApi : ApiAccessor, IBotApi
     {
-        public BotApi(string basePath)
+        public BotApi(string basePath) : base(basePath)
         {
-            Configuration = new Configuration(new ApiClient(basePath));
-            ExceptionFactory = Configuration.DefaultExceptionFactory;
-        }
-
-        public Configuration Configuration { get; set; }
-
-        public ExceptionFactory ExceptionFactory { get; set; }
-
-        public string GetBasePath()
-        {
-            return Configuration.ApiClient.RestClient.BaseUrl.ToString();
         }
 
         // POST {basePath}/bots/sarah

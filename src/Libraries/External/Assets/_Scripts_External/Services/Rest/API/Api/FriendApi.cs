@@ -5,21 +5,10 @@ using RestSharp.Portable;
 
 namespace DraroZo.Services.Rest.API.Api
 {
-    public class FriendApi : IFriendApi
+    public class FriendApi : ApiAccessor, IFriendApi
     {
-        public FriendApi(string basePath)
+        public FriendApi(string basePath) : base(basePath)
         {
-            Configuration = new Configuration(new ApiClient(basePath));
-            ExceptionFactory = Configuration.DefaultExceptionFactory;
-        }
-
-        public Configuration Configuration { get; set; }
-
-        public ExceptionFactory ExceptionFactory { get; set; }
-
-        public string GetBasePath()
-        {
-            return Configuration.ApiClient.RestClient.BaseUrl.ToString();
         }
 
         // POST {basePath}/friends/accept

@@ -5,21 +5,10 @@ using RestSharp.Portable;
 
 namespace DraroZo.Services.Rest.API.Api
 {
-    public class PurchaseApi : IPurchaseApi
+    public class PurchaseApi : ApiAccessor, IPurchaseApi
     {
-        public PurchaseApi(string basePath)
+        public PurchaseApi(string basePath) : base(basePath)
         {
-            Configuration = new Configuration(new ApiClient(basePath));
-            ExceptionFactory = Configuration.DefaultExceptionFactory;
-        }
-
-        public Configuration Configuration { get; set; }
-
-        public ExceptionFactory ExceptionFactory { get; set; }
-
-        public string GetBasePath()
-        {
-            return Configuration.ApiClient.RestClient.BaseUrl.ToString();
         }
 
         // POST {basePath}/purchase/validate

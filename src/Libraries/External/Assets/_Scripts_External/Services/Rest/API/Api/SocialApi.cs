@@ -6,21 +6,10 @@ using RestSharp.Portable;
 
 namespace DraroZo.Services.Rest.API.Api
 {
-    public class SocialApi : ISocialApi
+    public class SocialApi : ApiAccessor, ISocialApi
     {
-        public SocialApi(string basePath)
+        public SocialApi(string basePath) : base(basePath)
         {
-            Configuration = new Configuration(new ApiClient(basePath));
-            ExceptionFactory = Configuration.DefaultExceptionFactory;
-        }
-
-        public Configuration Configuration { get; set; }
-
-        public ExceptionFactory ExceptionFactory { get; set; }
-
-        public string GetBasePath()
-        {
-            return Configuration.ApiClient.RestClient.BaseUrl.ToString();
         }
 
         // POST {basePath}/facebook

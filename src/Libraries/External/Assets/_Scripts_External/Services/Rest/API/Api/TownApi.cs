@@ -6,21 +6,10 @@ using RestSharp.Portable;
 
 namespace DraroZo.Services.Rest.API.Api
 {
-    public class TownApi : ITownApi
+    public class TownApi : ApiAccessor, ITownApi
     {
-        public TownApi(string basePath)
+        public TownApi(string basePath) : base(basePath)
         {
-            Configuration = new Configuration(new ApiClient(basePath));
-            ExceptionFactory = Configuration.DefaultExceptionFactory;
-        }
-
-        public Configuration Configuration { get; set; }
-
-        public ExceptionFactory ExceptionFactory { get; set; }
-
-        public string GetBasePath()
-        {
-            return Configuration.ApiClient.RestClient.BaseUrl.ToString();
         }
 
         // POST {basePath}/town
