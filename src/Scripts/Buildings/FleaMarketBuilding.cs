@@ -24,6 +24,33 @@ namespace DraroZo.Avatar
         /// <param name="permissions">The permissions of the player</param>
         public void SelectSlot(FleaMarketSaleSlot saleSlot, PermissionsType permissions)
         {
+            if (_panelManager == null || saleSlot == null)
+            {
+                return;
+            }
+
+            bool isOwner = (permissions & PermissionsType.OWN) == PermissionsType.OWN;
+            PanelViewIdentifier panelId;
+            switch (saleSlot.SlotData != null ? saleSlot.SlotData.SlotState : SaleSlotStateIdentifier.EMPTY)
+            {
+                case SaleSlotStateIdentifier.EMPTY:
+                    panelId = isOwner ? PanelViewIdentifier.FLEA_MARKET_SETUP_SALE : PanelViewIdentifier.FLEA_MARKET_EMPTY_SLOT_FRIEND;
+                    break;
+                case SaleSlotStateIdentifier.ON_SALE:
+                    panelId = isOwner ? PanelViewIdentifier.FLEA_MARKET_ITEM_ON_SALE_OWN : PanelViewIdentifier.FLEA_MARKET_ITEM_ON_SALE_FRIEND;
+                    break;
+                case SaleSlotStateIdentifier.WAITING_FOR_COLLECTION:
+                    panelId = isOwner ? PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_OWN : PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_FRIEND;
+                    break;
+                default:
+                    return;
+            }
+
+            var panel = _panelManager.ShowPanel(panelId, false, true, true) as FleaMarketPanel;
+            if (panel != null)
+            {
+                panel.SetupBuildingAndSlot(this, saleSlot);
+            }
         }
     }
 }

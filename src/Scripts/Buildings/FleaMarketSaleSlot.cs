@@ -10,7 +10,7 @@ namespace DraroZo.Avatar
     /// <summary>
     /// Class for Slots on a Flea Market, which represent an item that is up for sale.
     /// </summary>
-    public class FleaMarketSaleSlot : AvatarMonoBehaviour
+    public class FleaMarketSaleSlot : AvatarMonoBehaviour, IInteractable
     {
         /// <summary>
         /// The ID of this slot. This is used so each slot has to have a unique ID and knows which marketplace it belongs to.
@@ -32,6 +32,50 @@ namespace DraroZo.Avatar
         /// Up to Date Data of the Slot.
         /// </summary>
         public SaleSlotStateData SlotData => _slotData;
+
+        /// <summary>
+        /// Priority of this slot among the interactables that a tap hits (above its market's, which surrounds it).
+        /// </summary>
+        [SerializeField]
+        private int _interactablePriority;
+
+        #region IInteractable Methods
+
+        public int Priority => _interactablePriority;
+
+        public bool RequireMovement => false;
+
+        public bool AllowChainedInteractions => true;
+
+        public bool EndPreviousInteractionOnChainedInteractions => true;
+
+        public Vector3 GetInteractionPoint()
+        {
+            return transform.position;
+        }
+
+        public Vector3 GetPanningPoint()
+        {
+            return transform.position;
+        }
+
+        /// <summary>
+        /// A tap on this slot selects it at its market
+        /// </summary>
+        public void Interact(PermissionsType permissions)
+        {
+            FleaMarketBuilding fleaMarket = GetComponentInParent<FleaMarketBuilding>();
+            if (fleaMarket != null)
+            {
+                fleaMarket.SelectSlot(this, permissions);
+            }
+        }
+
+        public void EndInteraction()
+        {
+        }
+
+        #endregion IInteractable Methods
 
         private void Start()
         {
