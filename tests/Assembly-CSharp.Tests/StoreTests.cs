@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DraroZo.Avatar;
+using DraroZo.Avatar.UI;
 using DraroZo.Services;
 using DraroZo.Services.Client;
 using Newtonsoft.Json;
@@ -40,6 +41,37 @@ namespace DraroZo.Tests
         private static FleaMarketSaleSlot Slot(int slotId) =>
             FleaMarket().GetComponentsInChildren<FleaMarketSaleSlot>().First(s => s.SlotId == slotId);
 
+        // The town scene's panel manager with the flea market's panels (their prefabs), and the input controller that takes the
+        // player's taps; the action runs with them, then they go.
+        private static void WithFleaMarketPanels(Action<PanelManager, InputController> action)
+        {
+            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+            Set(panels, "_panelViews", new[]
+            {
+                (PanelViewIdentifier.FLEA_MARKET_SETUP_SALE, "FleaMarketSetupSalePanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_ON_SALE_OWN, "FleaMarketItemOnSaleOwnPanel"),
+                (PanelViewIdentifier.FLEA_MARKET_REMOVE_FROM_SALE, "FleaMarketRemoveFromSalePanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_OWN, "FleaMarketItemSoldOwnPanel"),
+                (PanelViewIdentifier.FLEA_MARKET_ITEM_ON_SALE_FRIEND, "FleaMarketItemOnSaleFriendPanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_FRIEND, "FleaMarketItemSoldFriendPanel")
+            }.Select(v => new PanelView { Id = v.Item1, PanelPrefabPath = "Prefabs/UI/Panels/" + v.Item2, PanelType = PanelTypeIdentifier.FULL_SCREEN }).ToArray());
+            InputController input = Arrange<InputController>();
+            PlayerLoop.RunFrames(1);
+            try
+            {
+                action(panels, input);
+            }
+            finally
+            {
+                foreach (PanelView view in Get<PanelView[]>(panels, "_panelViews").Where(v => v.PanelObject != null))
+                {
+                    Object.Destroy(view.PanelObject.gameObject);
+                }
+                Object.Destroy(Get<Component>(panels, "_toast").gameObject);
+                Object.Destroy(Get<Component>(panels, "_popup").gameObject);
+                Object.Destroy(panels.gameObject);
+                Object.Destroy(input.gameObject);
+                PlayerLoop.RunFrames(1);
+            }
+        }
+
         // Buys a store product the way the store panel's buttons do, and waits for the store's answer.
         private PurchaseResult? Buy(PurchaseTypeIdentifier type, int productId)
         {
@@ -58,33 +90,32 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 39: put half of the wood on sale at the flea market, then take it off sale again.
+        // Job 39: the owner taps an empty slot of the flea market, puts half of the wood on sale, then takes it off sale again.
         [Fact]
         public void SellingPutsItemsOnSaleAndRemovingGivesThemBack()
         {
-            FleaMarketSaleSlot slot = Slot(2);
             int wood = Player.GetItemCount(ItemIdentifier.WOOD);
             int onSale = wood / 2;
+            WithFleaMarketPanels((panels, input) =>
+            {
+                input.HandleInteraction(Slot(2));
+                FleaMarketSetupSalePanel setup = Assert.IsType<FleaMarketSetupSalePanel>(panels.CurrentPanel);
+                Call(setup, "OnInventoryItemPressed", (int)ItemIdentifier.WOOD);
+                string log = Logged(() => Press(setup, "_confirmSaleButton"));
 
-            FleaMarketSetupSalePanel setup = Arrange<FleaMarketSetupSalePanel>();
-            setup.SetupBuildingAndSlot(FleaMarket(), slot);
-            Call(setup, "OnInventoryItemPressed", (int)ItemIdentifier.WOOD);
-            string log = Logged(() => Press(setup, "_confirmSaleButton"));
+                Assert.True(_game.RunUntil(() => Town.GetSaleSlot(2)?.SlotState == SaleSlotStateIdentifier.ON_SALE && Has(ItemIdentifier.WOOD, wood - onSale)));
+                Assert.Equal(onSale, (int)ServerSaleSlot(2)["ItemAmount"]);
+                Assert.Equal(onSale * 5, Town.GetSaleSlot(2).Price);
+                Assert.Equal(FleaMarketId, Town.GetSaleSlot(2).BuildingId);
+                Assert.Matches("DDNA -- event .*\"eventName\":\"fleaMarketSale\".*\"saleStatus\":\"putOnSale\"", log);
 
-            Assert.True(_game.RunUntil(() => Town.GetSaleSlot(2)?.SlotState == SaleSlotStateIdentifier.ON_SALE && Has(ItemIdentifier.WOOD, wood - onSale)));
-            Assert.Equal(onSale, (int)ServerSaleSlot(2)["ItemAmount"]);
-            Assert.Equal(onSale * 5, Town.GetSaleSlot(2).Price);
-            Assert.Equal(FleaMarketId, Town.GetSaleSlot(2).BuildingId);
-            Assert.Matches("DDNA -- event .*\"eventName\":\"fleaMarketSale\".*\"saleStatus\":\"putOnSale\"", log);
+                Press(Assert.IsType<FleaMarketItemOnSaleOwnPanel>(panels.CurrentPanel), "_removeFromSaleButton");
+                Press(Assert.IsType<FleaMarketRemoveFromSalePanel>(panels.CurrentPanel), "_removeFromSaleButton");
 
-            FleaMarketRemoveFromSalePanel remove = Arrange<FleaMarketRemoveFromSalePanel>();
-            remove.SetupBuildingAndSlot(FleaMarket(), slot);
-            Press(remove, "_removeFromSaleButton");
-
-            Assert.True(_game.RunUntil(() => Town.GetSaleSlot(2) == null && Has(ItemIdentifier.WOOD, wood)));
-            Assert.Null(ServerSaleSlot(2));
-            Object.Destroy(setup.gameObject);
-            Object.Destroy(remove.gameObject);
+                Assert.True(_game.RunUntil(() => Town.GetSaleSlot(2) == null && Has(ItemIdentifier.WOOD, wood)));
+                Assert.Null(ServerSaleSlot(2));
+                Assert.Equal(PanelViewIdentifier.FLEA_MARKET_SETUP_SALE, panels.CurrentPanelId);
+            });
         }
 
         // Job 39: the owner advertises a slot on sale from the global chat's list of own adverts (where the slot panel's
@@ -134,16 +165,18 @@ namespace DraroZo.Tests
             Assert.Equal(SaleSlotStateIdentifier.WAITING_FOR_COLLECTION, slot.SlotData.SlotState);
             int coins = Player.GetItemCount(ItemIdentifier.COINS);
 
-            FleaMarketItemSoldOwnPanel sold = Arrange<FleaMarketItemSoldOwnPanel>();
-            sold.SetupBuildingAndSlot(FleaMarket(), slot);
-            Press(sold, "_collectButton");
+            WithFleaMarketPanels((panels, input) =>
+            {
+                input.HandleInteraction(slot);
+                Press(Assert.IsType<FleaMarketItemSoldOwnPanel>(panels.CurrentPanel), "_collectButton");
 
-            Assert.True(_game.RunUntil(() => Town.GetSaleSlot(1) == null && Has(ItemIdentifier.COINS, coins + 30)));
-            Assert.Null(ServerSaleSlot(1));
-            Object.Destroy(sold.gameObject);
+                Assert.True(_game.RunUntil(() => Town.GetSaleSlot(1) == null && Has(ItemIdentifier.COINS, coins + 30)));
+                Assert.Null(ServerSaleSlot(1));
+            });
         }
 
-        // Job 40: in Sarah's town (GameServer/Data/visits.json) her flea market sells 3 eggs for 45 coins; the player buys them.
+        // Job 40: in Sarah's town (GameServer/Data/visits.json) her flea market sells 3 eggs for 45 coins; the player taps the slot
+        // and buys them.
         [Fact]
         public void BuyingAtSarahsFleaMarketTradesCoinsForTheItems()
         {
@@ -156,17 +189,19 @@ namespace DraroZo.Tests
                 FleaMarketSaleSlot slot = market.GetComponentsInChildren<FleaMarketSaleSlot>().First(s => s.SlotId == 1);
                 Assert.Equal(SaleSlotStateIdentifier.ON_SALE, slot.SlotData.SlotState);
 
-                FleaMarketItemOnSaleFriendPanel buy = Arrange<FleaMarketItemOnSaleFriendPanel>();
-                buy.SetupBuildingAndSlot(market, slot);
-                Press(buy, "_buyItemButton");
+                WithFleaMarketPanels((panels, input) =>
+                {
+                    input.HandleInteraction(slot);
+                    Press(Assert.IsType<FleaMarketItemOnSaleFriendPanel>(panels.CurrentPanel), "_buyItemButton");
 
-                Assert.True(_game.RunUntil(() => Town.GetSaleSlot(1)?.SlotState == SaleSlotStateIdentifier.WAITING_FOR_COLLECTION
-                                                 && Has(ItemIdentifier.COINS, coins - 45) && Has(ItemIdentifier.EGG, eggs + 3)));
+                    Assert.True(_game.RunUntil(() => Town.GetSaleSlot(1)?.SlotState == SaleSlotStateIdentifier.WAITING_FOR_COLLECTION
+                                                     && Has(ItemIdentifier.COINS, coins - 45) && Has(ItemIdentifier.EGG, eggs + 3)));
+                    Assert.Equal(PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_FRIEND, panels.CurrentPanelId);
+                });
                 Assert.Equal(Player.LanroraTag, Town.GetSaleSlot(1).PurchasingPlayer.LanroraTag);
                 JObject stored = (JObject)_game.Server.Data.Visits["SARAH#1000"]["TownData"]["SaleSlots"][0];
                 Assert.Equal(SaleSlotStateIdentifier.WAITING_FOR_COLLECTION, stored["SlotState"].ToObject<SaleSlotStateIdentifier>());
                 Assert.Equal(Player.LanroraTag, (string)stored["PurchasingPlayer"]["LanroraTag"]);
-                Object.Destroy(buy.gameObject);
             }
             finally
             {
