@@ -228,18 +228,21 @@ namespace DraroZo.Tests
         public void SpeedUpSpendsGemsAndTheCardTurnsToCollection()
         {
             ProductionBuilding blacksmith = ClientBuilding<ProductionBuilding>(1002);
+            ProductionBuilding onServer = ServerCopy<ProductionBuilding>(blacksmith);
             int gems = _game.ServerItem(ItemIdentifier.GEMS);
             try
             {
                 ProductionOptionItem card = Live<ProductionOptionItem>();
                 ProductionBuildingPanel panel = Live<ProductionBuildingPanel>(("_productionOptionItem", card));
                 ChangeState(blacksmith, BuildingStateIdentifier.OPERATING, 2);
+                // The server's time left, 59.5 minutes: the economy configuration's price of an hour.
+                Set(onServer, "_timeRemainingTicks", TimeSpan.FromMinutes(59.5).Ticks);
+                Assert.True(_game.RunUntil(() => blacksmith.TimeRemaining == TimeSpan.FromMinutes(59.5)));
                 panel.Setup();
                 panel.SetBuildingInfo(blacksmith);
                 Assert.True(Shown(card, "_productionGroup"));
-                // Less than a minute left: the economy configuration's price of a minute.
-                Assert.True(blacksmith.TimeRemaining.TotalMinutes < 1);
-                int cost = (int)_game.Server.Data.ConfigEntry("EconomyData", (int)EconomyIdentifier.MINUTE_TO_GEMS)["Value"];
+                int cost = (int)_game.Server.Data.ConfigEntry("EconomyData", (int)EconomyIdentifier.HOUR_TO_GEMS)["Value"];
+                Assert.Equal(cost.ToString(), Label(card, "_speedUpCostLabel"));
 
                 Press(card, "_speedUpButton");
                 Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == gems - cost));
@@ -249,6 +252,7 @@ namespace DraroZo.Tests
             }
             finally
             {
+                Set(onServer, "_timeRemainingTicks", 0L);
                 ChangeState(blacksmith, BuildingStateIdentifier.IDLE);
                 DestroyArranged();
             }
@@ -357,7 +361,14 @@ namespace DraroZo.Tests
                 storagePanel.SetBuildingInfo(storage);
                 storage.LevelData.GetStat(BuildingStatIdentifier.ITEM_CAPACITY, out float capacity);
                 Assert.Equal(Player.GetItemCount(ItemIdentifier.CAN) + "/" + capacity, Label(storagePanel, "_canInventoryLabel"));
+
+                // The upgrade pays its cost (given first, so the inventory ends as it was) and is sent to the server.
+                ItemTuple cost = storage.ConfigData.GetLevel(storage.StateData.Level + 1).RequiredItems.Single();
+                int stored = _game.ServerItem(cost.Id);
+                Player.AddItem(cost.Id, cost.Value);
+                Assert.True(_game.RunUntil(() => _game.ServerItem(cost.Id) == stored + cost.Value));
                 Press(storagePanel, "_upgradeButton");
+                Assert.True(_game.RunUntil(() => _game.ServerItem(cost.Id) == stored));
             }
             finally
             {
@@ -368,7 +379,8 @@ namespace DraroZo.Tests
         }
 
         // Job 17: the server's missing-materials message for a production shows the popup with the gem price; buying
-        // sends the production request again, paying the missing materials with gems.
+        // sends the production request again, paying the missing materials with gems; the popup closes as the server
+        // starts the production.
         [Fact]
         public void MissingMaterialsPopupOffersTheGemPurchase()
         {
@@ -377,6 +389,8 @@ namespace DraroZo.Tests
             {
                 BuildingUIManager buildingUI = BuildingUI((BuildingPopupIdentifier.MISSING_MATERIALS,
                                                            Prefab<MissingMaterialsPopup>(("_missingMaterialItemPrefab", Prefab<IconWithText>()))));
+                // The blacksmith's building UI is the one open (the player tapped the building).
+                Set(buildingUI, "_currentBuilding", blacksmith);
                 Call(Game.BuildingActionHandler, "TargetShowMissingMaterialsPopup", null, blacksmith.NetworkIdentity, (int)MissingMaterialsIdentifier.PRODUCTION,
                            new[] { 3, 2 }, new[] { 2 }, new[] { Config.GetItem(ItemIdentifier.WOOD).IconPath });
                 MissingMaterialsPopup popup = buildingUI.GetComponentInChildren<MissingMaterialsPopup>();
@@ -386,9 +400,13 @@ namespace DraroZo.Tests
                 Assert.Single(popup.GetComponentsInChildren<IconWithText>());
 
                 Press(popup, "_purchaseMaterialsButton");
+                ChangeState(blacksmith, BuildingStateIdentifier.OPERATING, 2);
+                Assert.False(popup.gameObject.activeSelf);
+                Assert.Equal(BuildingPopupIdentifier.NONE, buildingUI.CurrentPopupId);
             }
             finally
             {
+                ChangeState(blacksmith, BuildingStateIdentifier.IDLE);
                 DestroyArranged();
             }
         }

@@ -24,31 +24,6 @@ namespace DraroZo.Tests
             _game = game;
         }
 
-        // The town scene's panel manager, with the views (panel prefabs) that a job opens.
-        private static PanelManager AddPanelManager(params (PanelViewIdentifier Id, string Path)[] views)
-        {
-            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
-            PanelView[] panelViews = views.Select(v => new PanelView { Id = v.Id, PanelPrefabPath = v.Path, PanelType = PanelTypeIdentifier.FULL_SCREEN }).ToArray();
-            Set(panels, "_panelViews", panelViews);
-            return panels;
-        }
-
-        // The panel manager with the panels, toast and popup that it loaded.
-        private static void DestroyPanels(PanelManager panels)
-        {
-            foreach (PanelView view in Get<PanelView[]>(panels, "_panelViews"))
-            {
-                if (view.PanelObject != null)
-                {
-                    Object.Destroy(view.PanelObject.gameObject);
-                }
-            }
-            Object.Destroy(Get<Component>(panels, "_toast").gameObject);
-            Object.Destroy(Get<Component>(panels, "_popup").gameObject);
-            Object.Destroy(panels.gameObject);
-            PlayerLoop.RunFrames(1);
-        }
-
         // Job 20: the player taps a berry bush, walks to it and picks its berries (the server's collect message).
         [Fact]
         public void PickingABerryBushAddsItsBerries()

@@ -352,16 +352,35 @@ namespace DraroZo.Tests
         {
             int berries = Player.GetItemCount(Berries);
             _game.Travel(() => Town.ChangeInstance(Kai));
+            // The town scene's tile map and panel manager; PlaceGiftPanel as the inventory's GIFT button opens it.
+            GameObject scene = new GameObject("TileMap");
+            scene.SetActive(false);
+            TileMapController map = scene.AddComponent<TileMapController>();
+            JsonUtility.FromJsonOverwrite("{\"_tileSize\":1}", map);
+            scene.SetActive(true);
+            PanelManager panels = AddPanelManager();
+            PlaceGiftPanel panel = Arrange<PlaceGiftPanel>();
+            try
+            {
+                // Kai's home takes the tile (1, 1): the panel places nothing there. On the free tile (3, 0) it places the gift.
+                panel.SetupGiftInfo(null, Berries, map.GetWorldPos(1, 1));
+                Press(panel, "_placeGiftButton");
+                panel.SetupGiftInfo(null, Berries, map.GetWorldPos(3, 0));
+                Press(panel, "_placeGiftButton");
 
-            // PlaceGiftPanel's place button on a free tile.
-            Assert.True(Player.RemoveItem(Berries, 1));
-            Town.AddGift(Berries, 1, Player.PlayerName, Player.AvatarId, Player.LanroraTag, "from Pip", Town.GetTile(0, 0));
-
-            Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GiftItem>().Any(g => g.isClient) && Player.GetItemCount(Berries) == berries - 1));
-            _game.Travel(Town.ChangeToHomeInstance);
+                Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GiftItem>().Any(g => g.isClient) && Player.GetItemCount(Berries) == berries - 1));
+            }
+            finally
+            {
+                Object.Destroy(panel.gameObject);
+                DestroyPanels(panels);
+                Object.Destroy(scene);
+                _game.Travel(Town.ChangeToHomeInstance);
+            }
             JObject placed = _game.Stored(d => (JObject)d.Visits[Kai]["TownData"]["Gifts"].Single());
             Assert.Equal(Player.LanroraTag, (string)placed["PlacerId"]);
             Assert.Equal(Berries, (int)placed["ItemId"]);
+            Assert.Equal((3, 0), ((int)placed["TileCoordinate"]["x"], (int)placed["TileCoordinate"]["y"]));
             Assert.Empty(Object.FindObjectsOfType<GiftItem>());
         }
 
@@ -377,24 +396,28 @@ namespace DraroZo.Tests
             long id = _game.Stored(d => (long)d.Town["Gifts"].Last()["UniqueId"]);
             GiftItem box = null;
             Assert.True(_game.RunUntil(() => Town.GetGift(id) != null && (box = Object.FindObjectsOfType<GiftItem>().FirstOrDefault(g => g.isClient)) != null));
-            GiftStateData gift = Town.GetGift(id);
-            Assert.Equal(Kai, gift.PlacerId);
+            Assert.Equal(Kai, Town.GetGift(id).PlacerId);
 
-            // OpenGiftPanel's open button, then CollectGiftPanel's collect button.
-            Town.UpdateGift(gift.UniqueId, true);
-            Assert.True(_game.RunUntil(() => Town.GetGift(gift.UniqueId).IsOpen));
-            CollectGiftPanel panel = Arrange<CollectGiftPanel>();
+            // OpenGiftPanel's open button (as the gift box shows it), then the collect button of the CollectGiftPanel that it opens.
+            PanelManager panels = AddPanelManager((PanelViewIdentifier.COLLECT_GIFT, "Prefabs/UI/Panels/CollectGiftPanel"));
+            OpenGiftPanel panel = Arrange<OpenGiftPanel>();
             try
             {
-                panel.ShowGiftInfo(Town.GetGift(gift.UniqueId), box);
-                Press(panel, "_collectGiftButton");
+                panel.ShowGiftInfo(Town.GetGift(id), box);
+                Assert.Equal("Kai", Label(panel, "_giftSenderNameLabel"));
+                Press(panel, "_openGiftButton");
+                Assert.True(_game.RunUntil(() => Town.GetGift(id).IsOpen));
+                CollectGiftPanel collect = Assert.IsType<CollectGiftPanel>(panels.CurrentPanel);
+                Assert.Equal("for you", Label(collect, "_giftMessageLabel"));
+                Press(collect, "_collectGiftButton");
             }
             finally
             {
                 Object.Destroy(panel.gameObject);
+                DestroyPanels(panels);
             }
 
-            Assert.True(_game.RunUntil(() => Player.GetItemCount(Berries) == berries + 2 && Town.GetGift(gift.UniqueId) == null));
+            Assert.True(_game.RunUntil(() => Player.GetItemCount(Berries) == berries + 2 && Town.GetGift(id) == null));
             Assert.Equal(gifts, _game.Stored(d => d.Town["Gifts"].Count()));
             Assert.True(_game.RunUntil(() => box == null));
         }

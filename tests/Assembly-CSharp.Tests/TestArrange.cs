@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using DraroZo.Avatar;
+using DraroZo.Avatar.UI;
 using DraroZo.Services;
 using DraroZo.Services.Client;
 using DraroZo.Services.Shared;
@@ -80,6 +81,31 @@ namespace DraroZo.Tests
             }
             clone.SetActive(true);
             return clone.GetComponent<T>();
+        }
+
+        // The town scene's panel manager, with the views (panel prefabs) that a job opens.
+        public static PanelManager AddPanelManager(params (PanelViewIdentifier Id, string Path)[] views)
+        {
+            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
+            PanelView[] panelViews = views.Select(v => new PanelView { Id = v.Id, PanelPrefabPath = v.Path, PanelType = PanelTypeIdentifier.FULL_SCREEN }).ToArray();
+            Set(panels, "_panelViews", panelViews);
+            return panels;
+        }
+
+        // The panel manager with the panels, toast and popup that it loaded.
+        public static void DestroyPanels(PanelManager panels)
+        {
+            foreach (PanelView view in Get<PanelView[]>(panels, "_panelViews"))
+            {
+                if (view.PanelObject != null)
+                {
+                    Object.Destroy(view.PanelObject.gameObject);
+                }
+            }
+            Object.Destroy(Get<Component>(panels, "_toast").gameObject);
+            Object.Destroy(Get<Component>(panels, "_popup").gameObject);
+            Object.Destroy(panels.gameObject);
+            PlayerLoop.RunFrames(1);
         }
 
         // The engine widgets of a script, by their field names (the blank children named after them), or a child's path.

@@ -6,6 +6,7 @@ using DraroZo.Avatar.UI;
 using DraroZo.Avatar.Utils;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 using static DraroZo.Tests.TestArrange;
 using Object = UnityEngine.Object;
@@ -78,8 +79,10 @@ namespace DraroZo.Tests
             BaseBuilding home = ClientBuildings().Single(b => b.BuildingId == (int)BuildingIdentifier.HOME);
             ItemTuple cost = home.ConfigData.GetLevel(home.StateData.Level + 1).RequiredItems[0];
             TopUp(cost.Id, cost.Value);
-            PanelManager panelManager = new GameObject("PanelManager").AddComponent<PanelManager>();
+            PanelManager panelManager = AddPanelManager();
             UpgradeHomePanel panel = Arrange<UpgradeHomePanel>(("_buildingUnlockPrefab", typeof(BuildingUnlockItem)));
+            UpgradeHomeCompletePanel complete = Arrange<UpgradeHomeCompletePanel>(("_buildingUnlockPrefab", typeof(BuildingUnlockItem)));
+            BuildingStateIdentifier state = home.StateData.CurrentState;
             try
             {
                 panel.Setup();
@@ -89,12 +92,22 @@ namespace DraroZo.Tests
                 Assert.Empty(Errors(() => Press(panel, "_upgradeButton")));
 
                 Assert.True(_game.RunUntil(() => _game.ServerItem(cost.Id) == stored - cost.Value));
-                Assert.Empty(Errors(() => Game.BuildingActionHandler.CompleteBuildingUpgrade(home)));
+
+                // The server's part: the upgrade is done. The completion panel's OK sends the completion and awaits its answer.
+                Call(home, "RpcChangeBuildingState", (int)state, (int)BuildingStateIdentifier.UPGRADE_COMPLETE, DateTime.UtcNow.Ticks, true, false);
+                complete.Setup();
+                complete.SetBuildingInfo(home);
+                Assert.Equal(home.StateData.Level.ToString(), Label(complete, "_currentLevelLabel"));
+                Press(complete, "_okButton");
+                Assert.NotNull(Get<Action>(Game.BuildingActionHandler, "_completeBuildingUpgradeCallback"));
             }
             finally
             {
+                Call(home, "RpcChangeBuildingState", (int)home.StateData.CurrentState, (int)state, DateTime.UtcNow.Ticks, true, false);
+                Call(Game.BuildingActionHandler, "TargetInvokeCompleteBuildingUpgradeCallback", (NetworkConnection)null);
                 Object.Destroy(panel.gameObject);
-                Object.Destroy(panelManager.gameObject);
+                Object.Destroy(complete.gameObject);
+                DestroyPanels(panelManager);
             }
         }
 
@@ -253,11 +266,19 @@ namespace DraroZo.Tests
             {
                 PopupArgs args = new PopupArgs();
                 args.IntArgs.Add(area.Id);
-                popup.Setup(null, args);
+                bool closed = false;
+                popup.Setup(() => closed = true, args);
                 Assert.True(Shown(popup, "_areaAvailableGroup"));
                 Assert.Equal(area.UnlockCost.Value.ToString(), Label(popup, "_costLabel"));
 
-                Assert.Empty(Errors(() => Press(popup, "_purchaseAreaButton")));
+                Press(popup, "_purchaseAreaButton");
+
+                // The server's answer to the purchase: refused, the popup stays for another try; bought, it closes.
+                Call(Game.GameStateActionHandler, "TargetInvokePurchaseAreaCallback", null, false);
+                Assert.True(popup.gameObject.activeSelf);
+                Call(Game.GameStateActionHandler, "TargetInvokePurchaseAreaCallback", null, true);
+                Assert.False(popup.gameObject.activeSelf);
+                Assert.True(closed);
             }
             finally
             {
