@@ -1,7 +1,9 @@
 // The host's part and no more: what Unity does for the start. It starts the game-server stand-in on 127.0.0.1, creates the
 // start object as the first scene holds it, and runs the frame loop. A scene brings no objects of its own here, so when the
 // session's town scene loads, the host adds the one object of that scene that the start needs: the PlayerSpawner, which asks
-// the server for the player (and so for the town's networked objects).
+// the server for the player (and so for the town's networked objects). The addresses that the code names outside GameConfig
+// (the version check, the CDN configuration and the town API of the featured-town viewer) reach the stand-in through the
+// HTTP stand-ins' setting AVATAR_ADDRESS_MAP.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -30,6 +32,9 @@ namespace DraroZo.Example
         {
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "avatar-" + Guid.NewGuid().ToString("N"));
             GameHost host = new GameHost(LocalGameServer.Start());
+            string rest = host.Server.Settings.RestPrefix;
+            Environment.SetEnvironmentVariable("AVATAR_ADDRESS_MAP", "https://version-check.example=" + rest + "version-check;" +
+                "https://cdn.example/avatar/staging/config.json=" + rest + "config;https://town-api-staging.example/A=" + rest + "town");
             SceneManager.sceneLoaded += (scene, mode) =>
             {
                 if (scene.name == host.Server.Data.SceneName && UnityEngine.Object.FindObjectOfType<PlayerSpawner>() == null)

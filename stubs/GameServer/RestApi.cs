@@ -2,18 +2,22 @@
 // on the address of GameConfig's endpoints, each endpoint under the path of its GameConfig *ApiEndpoint as the game's
 // Swagger clients (src/.../Services/Rest/API/Api) call it, answering JSON of the REST models from the stored data:
 //   POST session/session {type, version} -> GameSession {server, port, session} (this server's UNET address and a new id)
-//   GET  town/town/{userId} -> TownData {blob: UTF-8 SavedInstance JSON}; POST town/town {blob} -> {} (replaces the town)
+//   GET  town/town/{userId} -> TownData {blob: UTF-8 SavedInstance JSON} of the player or of a player whose town it can visit
+//        (visits.json), 404 for an unknown player; POST town/town {blob} -> {} (replaces the player's town)
 //   GET  friend/friends -> UserProfiles; GET friend/friends/requests -> FriendRequests;
 //   POST friend/friends/accept|decline|remove|add {userId} -> {} (applied to the stored friend lists)
 //   POST bot/bots/sarah {text} -> ChatMessage {text}: Sarah's answer
 //   POST purchase/purchase/validate {productId...} -> PurchaseResponse {productId, result: 1}: never a valid purchase
 //   POST social/facebook, social/push/register -> {}
+//   GET  config -> the game configuration (GameConfigurationWrapper JSON, as the session carries it)
+//   GET  version-check/{build}/{identifier} -> {status: 1} for the current build (NativeVersion), {status: 0} (update) else
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
+using DraroZo.Services.Client;
 using DraroZo.Services.Rest.API.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -26,6 +30,9 @@ namespace DraroZo.GameServer
         // PurchaseResponse.Result: 0 is a valid purchase (StoreService finalizes it as paid), anything else refuses it.
         private const int PurchaseRefused = 1;
 
+        // The version check's path: ForceUpdateService asks {address}/{build}/{identifier}.
+        private const string VersionCheckPath = "/version-check";
+
         private readonly ServerData _data;
         private readonly string _unetAddress;
         private readonly int _unetPort;
@@ -36,6 +43,7 @@ namespace DraroZo.GameServer
         private readonly string _bot = EndpointPath(GameConfig.BotApiEndpoint);
         private readonly string _purchase = EndpointPath(GameConfig.PurchaseApiEndpoint);
         private readonly string _social = EndpointPath(GameConfig.SocialApiEndpoint);
+        private readonly string _config = EndpointPath(GameConfig.ConfigApiEndpoint);
 
         public RestApi(ServerData data, string unetAddress, int unetPort)
         {
@@ -164,21 +172,33 @@ namespace DraroZo.GameServer
             {
                 return "{}";
             }
+            if (method == "GET" && path == _config)
+            {
+                return _data.Config.ToString(Formatting.None);
+            }
+            if (method == "GET" && path.StartsWith(VersionCheckPath + "/", StringComparison.Ordinal))
+            {
+                string build = path.Substring(VersionCheckPath.Length + 1).Split('/')[0];
+                return JsonConvert.SerializeObject(new { status = build == NativeVersion.GetBuildNumber() ? 1 : 0 });
+            }
             return null;
         }
 
         private static T Read<T>(string body) where T : class =>
             JsonConvert.DeserializeObject<T>(body) ?? throw new ArgumentException("missing body");
 
-        // The town of the player with that id (FeaturedTownSelector writes '#' as '_'); 404 for an unknown player.
+        // The town of the player with that id (FeaturedTownSelector writes '#' as '_'): the player's own or a visited player's;
+        // 404 for an unknown player.
         private string GetTown(string userId)
         {
-            string owner = _data.OwnerTag;
-            if (userId != owner && userId != owner.Replace('#', '_'))
+            bool Is(string tag) => userId == tag || userId == tag.Replace('#', '_');
+            JObject town = Is(_data.OwnerTag) ? _data.Town
+                : (JObject)_data.Visits.Values.FirstOrDefault(v => v["InstanceOwnerProfile"] is JObject owner && Is((string)owner["LanroraTag"]))?["TownData"];
+            if (town == null)
             {
                 return null;
             }
-            byte[] blob = Encoding.UTF8.GetBytes(_data.Town.ToString(Formatting.None));
+            byte[] blob = Encoding.UTF8.GetBytes(town.ToString(Formatting.None));
             return JsonConvert.SerializeObject(new TownData(blob));
         }
 

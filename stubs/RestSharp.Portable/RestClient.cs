@@ -1,5 +1,7 @@
 // Stand-in for RestSharp.Portable's RestClient: sends a RestRequest to BaseUrl through HttpClient.
 // Every status code comes back as a response (the caller checks it); a transport failure throws HttpRequestException.
+// The setting AVATAR_ADDRESS_MAP (an environment variable, "prefix=address;prefix=address") sends an address that starts
+// with a prefix to that address instead; without it the address is called as written.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,7 +48,7 @@ namespace RestSharp.Portable
 
         public async Task<IRestResponse> Execute(RestRequest request)
         {
-            using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(request.Method.ToString()), BuildUri(request)))
+            using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(request.Method.ToString()), Mapped(BuildUri(request).AbsoluteUri)))
             {
                 Parameter body = request.Parameters.FirstOrDefault(p => p.Type == ParameterType.RequestBody);
                 if (body != null)
@@ -83,6 +85,20 @@ namespace RestSharp.Portable
                     };
                 }
             }
+        }
+
+        // The address as AVATAR_ADDRESS_MAP maps its prefix, or as written.
+        private static string Mapped(string url)
+        {
+            foreach (string entry in (Environment.GetEnvironmentVariable("AVATAR_ADDRESS_MAP") ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] pair = entry.Split('=', 2);
+                if (pair.Length == 2 && url.StartsWith(pair[0], StringComparison.Ordinal))
+                {
+                    return pair[1] + url.Substring(pair[0].Length);
+                }
+            }
+            return url;
         }
     }
 }
