@@ -1,7 +1,9 @@
 using DraroZo.Services;
 using DraroZo.Services.Client;
+using DraroZo.Services.Client.Core;
 using DraroZo.Services.Shared;
 using Newtonsoft.Json.Linq;
+using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -9,7 +11,7 @@ using static DraroZo.Tests.TestArrange;
 
 namespace DraroZo.Tests
 {
-    // Job 1, launch and join the home town: the start (AvatarInitializer) against the game-server stand-in.
+    // Job 1, launch and join the home town: the start (AvatarInitializer) and its version check against the game-server stand-in.
     [Collection("Game")]
     public class BootTests
     {
@@ -42,6 +44,12 @@ namespace DraroZo.Tests
             Assert.Equal(ServiceStatus.ONLINE, town.Status);
             Assert.Equal(ServiceStatus.ONLINE, Service<IMultiplayerService>().Status);
             Assert.Equal(ServiceStatus.ONLINE, Service<SceneControlService>().Status);
+
+            // The version check answers for the current build, and ForceUpdateService goes ONLINE from that answer.
+            Assert.Contains("GameServer -- REST GET /version-check/" + NativeVersion.GetBuildNumber() + "/" + Application.identifier + " -> 200", _game.BootLog);
+            Assert.DoesNotContain("Invalid Response for version check", _game.BootLog);
+            ServiceContainer core = Get<ServiceContainer>(AvatarInitializer.Instance.ServiceManager, "_coreServices");
+            Assert.Equal(ServiceStatus.ONLINE, core.GetService<ForceUpdateService>().Status);
         }
     }
 }

@@ -21,12 +21,17 @@ namespace DraroZo.Tests
         {
             Host = GameHost.Start();
             // In the town, and the loading screen gone: a rejoin while it fades out would be ignored.
-            Booted = Host.RunUntil(() => Host.InTown && !Service<SceneControlService>().LoadingLevel, TimeSpan.FromSeconds(60));
+            bool booted = false;
+            BootLog = Logged(() => booted = Host.RunUntil(() => Host.InTown && !Service<SceneControlService>().LoadingLevel, TimeSpan.FromSeconds(60)));
+            Booted = booted;
         }
 
         public GameHost Host { get; }
 
         public bool Booted { get; }
+
+        // What the game and the server stand-in printed while the game booted.
+        public string BootLog { get; }
 
         public LocalGameServer Server => Host.Server;
 
