@@ -237,7 +237,8 @@ namespace DraroZo.Tests
         [Fact]
         public void FishingRunsFromTheSpotToTheCatchAndOut()
         {
-            // What the scene holds around the pond: panels, input, camera, the tagged fishing UI and the pond with its spot.
+            // What the scene holds around the pond: panels, input, camera, the tagged fishing UI and the networked pond with
+            // its spot (a prefab here), which the server spawns.
             PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
             InputController input = new GameObject("InputController").AddComponent<InputController>();
             CameraManager cameras = new GameObject("Camera", typeof(Camera)).AddComponent<CameraManager>();
@@ -255,13 +256,29 @@ namespace DraroZo.Tests
             Set(pond, "_minigameUITag", "FishingUI");
             Set(pond, "_minigamePlayerSpots", new List<MinigameSpot> { spot });
             Set(pond, "_minigameTutorialPopupList", new List<PopupIdentifier> { PopupIdentifier.FISHING_TUTORIAL_LURE });
-            spot.SetCurrentMinigame(pond, 0);
-            pondObject.SetActive(true);
+            ClientScene.RegisterPrefab(pondObject);
+            GameObject serverPond = Object.Instantiate(pondObject);
+            serverPond.SetActive(true);
+            NetworkServer.Spawn(serverPond);
             PlayerPrefs.DeleteKey("FishingMinigameTutorialSeen");
             UNETPlayer player = LocalPlayer;
             NetworkConnection toClient = ClientScene.readyConnection;
             try
             {
+                Assert.True(_game.RunUntil(() => (pond = ClientObject<FishingMinigame>()) != null));
+                spot = pond.GetComponentInChildren<FishingMinigameSpot>();
+
+                // The server's fish list puts a fish in the pond: its object swims to the fish's target, and goes with it.
+                Fish fish = null;
+                pond.GetComponent<FishHandler>().FishAdded += f => fish = f;
+                FishSyncList serverFishes = Get<FishSyncList>(serverPond.GetComponent<FishHandler>(), "_syncedFishes");
+                serverFishes.Add(new SyncedFish { UniqueId = 1, Type = (int)FishType.COMMON, State = (int)FishState.SWIMMING, Target = new Vector2(0, 2) });
+                Assert.True(_game.RunUntil(() => fish != null));
+                Transform fishObject = fish.CurrentGameObject.transform;
+                Assert.True(_game.RunUntil(() => fishObject.position == new Vector3(0, -1.5f, 2)));
+                serverFishes.RemoveAt(0);
+                Assert.True(_game.RunUntil(() => fishObject == null));
+
                 // The tap on the spot asks the server to enter; the server lets the player in.
                 player.SetInteractionTarget(spot, Town.CurrentPermissions);
                 Call(pond, "TargetEnterMinigame", toClient, player.NetworkIdentity, 0);
@@ -283,10 +300,12 @@ namespace DraroZo.Tests
             }
             finally
             {
-                foreach (Component c in new Component[] { panels, input, cameras, ui, lures, pond })
+                foreach (Component c in new Component[] { panels, input, cameras, ui, lures })
                 {
                     Object.Destroy(c.gameObject);
                 }
+                NetworkServer.Destroy(serverPond);
+                Object.Destroy(pondObject);
             }
         }
 
