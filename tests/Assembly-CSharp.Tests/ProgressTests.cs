@@ -220,8 +220,9 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 26: a level-up from the server raises the player's level and unlocks the level's features; the level's reward
-        // box, placed in the town on a level-up, gives the level's rewards when the player taps it.
+        // Job 26: a level-up from the server raises the player's level, unlocks the level's features and completes the level's
+        // (hidden) milestone, which the server stores; the level's reward box, placed in the town on a level-up, gives the
+        // level's rewards when the player taps it.
         [Fact]
         public void LevelingUpUnlocksFeaturesAndTheRewardBoxGivesTheLevelsRewards()
         {
@@ -231,12 +232,15 @@ namespace DraroZo.Tests
             PlayerLevelConfigData next = Config.GetPlayerLevelData(level + 1);
             Assert.True(next.GetUnlockEntriesOfCategory(UnlockCategoryIdentifier.FEATURE, out var unlocks, false));
             FeatureUnlockIdentifier feature = (FeatureUnlockIdentifier)unlocks[0].UnlockId;
+            int milestone = Config.GetAllMilestones().Single(m => m.Type == (int)MilestoneTypeIdentifier.PLAYER_LEVEL_UP && m.TrackedId == level + 1).Id;
             try
             {
                 Assert.False(features.IsFeatureUnlocked(feature, Player.PlayerLevel));
                 Player.SkipToLevel(level + 1);
                 Assert.True(_game.RunUntil(() => Player.PlayerLevel == level + 1));
                 Assert.True(features.IsFeatureUnlocked(feature, Player.PlayerLevel));
+                Assert.True(_game.RunUntil(() => Player.IsMilestoneComplete(milestone)));
+                Assert.Contains(milestone, _game.Stored(d => d.PlayerState["Milestones"].Select(m => (int)m).ToList()));
 
                 int coins = Player.GetItemCount(ItemIdentifier.COINS);
                 Town.AddLevelRewardBox(level + 1, Player.LanroraTag);

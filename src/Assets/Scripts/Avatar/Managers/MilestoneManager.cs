@@ -75,6 +75,7 @@ namespace DraroZo.Avatar
 			_currentlyProcessedReward = null;
 			_showingReward = false;
 
+			OnDestroy(); // an earlier town's subscriptions, so that none is made twice
 			BaseBuilding.BuildingConstructionComplete += OnBuildingConstructionComplete;
 			BaseBuilding.BuildingUpgradeComplete += OnBuildingUpgradeComplete;
 			PlayerDataService.QuestComplete += OnQuestComplete;

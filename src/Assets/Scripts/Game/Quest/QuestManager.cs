@@ -1,4 +1,5 @@
 using DraroZo.Avatar;
+using DraroZo.Services;
 using DraroZo.Services.Shared;
 using System;
 using System.Collections.Generic;
@@ -88,6 +89,8 @@ namespace DraroZo.Avatar
 				OnActiveQuestListModified(SyncList<SyncedQuest>.Operation.OP_ADD, i);
 			}
 			_activeQuestList.Callback = OnActiveQuestListModified;
+			// The town's quests are here: the milestone manager can start tracking
+			AvatarInitializer.Instance.GameManager.MilestoneManager.Init();
 		}
 
         protected override void SetupAsLocalClient() { }
