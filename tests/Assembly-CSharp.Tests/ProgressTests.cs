@@ -2,7 +2,10 @@ using System;
 using System.Linq;
 using DraroZo.Avatar;
 using DraroZo.Avatar.UI;
+using DraroZo.Server;
 using DraroZo.Services.Shared;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -88,15 +91,40 @@ namespace DraroZo.Tests
             Assert.True(_game.RunUntil(() => LocalPlayer.TargetHarvestable == null));
         }
 
-        // Job 21, bombs: once its explosion has played, a bomb removes itself from the town.
+        // Job 21, bombs: a bomb placed in the town (the server's part: the town's new harvestable, then its object) counts
+        // down on its timer; it explodes once its time has passed and, the explosion played, leaves the town.
         [Fact]
-        public void ABombThatExplodedLeavesTheTown()
+        public void APlacedBombExplodesOnceItsTimeHasPassedAndLeavesTheTown()
         {
-            BombItem bomb = ClientObject<BombItem>();
-            long uniqueId = bomb.StateData.UniqueId;
-            bomb.GetComponentInChildren<AnimationEventHandler>().CallEvent(AnimationEventIdentifier.BOMB_EXPLOSION_END);
-            Assert.True(_game.RunUntil(() => Town.GetHarvestable(uniqueId) == null && bomb == null));
-            Assert.Null(_game.Server.Data.FindInTown("Harvestables", uniqueId));
+            GameObject serverBomb = Object.Instantiate(Resources.Load<GameObject>("NetworkedPrefabs/Harvestables/Bomb"));
+            // Placed three seconds less than its explosion delay ago.
+            float delay = Get<float>(serverBomb.GetComponent<BombItem>(), "_explosionDelay");
+            HarvestableStateData state = new HarvestableStateData(_game.Server.Data.NextUniqueId(), 3, 1, PermissionsType.VISIT, new SerializableVector2i(6, 6))
+            {
+                CurrentState = HarvestableStateIdentifier.HARVESTABLE, CurrentStateStartTime = DateTime.UtcNow.AddSeconds(3 - delay)
+            };
+            _game.Server.Data.TownList("Harvestables").Add(JObject.FromObject(state));
+            ToClient.Send((short)AvatarMessageCode.Town, new TownDataUpdateEventMessage((int)InstanceActionIdentifier.HARVESTABLE_UPDATE, JsonConvert.SerializeObject(state)));
+            serverBomb.GetComponent<BombItem>().Init(state);
+            NetworkServer.Spawn(serverBomb);
+            try
+            {
+                BombItem bomb = null;
+                Assert.True(_game.RunUntil(() => (bomb = ClientObject<BombItem>(b => b.StateData?.UniqueId == state.UniqueId)) != null));
+                Animator animator = Get<Animator>(bomb, "_animator");
+                PlayerLoop.RunFrames(3);
+                Assert.False(animator.GetBool("Explode"));
+                Assert.EndsWith("sec", Label(bomb.GetComponentInChildren<BombFloatingUIItem>(), "_timerLabel"));
+                Assert.True(_game.RunUntil(() => animator.GetBool("Explode")));
+
+                bomb.GetComponentInChildren<AnimationEventHandler>().CallEvent(AnimationEventIdentifier.BOMB_EXPLOSION_END);
+                Assert.True(_game.RunUntil(() => Town.GetHarvestable(state.UniqueId) == null && bomb == null));
+                Assert.Null(_game.Server.Data.FindInTown("Harvestables", state.UniqueId));
+            }
+            finally
+            {
+                NetworkServer.Destroy(serverBomb);
+            }
         }
 
         // Job 22: a coin dropped in the town lies there to be tapped, and is gone from the town once picked up.

@@ -130,11 +130,12 @@ namespace UnityEngine
         public bool defaultBool { get; set; }
     }
 
-    // Holds parameter values and the state played; animates nothing.
+    // Holds parameter values and the state played; animates nothing. A prefab may list its controller's parameters
+    // ("parameters": [{"name", "type"}]): they are there before they are first set, and its copies have them.
     public class Animator : Behaviour
     {
-        private readonly Dictionary<int, AnimatorControllerParameter> _parameters = new Dictionary<int, AnimatorControllerParameter>();
-        private readonly List<int> _order = new List<int>();
+        private Dictionary<int, AnimatorControllerParameter> _parameters = new Dictionary<int, AnimatorControllerParameter>();
+        private List<int> _order = new List<int>();
         private readonly Dictionary<int, int> _stateByLayer = new Dictionary<int, int>();
         private readonly Dictionary<int, float> _stateTimeByLayer = new Dictionary<int, float>();
 
@@ -152,6 +153,13 @@ namespace UnityEngine
                     result[i] = new AnimatorControllerParameter { name = p.name, type = p.type, defaultBool = p.defaultBool, defaultFloat = p.defaultFloat, defaultInt = p.defaultInt };
                 }
                 return result;
+            }
+            private set
+            {
+                foreach (AnimatorControllerParameter p in value)
+                {
+                    Parameter(p.name, p.type);
+                }
             }
         }
 

@@ -32,6 +32,22 @@ namespace DraroZo.Avatar
       _explosionDelay = FALLBACK_EXPLOSION_DELAY_SEC;
     }
 
+    protected override void SetupAsClient(bool localClientReady)
+    {
+      base.SetupAsClient(localClientReady);
+
+      if (_stateData != null)
+      {
+        _explosionTime = _stateData.CurrentStateStartTime.AddSeconds(_explosionDelay);
+      }
+
+      if (_bombUIParent != null && _bombUIPrefab != null)
+      {
+        _bombUI = Instantiate(_bombUIPrefab, _bombUIParent.position, Quaternion.identity, _bombUIParent);
+        _bombUI.Setup(_bombUIParent);
+      }
+    }
+
     private void Update()
     {
       UpdateUI();
