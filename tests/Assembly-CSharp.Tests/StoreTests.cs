@@ -45,13 +45,10 @@ namespace DraroZo.Tests
         // player's taps; the action runs with them, then they go.
         private static void WithFleaMarketPanels(Action<PanelManager, InputController> action)
         {
-            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
-            Set(panels, "_panelViews", new[]
-            {
-                (PanelViewIdentifier.FLEA_MARKET_SETUP_SALE, "FleaMarketSetupSalePanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_ON_SALE_OWN, "FleaMarketItemOnSaleOwnPanel"),
-                (PanelViewIdentifier.FLEA_MARKET_REMOVE_FROM_SALE, "FleaMarketRemoveFromSalePanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_OWN, "FleaMarketItemSoldOwnPanel"),
-                (PanelViewIdentifier.FLEA_MARKET_ITEM_ON_SALE_FRIEND, "FleaMarketItemOnSaleFriendPanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_FRIEND, "FleaMarketItemSoldFriendPanel")
-            }.Select(v => new PanelView { Id = v.Item1, PanelPrefabPath = "Prefabs/UI/Panels/" + v.Item2, PanelType = PanelTypeIdentifier.FULL_SCREEN }).ToArray());
+            PanelManager panels = AddPanelManager(
+                (PanelViewIdentifier.FLEA_MARKET_SETUP_SALE, "Prefabs/UI/Panels/FleaMarketSetupSalePanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_ON_SALE_OWN, "Prefabs/UI/Panels/FleaMarketItemOnSaleOwnPanel"),
+                (PanelViewIdentifier.FLEA_MARKET_REMOVE_FROM_SALE, "Prefabs/UI/Panels/FleaMarketRemoveFromSalePanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_OWN, "Prefabs/UI/Panels/FleaMarketItemSoldOwnPanel"),
+                (PanelViewIdentifier.FLEA_MARKET_ITEM_ON_SALE_FRIEND, "Prefabs/UI/Panels/FleaMarketItemOnSaleFriendPanel"), (PanelViewIdentifier.FLEA_MARKET_ITEM_SOLD_FRIEND, "Prefabs/UI/Panels/FleaMarketItemSoldFriendPanel"));
             InputController input = Arrange<InputController>();
             PlayerLoop.RunFrames(1);
             try
@@ -60,15 +57,8 @@ namespace DraroZo.Tests
             }
             finally
             {
-                foreach (PanelView view in Get<PanelView[]>(panels, "_panelViews").Where(v => v.PanelObject != null))
-                {
-                    Object.Destroy(view.PanelObject.gameObject);
-                }
-                Object.Destroy(Get<Component>(panels, "_toast").gameObject);
-                Object.Destroy(Get<Component>(panels, "_popup").gameObject);
-                Object.Destroy(panels.gameObject);
                 Object.Destroy(input.gameObject);
-                PlayerLoop.RunFrames(1);
+                DestroyPanels(panels);
             }
         }
 
