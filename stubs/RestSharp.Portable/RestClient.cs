@@ -1,7 +1,6 @@
 // Stand-in for RestSharp.Portable's RestClient: sends a RestRequest to BaseUrl through HttpClient.
 // Every status code comes back as a response (the caller checks it); a transport failure throws HttpRequestException.
-// The setting AVATAR_ADDRESS_MAP (an environment variable, "prefix=address;prefix=address") sends an address that starts
-// with a prefix to that address instead; without it the address is called as written.
+// The setting AVATAR_ADDRESS_MAP maps the addresses (stubs/UnityEngine/Core/AddressMap.cs, compiled here too).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,7 +47,7 @@ namespace RestSharp.Portable
 
         public async Task<IRestResponse> Execute(RestRequest request)
         {
-            using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(request.Method.ToString()), Mapped(BuildUri(request).AbsoluteUri)))
+            using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(request.Method.ToString()), UnityEngine.AddressMap.Mapped(BuildUri(request).AbsoluteUri)))
             {
                 Parameter body = request.Parameters.FirstOrDefault(p => p.Type == ParameterType.RequestBody);
                 if (body != null)
@@ -85,20 +84,6 @@ namespace RestSharp.Portable
                     };
                 }
             }
-        }
-
-        // The address as AVATAR_ADDRESS_MAP maps its prefix, or as written.
-        private static string Mapped(string url)
-        {
-            foreach (string entry in (Environment.GetEnvironmentVariable("AVATAR_ADDRESS_MAP") ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] pair = entry.Split('=', 2);
-                if (pair.Length == 2 && url.StartsWith(pair[0], StringComparison.Ordinal))
-                {
-                    return pair[1] + url.Substring(pair[0].Length);
-                }
-            }
-            return url;
         }
     }
 }

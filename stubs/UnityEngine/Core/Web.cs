@@ -1,7 +1,6 @@
 // Stand-in for Unity's WWW and UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient on a worker
 // thread; the main thread sees completion through isDone (a coroutine yields the request until then). The setting
-// AVATAR_ADDRESS_MAP (an environment variable, "prefix=address;prefix=address") sends an address that starts with a prefix
-// to that address instead; without it the address is called as written.
+// AVATAR_ADDRESS_MAP maps the addresses (Core/AddressMap.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,7 +71,7 @@ namespace UnityEngine
         {
             try
             {
-                using HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), Mapped(url));
+                using HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), AddressMap.Mapped(url));
                 if (body != null)
                 {
                     request.Content = new ByteArrayContent(body);
@@ -105,20 +104,6 @@ namespace UnityEngine
                 Done = true;
                 System.Threading.Interlocked.Decrement(ref s_inFlight);
             }
-        }
-
-        // The address as AVATAR_ADDRESS_MAP maps its prefix, or as written.
-        private static string Mapped(string url)
-        {
-            foreach (string entry in (Environment.GetEnvironmentVariable("AVATAR_ADDRESS_MAP") ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] pair = entry.Split('=', 2);
-                if (pair.Length == 2 && url.StartsWith(pair[0], StringComparison.Ordinal))
-                {
-                    return pair[1] + url.Substring(pair[0].Length);
-                }
-            }
-            return url;
         }
     }
 }
