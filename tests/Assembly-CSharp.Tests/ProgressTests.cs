@@ -4,6 +4,7 @@ using DraroZo.Avatar;
 using DraroZo.Avatar.UI;
 using DraroZo.Server;
 using DraroZo.Services.Shared;
+using DraroZo.Services.Shared.Identifiers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -192,7 +193,8 @@ namespace DraroZo.Tests
         }
 
         // Job 25: the quest board (opened by the server's answer to a tap) lists the quest of its slot; completing it asks the
-        // server, and on its answer the slot shows the quest complete.
+        // server, and on its answers the slot shows the quest complete and the quest's (hidden) milestone completes, which the
+        // server stores.
         [Fact]
         public void QuestBoardCompletesTheQuestOfASlot()
         {
@@ -201,6 +203,8 @@ namespace DraroZo.Tests
             Quest quest = new Quest(2, QuestSize.QUEST_BUILDING_SHORT, 0, 1) { GoldReward = 30, ExpReward = 10 };
             quest.RequiredItems.Add(new ItemTuple { Id = (int)ItemIdentifier.WOOD, Value = 1 });
             PanelManager panels = AddPanelManager((PanelViewIdentifier.QUEST_GIVER_BUILDING, "Prefabs/UI/Panels/QuestGiverBuildingPanel"));
+            int milestone = Config.GetAllMilestones().Single(m => m.Type == (int)MilestoneTypeIdentifier.COMPLETE_QUEST && m.TrackedId == quest.QuestId).Id;
+            JArray completedQuests = _game.Stored(d => (JArray)d.PlayerState["CompletedQuests"].DeepClone());
             try
             {
                 // The server's quest roll fills the slot, and the server answers the player's tap on the board.
@@ -215,13 +219,23 @@ namespace DraroZo.Tests
                 complete.onClick.Invoke();
                 Call(LocalPlayer.GetComponent<BuildingActionHandler>(), "TargetInvokeCompleteQuestCallback", null, true);
                 Assert.True(Shown(slot, "_questCompleteGroup"));
+                SendCompletedQuests(new JArray(completedQuests.Append(quest.QuestId)));
+                Assert.True(_game.RunUntil(() => Player.IsMilestoneComplete(milestone)));
+                Assert.True(Player.IsQuestComplete(quest.QuestId));
+                Assert.Contains(milestone, _game.Stored(d => d.PlayerState["Milestones"].Select(m => (int)m).ToList()));
             }
             finally
             {
+                SendCompletedQuests(completedQuests);
+                _game.RunUntil(() => !Player.IsQuestComplete(quest.QuestId));
                 serverBoard.QuestSlotList.Clear();
                 DestroyPanels(panels);
             }
         }
+
+        // The server's game-state message with the player's completed quests (sent by its quest logic, which is not rebuilt).
+        private static void SendCompletedQuests(JArray quests) => NetworkServer.SendToAll((short)AvatarMessageCode.GameState,
+            new ActionPayloadEventMessage((int)GameStateUpdateIdentifiers.QUEST_COMPLETE, quests.ToString(Formatting.None)));
 
         // Job 26: a level-up from the server raises the player's level, unlocks the level's features and completes the level's
         // (hidden) milestone, which the server stores; the level's reward box, placed in the town on a level-up, gives the

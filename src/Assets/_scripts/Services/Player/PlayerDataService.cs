@@ -924,7 +924,14 @@ namespace DraroZo.Services.Client
                     break; 
 
                 case GameStateUpdateIdentifiers.QUEST_COMPLETE:
+                    List<int> prevQuests = _gameStateCache.CompletedQuests ?? new List<int>();
                     _gameStateCache.CompletedQuests = DeserializePayloadData<List<int>>(payload);
+
+                    foreach(int completedQuestId in _gameStateCache.CompletedQuests)
+                    {
+                        if(!prevQuests.Contains(completedQuestId) && QuestComplete != null)
+                            QuestComplete(completedQuestId, _gameStateCache.CompletedQuests.Count);
+                    }
                     break;
             }
         }
