@@ -393,23 +393,29 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 17, the local conversion: the not-enough-resources panel buys the missing materials with gems, then calls
-        // back once the inventory holds them.
+        // The server stand-in's conversion rate of an item in a conversion category.
+        private float ConversionRate(int itemId, int category) =>
+            (float)_game.Server.Data.ConfigEntry("ItemConversionData", itemId, "FromId")["ConversionCategories"].Single(c => (int)c["Category"] == category)["ConversionRate"];
+
+        // Job 17, the local conversion: the not-enough-resources panel prices the missing materials in gems, the sum of their
+        // default conversion rates times the missing amounts, buys them, then calls back once the inventory holds them.
         [Fact]
         public void NotEnoughResourcesPanelBuysTheMissingMaterialsWithGems()
         {
-            int planks = Player.GetItemCount(ItemIdentifier.PLANKS), gems = _game.ServerItem(ItemIdentifier.GEMS);
-            List<ItemTuple> required = new List<ItemTuple> { new ItemTuple { Id = (int)ItemIdentifier.PLANKS, Value = planks + 2 } };
+            int gems = _game.ServerItem(ItemIdentifier.GEMS);
+            ItemTuple[] missing = { new ItemTuple { Id = (int)ItemIdentifier.PLANKS, Value = 1 }, new ItemTuple { Id = (int)ItemIdentifier.STONE, Value = 2 } };
+            List<ItemTuple> required = missing.Select(m => new ItemTuple { Id = m.Id, Value = Player.GetItemCount(m.Id) + m.Value }).ToList();
             bool completed = false;
             try
             {
                 NotEnoughResourcesPanel panel = Live<NotEnoughResourcesPanel>(("_missingResourceItemPrefab", Prefab<MissingResourceItem>()));
                 panel.ShowNotEnoughResources(required, () => completed = true);
                 int cost = int.Parse(Label(panel, "_purchaseCostLabel"));
+                Assert.Equal(missing.Sum(m => (int)(ConversionRate(m.Id, ItemConversionCategoryIdentifier.DEFAULT) * m.Value)), cost);
 
                 Press(panel, "_purchaseButton");
                 Assert.True(_game.RunUntil(() => completed));
-                Assert.Equal(planks + 2, _game.ServerItem(ItemIdentifier.PLANKS));
+                Assert.All(required, r => Assert.Equal(r.Value, _game.ServerItem(r.Id)));
                 Assert.Equal(gems - cost, _game.ServerItem(ItemIdentifier.GEMS));
             }
             finally
@@ -418,20 +424,23 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 18: the daily offer stand's panel claims the current offer for coins, then unlocks another claim with gems.
+        // Job 18: the daily offer stand's panel claims the current offer for coins, at the premium shop's rate of the offer's
+        // item times the offer's factor, then unlocks another claim with gems.
         [Fact]
         public void DailyOfferIsClaimedForCoinsAndUnlockedAgainWithGems()
         {
             DailyOfferConfigData offers = Config.DailyOfferConfig;
             int index = (int)(DateTime.UtcNow - DateTime.Parse(offers.DailyOfferRotationStartTime).ToUniversalTime()).TotalSeconds / offers.DailyOfferChangeInterval;
             DailyOfferTuple offer = offers.GetDailyOffer(index);
+            float factor = offers.GetDailyOfferCategory(offer.OfferCategory).OfferFactor;
             int coins = _game.ServerItem(ItemIdentifier.COINS), gems = _game.ServerItem(ItemIdentifier.GEMS), items = _game.ServerItem((ItemIdentifier)offer.ItemId);
             try
             {
                 DailyOfferBuildingPanel panel = Live<DailyOfferBuildingPanel>(("_buildingInfoPrefab", Prefab<BuildingInfoItem>()));
                 panel.Setup();
-                panel.SetupBuilding(null, offer.ItemId, offer.ItemAmount, offers.GetDailyOfferCategory(offer.OfferCategory).OfferFactor);
+                panel.SetupBuilding(null, offer.ItemId, offer.ItemAmount, factor);
                 int price = int.Parse(Label(panel, "_claimOfferButtonLabel"));
+                Assert.Equal((int)(ConversionRate(offer.ItemId, ItemConversionCategoryIdentifier.PREMIUM_SHOP) * factor), price);
 
                 Press(panel, "_claimOfferButton");
                 Assert.True(_game.RunUntil(() => _game.ServerItem((ItemIdentifier)offer.ItemId) == items + offer.ItemAmount));

@@ -251,7 +251,7 @@ namespace DraroZo.Avatar
             ItemConversionCategoryTuple conversionCategory = null;
             foreach (ItemConversionCategoryTuple category in conversionTuple.ConversionCategories)
             {
-                if (category.Category == (int)ConversionCategoryIdentifier.MISSING_MATERIALS)
+                if (category.Category == (int)ItemConversionCategoryIdentifier.DEFAULT)
                 {
                     conversionCategory = category;
                     break;
@@ -271,14 +271,14 @@ namespace DraroZo.Avatar
             purchaseTargets.Add(purchaseTarget);
 
             // Keep track of total currency required to purchase
-            if (purchaseCurrency.Value <= 1)
+            if (purchaseTargets.Count == 1)
             {
                 // First run. We need to update the currency identifier to the up to date one we discovered in this individual item currency requirement
-                // and whatever amount we calculated
+                // and count its amount from nothing
                 purchaseCurrency = new ItemTuple()
                 {
                     Id = conversionCategory.ToId,
-                    Value = purchaseCurrency.Value + (int)(conversionCategory.ConversionRate * purchaseTarget.Value),
+                    Value = 0,
                 };
             }
             // Keep track of cumulative purchase currency

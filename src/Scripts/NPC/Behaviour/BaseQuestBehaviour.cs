@@ -93,7 +93,7 @@ namespace DraroZo.Avatar
                     {
                         rewardScreenPanel.ShowRewardBox(new RewardBoxContentTuple() 
                         {
-                            RewardBoxType = (int)RewardBoxIdentifier.REWARD_BOX_GENERIC, 
+                            RewardBoxType = RewardBoxType.GIFT_BOX, 
                             Contents = rewardList
                         }, () => 
                         {

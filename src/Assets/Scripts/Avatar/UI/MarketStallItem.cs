@@ -69,7 +69,7 @@ namespace DraroZo.Avatar
             {
                 foreach (ItemConversionCategoryTuple category in itemConversionData.ConversionCategories)
                 {
-                    if (category.Category == (int)ConversionCategoryIdentifier.FLEA_MARKET)
+                    if (category.Category == ConversionCategory.COINS)
                     {
                         coinCostFound = true;
                         singleItemCoinCost = (int)category.ConversionRate;

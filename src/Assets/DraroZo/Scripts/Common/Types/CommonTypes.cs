@@ -114,6 +114,7 @@ namespace DraroZo.Avatar
 		ROAD = 9,
 
 		EXHAUSTABLE_MATERIAL = 10,
+		RAW_GOOD = 11,
 		ANIMAL = 14,
 
 	    TILE_ERASER = 15,

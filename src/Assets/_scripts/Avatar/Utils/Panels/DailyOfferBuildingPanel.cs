@@ -107,7 +107,7 @@ namespace DraroZo.Avatar
 			}
 			float conversionRatePremium = 25f; // Default Fallback value
 			foreach (var categoryTuple in itemConversionTuple.ConversionCategories) {
-				if (categoryTuple.Category == (int)ConversionCategoryIdentifier.COMMON_AREA_PRICE_POINT) {
+				if (categoryTuple.Category == ItemConversionCategoryIdentifier.PREMIUM_SHOP) {
 					conversionRatePremium = categoryTuple.ConversionRate;
 					break;
 				}

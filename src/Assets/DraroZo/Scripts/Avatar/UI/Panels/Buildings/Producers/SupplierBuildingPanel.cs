@@ -261,7 +261,7 @@ namespace DraroZo.Avatar
                     if (productionConfigData.RequiredItems[i].Id != productionConfigData.ProducedItem.Id)
                     {
                         ItemConfigData itemData = _config.GetItem(productionConfigData.RequiredItems[i].Id);
-                        if (itemData.Category == (int)ItemCategoryIdentifier.EXHAUSTABLE_MATERIAL)
+                        if (itemData.Category == (int)ItemCategoryIdentifier.RAW_GOOD)
                         {
                             hasLastItems.Add(itemData);
                         }
