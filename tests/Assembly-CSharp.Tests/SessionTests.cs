@@ -82,10 +82,15 @@ namespace DraroZo.Tests
             int checks = 0;
             using (OnServer((short)AvatarMessageCode.LatencyCheck, msg => checks++))
             {
+                // Well into a second: a sent time without its milliseconds would add hundreds of them to the latency.
+                Assert.True(_game.RunUntil(() => System.DateTime.UtcNow.Millisecond is >= 300 and < 900));
+                System.DateTime resumed = System.DateTime.UtcNow;
                 PlayerLoop.ApplicationPause(true);
                 PlayerLoop.ApplicationPause(false);
 
                 Assert.True(_game.RunUntil(() => checks > 0 && multiplayer.Latency != latency));
+                // The in-process round trip: no longer than the time since the resume.
+                Assert.InRange(multiplayer.Latency, 0, (float)(System.DateTime.UtcNow - resumed).TotalMilliseconds);
             }
             Assert.Same(link, Proxy.ClientConnection);
             Assert.True(Proxy.SessionActive);

@@ -18,7 +18,7 @@ namespace DraroZo.Tests
     [Collection("Game")]
     public class TownTests
     {
-        private const int FOUNTAIN = 16, BROKEN_CAN_MINE = 36, BENCH = 700, PARTY_HAT = 800;
+        private const int FOUNTAIN = 16, BROKEN_CAN_MINE = 36, BENCH = 700, PARTY_HAT = 800, TIKI_MASK = 850, BUILDER_HUT = 1003;
 
         private readonly GameFixture _game;
 
@@ -50,10 +50,12 @@ namespace DraroZo.Tests
         }
 
         [Fact]
-        public void SpeedingUpAConstructionPaysGemsAndSendsTheInstantFinish()
+        public void SpeedingUpAConstructionOrFreeingItsBuilderPaysGemsAndSendsTheInstantFinish()
         {
             BaseBuilding fountain = _game.Construct<BaseBuilding>(FOUNTAIN, BuildingStateIdentifier.UNDER_CONSTRUCTION, Tiles((0, 0)));
+            BuilderBuilding hut = ClientBuilding<BuilderBuilding>(BUILDER_HUT);
             BuildingUnderConstructionPanel panel = Arrange<BuildingUnderConstructionPanel>();
+            FreeBuilderPanel freePanel = Arrange<FreeBuilderPanel>();
             try
             {
                 panel.SetBuildingInfo(fountain);
@@ -65,10 +67,27 @@ namespace DraroZo.Tests
                 // The speed-up routine hides the timer as it sends the instant finish.
                 Assert.False(Shown(panel, "_timeRemainingLabel"));
                 Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == gems - cost));
+
+                // The hut's builder busy with the fountain, freed from the panel that ConstructionInfoPanel opens when no
+                // builder is idle: the gems are paid, the new construction goes on, and once the server confirms the
+                // fountain's instant finish the builder is free.
+                hut.StartBuilding(fountain);
+                bool assigned = false;
+                freePanel.SetupBuilder(hut, () => assigned = true);
+                gems = _game.ServerItem(ItemIdentifier.GEMS);
+                cost = hut.GetTimeUntilFree().ConvertTimeToGems();
+
+                Press(freePanel, "_freeBuilderButton");
+                Assert.True(assigned);
+                Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == gems - cost));
+                Call(Game.BuildingActionHandler, "TargetInvokeInstantFinishCallback", null, true);
+                Assert.False(hut.StateData.GetStateInfo(StateInfoIdentifier.BUILD_TARGET, out long _));
             }
             finally
             {
                 Object.Destroy(panel.gameObject);
+                Object.Destroy(freePanel.gameObject);
+                Call(hut, "RpcChangeBuildingState", (int)hut.StateData.CurrentState, (int)BuildingStateIdentifier.IDLE, DateTime.UtcNow.Ticks, true, false);
             }
         }
 
@@ -99,18 +118,33 @@ namespace DraroZo.Tests
         }
 
         [Fact]
-        public void RepairingABrokenBuildingPaysItsItemsAndSendsTheRepair()
+        public void RepairingABrokenBuildingAfterARefusalPaysItsItemsAndSendsTheRepair()
         {
             BrokenBuilding mine = _game.Construct<BrokenBuilding>(BROKEN_CAN_MINE, BuildingStateIdentifier.IDLE, Tiles((4, 5), (5, 5), (4, 6), (5, 6)));
-            foreach (ItemTuple item in mine.RequiredRepairItems)
+            ItemTuple planks = mine.RequiredRepairItems.Single(i => i.Id == (int)ItemIdentifier.PLANKS);
+            int held = Player.GetItemCount(planks.Id);
+            if (held >= planks.Value)
             {
-                TopUp(item.Id, item.Value);
+                Assert.True(Player.RemoveItem(planks.Id, held - planks.Value + 1));
+                Assert.True(_game.RunUntil(() => Player.GetItemCount(planks.Id) < planks.Value));
             }
-            Dictionary<int, int> stored = mine.RequiredRepairItems.ToDictionary(i => i.Id, i => _game.ServerItem(i.Id));
+            PanelManager panelManager = new GameObject("PanelManager").AddComponent<PanelManager>();
             BrokenBuildingInfoPanel panel = Arrange<BrokenBuildingInfoPanel>(("_costInfoItemPrefab", typeof(CostInfoItem)));
             try
             {
                 panel.ShowInfo(mine);
+                // A plank short: refused (the not-enough-resources panel is asked for).
+                Press(panel, "_repairButton");
+                PlayerLoop.RunFrames(1);
+                Assert.False(panel.StateSyncPending);
+
+                // With the items (the planks held before), the next press repairs.
+                TopUp(planks.Id, Math.Max(held, planks.Value));
+                foreach (ItemTuple item in mine.RequiredRepairItems)
+                {
+                    TopUp(item.Id, item.Value);
+                }
+                Dictionary<int, int> stored = mine.RequiredRepairItems.ToDictionary(i => i.Id, i => _game.ServerItem(i.Id));
                 Press(panel, "_repairButton");
 
                 Assert.True(_game.RunUntil(() => mine.RequiredRepairItems.All(i => _game.ServerItem(i.Id) == stored[i.Id] - i.Value)));
@@ -119,6 +153,7 @@ namespace DraroZo.Tests
             finally
             {
                 Object.Destroy(panel.gameObject);
+                Object.Destroy(panelManager.gameObject);
             }
         }
 
@@ -269,18 +304,21 @@ namespace DraroZo.Tests
         public void AStatueIsPlacedDecoratedAndCollected()
         {
             TopUp((int)ItemIdentifier.STATUE, 1);
-            TopUp(PARTY_HAT, 1);
+            int hats = TakeAll(PARTY_HAT), masks = TakeAll(TIKI_MASK);
             int statues = _game.ServerItem((int)ItemIdentifier.STATUE);
-            int hats = _game.ServerItem(PARTY_HAT);
 
-            // InventoryPanel.PlaceItem, then StatueDecorationPanel.OnHatSelected
+            // InventoryPanel.PlaceItem, then StatueDecorationPanel.OnHatSelected/OnMaskSelected: a hat or mask that the
+            // player does not own is not put on, an owned one is (and comes back when the statue is collected).
             Assert.True(Player.RemoveItem(ItemIdentifier.STATUE, 1));
             StatueItem statue = Placed<StatueItem>(() => Town.AddStatue(Player.LanroraTag, Town.GetTile(2, 3), CardinalRotationIdentifier.SOUTH));
             long uniqueId = statue.ItemStateData.UniqueId;
+            Assert.False(statue.ChangeHat(PARTY_HAT));
+            Assert.False(statue.ChangeMask(TIKI_MASK));
 
+            TopUp(PARTY_HAT, 1);
             Assert.True(statue.ChangeHat(PARTY_HAT));
             Assert.True(_game.RunUntil(() => Town.GetStatue(uniqueId).CurrentHatId == PARTY_HAT));
-            Assert.True(_game.RunUntil(() => _game.ServerItem(PARTY_HAT) == hats - 1));
+            Assert.True(_game.RunUntil(() => _game.ServerItem(PARTY_HAT) == 0));
 
             PanelManager panelManager = new GameObject("PanelManager").AddComponent<PanelManager>();
             StatueLandingPanel panel = Arrange<StatueLandingPanel>();
@@ -291,12 +329,14 @@ namespace DraroZo.Tests
 
                 Assert.True(_game.RunUntil(() => statue == null));
                 Assert.Null(Town.GetStatue(uniqueId));
-                Assert.True(_game.RunUntil(() => _game.ServerItem(PARTY_HAT) == hats && _game.ServerItem((int)ItemIdentifier.STATUE) == statues));
+                Assert.True(_game.RunUntil(() => _game.ServerItem(PARTY_HAT) == 1 && _game.ServerItem((int)ItemIdentifier.STATUE) == statues));
             }
             finally
             {
                 Object.Destroy(panel.gameObject);
                 Object.Destroy(panelManager.gameObject);
+                TopUp(PARTY_HAT, hats);
+                TopUp(TIKI_MASK, masks);
             }
         }
 
@@ -335,6 +375,18 @@ namespace DraroZo.Tests
                 Player.AddItem(itemId, missing);
                 Assert.True(_game.RunUntil(() => Player.GetItemCount(itemId) >= amount));
             }
+        }
+
+        // Takes every one of an item from the player (through PlayerDataService); returns how many they held.
+        private int TakeAll(int itemId)
+        {
+            int held = Player.GetItemCount(itemId);
+            if (held > 0)
+            {
+                Assert.True(Player.RemoveItem(itemId, held));
+                Assert.True(_game.RunUntil(() => Player.GetItemCount(itemId) == 0));
+            }
+            return held;
         }
 
         // Runs the action and returns the errors that the game logged meanwhile.

@@ -124,6 +124,9 @@ namespace DraroZo.Avatar.UI
 
         private IEnumerator RepairBuildingCoroutine()
         {
+            // Let HandleRepairBuilding keep this coroutine first, so that a refusal below can clear it for the next press
+            yield return null;
+
             if (!_playerDataService.RemoveItems(_buildingReference.RequiredRepairItems))
             {
                 _repairBuildingCoroutine = null;

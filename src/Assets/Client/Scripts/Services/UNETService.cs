@@ -230,7 +230,7 @@ namespace DraroZo.Services.Client
             DateTime sent;
             if (sentTime != null)
             {
-                if (DateTime.TryParse(sentTime.value, out sent))
+                if (DateTime.TryParse(sentTime.value, null, System.Globalization.DateTimeStyles.RoundtripKind, out sent))
                 {
                     _latency = (float)DateTime.UtcNow.Subtract(sent).TotalMilliseconds;
                 }

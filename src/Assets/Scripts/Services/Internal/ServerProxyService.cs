@@ -178,7 +178,7 @@ namespace DraroZo.Services.Client.Internal
                 // send a "latency check" message to the server, to check for connection/latency
                 if (_client.Send(
                     (short)AvatarMessageCode.LatencyCheck,
-                    new StringMessage { value = DateTime.UtcNow.ToString() }) == false)
+                    new StringMessage { value = DateTime.UtcNow.ToString("o") }) == false)
                 {
                     Debug.LogError("Unable to send PING on resume. Rejoining session.");
                     JoinSession(_currentSessionType);
@@ -590,7 +590,7 @@ namespace DraroZo.Services.Client.Internal
             {
                 if (_client != null)
                 {
-                    if (_client.Send((short)AvatarMessageCode.LatencyCheck, new StringMessage { value = DateTime.UtcNow.ToString() }))
+                    if (_client.Send((short)AvatarMessageCode.LatencyCheck, new StringMessage { value = DateTime.UtcNow.ToString("o") }))
                     {
                         yield return new WaitUntil(() => DateTime.UtcNow >= nextMessageTime || !_sessionActive);
 

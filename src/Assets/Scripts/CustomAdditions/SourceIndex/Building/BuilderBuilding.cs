@@ -89,7 +89,19 @@ namespace DraroZo.Avatar
 
         public void FreeUp()
         {
+            if (_buildingActionHandler == null)
+            {
+                return;
+            }
 
+            // The gems are paid already: the construction finishes at once, and the builder is free once the server confirms it
+            _buildingActionHandler.InstantFinish(_currentBuildTarget, (successful) =>
+            {
+                if (successful)
+                {
+                    FinalizeConstruction();
+                }
+            });
         }
 
         public void RegisterBuilder(BuilderNPC builder)

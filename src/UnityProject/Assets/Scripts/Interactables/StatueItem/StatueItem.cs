@@ -234,7 +234,7 @@ namespace DraroZo.Avatar
         /// </summary>
         public bool ChangeHat(int hatItemId, bool updateStatueData = true)
         {
-            if (hatItemId == CurrentHatId || _playerDataService == null)
+            if (hatItemId == CurrentHatId || _playerDataService == null || (hatItemId != 0 && _playerDataService.GetItemCount(hatItemId) < 1))
             {
                 return false;
             }
@@ -264,7 +264,7 @@ namespace DraroZo.Avatar
         /// </summary>
         public bool ChangeMask(int maskItemId, bool updateStatueData = true)
         {
-            if (maskItemId == CurrentMaskId || _playerDataService == null)
+            if (maskItemId == CurrentMaskId || _playerDataService == null || (maskItemId != 0 && _playerDataService.GetItemCount(maskItemId) < 1))
             {
                 return false;
             }
