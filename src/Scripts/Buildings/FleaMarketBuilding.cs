@@ -24,7 +24,7 @@ namespace DraroZo.Avatar
         /// <param name="permissions">The permissions of the player</param>
         public void SelectSlot(FleaMarketSaleSlot saleSlot, PermissionsType permissions)
         {
-            if (_panelManager == null || saleSlot == null)
+            if (_panelManager == null)
             {
                 return;
             }
