@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DraroZo.Avatar;
 using DraroZo.Avatar.Events;
 using DraroZo.Avatar.UI;
@@ -185,23 +186,36 @@ namespace DraroZo.Tests
         }
 
         [Fact]
-        public void CommonAreaBattleWonPaysItsLoot()
+        public void CommonAreaBattleBringsItsWavesAndPaysItsLoot()
         {
-            // The common area's battle ground: its manager and the entry and exit triggers (scene objects), and the panels.
+            _game.Travel(() => Town.ChangeInstance("common"));
+            // The common area's battle ground: its manager with the eight spawn points and the entry and exit triggers (scene
+            // objects), and the panels with the battle overlay.
             PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
             Set(panels, "_panelViews", new[]
             {
                 new PanelView { Id = PanelViewIdentifier.BATTLE_SCORE, PanelPrefabPath = "Prefabs/UI/Panels/BattleResultsPanel" }
             });
+            BattleOverlayHandler overlay = Arrange<BattleOverlayHandler>(panels.transform);
+            UNETPlayer local = LocalPlayer;
             GameObject ground = new GameObject("BattleGround");
             BattleManager battle = ground.AddComponent<BattleManager>();
+            Transform[] spawnPoints = new Transform[8];
+            for (int i = 0; i < spawnPoints.Length; i++)
+            {
+                spawnPoints[i] = new GameObject("SpawnPoint").transform;
+                spawnPoints[i].SetParent(ground.transform);
+                spawnPoints[i].position = local.transform.position + new Vector3(4f + i, 0f, 4f);
+            }
+            Set(battle, "_spawnPoints", spawnPoints);
             BattleTrigger entry = new GameObject("Entry").AddComponent<BattleTrigger>();
             BattleTrigger exit = new GameObject("Exit").AddComponent<BattleTrigger>();
             Set(entry, "_isEntryTrigger", true);
             entry.transform.SetParent(ground.transform);
             exit.transform.SetParent(ground.transform);
             int coins = Player.GetItemCount(ItemIdentifier.COINS);
-            UNETPlayer local = LocalPlayer;
+            Func<int> storedMinions = () => _game.Stored(d => d.TownList("Minions").Count);
+            int minions = storedMinions();
             try
             {
                 UnityEngine.PlayerLoop.RunFrames(1);
@@ -210,10 +224,25 @@ namespace DraroZo.Tests
                 Assert.True(battle.BattleModeEnabled);
                 Assert.Equal(100, local.HealthController.HP);
 
+                // The first wave's two enemies: the server spawns them at their spawn points, the manager tracks both.
+                Dictionary<CharacterIdentifier, NPC> enemies = Get<Dictionary<CharacterIdentifier, NPC>>(battle, "_enemyLookup");
+                Assert.True(_game.RunUntil(() => enemies.Count == 2));
+                Assert.Equal(minions + 2, storedMinions());
+                Assert.Equal(spawnPoints[1].position, enemies[CharacterIdentifier.ENEMY_2].transform.position);
+
                 // A coin dropped beside the player flies to it and is collected.
                 BattleCollectableItem loot = new GameObject("Loot").AddComponent<BattleCollectableItem>();
                 loot.transform.position = local.transform.position + new Vector3(1f, 0f, 0f);
                 Assert.True(_game.RunUntil(() => loot == null));
+
+                // The server's part: both enemies die and are removed. The next wave is announced and asked for.
+                foreach (NPC enemy in enemies.Values.ToList())
+                {
+                    Call(enemy, "RpcMinionDied");
+                    Town.RemoveMinion(enemy.UniqueId);
+                }
+                Assert.Empty(enemies);
+                Assert.Equal("ENEMY WAVE: 2", Label(overlay, "_battleInfoText"));
 
                 Call(exit, "OnTriggerEnter", local.GetComponent<Collider>());
                 Assert.False(battle.BattleModeEnabled);
@@ -221,7 +250,11 @@ namespace DraroZo.Tests
                 Assert.Equal(coins + 1, _game.ServerItem(ItemIdentifier.COINS));
                 BattleResultsPanel results = (BattleResultsPanel)panels.CurrentPanel;
                 Assert.Equal("Gold collected: 1", Label(results, "Loot"));
+                Assert.Equal("Enemies killed: 2", Label(results, "KillCount"));
                 Assert.True(Shown(results, "Won"));
+                // The second wave's enemies arrive after the battle, and stay out of it.
+                Assert.True(_game.RunUntil(() => storedMinions() == minions + 2));
+                Assert.Empty(enemies);
             }
             finally
             {
@@ -231,6 +264,9 @@ namespace DraroZo.Tests
                 {
                     Object.Destroy(panel.gameObject);
                 }
+                Town.GetAllMinions().ForEach(minion => Town.RemoveMinion(minion.UniqueId));
+                _game.RunUntil(() => storedMinions() == minions);
+                _game.Travel(Town.ChangeToHomeInstance);
             }
         }
 

@@ -51,12 +51,10 @@ namespace DraroZo.Tests
         }
 
         [Fact]
-        public void SpeedingUpAConstructionOrFreeingItsBuilderPaysGemsAndSendsTheInstantFinish()
+        public void SpeedingUpAConstructionPaysGemsAndSendsTheInstantFinish()
         {
             BaseBuilding fountain = _game.Construct<BaseBuilding>(FOUNTAIN, BuildingStateIdentifier.UNDER_CONSTRUCTION, Tiles((0, 0)));
-            BuilderBuilding hut = ClientBuilding<BuilderBuilding>(BUILDER_HUT);
             BuildingUnderConstructionPanel panel = Arrange<BuildingUnderConstructionPanel>();
-            FreeBuilderPanel freePanel = Arrange<FreeBuilderPanel>();
             try
             {
                 panel.SetBuildingInfo(fountain);
@@ -68,26 +66,86 @@ namespace DraroZo.Tests
                 // The speed-up routine hides the timer as it sends the instant finish.
                 Assert.False(Shown(panel, "_timeRemainingLabel"));
                 Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == gems - cost));
+            }
+            finally
+            {
+                Object.Destroy(panel.gameObject);
+            }
+        }
 
-                // The hut's builder busy with the fountain, freed from the panel that ConstructionInfoPanel opens when no
-                // builder is idle: the gems are paid, the new construction goes on, and once the server confirms the
-                // fountain's instant finish the builder is free.
-                hut.StartBuilding(fountain);
-                bool assigned = false;
-                freePanel.SetupBuilder(hut, () => assigned = true);
-                gems = _game.ServerItem(ItemIdentifier.GEMS);
-                cost = hut.GetTimeUntilFree().ConvertTimeToGems();
+        [Fact]
+        public void ANewBuildingWithTheBuilderBusyFreesItForTheGemsOfItsTimeLeft()
+        {
+            // The town comes with the hut busy on a construction, as the server stores it.
+            long target = _game.Construct<BaseBuilding>(FOUNTAIN, BuildingStateIdentifier.UNDER_CONSTRUCTION, Tiles((1, 0))).UniqueId;
+            JObject storedHut = _game.Stored(d => d.FindInTown("Buildings", BUILDER_HUT));
+            JObject idleHut = _game.Stored(d => (JObject)storedHut.DeepClone());
+            _game.Stored(d =>
+            {
+                storedHut["CurrentState"] = (int)BuildingStateIdentifier.OPERATING;
+                storedHut["StateStartTimes"] = new JObject { [((int)BuildingStateIdentifier.OPERATING).ToString()] = DateTime.UtcNow.ToString("o") };
+                storedHut["StateInfo"] = new JObject { [((int)StateInfoIdentifier.BUILD_TARGET).ToString()] = target };
+                return 0;
+            });
+            _game.Travel(() => Town.ChangeInstance("common"));
+            _game.Travel(Town.ChangeToHomeInstance);
+            BuilderBuilding hut = ClientBuilding<BuilderBuilding>(BUILDER_HUT);
+            // The server's copy of the target syncs its time left.
+            TimeSpan timeLeft = TimeSpan.FromMinutes(30);
+            Set(ServerCopy<BaseBuilding>(ClientBuilding<BaseBuilding>(target)), "_timeRemainingTicks", timeLeft.Ticks);
+            Assert.True(_game.RunUntil(() => hut.GetTimeUntilFree() == timeLeft));
+            int cost = timeLeft.ConvertTimeToGems();
+            Config.GetBuilding(FOUNTAIN).GetLevel(1).RequiredItems.ForEach(item => TopUp(item.Id, item.Value));
+            int gems = TakeAll((int)ItemIdentifier.GEMS);
+            Func<int> fountains = () => _game.Stored(d => d.TownList("Buildings").Count(b => (int)b["BuildingId"] == FOUNTAIN));
+            int placed = fountains();
 
-                Press(freePanel, "_freeBuilderButton");
-                Assert.True(assigned);
-                Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == gems - cost));
+            // The town scene's tile map and render camera, the panels, and the construction panel with its ghost.
+            GameObject scene = new GameObject("TileMap");
+            TileMapController map = scene.AddComponent<TileMapController>();
+            JsonUtility.FromJsonOverwrite("{\"_tileSize\":1}", map);
+            new GameObject("RenderCamera", typeof(Camera)) { tag = "RenderCamera" }.transform.SetParent(scene.transform);
+            PanelManager panels = AddPanelManager((PanelViewIdentifier.FREE_BUILDER, "Prefabs/UI/Panels/FreeBuilderPanel"));
+            ConstructionInfoPanel construction = Arrange<ConstructionInfoPanel>(("_ghostIndicatorPrefab", Arrange<GhostIndicator>(scene.transform)),
+                ("_requiredItemGroups", new[] { Arrange<IconWithText>(scene.transform), Arrange<IconWithText>(scene.transform) }));
+            try
+            {
+                // The player drags the fountain's ghost onto a free tile and confirms it: no hut is idle.
+                construction.ShowConstructionInfo(FOUNTAIN);
+                construction.SetGhostState(DragAndDropGhostStateIdentifier.DRAGGING_GHOST);
+                DragAndDropInput drag = new DragAndDropInput { LastWorldHit = new RaycastHit { point = map.GetWorldPos(2, 0) } };
+                construction.OnGhostIndicatorDragAndDropUpdated(drag);
+                construction.OnGhostIndicatorDragAndDropEnded(drag);
+                Press(construction, "_constructBuildingButton");
+                FreeBuilderPanel free = (FreeBuilderPanel)panels.CurrentPanel;
+                Assert.Equal(cost.ToString(), Label(free, "_costLabel"));
+
+                // Too few gems: the button is refused.
+                Press(free, "_freeBuilderButton");
+                Assert.False(Widget<UnityEngine.UI.Button>(free, "_freeBuilderButton").interactable);
+                UnityEngine.PlayerLoop.RunFrames(70);
+                Assert.Equal(placed, fountains());
+
+                // With the gems: they are paid, the target's instant finish is sent and the new construction asked for.
+                TopUp((int)ItemIdentifier.GEMS, cost);
+                int held = _game.ServerItem(ItemIdentifier.GEMS);
+                Press(construction, "_constructBuildingButton");
+                Press(free, "_freeBuilderButton");
+                Assert.True(_game.RunUntil(() => _game.ServerItem(ItemIdentifier.GEMS) == held - cost));
+                Assert.True(_game.RunUntil(() => fountains() == placed + 1));
+                Assert.Equal(2, _game.Stored(d => (int)d.TownList("Buildings").Last()["OriginTile"]["x"]));
+                // The server confirms the instant finish: the builder is free.
                 Call(Game.BuildingActionHandler, "TargetInvokeInstantFinishCallback", null, true);
                 Assert.False(hut.StateData.GetStateInfo(StateInfoIdentifier.BUILD_TARGET, out long _));
             }
             finally
             {
-                Object.Destroy(panel.gameObject);
-                Object.Destroy(freePanel.gameObject);
+                Object.Destroy(Get<GhostIndicator>(construction, "_ghostIndicator").gameObject);
+                Object.Destroy(construction.gameObject);
+                Object.Destroy(scene);
+                DestroyPanels(panels);
+                TopUp((int)ItemIdentifier.GEMS, gems);
+                _game.Stored(d => { storedHut.Replace(idleHut); return 0; });
                 Call(hut, "RpcChangeBuildingState", (int)hut.StateData.CurrentState, (int)BuildingStateIdentifier.IDLE, DateTime.UtcNow.Ticks, true, false);
             }
         }
@@ -390,6 +448,8 @@ namespace DraroZo.Tests
         // Makes sure that the player holds at least that amount of an item (through PlayerDataService).
         private void TopUp(int itemId, int amount)
         {
+            // The server's answers to earlier changes first, so that what is missing is counted from the stored amount.
+            Assert.True(_game.RunUntil(() => Player.GetItemCount(itemId) == _game.ServerItem(itemId)));
             int missing = amount - Player.GetItemCount(itemId);
             if (missing > 0)
             {

@@ -394,6 +394,7 @@ namespace DraroZo.Avatar
 			}
 	
 			HandleBuildingStateChange(BuildingStateIdentifier.NONE, _stateData.CurrentState, TimeSpan.Zero);
+			HandleAdditionalInitialization(_isNewBuilding);
 		}
 
 		protected void SpawnCanvas()

@@ -41,6 +41,9 @@ namespace DraroZo.Avatar {
 
         private Dictionary<CharacterIdentifier, NPC> _enemyLookup = null;
 
+        // Enemies that a wave asked the server for and that have not arrived yet
+        private HashSet<CharacterIdentifier> _requestedEnemies = new HashSet<CharacterIdentifier>();
+
         private IPlayer _player;
         private HealthController _playerHealthController = null;
 
@@ -85,6 +88,13 @@ namespace DraroZo.Avatar {
             }
 
             PlayerSpawner.PlayerChanged += OnPlayerChanged;
+            BaseMinion.MinionAdded += OnMinionAdded;
+            BaseMinion.MinionDied += OnMinionDied;
+        }
+
+        private void OnDestroy() {
+            BaseMinion.MinionAdded -= OnMinionAdded;
+            BaseMinion.MinionDied -= OnMinionDied;
         }
 
         private void Update() {
@@ -287,7 +297,9 @@ namespace DraroZo.Avatar {
             }
 
             if (_npcManager != null) {
-
+                // The server spawns the enemy; it joins the battle as it arrives
+                _requestedEnemies.Add(npcId);
+                _levelInstanceService.AddMinion((int)npcId, (SerializableVector3)position);
             } else if (GameConfig.DebugAllFlag) {
                 Debug.LogWarning("BATTLE MODE: NPCManager not found, can't spawn enemies!");
             }
@@ -299,6 +311,18 @@ namespace DraroZo.Avatar {
                     _enemyWave++;
                     GenerateWave(_enemyWave);
                 }
+            }
+        }
+
+        private void OnMinionAdded(long uniqueId, BaseMinion minion) {
+            if (_battleModeEnabled && _requestedEnemies.Remove(minion.CharacterIdentifier)) {
+                _enemyLookup[minion.CharacterIdentifier] = minion;
+            }
+        }
+
+        private void OnMinionDied(long uniqueId, BaseMinion minion) {
+            if (_enemyLookup != null && _enemyLookup.ContainsValue(minion)) {
+                RemoveNPC(minion.CharacterIdentifier);
             }
         }
 

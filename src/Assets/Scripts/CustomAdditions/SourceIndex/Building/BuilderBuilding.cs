@@ -137,7 +137,19 @@ namespace DraroZo.Avatar
 
         private IEnumerator GetBuildTarget()
         {
-            yield break;
+            yield return new WaitForEndOfFrame();
+
+            long targetId;
+            if (_stateData.GetStateInfo(StateInfoIdentifier.BUILD_TARGET, out targetId))
+            {
+                BaseBuilding target = GetBuildingWithUniqueId(targetId);
+
+                if (target != null && target.StateData.IsStateActive(BuildingStateIdentifier.UNDER_CONSTRUCTION, BuildingStateIdentifier.UPGRADING))
+                {
+                    _currentBuildTarget = target;
+                    _currentBuildTarget.BuildingProgressUpdate += OnBuildingProgressUpdate;
+                }
+            }
         }
 
         private IEnumerator GetBuilder()
