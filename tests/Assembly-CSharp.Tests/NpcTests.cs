@@ -191,11 +191,7 @@ namespace DraroZo.Tests
             _game.Travel(() => Town.ChangeInstance("common"));
             // The common area's battle ground: its manager with the eight spawn points and the entry and exit triggers (scene
             // objects), and the panels with the battle overlay.
-            PanelManager panels = new GameObject("PanelManager").AddComponent<PanelManager>();
-            Set(panels, "_panelViews", new[]
-            {
-                new PanelView { Id = PanelViewIdentifier.BATTLE_SCORE, PanelPrefabPath = "Prefabs/UI/Panels/BattleResultsPanel" }
-            });
+            PanelManager panels = AddPanelManager((PanelViewIdentifier.BATTLE_SCORE, "Prefabs/UI/Panels/BattleResultsPanel"));
             BattleOverlayHandler overlay = Arrange<BattleOverlayHandler>(panels.transform);
             UNETPlayer local = LocalPlayer;
             GameObject ground = new GameObject("BattleGround");
