@@ -207,6 +207,14 @@ namespace DraroZo.Services.Utils
                                 PlayerTownBattleEventData playerTownBattleData = JsonConvert.DeserializeObject<PlayerTownBattleEventData>(savedInstance.Events[i].StoredData);
                                 levelInstance.Events[savedInstance.Events[i].EventType][playerTownBattleData.UniqueId] = playerTownBattleData;
                                 break;
+
+                            default:
+                                BaseEventStateData eventData = savedInstance.Events[i].EventType.DeserializeEventData(savedInstance.Events[i].StoredData);
+                                if (eventData != null)
+                                {
+                                    levelInstance.Events[savedInstance.Events[i].EventType][eventData.UniqueId] = eventData;
+                                }
+                                break;
                         }
                     }
                 }
