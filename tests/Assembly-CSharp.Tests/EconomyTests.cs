@@ -117,7 +117,7 @@ namespace DraroZo.Tests
         }
 
         // Job 13, start: a product card dropped on the supplier panel's production slot asks the server to start that
-        // production; the card follows once the server has started it.
+        // production; the card follows once the server has started it, and can be dropped again when the server refuses.
         [Fact]
         public void DroppingAProductOnTheSlotStartsProduction()
         {
@@ -134,6 +134,13 @@ namespace DraroZo.Tests
                 Assert.True(Shown(card, "_idleGroup"));
 
                 DragAndDropInput drop = new DragAndDropInput { CurrentTarget = floatingUI.GetComponentInChildren<DragAndDropTargetSlot>(true) };
+                card.BeginDragAndDrop(drop);
+                card.EndDragAndDrop(drop);
+                Assert.True(panel.StateSyncPending);
+
+                // Refused by the server: the panel stops waiting, and the card can be dropped again.
+                Call(Game.BuildingActionHandler, "TargetInvokeStartProductionCallback", null, false);
+                Assert.False(panel.StateSyncPending);
                 card.BeginDragAndDrop(drop);
                 card.EndDragAndDrop(drop);
                 Assert.True(panel.StateSyncPending);

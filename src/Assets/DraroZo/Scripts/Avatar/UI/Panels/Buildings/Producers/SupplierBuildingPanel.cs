@@ -327,7 +327,17 @@ namespace DraroZo.Avatar
                 StateSyncPending = true;
                 _buildingActionHandler.StartProduction(building, productionConfigData.Id, false, delegate(bool successful)
                 {
-                    StartCoroutine(HandleStartProductionCallback());
+                    if (successful)
+                    {
+                        StartCoroutine(HandleStartProductionCallback());
+                        return;
+                    }
+
+                    StateSyncPending = false;
+                    if (_clickBlockerController != null)
+                    {
+                        _clickBlockerController.UnregisterClickBlockingBehaviour(this, ClickBlockerIdentifier.FULL_SCREEN);
+                    }
                 });
             }
 
