@@ -110,6 +110,13 @@ namespace DraroZo.Avatar.UI
 			_rewardContent = new List<ItemTuple>();
 			_rewardContent = rewardBox.GetLevelupRewards();
 
+			if (_rewardContent == null || _rewardContent.Count == 0)
+			{
+				Debug.LogError("LevelUpRewardScreenPanel -- Tried to Show Reward Box with null or empty contents");
+				_panelManager.ShowPreviousPanel();
+				return;
+			}
+
 			
 
 			// Cache the index to know which item before can start opening the reward box
