@@ -598,6 +598,7 @@ namespace DraroZo.Avatar
             // Merge Background and Character
             Color[] backgroundPixels = _background.sprite.texture.GetPixels();
             Color[] characterAndBackgroundPixels = characterBackgroundTexture.GetPixels();
+            Destroy(characterBackgroundTexture);
 
             for (int i = 0; i < backgroundPixels.Length; i++)
             {
