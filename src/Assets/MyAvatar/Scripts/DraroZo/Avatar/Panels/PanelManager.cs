@@ -593,7 +593,7 @@ namespace DraroZo.Avatar
             }
 
             PanelViewIdentifier panelId = PanelViewIdentifier.NONE;
-            if(building.GetType().IsAssignableFrom(typeof(ProductionBuilding)))
+            if(typeof(ProductionBuilding).IsAssignableFrom(building.GetType()))
             {
                 panelId = PanelViewIdentifier.UPGRADE_PRODUCTION_BUILDING;
             }
