@@ -79,6 +79,7 @@ namespace DraroZo.Avatar
             }
 
             _cutsceneEndedCallback = cutsceneEndedCallback;
+            _cutsceneLoop = 0;
 
             CutsceneData cutsceneData;
             if (!_cutsceneLookup.TryGetValue(cutsceneId, out cutsceneData))
@@ -107,7 +108,10 @@ namespace DraroZo.Avatar
         /// </summary>
         private void CloseCutscene()
         {
-            _clickBlockerController.UnregisterClickBlockingBehaviour(this, ClickBlockerIdentifier.FULL_SCREEN);
+            if (_clickBlockerController != null)
+            {
+                _clickBlockerController.UnregisterClickBlockingBehaviour(this, ClickBlockerIdentifier.FULL_SCREEN);
+            }
             if (_currentCutscene != null)
             {
                 GameObjectUtils.SetGameObjectActive(_currentCutscene.EventController, false);
