@@ -45,7 +45,7 @@ namespace DraroZo.Playground {
 				_waypoints = new List<Transform>();
 			}
 			MoveTo(transform.position);
-			_wasFollowingWaypoints = _followWaypoints;
+			_wasFollowingWaypoints = false;
 			_currentWaypointIndex = 0;
 			if (_rtsCam != null) {
 				Vector3 lookingAtPosition = _rtsCam.transform.position;
@@ -56,6 +56,9 @@ namespace DraroZo.Playground {
 
 		private void Update() {
 			if (_followWaypoints) {
+				if (!_wasFollowingWaypoints) {
+					MoveTo(_waypoints[_currentWaypointIndex].position);
+				}
 				if(Vector3.Distance(_waypoints[_currentWaypointIndex].position, transform.position) <= 0.25f) {
 					_currentWaypointIndex = (_currentWaypointIndex + 1) % _waypoints.Count;
 					MoveTo(_waypoints[_currentWaypointIndex].position);
