@@ -80,7 +80,8 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 39: the owner taps an empty slot of the flea market, puts half of the wood on sale, then takes it off sale again.
+        // Job 39: the owner taps an empty slot of the flea market, puts half of the wood on sale, then takes it off sale again;
+        // the same with its only tile eraser.
         [Fact]
         public void SellingPutsItemsOnSaleAndRemovingGivesThemBack()
         {
@@ -105,6 +106,16 @@ namespace DraroZo.Tests
                 Assert.True(_game.RunUntil(() => Town.GetSaleSlot(2) == null && Has(ItemIdentifier.WOOD, wood)));
                 Assert.Null(ServerSaleSlot(2));
                 Assert.Equal(PanelViewIdentifier.FLEA_MARKET_SETUP_SALE, panels.CurrentPanelId);
+
+                // The only tile eraser the player has: the sale holds that one, not none.
+                Assert.True(Has(ItemIdentifier.TILE_ERASER, 1));
+                Call(setup, "OnInventoryItemPressed", (int)ItemIdentifier.TILE_ERASER);
+                Press(setup, "_confirmSaleButton");
+                Assert.True(_game.RunUntil(() => Town.GetSaleSlot(2)?.SlotState == SaleSlotStateIdentifier.ON_SALE && Has(ItemIdentifier.TILE_ERASER, 0)));
+                Assert.Equal(1, (int)ServerSaleSlot(2)["ItemAmount"]);
+                Press(Assert.IsType<FleaMarketItemOnSaleOwnPanel>(panels.CurrentPanel), "_removeFromSaleButton");
+                Press(Assert.IsType<FleaMarketRemoveFromSalePanel>(panels.CurrentPanel), "_removeFromSaleButton");
+                Assert.True(_game.RunUntil(() => Town.GetSaleSlot(2) == null && Has(ItemIdentifier.TILE_ERASER, 1)));
             });
         }
 

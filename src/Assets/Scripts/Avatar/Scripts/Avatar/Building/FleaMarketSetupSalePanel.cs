@@ -158,7 +158,7 @@ namespace DraroZo.Avatar
             {
                 _newItemSelected = false;
                 _playerItemAmount = _playerDataService.GetItemCount(_selectedItemData.Id);
-                _selectedItemAmount = (int)(_playerItemAmount * _originalSelectedAmountFactor);
+                _selectedItemAmount = Mathf.Max((int)(_playerItemAmount * _originalSelectedAmountFactor), 1);
             }
 
             UpdateUIElements();
