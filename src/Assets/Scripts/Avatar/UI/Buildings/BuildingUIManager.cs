@@ -249,7 +249,7 @@ namespace DraroZo.Avatar.UI
 				if (buildingUIData != null)
 				{
 					_logger.ErrorFormat("Duplicated Building UI Data found for Building {0} and State {1}", _buildingUIData[i].BuildingId, _buildingUIData[i].BuildingStateId);
-					return;
+					continue;
 				}
 				BaseBuildingUI baseBuildingUI = UnityEngine.Object.Instantiate(_buildingUIData[i].BuildingUI);
 				list.Add(new BuildingUIData
