@@ -110,6 +110,9 @@ namespace DraroZo.Avatar.UI
 
             _dragAndDropIndicator.Setup(toolData.IconPath);
 
+            _dragAndDropDetector.DragAndDropBegun -= OnDragAndDropBegun;
+            _dragAndDropDetector.DragAndDropUpdated -= OnDragAndDropUpdated;
+            _dragAndDropDetector.DragAndDropEnded -= OnDragAndDropEnded;
             _dragAndDropDetector.DragAndDropBegun += OnDragAndDropBegun;
             _dragAndDropDetector.DragAndDropUpdated += OnDragAndDropUpdated;
             _dragAndDropDetector.DragAndDropEnded += OnDragAndDropEnded;
