@@ -297,6 +297,7 @@ namespace DraroZo.Avatar.UI
                 _acceptButton.SetGameObjectActive(false);
                 _travelButton.SetGameObjectActive(false);
 
+                _acceptOfferButton.RemoveAllActions();
                 _acceptOfferButton.AddAction(AcceptOffer);
 
                 // You cannot complete the quest immediately when you received an offer
@@ -432,7 +433,7 @@ namespace DraroZo.Avatar.UI
             else
             {
                 _experienceAmountLabel.SetText(string.Format(_experienceAmountTextFormat, experience));
-                _experienceAmountLabel.SetGameObjectActive(!showExperience);
+                _experienceAmountLabel.SetGameObjectActive(showExperience);
             }
 
             if (_rewardIcon != null && _rewardIcon.material != null)
