@@ -75,6 +75,7 @@ namespace DraroZo.Avatar
         public override void SetBuildingInfo(ProductionBuilding building)
         {
             base.SetBuildingInfo(building);
+            _berryBush = building.GetComponent<BerryBushBuilding>();
         }
 
         private void HarvestBerryBush()
