@@ -127,6 +127,12 @@ namespace DraroZo.Avatar.UI
             // Let HandleRepairBuilding keep this coroutine first, so that a refusal below can clear it for the next press
             yield return null;
 
+            if(_buildingActionHandler == null)
+            {
+                _repairBuildingCoroutine = null;
+                yield break;
+            }
+
             if (!_playerDataService.RemoveItems(_buildingReference.RequiredRepairItems))
             {
                 _repairBuildingCoroutine = null;
@@ -139,11 +145,6 @@ namespace DraroZo.Avatar.UI
                     });
                 }
 
-                yield break;
-            }
-
-            if(_buildingActionHandler == null)
-            {
                 yield break;
             }
 
