@@ -62,7 +62,13 @@ namespace DraroZo.Avatar
             // Save this target as state info
             AddStateInfo(StateInfoIdentifier.BUILD_TARGET, buildingTarget.StateData.UniqueId);
 
+            if (_currentBuildTarget != null)
+            {
+                _currentBuildTarget.BuildingProgressUpdate -= OnBuildingProgressUpdate;
+            }
+
             _currentBuildTarget = buildingTarget;
+            _currentBuildTarget.BuildingProgressUpdate += OnBuildingProgressUpdate;
 
             if (BuilderStatusChanged != null) BuilderStatusChanged(false);
 
