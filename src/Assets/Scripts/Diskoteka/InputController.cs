@@ -507,6 +507,9 @@ namespace DraroZo.Avatar
         /// </summary>
         public void TransferDragAndDropStateTo(IDragAndDroppable newDragAndDroppableObject) {
             if (newDragAndDroppableObject == null) {
+                if(_currentDragAndDroppable != null) {
+                    _currentDragAndDroppable.EndDragAndDrop(_dragAndDropInputState);
+                }
                 _dragAndDropInputState.State = DragAndDropInputStateIdentifier.INVALID_DRAG;
                 _currentDragAndDroppable = null;
                 return;
