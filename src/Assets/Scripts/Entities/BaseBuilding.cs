@@ -477,6 +477,11 @@ namespace DraroZo.Avatar
 				_buildingCanvas.ToggleTimer(false);
 			}
 			
+			if (_stateData == null)
+			{
+				return;
+			}
+
 			var constructionStates = new [] {BuildingStateIdentifier.UNDER_CONSTRUCTION, BuildingStateIdentifier.UPGRADING};
 			_buildingObject.SetGameObjectActive(!_stateData.IsStateActive(constructionStates));
 			_constructionPlaceholder.SetGameObjectActive(_stateData.IsStateActive(constructionStates));
@@ -796,7 +801,7 @@ namespace DraroZo.Avatar
         
         if (_buildingUIManager != null)
 	    {
-		    if ((permissions | _requiredPermissionsForBuildingUI) == _requiredPermissionsForBuildingUI)
+		    if ((permissions & _requiredPermissionsForBuildingUI) != 0)
 		    {
 			    if (showBuildingUI)
 			    {
