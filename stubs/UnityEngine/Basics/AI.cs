@@ -79,6 +79,8 @@ namespace UnityEngine.AI
         public int areaMask { get; set; } = NavMesh.AllAreas;
         public bool isStopped { get; set; }
         public bool hasPath => _hasPath;
+        // The stand-in finds a path at once, so none is ever still being computed.
+        public bool pathPending => false;
         public Vector3 velocity { get; set; }
 
         public Vector3 destination

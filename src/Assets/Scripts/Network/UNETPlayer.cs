@@ -420,7 +420,7 @@ namespace DraroZo.Avatar
                 return;
             }
 
-            if (HasArrivedAt(_pendingInteractionTarget.GetInteractionPoint(), _agent != null ? _agent.stoppingDistance : 0f) || (_agent != null && !_agent.hasPath))
+            if (HasArrivedAt(_pendingInteractionTarget.GetInteractionPoint(), _agent != null ? _agent.stoppingDistance : 0f) || (_agent != null && !_agent.pathPending && !_agent.hasPath))
             {
                 IInteractable target = _pendingInteractionTarget;
                 _pendingInteractionTarget = null;
@@ -485,7 +485,7 @@ namespace DraroZo.Avatar
 
             if (!HasArrivedAt(attackTransform.position, _attackRange))
             {
-                if (_agent != null && !_agent.hasPath)
+                if (_agent != null && !_agent.pathPending && !_agent.hasPath)
                 {
                     // Could not get there
                     _attackTarget = null;
@@ -557,7 +557,7 @@ namespace DraroZo.Avatar
             {
                 if (!HasArrivedAt(_targetHarvestable.GetInteractionPoint(), _targetHarvestable.HarvestingDistance))
                 {
-                    if (_agent != null && !_agent.hasPath)
+                    if (_agent != null && !_agent.pathPending && !_agent.hasPath)
                     {
                         // Stopped short of the harvestable
                         EndHarvesting();
