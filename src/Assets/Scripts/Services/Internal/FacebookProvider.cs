@@ -31,6 +31,7 @@ namespace DraroZo.Services.Client.Internal
 
         public FacebookProvider(IFriendsService friendsService)
         {
+            _friendsService = friendsService;
             _status = SocialPlatformStatus.NOT_INITIALIZED;
         }
 
@@ -95,6 +96,7 @@ namespace DraroZo.Services.Client.Internal
 
             if (IsConnected)
             {
+                _accessToken = AccessToken.CurrentAccessToken;
                 SendToken();
             }
 
@@ -109,6 +111,11 @@ namespace DraroZo.Services.Client.Internal
             if (result.Error != null)
             {
                 UnityEngine.Debug.LogError(string.Format("FacebookProvider -- Failed to Login: {0}", result.Error.ToString()));
+                return;
+            }
+
+            if (result.Cancelled)
+            {
                 return;
             }
 
