@@ -133,6 +133,7 @@ namespace DraroZo.Services.Client.Internal
                 return;
             }
 
+            SessionActive = false;
             _sessionApi = null;
             DisconnectFromServer();
 
@@ -384,6 +385,7 @@ namespace DraroZo.Services.Client.Internal
                 _client.Disconnect();
                 _client.Shutdown();
                 _client = null;
+                _receivedFragments.Clear();
             }
         }
 
