@@ -172,8 +172,13 @@ namespace DraroZo.Avatar
                     break;
 
                 case ActivityFeedDataTypeIdentifier.COMMON_AREA_QUEST_STATUS:
-                    QuestPanel questPanel = (QuestPanel)_panelManager.ShowPanel(PanelViewIdentifier.QUESTS);
                     Quest quest = _activityFeedManager.GetFeedQuestWithUniqueId(uiElement.ItemData.OwnerId);
+                    if (quest == null)
+                    {
+                        break;
+                    }
+
+                    QuestPanel questPanel = (QuestPanel)_panelManager.ShowPanel(PanelViewIdentifier.QUESTS);
 
                     List<ItemTuple> requiredItems = new List<ItemTuple>();
                     foreach (ItemTuple itemTuple in quest.RequiredItems)
@@ -221,8 +226,13 @@ namespace DraroZo.Avatar
                     break;
 
                 case ActivityFeedDataTypeIdentifier.QUEST_STATUS:
-                    QuestPanel questPanel = (QuestPanel)_panelManager.ShowPanel(PanelViewIdentifier.QUESTS);
                     Quest quest = _activityFeedManager.GetFeedQuestWithUniqueId(uiElement.ItemData.OwnerId);
+                    if (quest == null)
+                    {
+                        break;
+                    }
+
+                    QuestPanel questPanel = (QuestPanel)_panelManager.ShowPanel(PanelViewIdentifier.QUESTS);
 
                     List<ItemTuple> requiredItems = new List<ItemTuple>();
                     foreach (ItemTuple itemTuple in quest.RequiredItems)
