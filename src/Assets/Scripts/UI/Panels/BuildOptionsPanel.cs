@@ -388,7 +388,7 @@ namespace DraroZo.Avatar.UI
                 _dragAndDropIndicator.Setup(_currentSelectedItem.IconPath);
             }
 
-            if (_currentSelectedItem.ItemSize.x <= 0 || _currentSelectedItem.ItemSize.y <= 0)
+            if (_currentSelectedItem == null || _currentSelectedItem.ItemSize.x <= 0 || _currentSelectedItem.ItemSize.y <= 0)
             {
                 _ghostTileSize = Vector2.one;
             }
@@ -773,7 +773,7 @@ namespace DraroZo.Avatar.UI
             _ghostBuildingObject.transform.localRotation = Quaternion.identity;
 
             _ghostObject.GhostVisuals = _ghostBuildingObject.transform;
-            _ghostObject.SetSize(Mathf.RoundToInt(_currentSelectedBuilding.BuildingSize.x), Mathf.RoundToInt(_currentSelectedBuilding.BuildingSize.y));
+            _ghostObject.SetSize(Mathf.RoundToInt(_ghostTileSize.x), Mathf.RoundToInt(_ghostTileSize.y));
         }
 
         protected override void OnWorldConfirmationUIButtonClicked(WorldConfirmationUIButtonIdentifier id)
