@@ -161,7 +161,7 @@ namespace DraroZo.Avatar
 				return false;
 			}
 
-			_worldFogMaterial.SetInt( "_FogAmount", _fogAreas.Count );
+			_worldFogMaterial.SetInt( "_FogAmount", fogAreaMatricesList.Count );
 			_worldFogMaterial.SetMatrixArray( "_FogMatrices", fogAreaMatricesList.ToArray() );
 			_worldFogMaterial.SetVectorArray( "_FogExtents", fogAreaBoxExtentsList.ToArray() );
 			_worldFogMaterial.SetColorArray( "_FogColors", fogAreaColorsList.ToArray() );
