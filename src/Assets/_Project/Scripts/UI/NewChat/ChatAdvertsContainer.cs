@@ -88,8 +88,8 @@ namespace DraroZo.Avatar
 				}
 			}
 
-			_dailyAdUsageLabel.SetGameObjectActive(saleSlotsData.Count > 0);
-			_advertisingLockedGroup.SetGameObjectActive(saleSlotsData.Count == 0);
+			_dailyAdUsageLabel.SetGameObjectActive(saleSlotsData != null && saleSlotsData.Count > 0);
+			_advertisingLockedGroup.SetGameObjectActive(saleSlotsData == null || saleSlotsData.Count == 0);
 			_chatAdvertOwnSection.SetGameObjectActive(true);
 			_chatAdvertOtherSection.SetGameObjectActive(false);
 		}
