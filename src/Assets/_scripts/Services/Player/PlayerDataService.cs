@@ -1133,7 +1133,7 @@ namespace DraroZo.Services.Client
                 case OnboardingQuestIdentifier.SAVE_KIYU:
                 {
                     if(_status == ServiceStatus.OFFLINE)
-                        ChangeStatus(ServiceStatus.OFFLINE);
+                        ChangeStatus(ServiceStatus.ONLINE);
                 }
                 break;
             }
