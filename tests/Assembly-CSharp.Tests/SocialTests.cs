@@ -154,9 +154,14 @@ namespace DraroZo.Tests
                 kai.Publish<string>(channel, fromKai, r => { }, e => { });
                 GiftBubbleContentItem received = null;
                 Assert.True(_game.RunUntil(() => (received = panel.GetComponentsInChildren<GiftBubbleContentItem>().FirstOrDefault(g => Label(g, "_giftItemAmountLabel") == "x3")) != null));
+                // A berry picked for the next gift before opening it stays picked, and goes with the send button.
+                Call(panel, "OnGiftInventoryItemPressed", Berries);
                 Press(received, "_openGiftButton");
 
-                Assert.True(_game.RunUntil(() => heardByKai.Any(g => g.Gift.Value == 3 && g.HasBeenOpened) && Player.GetItemCount(Berries) == berries + 2));
+                Assert.True(_game.RunUntil(() => heardByKai.Any(g => g.Gift.Value == 3 && g.HasBeenOpened) && Player.GetItemCount(Berries) == berries + 1));
+                Press(panel, "_sendMessageButton");
+                Assert.True(_game.RunUntil(() => heardByKai.Count(g => g.Gift.Id == Berries && g.Gift.Value == 1) == 2));
+                Assert.Equal(berries + 1, Player.GetItemCount(Berries));
             }
             finally
             {

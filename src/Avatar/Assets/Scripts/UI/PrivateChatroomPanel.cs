@@ -184,7 +184,7 @@ namespace DraroZo.Avatar {
 
 		protected override void OnChatBubblePressed(BaseBubbleContentItem contentItem, ChatMessageData messageData, ChatMessagePayloadData payloadData) {
 			ChatGiftPayloadData gift = payloadData as ChatGiftPayloadData;
-			if(gift == null || !gift.RecipientsProfile.Equals(_playerDataService.Profile)) {
+			if(gift == null || gift.HasBeenOpened || !gift.RecipientsProfile.Equals(_playerDataService.Profile)) {
 				return;
 			}
 
@@ -198,7 +198,10 @@ namespace DraroZo.Avatar {
 			gift.HasBeenOpened = true;
 			messageData.Payload = SerializePayload(gift);
 
-			SendMessageToChannel(messageData);
+			if(_chatService != null) {
+				base.SendMessageToChannel(messageData);
+				_chatService.SendPrivateMessage(messageData, _privateMessageTarget);
+			}
 		}
 
 		protected override void AddMessagePayload(ref ChatMessageData messageData) {
