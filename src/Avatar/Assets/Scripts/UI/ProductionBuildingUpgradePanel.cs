@@ -116,7 +116,7 @@ namespace DraroZo.Avatar {
 			bool canAfford = true;
 
 			List<KeyValueTuple> spentItems = new List<KeyValueTuple>();
-			for(int i = 0; i < levelData.RequiredItems.Count; i++) {
+			for(int i = 0; levelData.RequiredItems != null && i < levelData.RequiredItems.Count; i++) {
 				spentItems.Add(new KeyValueTuple { Key = levelData.RequiredItems[i].Id, Value = levelData.RequiredItems[i].Value });
 				if(!_playerDataService.RemoveItem(levelData.RequiredItems[i].Id, levelData.RequiredItems[i].Value)) {
 					canAfford = false;
