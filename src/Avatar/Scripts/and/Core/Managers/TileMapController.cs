@@ -734,6 +734,11 @@ namespace DraroZo.Avatar
                 unlockedTiles.AddRange(unlockedAreas[i].Tiles);
             }
 
+            if (unlockedTiles.Count == 0)
+            {
+                return null;
+            }
+
             TileGenerator tile;
             int index = UnityEngine.Random.Range(0, unlockedTiles.Count);
             do
