@@ -141,6 +141,11 @@ namespace DraroZo.Avatar
 				Renderer[] allRenderers = Object.FindObjectsOfType<Renderer>();
 				foreach (Renderer renderer in allRenderers)
 				{
+					if (renderer.sharedMaterial == null)
+					{
+						continue;
+					}
+
 					if (renderer.sharedMaterial.renderQueue > 2400)
 					{
 						renderer.sortingOrder = 0;
