@@ -64,7 +64,7 @@ namespace DraroZo.Avatar.UI
                 _ghostTileSize = new Vector2(_draggedItem.ConfigData.ItemSize.x, _draggedItem.ConfigData.ItemSize.y);
             }
 
-            _ghostObject.SetSize(1, 1);
+            _ghostObject.SetSize(Mathf.RoundToInt(_ghostTileSize.x), Mathf.RoundToInt(_ghostTileSize.y));
             var currentTile = _tileMapController.GetTileAt(_draggedItem.transform.position);
             _initialItemGrid = _tileMapController.GetConstructionGridAt(currentTile, Mathf.RoundToInt(_ghostTileSize.x), Mathf.RoundToInt(_ghostTileSize.y), _ghostRotation);
 
