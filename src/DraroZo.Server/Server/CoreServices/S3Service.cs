@@ -118,7 +118,7 @@ namespace DraroZo.Server.CoreServices
 
         public override void GoOnline()
         {
-            if (_status == ServiceStatus.ONLINE)
+            if (_status == ServiceStatus.ONLINE && _s3Client != null)
             {
                 return;
             }
