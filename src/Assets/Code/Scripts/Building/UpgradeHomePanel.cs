@@ -172,6 +172,12 @@ namespace DraroZo.Avatar
                 if(_panelManager != null && _buildingActionHandler != null && _buildingActionHandler != null)
                 {
                     _buildingActionHandler.UpgradeBuilding(_homeBuilding, false, (successful) => {
+                        if(!successful)
+                        {
+                            _playerDataService.AddItem(requiredItemId, requiredItemCount, true);
+                            return;
+                        }
+
                         StartCoroutine(HandleUpgradeBuildingCallback());
                     });
                 }

@@ -144,6 +144,12 @@ namespace DraroZo.Avatar {
 
 					if(_buildingActionHandler != null) {
 						_buildingActionHandler.UpgradeBuilding(building, false, (bool successful) => {
+							if(!successful) {
+								for(int k = 0; levelData.RequiredItems != null && k < levelData.RequiredItems.Count; k++) {
+									_playerDataService.AddItem(levelData.RequiredItems[k].Id, levelData.RequiredItems[k].Value, true);
+								}
+								return;
+							}
 							StartCoroutine(HandleUpgradeBuildingCallback(building));
 						});
 					}

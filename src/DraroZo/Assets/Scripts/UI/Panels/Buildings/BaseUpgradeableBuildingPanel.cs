@@ -85,7 +85,7 @@ namespace DraroZo.Avatar
                 //Required resources
                 for (int i = 0; i < _costInfoItems.Length; i++)
                 {
-                    if (i >= _nextBuildingLevelConfigData.RequiredItems.Count)
+                    if (_nextBuildingLevelConfigData.RequiredItems == null || i >= _nextBuildingLevelConfigData.RequiredItems.Count)
                     {
                         GameObjectUtils.SetGameObjectActive(_costInfoItems[i], false);
                     }
@@ -121,7 +121,7 @@ namespace DraroZo.Avatar
             
             bool hasAllItems = true;
             var virtualSpent = new System.Collections.Generic.List<KeyValueTuple>();
-            for (int i = 0; i < levelData.RequiredItems.Count; i++)
+            for (int i = 0; levelData.RequiredItems != null && i < levelData.RequiredItems.Count; i++)
             {
                 virtualSpent.Add(new KeyValueTuple
                 {
@@ -175,6 +175,16 @@ namespace DraroZo.Avatar
                         //Starts upgrade of this building
                         _buildingActionHandler.UpgradeBuilding(building, false, (isSuccessful) =>
                         {
+                            if (!isSuccessful)
+                            {
+                                for (int k = 0; levelData.RequiredItems != null && k < levelData.RequiredItems.Count; k++)
+                                {
+                                    _playerDataService.AddItem(levelData.RequiredItems[k].Id, levelData.RequiredItems[k].Value, true);
+                                }
+
+                                return;
+                            }
+
                             StartCoroutine(HandleUpgradeBuildingCallback(building));
                         });
                     }
