@@ -83,6 +83,7 @@ namespace DraroZo.Avatar
         public override void SetBuildingInfo(ProductionBuilding building)
         {
             base.SetBuildingInfo(building);
+            _berryBush = building.GetComponent<BerryBushBuilding>();
         }
 
         protected override void OnProductsCollected()
