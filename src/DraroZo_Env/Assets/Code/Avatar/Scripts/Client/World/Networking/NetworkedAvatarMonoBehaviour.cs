@@ -461,7 +461,7 @@ namespace DraroZo.Avatar
         {
             base.OnStartClient();
 
-            OnUpdate = OnRemoteClientUpdate;
+            OnUpdate += OnRemoteClientUpdate;
             SetupAsClient(_localClientReady);
         }
 
@@ -469,7 +469,8 @@ namespace DraroZo.Avatar
         {
             base.OnStartLocalPlayer();
 
-            OnUpdate = OnLocalClientUpdate;
+            OnUpdate -= OnRemoteClientUpdate;
+            OnUpdate += OnLocalClientUpdate;
             SetupAsLocalClient();
 
             CallCmdSetLocalClientReady();
