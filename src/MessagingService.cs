@@ -369,7 +369,7 @@ namespace DraroZo.Services.Client
 						string messageOrChannel = objList[1].ToString();
 
 						//The payload is the third element of the list
-						string payload = objList[2].ToString();
+						object payload = objList[2];
 
 						if (payload != null)
 						{
