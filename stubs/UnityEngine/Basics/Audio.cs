@@ -10,6 +10,7 @@ namespace UnityEngine
         public bool mute { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
+        public float spatialBlend { get; set; }
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float time { get; set; }

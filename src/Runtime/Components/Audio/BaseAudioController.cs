@@ -78,6 +78,7 @@ namespace DraroZo.Avatar.Audio
 
             AudioSource audioSource = instanceObject.AddComponent<AudioSource>();
             audioSource.clip = clip;
+            audioSource.spatialBlend = source != null ? 1f : 0f;
             audioSource.mute = _isMuted;
             audioSource.Play();
 
