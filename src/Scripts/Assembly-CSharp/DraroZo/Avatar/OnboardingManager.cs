@@ -362,8 +362,10 @@ namespace DraroZo.Avatar
                         if(npc != null)
                         {
                             _npcChatController.StartChat(npc, questEvent.Id, () => BeginActiveQuestStep(stepIndex + 1));
+                            break;
                         }
                     }
+                    BeginActiveQuestStep(stepIndex + 1);
                     break;
                 case OnboardingQuestEventTypeIdentifier.ONBOARDING_WORLD_EVENT:
                     if(_onboardingEventHandler == null)
@@ -399,9 +401,11 @@ namespace DraroZo.Avatar
                         if (npc != null)
                         {
                             _npcActionHandler.TriggerChatBubble(npc, questEvent.Id, () => BeginActiveQuestStep(stepIndex + 1));
+                            break;
                         }
 
                     }
+                    BeginActiveQuestStep(stepIndex + 1);
                     break;
                 default:
                     Debug.LogErrorFormat("Unhandled quest event type: {0}. Skipping to next event.", questEvent.Type);
@@ -418,7 +422,7 @@ namespace DraroZo.Avatar
 
         public void CancelOngoingQuestFromNPC(CharacterIdentifier id)
         {
-            for (int i = 0; i < _ongoingQuests.Count; i++)
+            for (int i = _ongoingQuests.Count - 1; i >= 0; i--)
             {
                 if (_ongoingQuests[i].Giver != null && _ongoingQuests[i].Giver.CharacterIdentifier == id)
                 {
