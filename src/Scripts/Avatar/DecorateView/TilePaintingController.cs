@@ -312,6 +312,11 @@ namespace DraroZo.Avatar
                 RemoveLastPathTile();
             }
 
+            if (_tilePath.Count == 0)
+            {
+                return null;
+            }
+
             return _tileMapController.GetTileGeneratorAt(_tilePath[_tilePath.Count - 1].X, _tilePath[_tilePath.Count - 1].Y);
         }
 
@@ -634,7 +639,11 @@ namespace DraroZo.Avatar
             _tilePath.RemoveAt(_tilePath.Count - 1);
             _tilePathPositions.Remove(lastPathTilePosition);
             _originalTiles.Remove(lastPathTilePosition);
-            _placedItemAmount--;
+            if (!_ignoreResourceItems.Contains(_selectedItem) &&
+                (_selectedRoad == null || (RoadType)originalTile.RoadType != _selectedRoad.RoadType))
+            {
+                _placedItemAmount--;
+            }
 
             if (_tilePath.Count > 0)
             {
