@@ -220,6 +220,8 @@ namespace DraroZo.Avatar {
         }
 
         private void UnregisterEventListeners() {
+            SceneControlService.SceneLoaded -= OnSceneLoaded;
+
             BaseBuilding.BuildingStateChanged -= OnBuildingStateChanged;
             LevelInstanceService.BuildingRemoved -= OnBuildingRemoved;
 

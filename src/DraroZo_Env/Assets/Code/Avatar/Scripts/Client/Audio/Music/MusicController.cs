@@ -69,5 +69,10 @@ namespace DraroZo.Avatar.Audio
                 }
             }
         }
+
+        private void OnDestroy()
+        {
+            Services.Client.SceneControlService.SceneLoaded -= OnSceneWasLoaded;
+        }
     }
 }
