@@ -251,6 +251,13 @@ namespace DraroZo.Tests
                 // The second wave's enemies arrive after the battle, and stay out of it.
                 Assert.True(_game.RunUntil(() => storedMinions() == minions + 2));
                 Assert.Empty(enemies);
+
+                // Walking in again and out while the new first wave stands kills none of it.
+                Call(entry, "OnTriggerEnter", local.GetComponent<Collider>());
+                Assert.True(_game.RunUntil(() => enemies.Count == 2));
+                Call(exit, "OnTriggerEnter", local.GetComponent<Collider>());
+                Assert.Empty(enemies);
+                Assert.Equal("Enemies killed: 0", Label((BattleResultsPanel)panels.CurrentPanel, "KillCount"));
             }
             finally
             {

@@ -115,6 +115,7 @@ namespace DraroZo.Avatar {
 
                 _enemyWave = 0;
                 _killCount = 0;
+                _requestedEnemies.Clear();
 
                 _collectedItems = new List<ItemTuple>();
 
@@ -230,7 +231,9 @@ namespace DraroZo.Avatar {
             }
 
             _enemyLookup.Remove(npcId);
-            _killCount++;
+            if (_battleModeEnabled) {
+                _killCount++;
+            }
 
             // Safe to destroy here because this scene is separate from the "home" scene
             if (_levelInstanceService != null && removedNPC.StateData != null) {
@@ -307,7 +310,7 @@ namespace DraroZo.Avatar {
 
         private void CheckWave() {
             if (_battleModeEnabled) {
-                if (_enemyLookup == null || _enemyLookup.Count == 0) {
+                if ((_enemyLookup == null || _enemyLookup.Count == 0) && _requestedEnemies.Count == 0) {
                     _enemyWave++;
                     GenerateWave(_enemyWave);
                 }
