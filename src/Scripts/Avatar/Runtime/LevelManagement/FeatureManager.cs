@@ -123,7 +123,7 @@ namespace DraroZo.Avatar {
 
         private void OnPlayerLevelUpdated(PlayerProfile profile) {
             if (profile.PlayerLevel >= _lastKnownPlayerLevel) {
-                int prevPlayerLevel = _lastKnownPlayerLevel;
+                int prevPlayerLevel = _lastKnownPlayerLevel + 1;
                 _lastKnownPlayerLevel = profile.PlayerLevel;
                 for (; prevPlayerLevel <= _lastKnownPlayerLevel; prevPlayerLevel++) {
                     if (_featuresPerLevelLookup.ContainsKey(prevPlayerLevel)) {
