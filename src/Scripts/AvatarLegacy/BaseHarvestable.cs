@@ -399,7 +399,7 @@ namespace DraroZo.Avatar
 
                 if (_currentHitCount>= _requiredHitCount)
                 {
-                    RpcChangeState((int)HarvestableStateIdentifier.COLLECTED, false);
+                    RpcChangeState((int)HarvestableStateIdentifier.HARVESTED, false);
                     ChangeState(HarvestableStateIdentifier.HARVESTED, false);
                     RpcHandleHarvestingComplete();
                     CallTargetHandleHarvestingComplete(sender.connectionToClient);
