@@ -60,7 +60,7 @@ namespace DraroZo.Avatar
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return LanroraTag == null ? 0 : LanroraTag.GetHashCode();
         }
 
         #region Conversion Operators
