@@ -316,7 +316,7 @@ namespace DraroZo.Avatar
 
                 if (_spawnedItems.ContainsKey(i))
                 {
-                    SpawnedItemPlaceholderTuple spawnedItem = _spawnedItems[i].FirstOrDefault((item) => item.ItemId == _saleList[i].SoldItemId);
+                    SpawnedItemPlaceholderTuple spawnedItem = _spawnedItems[i].FirstOrDefault((item) => item != null && item.ItemId == _saleList[i].SoldItemId);
 
                     if (spawnedItem != null)
                     {
