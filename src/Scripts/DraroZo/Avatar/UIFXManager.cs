@@ -374,6 +374,7 @@ namespace DraroZo.Avatar
 					TriggerWarningFlash();
 				}
 				
+				PlayerTownBattleEventHandler.PlayerTownBattleBegan -= OnPlayerTownBattleBegan;
 				PlayerTownBattleEventHandler.PlayerTownBattleBegan += OnPlayerTownBattleBegan;
 				PlayerTownBattleEventHandler.PlayerTownBattleEnded += OnPlayerTownBattleEnded;
 			}
