@@ -66,7 +66,6 @@ namespace DraroZo
 			if (_data.TryGetValue(key, out mappedValue))
 			{
 				mappedValue.RemoveAll(val => val.Equals(value) && (condition == null || condition.Invoke(value) == true));
-				mappedValue.Remove(value);
 			}
 		}
 
