@@ -102,6 +102,7 @@ namespace DraroZo.Avatar.Utils
 
 			// cast ray from player's model world position to player's post render texture GameObject world position to find screen space point
 			GameObject renderCamGo = GameObject.FindGameObjectWithTag("RenderCamera");
+			if (renderCamGo == null) { return false; }
 			Camera renderCamera = renderCamGo.GetComponent<Camera>();
 			if (renderCamera == null) { return false; }
 
