@@ -121,6 +121,10 @@ namespace DraroZo.Avatar.UI
                 _playerInfoDropdown.SetGameObjectActive(doShow);
                 _playerInfoDropdown.transform.position = playerInfoItem.DropdownAnchorPoint;
             }
+            else if (_playerInfoDropdown != null)
+            {
+                _playerInfoDropdown.SetGameObjectActive(false);
+            }
 
             for (int i = 0; i < _cachedPlayerInfoItems.Count; i++)
             {
