@@ -181,7 +181,7 @@ namespace DraroZo.Avatar.UI
 			}
 
 			//Update our ghost tile size to reflect our current item's size
-			if (_currentSelectedItem.ItemSize.x <= 0 || _currentSelectedItem.ItemSize.y <= 0)
+			if (_currentSelectedItem == null || _currentSelectedItem.ItemSize.x <= 0 || _currentSelectedItem.ItemSize.y <= 0)
 			{
 				_ghostTileSize = Vector2.one;
 			}
@@ -494,7 +494,7 @@ namespace DraroZo.Avatar.UI
 			base.OnGhostIndicatorDragAndDropUpdated(input);
 
 			//Only shortcut this if we're dragging animals -- there's currently no method to push items back onto the Card Thing
-			if (_currentSelectedItem.CategoryId != ItemCategoryIdentifier.ANIMAL)
+			if (_currentSelectedItem == null || _currentSelectedItem.CategoryId != ItemCategoryIdentifier.ANIMAL)
 			{
 				return;
 			}
@@ -512,7 +512,7 @@ namespace DraroZo.Avatar.UI
 
 		protected override void OnGhostIndicatorDragAndDropEnded(DragAndDropInput input)
 		{
-			if (_currentSelectedItem.CategoryId != ItemCategoryIdentifier.ANIMAL)
+			if (_currentSelectedItem == null || _currentSelectedItem.CategoryId != ItemCategoryIdentifier.ANIMAL)
 			{
 				base.OnGhostIndicatorDragAndDropEnded(input);
 				return;
