@@ -98,6 +98,7 @@ namespace DraroZo.Server.Model
                 OngoingQuests = OngoingQuests == null ? null : new Dictionary<int, int> (OngoingQuests),
                 PlayerLevel = PlayerLevel,
                 PlayerTownBattleWave = PlayerTownBattleWave,
+                PreviouslyCompletedQuests = PreviouslyCompletedQuests == null ? null : new Dictionary<int, int> (PreviouslyCompletedQuests),
                 ProfileBackgroundId = ProfileBackgroundId,
                 Quote = Quote,
                 UnprocessedLevels = UnprocessedLevels == null ? null : new HashSet<int> (UnprocessedLevels),
