@@ -535,23 +535,25 @@ namespace DraroZo.Services.Client
 
         public BuildingStateData GetFirstBuildingOfType(int buildingId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Buildings == null)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Buildings == null)
             {
                 return null;
             }
 
-            return _currentInstance.Buildings.FirstOrDefault(t => t.Value.BuildingId == buildingId).Value;
+            return instance.Buildings.FirstOrDefault(t => t.Value.BuildingId == buildingId).Value;
         }
 
         public int GetBuildingCount(int buildingId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Buildings == null || _currentInstance.Buildings.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Buildings == null || instance.Buildings.Count == 0)
             {
                 return 0;
             }
 
             int count = 0;
-            foreach (BuildingStateData state in _currentInstance.Buildings.Values)
+            foreach (BuildingStateData state in instance.Buildings.Values)
             {
                 if (state.BuildingId == buildingId)
                 {
@@ -564,13 +566,14 @@ namespace DraroZo.Services.Client
 
         public int GetBuildingCountWithMinimumLevel(int buildingId, int minLevel, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Buildings == null || _currentInstance.Buildings.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Buildings == null || instance.Buildings.Count == 0)
             {
                 return 0;
             }
 
             int count = 0;
-            foreach (BuildingStateData state in _currentInstance.Buildings.Values)
+            foreach (BuildingStateData state in instance.Buildings.Values)
             {
                 if (state.BuildingId == buildingId && state.Level >= minLevel)
                 {
@@ -603,13 +606,14 @@ namespace DraroZo.Services.Client
 
         public int GetBuildingCountWithBuildingNotInState(int buildingId, BuildingStateIdentifier stateId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Buildings == null || _currentInstance.Buildings.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Buildings == null || instance.Buildings.Count == 0)
             {
                 return 0;
             }
 
             int count = 0;
-            foreach (BuildingStateData state in _currentInstance.Buildings.Values)
+            foreach (BuildingStateData state in instance.Buildings.Values)
             {
                 if (state.BuildingId == buildingId && !state.IsStateActive(stateId))
                 {
@@ -642,18 +646,19 @@ namespace DraroZo.Services.Client
 
         public NPCStateData GetNPC(long uniqueId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.NPCs == null || _currentInstance.NPCs.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.NPCs == null || instance.NPCs.Count == 0)
             {
                 return null;
             }
 
-            if (!_currentInstance.NPCs.ContainsKey(uniqueId))
+            if (!instance.NPCs.ContainsKey(uniqueId))
             {
                 Debug.Log(string.Format("No NPC found with Unique ID {0}", uniqueId));
                 return null;
             }
 
-            return _currentInstance.NPCs[uniqueId];
+            return instance.NPCs[uniqueId];
         }
 
         public List<NPCStateData> GetNPCsOfType(int characterId)
@@ -772,18 +777,19 @@ namespace DraroZo.Services.Client
 
         public ItemStateData GetItem(long uniqueId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Items == null || _currentInstance.Items.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Items == null || instance.Items.Count == 0)
             {
                 return null;
             }
 
-            if (!_currentInstance.Items.ContainsKey(uniqueId))
+            if (!instance.Items.ContainsKey(uniqueId))
             {
                 Debug.Log(string.Format("No Item found with Unique ID {0}", uniqueId));
                 return null;
             }
 
-            return _currentInstance.Items[uniqueId];
+            return instance.Items[uniqueId];
         }
 
         public int GetItemCount(int itemId, bool fromHomeInstance = false)
@@ -849,18 +855,19 @@ namespace DraroZo.Services.Client
 
         public LootStateData GetLoot(long uniqueId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Loot == null || _currentInstance.Loot.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Loot == null || instance.Loot.Count == 0)
             {
                 return null;
             }
 
-            if (!_currentInstance.Loot.ContainsKey(uniqueId))
+            if (!instance.Loot.ContainsKey(uniqueId))
             {
                 Debug.LogFormat("No Loot found with UID {0}", uniqueId);
                 return null;
             }
 
-            return _currentInstance.Loot[uniqueId];
+            return instance.Loot[uniqueId];
         }
 
         public void RemoveLoot(long uniqueId)
@@ -904,18 +911,19 @@ namespace DraroZo.Services.Client
 
         public GiftStateData GetGift(long uniqueId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Gifts == null || _currentInstance.Gifts.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Gifts == null || instance.Gifts.Count == 0)
             {
                 return null;
             }
 
-            if (!_currentInstance.Gifts.ContainsKey(uniqueId))
+            if (!instance.Gifts.ContainsKey(uniqueId))
             {
                 Debug.Log(string.Format("No Gift found with Unique ID {0}", uniqueId));
                 return null;
             }
 
-            return _currentInstance.Gifts[uniqueId];
+            return instance.Gifts[uniqueId];
         }
 
         public void RemoveGift(long uniqueId)
@@ -955,18 +963,19 @@ namespace DraroZo.Services.Client
 
         public StatueStateData GetStatue(long uniqueId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Statues == null || _currentInstance.Statues.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Statues == null || instance.Statues.Count == 0)
             {
                 return null;
             }
 
-            if (!_currentInstance.Statues.ContainsKey(uniqueId))
+            if (!instance.Statues.ContainsKey(uniqueId))
             {
                 Debug.Log(string.Format("No Statue found with Unique ID {0}", uniqueId));
                 return null;
             }
 
-            return _currentInstance.Statues[uniqueId];
+            return instance.Statues[uniqueId];
         }
 
         public void RemoveStatue(long uniqueId)
@@ -982,13 +991,14 @@ namespace DraroZo.Services.Client
 
         public HarvestableStateData GetHarvestable(long uniqueId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.Harvestables == null || _currentInstance.Harvestables.Count == 0
-                || !_currentInstance.Harvestables.ContainsKey(uniqueId))
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.Harvestables == null || instance.Harvestables.Count == 0
+                || !instance.Harvestables.ContainsKey(uniqueId))
             {
                 return null;
             }
 
-            return _currentInstance.Harvestables[uniqueId];
+            return instance.Harvestables[uniqueId];
         }
 
         public void RemoveHarvestable(long uniqueId)
@@ -1007,18 +1017,19 @@ namespace DraroZo.Services.Client
 
         public SaleSlotStateData GetSaleSlot(long uniqueId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.SaleSlots == null || _currentInstance.SaleSlots.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.SaleSlots == null || instance.SaleSlots.Count == 0)
             {
                 return null;
             }
 
-            if (!_currentInstance.SaleSlots.ContainsKey(uniqueId))
+            if (!instance.SaleSlots.ContainsKey(uniqueId))
             {
                 Debug.Log(string.Format("No Sale Slot found with Unique ID {0}", uniqueId));
                 return null;
             }
 
-            return _currentInstance.SaleSlots[uniqueId];
+            return instance.SaleSlots[uniqueId];
         }
 
         public List<SaleSlotStateData> GetAllSaleSlots(bool fromHomeInstance = false)
@@ -1152,18 +1163,19 @@ namespace DraroZo.Services.Client
 
         public RewardBoxStateData GetLevelRewardBox(long uniqueId, bool fromHomeInstance = false)
         {
-            if (_currentInstance == null || _currentInstance.LevelUpRewardBoxes == null || _currentInstance.LevelUpRewardBoxes.Count == 0)
+            LevelInstance instance = fromHomeInstance ? _homeInstance : _currentInstance;
+            if (instance == null || instance.LevelUpRewardBoxes == null || instance.LevelUpRewardBoxes.Count == 0)
             {
                 return null;
             }
 
-            if (!_currentInstance.LevelUpRewardBoxes.ContainsKey(uniqueId))
+            if (!instance.LevelUpRewardBoxes.ContainsKey(uniqueId))
             {
                 Debug.LogFormat("No LevelUpRewardBox found with Unique ID {0}", uniqueId);
                 return null;
             }
 
-            return _currentInstance.LevelUpRewardBoxes[uniqueId];
+            return instance.LevelUpRewardBoxes[uniqueId];
         }
 
         public int CountSpawnedRewardBoxes(bool fromHomeInstance = false)
