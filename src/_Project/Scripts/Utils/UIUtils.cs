@@ -199,19 +199,13 @@ namespace DraroZo.Avatar.Utils
         public static void AddAction(this Button button, Action action)
         {
             if (button != null && action != null)
-                button.onClick.AddListener(() =>
-                {
-                    action.Invoke();
-                });
+                button.onClick.AddListener(action.Invoke);
         }
 
         public static void RemoveAction(this Button button, Action action)
         {
             if (button && action != null)
-                button.onClick.RemoveListener(() =>
-                {
-                    action.Invoke();
-                });
+                button.onClick.RemoveListener(action.Invoke);
         }
 
         public static void RemoveAllActions(this Button button)
