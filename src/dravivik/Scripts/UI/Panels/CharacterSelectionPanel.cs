@@ -72,7 +72,7 @@ namespace DraroZo.Avatar.UI
             _centerCustomizationIndex = _allCustomizations.FindIndex(customization => customization.CustomizationId == _playerDataService.CustomizationId);
             if (_centerCustomizationIndex == -1)
             {
-                _centerCustomizationIndex = _config.DefaultCustomizationId;
+                _centerCustomizationIndex = _allCustomizations.FindIndex(customization => customization.CustomizationId == _config.DefaultCustomizationId);
                 _playerDataService.ChangeCustomization(_config.DefaultCustomizationId);
                 Debug.LogError($"Couldn't find currently used customization -- Using Player Data ");
             }
