@@ -132,14 +132,16 @@ namespace DraroZo.Avatar.Utils
 		{
 			Object resource;
 
-			if (CachedResources.TryGetValue(path, out resource))
+			if (CachedResources.TryGetValue(path, out resource) && resource is T)
 			{
 				return resource as T;
 			}
 
 			if (cacheResource)
 			{
-				return CacheResource(path) as T;
+				T typedResource = Resources.Load<T>(path);
+				CachedResources[path] = typedResource;
+				return typedResource;
 			}
 
 			return Resources.Load<T>(path);
