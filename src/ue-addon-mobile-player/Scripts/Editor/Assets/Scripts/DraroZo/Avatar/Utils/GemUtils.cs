@@ -44,6 +44,7 @@ namespace DraroZo.Avatar.Utils
 
                     case EconomyIdentifier.WEEK_TO_GEMS:
                         GEMS_PER_WEEK = economyData[i].Value;
+                        GEMS_PER_SEC_WEEK = GEMS_PER_WEEK / (float)SEC_PER_WEEK;
                         break;
                 }
             }
