@@ -11,7 +11,7 @@ using static DraroZo.Tests.TestArrange;
 
 namespace DraroZo.Tests
 {
-    // Job 1, launch and join the home town: the start (AvatarInitializer) and its version check against the game-server stand-in.
+    // Launch and join the home town: the start (AvatarInitializer) and its version check against the game-server stand-in.
     [Collection("Game")]
     public class BootTests
     {

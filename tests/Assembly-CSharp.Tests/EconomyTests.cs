@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
 {
-    // Jobs 13-19, production and economy: production, speed-ups, the animal farm, the can buildings, missing materials,
+    // Production and economy: production, speed-ups, the animal farm, the can buildings, missing materials,
     // the daily offer, the market shop and stall. The panels and the scene's managers that a job needs are arranged as
     // their prefabs would be (engine widgets filled, game-class references set) and destroyed at the end. The town
     // server's game logic is not rebuilt: where a job goes on after a [Command], the test plays the server's part (its
@@ -116,7 +116,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 13, start: a product card dropped on the supplier panel's production slot asks the server to start that
+        // Production start: a product card dropped on the supplier panel's production slot asks the server to start that
         // production; the card follows once the server has started it, and can be dropped again when the server refuses.
         [Fact]
         public void DroppingAProductOnTheSlotStartsProduction()
@@ -157,7 +157,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 13, start from the building's floating UI: the server's production options are listed; a product dragged
+        // Production start from the building's floating UI: the server's production options are listed; a product dragged
         // onto the production slot asks the server to start it, and comes back when the server refuses.
         [Fact]
         public void ProductDraggedOnTheBuildingsSlotAsksTheServer()
@@ -207,7 +207,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 13, collect: the server's collection message for the player shows the collected item's floating indicator
+        // Production collected: the server's collection message for the player shows the collected item's floating indicator
         // over the building.
         [Fact]
         public void CollectedProductShowsItsIndicator()
@@ -229,7 +229,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 14, gems: the speed-up button of a running production's card spends the gems that its remaining time costs
+        // Speed-up with gems: the speed-up button of a running production's card spends the gems that its remaining time costs
         // by the economy configuration; the card turns to collection once the server has finished the production.
         [Fact]
         public void SpeedUpSpendsGemsAndTheCardTurnsToCollection()
@@ -265,7 +265,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 14, ad: the key maker's speed-up plays a rewarded ad instead of spending gems.
+        // Speed-up with an ad: the key maker's speed-up plays a rewarded ad instead of spending gems.
         [Fact]
         public void KeyMakerSpeedUpWatchesAnAdInsteadOfGems()
         {
@@ -298,7 +298,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 15: the chicken farm's floating UI takes an animal card dropped on the farm to the server; the count follows
+        // The chicken farm's floating UI takes an animal card dropped on the farm to the server; the count follows
         // the server's animal amount.
         [Fact]
         public void AnimalDroppedOnTheFarmIsSentAndTheCountFollows()
@@ -342,7 +342,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 16: the can mine's panel asks the server for a boost and shows it running once the server has started it;
+        // The can mine's panel asks the server for a boost and shows it running once the server has started it;
         // the can storage's panel shows the cans held against its capacity and asks the server for its upgrade.
         [Fact]
         public void CanMineBoostsAndCanStorageShowsItsCapacity()
@@ -385,7 +385,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 17: the server's missing-materials message for a production shows the popup with the gem price; buying
+        // The server's missing-materials message for a production shows the popup with the gem price; buying
         // sends the production request again, paying the missing materials with gems; the popup closes as the server
         // starts the production.
         [Fact]
@@ -422,7 +422,7 @@ namespace DraroZo.Tests
         private float ConversionRate(int itemId, int category) =>
             (float)_game.Server.Data.ConfigEntry("ItemConversionData", itemId, "FromId")["ConversionCategories"].Single(c => (int)c["Category"] == category)["ConversionRate"];
 
-        // Job 17, the local conversion: the not-enough-resources panel prices the missing materials in gems, the sum of their
+        // The local conversion: the not-enough-resources panel prices the missing materials in gems, the sum of their
         // default conversion rates times the missing amounts, buys them, then calls back once the inventory holds them.
         [Fact]
         public void NotEnoughResourcesPanelBuysTheMissingMaterialsWithGems()
@@ -449,7 +449,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 18: the daily offer stand's panel claims the current offer for coins, at the premium shop's rate of the offer's
+        // The daily offer stand's panel claims the current offer for coins, at the premium shop's rate of the offer's
         // item times the offer's factor, then unlocks another claim with gems.
         [Fact]
         public void DailyOfferIsClaimedForCoinsAndUnlockedAgainWithGems()
@@ -485,7 +485,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 19, the market shop: the shop panel lists the shop's sales; buying one asks the server, whose answer sets
+        // The market shop: the shop panel lists the shop's sales; buying one asks the server, whose answer sets
         // the sale's new price on the item and opens it for the next purchase.
         [Fact]
         public void MarketShopPurchaseAsksTheServerAndShowsTheNewPrice()
@@ -524,7 +524,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 19, the market stall: a stall item bought for coins from the common area's stall panel.
+        // The market stall: a stall item bought for coins from the common area's stall panel.
         [Fact]
         public void MarketStallSellsItsItemsForCoins()
         {

@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
 {
-    // Job 47, the featured-town viewer, a scene of its own (its tiles, an area, the player-id field and the Load button): it
+    // The featured-town viewer, a scene of its own (its tiles, an area, the player-id field and the Load button): it
     // reads the configuration at the CDN address and the town at the town API, which the host points at the server stand-in.
     [Collection("Game")]
     public class FeaturedTownTests

@@ -17,7 +17,7 @@ using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
 {
-    // Jobs 27-31, NPCs, minions, battle and minigames: chat with an NPC (and the Sarah fake player), the minions' attack on
+    // NPCs, minions, battle and minigames: chat with an NPC (and the Sarah fake player), the minions' attack on
     // the town, the common-area battle waves, the fishing minigame and the bonfire.
     [Collection("Game")]
     public class NpcTests

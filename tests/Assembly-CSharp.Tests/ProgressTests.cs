@@ -16,7 +16,7 @@ using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
 {
-    // Jobs 20-26, harvesting, loot, quests and progression: berry bushes, mining and bombs, loot, onboarding steps, NPC
+    // Harvesting, loot, quests and progression: berry bushes, mining and bombs, loot, onboarding steps, NPC
     // quests, the quest board, level-ups with their rewards, milestones and feature unlocks.
     [Collection("Game")]
     public class ProgressTests
@@ -28,7 +28,7 @@ namespace DraroZo.Tests
             _game = game;
         }
 
-        // Job 20: the player taps a berry bush, walks to it and picks its berries (the server's collect message).
+        // The player taps a berry bush, walks to it and picks its berries (the server's collect message).
         [Fact]
         public void PickingABerryBushAddsItsBerries()
         {
@@ -42,7 +42,7 @@ namespace DraroZo.Tests
             Assert.Equal(berries + 1, _game.ServerItem((int)bush.CollectedItemId));
         }
 
-        // Job 20, the tool branch: the bush harvested with its tool (dropped on it) uses the tool up and ends the harvest.
+        // Harvesting, the tool branch: the bush harvested with its tool (dropped on it) uses the tool up and ends the harvest.
         [Fact]
         public void HarvestingABerryBushWithItsToolUsesTheTool()
         {
@@ -54,7 +54,7 @@ namespace DraroZo.Tests
             Assert.True(_game.RunUntil(() => LocalPlayer.TargetHarvestable == null));
         }
 
-        // Job 21: a rock mined with a shovel takes a hit for each of its stones, then uses the tool up.
+        // A rock mined with a shovel takes a hit for each of its stones, then uses the tool up.
         [Fact]
         public void MiningARockUsesTheToolOnceItIsEmptied()
         {
@@ -67,7 +67,7 @@ namespace DraroZo.Tests
             Assert.True(_game.RunUntil(() => LocalPlayer.TargetHarvestable == null));
         }
 
-        // Job 21, bombs: a bomb placed in the town (the server's part: the town's new harvestable, then its object) counts
+        // Bombs: a bomb placed in the town (the server's part: the town's new harvestable, then its object) counts
         // down on its timer; it explodes once its time has passed and, the explosion played, leaves the town.
         [Fact]
         public void APlacedBombExplodesOnceItsTimeHasPassedAndLeavesTheTown()
@@ -103,7 +103,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 22: a coin dropped in the town lies there to be tapped, and is gone from the town once picked up.
+        // A coin dropped in the town lies there to be tapped, and is gone from the town once picked up.
         [Fact]
         public void DroppedLootIsSpawnedAndPickedUp()
         {
@@ -119,7 +119,7 @@ namespace DraroZo.Tests
             Assert.True(_game.RunUntil(() => Town.GetLoot(uniqueId) == null && coin == null));
         }
 
-        // Job 23: the next onboarding step (INTRODUCE_DECORATION, open from level 3 on) starts by itself, its giver Kiyu
+        // The next onboarding step (INTRODUCE_DECORATION, open from level 3 on) starts by itself, its giver Kiyu
         // is asked to take it up, and once the player has talked to Kiyu (the server's answers) the step is complete.
         [Fact]
         public void OnboardingStepStartsAndIsCompletedAfterTheGiversDialog()
@@ -162,7 +162,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 24: Kiyu's quest (the server's message) opens the quest panel with the player's progress; it can be accepted
+        // Kiyu's quest (the server's message) opens the quest panel with the player's progress; it can be accepted
         // only with the required items, and answering it closes the panel.
         [Fact]
         public void NpcQuestPanelShowsTheProgressAndClosesOnAnswer()
@@ -192,7 +192,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 25: the quest board (opened by the server's answer to a tap) lists the quest of its slot; completing it asks the
+        // The quest board (opened by the server's answer to a tap) lists the quest of its slot; completing it asks the
         // server, and on its answers the slot shows the quest complete and the quest's (hidden) milestone completes, which the
         // server stores.
         [Fact]
@@ -237,7 +237,7 @@ namespace DraroZo.Tests
         private static void SendCompletedQuests(JArray quests) => NetworkServer.SendToAll((short)AvatarMessageCode.GameState,
             new ActionPayloadEventMessage((int)GameStateUpdateIdentifiers.QUEST_COMPLETE, quests.ToString(Formatting.None)));
 
-        // Job 26: a level-up from the server raises the player's level, unlocks the level's features and completes the level's
+        // A level-up from the server raises the player's level, unlocks the level's features and completes the level's
         // (hidden) milestone, which the server stores; the level's reward box, placed in the town on a level-up, gives the
         // level's rewards when the player taps it.
         [Fact]

@@ -22,8 +22,8 @@ using static DraroZo.Tests.TestArrange;
 
 namespace DraroZo.Tests
 {
-    // Jobs 2 and 3 (stay connected, reconnect, quit; walk and interact), 44 and 45 (settings, profile), 46 (debug panel and
-    // HUD), a game request through the live UNET link, and the services' cache.
+    // Staying connected, reconnecting and quitting; walking and interacting; settings and profile; the debug panel and the
+    // HUD; a game request through the live UNET link, and the services' cache.
     [Collection("Game")]
     public class SessionTests
     {
@@ -71,7 +71,7 @@ namespace DraroZo.Tests
             public void Dispose() => _undo();
         }
 
-        #region Job 2: stay connected, reconnect, quit
+        #region Stay connected, reconnect, quit
 
         [Fact]
         public void ResumeChecksTheLatencyOverTheSameLink()
@@ -145,7 +145,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 3: walk around and interact
+        #region Walk around and interact
 
         [Fact]
         public void TapOnAWorldObjectInteractsThroughTheServerAndMoveOrdersWalkThePlayerOnBothSides()
@@ -173,7 +173,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 44: settings
+        #region Settings
 
         [Fact]
         public void SettingsPanelTogglesTheSoundAndTheGraphicsQuality()
@@ -208,7 +208,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 45: profile, refund notice
+        #region Profile, refund notice
 
         [Fact]
         public void ProfileEditsGoToTheServerAndComeBackToThePlayerAndThePanel()
@@ -322,7 +322,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 46: debug panel and HUD
+        #region Debug panel and HUD
 
         [Fact]
         public void DebugPanelSetsAnItemAmountSkipsToTheNextLevelAndTogglesTheDebugHud()

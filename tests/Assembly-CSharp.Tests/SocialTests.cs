@@ -19,7 +19,7 @@ using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
 {
-    // Jobs 32-38, social and chat: town chat bubbles, the chatrooms over PubNub, the Sarah bot, friends and Facebook,
+    // Social and chat: town chat bubbles, the chatrooms over PubNub, the Sarah bot, friends and Facebook,
     // follows, presence and the feed, visiting other towns, and gifts. The other players are the server stand-in's
     // (GameServer/Data friends.json and visits.json): Kai (a friend with a town), Mia and Noa (asking to be friends), Ole
     // (asked by the player).
@@ -65,7 +65,7 @@ namespace DraroZo.Tests
         private static ChatMessageData Message(PlayerProfile sender, ChatMessagePayloadData payload, ChatPayloadType type = ChatPayloadType.MESSAGE) =>
             new ChatMessageData { PlayerProfile = sender, PayloadType = (int)type, Payload = JsonConvert.SerializeObject(payload) };
 
-        #region Job 32: town chat bubbles
+        #region Town chat bubbles
 
         [Fact]
         public void TownChatEmojiAndTextShowInTheLocalPlayersBubble()
@@ -89,7 +89,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 33: chatrooms
+        #region Chatrooms
 
         [Fact]
         public void GlobalChatReachesOtherPlayersAndTheirAnswersArrive()
@@ -173,7 +173,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 34: the Sarah bot
+        #region The Sarah bot
 
         [Fact]
         public void SarahAnswersInTheBotChatroomAndTheChatIsCached()
@@ -203,7 +203,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 35: friends and Facebook
+        #region Friends and Facebook
 
         [Fact]
         public void FriendRequestsAreAcceptedDeclinedCancelledAndSent()
@@ -256,7 +256,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 36: follows, presence and the feed
+        #region Follows, presence and the feed
 
         [Fact]
         public void FollowingAFriendFeedsItsComingOnlineUntilUnfollowed()
@@ -300,7 +300,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 37: visiting
+        #region Visiting
 
         [Fact]
         public void VisitingAFriendsTownAndReturningHome()
@@ -350,7 +350,7 @@ namespace DraroZo.Tests
 
         #endregion
 
-        #region Job 38: gifts
+        #region Gifts
 
         [Fact]
         public void GiftPlacedInAFriendsTownLeavesTheInventoryAndStaysThere()

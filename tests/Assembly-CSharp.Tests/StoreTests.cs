@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
 {
-    // Jobs 39-43: the flea market (sell, remove, collect; buy), the store (virtual, IAP, ad, gacha box), notifications and analytics.
+    // The flea market (sell, remove, collect; buy), the store (virtual, IAP, ad, gacha box), notifications and analytics.
     [Collection("Game")]
     public class StoreTests
     {
@@ -80,7 +80,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 39: the owner taps an empty slot of the flea market, puts half of the wood on sale, then takes it off sale again;
+        // The owner taps an empty slot of the flea market, puts half of the wood on sale, then takes it off sale again;
         // the same with its only tile eraser.
         [Fact]
         public void SellingPutsItemsOnSaleAndRemovingGivesThemBack()
@@ -119,7 +119,7 @@ namespace DraroZo.Tests
             });
         }
 
-        // Job 39: the owner advertises a slot on sale from the global chat's list of own adverts (where the slot panel's
+        // The owner advertises a slot on sale from the global chat's list of own adverts (where the slot panel's
         // advertise button leads); the advert goes out with the next chat message, for 5 gems.
         [Fact]
         public void AdvertisingASlotPostsItInTheGlobalChat()
@@ -158,7 +158,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 39: a friend bought the berries on slot 1 while the owner was away (town data); the owner collects the price.
+        // A friend bought the berries on slot 1 while the owner was away (town data); the owner collects the price.
         [Fact]
         public void CollectingASoldSlotPaysItsPriceAndEmptiesIt()
         {
@@ -176,7 +176,7 @@ namespace DraroZo.Tests
             });
         }
 
-        // Job 40: in Sarah's town (GameServer/Data/visits.json) her flea market sells 3 eggs for 45 coins; the player taps the slot
+        // In Sarah's town (GameServer/Data/visits.json) her flea market sells 3 eggs for 45 coins; the player taps the slot
         // and buys them.
         [Fact]
         public void BuyingAtSarahsFleaMarketTradesCoinsForTheItems()
@@ -210,7 +210,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 41: the bag of coins (product 1) costs 10 gems and brings 500 coins.
+        // The bag of coins (product 1) costs 10 gems and brings 500 coins.
         [Fact]
         public void VirtualPurchaseTradesGemsForCoins()
         {
@@ -222,7 +222,7 @@ namespace DraroZo.Tests
             Assert.True(_game.RunUntil(() => Has(ItemIdentifier.GEMS, gems - 10) && Has(ItemIdentifier.COINS, coins + 500)));
         }
 
-        // Job 41: the mystery box (product 4) costs 20 gems and is opened at once into the inventory.
+        // The mystery box (product 4) costs 20 gems and is opened at once into the inventory.
         [Fact]
         public void GachaBoxPurchaseOpensTheBoxIntoTheInventory()
         {
@@ -247,7 +247,7 @@ namespace DraroZo.Tests
             }
         }
 
-        // Job 41: the free coins (product 3) come after a rewarded ad is watched to its end.
+        // The free coins (product 3) come after a rewarded ad is watched to its end.
         [Fact]
         public void AdRewardGivesCoinsOnceTheAdIsWatched()
         {
@@ -258,7 +258,7 @@ namespace DraroZo.Tests
             Assert.True(_game.RunUntil(() => Has(ItemIdentifier.COINS, coins + 50)));
         }
 
-        // Job 41 and section C: the gems pack (product 2) is an in-app purchase. Unpaid, it fails; paid by the test's own call,
+        // The gems pack (product 2) is an in-app purchase. Unpaid, it fails; paid by the test's own call,
         // the server's receipt validation refuses it; on a mobile platform the local receipt validator refuses it first.
         [Fact]
         public void InAppPurchaseIsNotGranted()
@@ -287,7 +287,7 @@ namespace DraroZo.Tests
             Assert.True(Has(ItemIdentifier.GEMS, gems));
         }
 
-        // Job 42: a friend's client sends an internal notification over PubNub; the game receives it, keeps it when the app
+        // A friend's client sends an internal notification over PubNub; the game receives it, keeps it when the app
         // pauses (and schedules the local notifications), and clears the scheduled ones when it resumes.
         [Fact]
         public void InternalNotificationFromAFriendIsReceivedAndKeptOnPause()
@@ -321,7 +321,7 @@ namespace DraroZo.Tests
             Assert.False(PlayerPrefs.HasKey("ScheduledNotifications"));
         }
 
-        // Job 43: game events go to DeltaDNA; the end of a rewarded ad goes to AppsFlyer too.
+        // Game events go to DeltaDNA; the end of a rewarded ad goes to AppsFlyer too.
         [Fact]
         public void AnalyticsEventsReachDeltaDnaAndAppsFlyer()
         {

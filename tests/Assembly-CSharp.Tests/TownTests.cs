@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 
 namespace DraroZo.Tests
 {
-    // Jobs 4-12, the town and its buildings: place, speed up, upgrade, repair, move and destroy buildings; place, move and
+    // The town and its buildings: place, speed up, upgrade, repair, move and destroy buildings; place, move and
     // pick up decorations; paint roads; unlock an area; decorate and collect a statue. Where a job's [Command] is sent, its
     // body (the server's part) is empty and the job ends there.
     [Collection("Game")]
