@@ -186,7 +186,7 @@ namespace DraroZo.Avatar
                         requiredItems.Add(new ItemTuple() { Id = itemTuple.Id, Value = _playerDataService.GetItemCount(itemTuple.Id) });
                     }
                     List<ItemTuple> rewardItems = quest.RewardItems == null || quest.RewardItems.Count == 0
-                            ? new List<ItemTuple>() { new ItemTuple() { Id = 1, Value = quest.GoldReward } }
+                            ? new List<ItemTuple>() { new ItemTuple() { Id = (int)ItemIdentifier.COINS, Value = quest.GoldReward } }
                             : quest.RewardItems;
 
                     questPanel.SetupQuestInfo((CharacterIdentifier)quest.Giver, quest.RequiredItems, requiredItems, rewardItems, quest.ExpReward, "Can you come to the Common Area and help me out?", true, false);
@@ -240,7 +240,7 @@ namespace DraroZo.Avatar
                         requiredItems.Add(new ItemTuple() { Id = itemTuple.Id, Value = _playerDataService.GetItemCount(itemTuple.Id) });
                     }
                     List<ItemTuple> rewardItems = quest.RewardItems == null || quest.RewardItems.Count == 0
-                            ? new List<ItemTuple>() { new ItemTuple() { Id = 1, Value = quest.GoldReward } }
+                            ? new List<ItemTuple>() { new ItemTuple() { Id = (int)ItemIdentifier.COINS, Value = quest.GoldReward } }
                             : quest.RewardItems;
 
                     questPanel.SetupQuestInfo((CharacterIdentifier)quest.Giver, quest.RequiredItems, requiredItems, rewardItems, quest.ExpReward, "Can you come back Home and help me out?", true, false);

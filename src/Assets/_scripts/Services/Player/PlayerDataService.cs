@@ -632,7 +632,7 @@ namespace DraroZo.Services.Client
             if(itemsInCategory.Count == 0)
             {
                 Debug.LogError( string.Format("PlayerDataService -- No items found from category {0}, rewarding coins", reward.Id) );
-                return new ItemTuple(){ Id = 1, Value = amount};
+                return new ItemTuple(){ Id = (int)ItemIdentifier.COINS, Value = amount};
             }
 
             int returnedItemId =  itemsInCategory[UnityEngine.Random.Range(0, itemsInCategory.Count)].Id;

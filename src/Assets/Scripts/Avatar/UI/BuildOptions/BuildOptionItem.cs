@@ -242,7 +242,7 @@ namespace DraroZo.Avatar
 				}
 				break;
 			case BuildingIdentifier.FARM_FIELD:
-				if (_levelInstanceService.GetBuildingCount(28) == 0)
+				if (_levelInstanceService.GetBuildingCount((int)BuildingIdentifier.FARM_HOUSE) == 0)
 				{
 					return false;
 				}

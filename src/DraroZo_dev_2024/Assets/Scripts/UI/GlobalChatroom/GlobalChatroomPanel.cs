@@ -165,7 +165,7 @@ namespace DraroZo.Avatar
                 {
                     List<KeyValueTuple> additionalData = new List<KeyValueTuple>
                     {
-                        new KeyValueTuple { Key = 2, Value = POSTER_GEM_COST },
+                        new KeyValueTuple { Key = (int)ItemIdentifier.GEMS, Value = POSTER_GEM_COST },
                     };
                     _events.RecordVirtualTransaction(TransactionSource.CHAT_ADVERTS, TransactionTarget.FLEA_MARKET_POST_AD, null, additionalData);
                 }
