@@ -41,7 +41,7 @@ namespace DraroZo.Avatar {
                 }
 
                 exp += _config.GetExperienceSource(data.ExperienceSourceId).ExperienceAmount;
-                _levelInstanceService.AddMinion(_enemySpawns[i].Id, (SerializableVector3)_enemySpawns[i].Origin.position);
+                _levelInstanceService.AddMinion(_enemySpawns[i].Id, _enemySpawns[i].Origin.position);
 
                 ++spawns;
             }

@@ -302,7 +302,7 @@ namespace DraroZo.Avatar {
             if (_npcManager != null) {
                 // The server spawns the enemy; it joins the battle as it arrives
                 _requestedEnemies.Add(npcId);
-                _levelInstanceService.AddMinion((int)npcId, (SerializableVector3)position);
+                _levelInstanceService.AddMinion((int)npcId, position);
             } else if (GameConfig.DebugAllFlag) {
                 Debug.LogWarning("BATTLE MODE: NPCManager not found, can't spawn enemies!");
             }
