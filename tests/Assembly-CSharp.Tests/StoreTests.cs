@@ -329,11 +329,15 @@ namespace DraroZo.Tests
             {
                 Service<GameEventService>().RecordTownVisit("home", Player.LanroraTag);
                 ((UnityAdsService)Service<IAdsService>()).RecordAdEnded(AdViewStatus.WATCHED);
+                ((DraroZo.Services.Client.Internal.IAnalyticsService)Field(typeof(GameEventService), "_analyticsService").GetValue(Service<GameEventService>()))
+                    .Log("battleTime", new Dictionary<string, string> { { "duration", "1.5" } }, false);
             });
 
             Assert.Matches("DDNA -- event .*\"eventName\":\"visitTown\".*\"townOwnerId\":\"" + Player.LanroraTag, log);
             Assert.Matches("DDNA -- event .*\"eventName\":\"adEnd\".*\"adViewStatus\":\"WATCHED\"", log);
             Assert.Matches("AppsFlyer -- trackRichEvent adEnd .*WATCHED", log);
+            // A decimal number is sent as a number, not read as a date.
+            Assert.Contains("\"eventName\":\"battleTime\",\"eventParams\":{\"duration\":1.5}", log);
         }
     }
 }

@@ -75,17 +75,17 @@ namespace DraroZo.Services.Server.Internal
                         }
                         else
                         {
-                            DateTime dateValue;
-                            if (DateTime.TryParse(pair.Value, out dateValue))
+                            float floatValue;
+                            if (float.TryParse(pair.Value, out floatValue))
                             {
-                                newEvent.AddParam(pair.Key, dateValue);
+                                newEvent.AddParam(pair.Key, floatValue);
                             }
                             else
                             {
-                                float floatValue;
-                                if (float.TryParse(pair.Value, out floatValue))
+                                DateTime dateValue;
+                                if (DateTime.TryParse(pair.Value, out dateValue))
                                 {
-                                    newEvent.AddParam(pair.Key, floatValue);
+                                    newEvent.AddParam(pair.Key, dateValue);
                                 }
                                 else
                                 {

@@ -47,7 +47,7 @@ namespace DraroZo.Services.Client.Internal
                     DDNA.Instance.AndroidNotifications.RegisterForPushNotifications(false);
                     break;
                 case RuntimePlatform.IPhonePlayer:
-                    DDNA.Instance.IosNotifications.OnDidRegisterForPushNotifications -= OnPushNotificationRegistered;
+                    DDNA.Instance.IosNotifications.OnDidRegisterForPushNotifications += OnPushNotificationRegistered;
                     DDNA.Instance.IosNotifications.OnDidReceivePushNotification += OnPushNotificationReceived;
                     DDNA.Instance.IosNotifications.RegisterForPushNotifications();
                     break;
@@ -115,17 +115,17 @@ namespace DraroZo.Services.Client.Internal
                     continue;
                 }
 
-                DateTime dateTimeValue;
-                if (DateTime.TryParse(pair.Value, out dateTimeValue))
-                {
-                    evnt.AddParam(pair.Key, dateTimeValue);
-                    continue;
-                }
-
                 float floatValue;
                 if(float.TryParse(pair.Value, out floatValue))
                 {
                     evnt.AddParam(pair.Key, floatValue);
+                    continue;
+                }
+
+                DateTime dateTimeValue;
+                if (DateTime.TryParse(pair.Value, out dateTimeValue))
+                {
+                    evnt.AddParam(pair.Key, dateTimeValue);
                     continue;
                 }
 
