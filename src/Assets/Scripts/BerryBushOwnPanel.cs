@@ -48,6 +48,11 @@ namespace DraroZo.Avatar
 
         public override void Close()
         {
+            if (bar != null)
+            {
+                bar.BuildingProgressUpdate -= OnBuildingProgressUpdate;
+            }
+
             base.Close();
 
             if(_berryBush != null)
@@ -76,6 +81,7 @@ namespace DraroZo.Avatar
         {
             base.SetBuildingInfo(building);
             _berryBush = building.GetComponent<BerryBushBuilding>();
+            building.BuildingProgressUpdate += OnBuildingProgressUpdate;
         }
 
         private void HarvestBerryBush()

@@ -41,6 +41,11 @@ namespace DraroZo.Avatar
 
         public override void Close()
         {
+            if (bar != null)
+            {
+                bar.BuildingProgressUpdate -= OnBuildingProgressUpdate;
+            }
+
             base.Close();
 
             if (_berryBush != null)
@@ -84,6 +89,7 @@ namespace DraroZo.Avatar
         {
             base.SetBuildingInfo(building);
             _berryBush = building.GetComponent<BerryBushBuilding>();
+            building.BuildingProgressUpdate += OnBuildingProgressUpdate;
         }
 
         protected override void OnProductsCollected()
